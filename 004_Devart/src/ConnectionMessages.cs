@@ -1,0 +1,5 @@
+internal class ConnectionMessages
+{
+	public const string ConnectoToSSHServer = "ConnectoToSSHServer";
+	public const string ConnectoToMySqlServer = "ConnectoToMySqlServer";
+}

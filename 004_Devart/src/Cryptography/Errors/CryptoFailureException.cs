@@ -1,0 +1,11 @@
+using System;
+
+namespace Cryptography.Errors
+{
+    internal class CryptoFailureException : Exception
+    {
+        public CryptoFailureException(string message) : base(message)
+        {
+        }
+    }
+}

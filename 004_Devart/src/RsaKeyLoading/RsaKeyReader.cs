@@ -1,0 +1,380 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Data;
+using System.Security.Cryptography;
+
+namespace RsaKeyLoading
+{
+    sealed class RsaKeyReader
+    {
+        /// <summary>
+        /// PEM labels accepted as private key types by IsPrivateKeyType.
+        /// </summary>
+        const string ENCRYPTED = "ENCRYPTED PRIVATE KEY";
+        const string PRIVATE = "PRIVATE KEY";
+        const string RSA_PRIVATE = "RSA PRIVATE KEY";
+        const string DSA_PRIVATE = "DSA PRIVATE KEY";
+
+        /// <summary>
+        /// DER bytes compared whole against the algorithm element read from the key, so length and
+        /// every byte must match.
+        /// </summary>
+        static byte[] RsaEncryptionOid = {
+                                    0x06, 0x09, 0x2a, 0x86, 0x48, 0x86,
+                                    0xf7, 0x0d, 0x01, 0x01, 0x01, 0x05, 0x00
+                                };
+
+        public static RSAParameters ReadKeyFile(string keyFile)
+        {
+            RSAParameters rsaKey;
+            using (FileStream fpStream = File.OpenRead(keyFile))
+            {
+                // Reads the whole file into memory; a single Read call is taken as filling the
+                // buffer.
+                byte[] bytes = new byte[fpStream.Length];
+                fpStream.Read(bytes, 0, bytes.Length);
+                rsaKey = ParsePrivateKey(bytes);
+            }
+            return rsaKey;
+        }
+
+        /// <summary>
+        /// Takes raw PEM bytes; a "PRIVATE KEY" wrapper is unwrapped first, and the other accepted
+        /// labels go straight to the inner RSA sequence.
+        /// </summary>
+        public static RSAParameters ParsePrivateKey(byte[] bytes)
+        {
+            string pemType = "";
+            byte[] derKey = null;
+            DecodePem(bytes, ref pemType, ref derKey);
+            long size = 0;
+
+            // The wrapped form has an outer sequence, a version and an algorithm element before
+            // the inner key; these are stepped over with the shared cursor.
+            if (pemType == PRIVATE)
+            {
+                // The declared length must fit in the bytes left after the header, else the key is
+                // rejected.
+                if (Lr2C2MyxQRpKeKNdEp5.DerReader.tOHDjsAbp7(derKey, ref size) > derKey.Length - size)
+                    throw new Exception("Invalid key.");
+
+                Lr2C2MyxQRpKeKNdEp5.DerReader.QZRDS9uCrn(derKey, ref size);
+                byte[] sequence = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+                if (sequence.Length != RsaEncryptionOid.Length)
+                    throw new Exception("Invalid key: Sequence OID is not rsaEncryption.");
+
+                for (int x = 0; x < sequence.Length; x++)
+                {
+                    if (sequence[x] != RsaEncryptionOid[x])
+                        throw new Exception("Invalid key: Sequence OID is not rsaEncryption.");
+                }
+
+                // Moves the cursor past the header of the element holding the inner key so the
+                // next read starts at its sequence.
+                Lr2C2MyxQRpKeKNdEp5.DerReader.tOHDjsAbp7(derKey, ref size);
+            }
+
+            if (Lr2C2MyxQRpKeKNdEp5.DerReader.tOHDjsAbp7(derKey, ref size) > derKey.Length - size)
+                throw new Exception("Invalid key.");
+
+            RSAParameters rsaKey = new RSAParameters();
+
+            // The eight integers are read in the fixed order of the RSA private key structure; the
+            // order cannot change.
+            Lr2C2MyxQRpKeKNdEp5.DerReader.QZRDS9uCrn(derKey, ref size);
+            rsaKey.Modulus = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+            rsaKey.Exponent = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+            rsaKey.D = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+            rsaKey.P = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+            rsaKey.Q = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+            rsaKey.DP = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+            rsaKey.DQ = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+            rsaKey.InverseQ = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+
+            return rsaKey;
+        }
+
+        public static void DecodePem(byte[] bytes, ref string pemType, ref byte[] data)
+        {
+            // ASCII decode; only "\n" is removed, so "\r" may stay in the base64 text.
+            string text = Encoding.ASCII.GetString(bytes, 0, bytes.Length);
+            string header = "-----BEGIN";
+            string footer = "-----END";
+            string ender = "-----";
+
+            text = text.Replace("\n", "");
+
+            int start = text.IndexOf(header);
+            int end = -1;
+            string pkType = string.Empty;
+            if (start > -1)
+            {
+                // Label text runs from after "-----BEGIN" to the next "-----", e.g. " RSA PRIVATE
+                // KEY".
+                start += header.Length;
+                end = text.IndexOf(ender, start);
+            }
+            else
+                throw new Exception("Invalid PEM header.");
+
+            if (end > -1)
+            {
+                pkType = text.Substring(start, end - start);
+                pkType = pkType.Trim('\n', '\r', ' ');
+                // Unknown labels fail here before any base64 is decoded.
+                if (!IsPrivateKeyType(pkType))
+                    throw new Exception("Invalid PK Encoded type.");
+                pemType = pkType;
+            }
+            else
+                throw new Exception("Invalid PEM header.");
+
+            // Base64 body is everything between the end of the header and "-----END"; the footer
+            // label is not checked here.
+            start = end + ender.Length;
+            end = text.IndexOf(footer, start);
+            if (end == -1)
+                throw new Exception("Invalid PEM data.");
+
+            string base64 = text.Substring(start, (end - start));
+            // Throws FormatException if the body is not valid base64.
+            data = Convert.FromBase64String(base64);
+        }
+
+
+        /// <summary>
+        /// Takes the PEM text itself, not a file path; only the "PUBLIC KEY" label gets past this
+        /// check.
+        /// </summary>
+        public static RSAParameters ParsePublicKey(string keyFile)
+        {
+            string pemType = "";
+            byte[] derKey = null;
+            DecodePublicPem(keyFile, ref pemType, ref derKey);
+            if (pemType != "PUBLIC KEY")
+            {
+                throw new Exception(string.Format("Invalid key header: {0}.", pemType));
+            }
+
+            Asn1Parsing.Asn1Node asn1 = Asn1Parsing.Asn1Node.Parse(derKey);
+            if (asn1.GetChildren().Count < 2 && asn1.GetChildren()[0].Type != Asn1Parsing.Asn1Node.Asn1Tag.Sequence && asn1.GetChildren()[1].Type != Asn1Parsing.Asn1Node.Asn1Tag.BitString)
+                throw new Exception("Invalid key.");
+            // The first child's content bytes are compared with the full encoded OID constant.
+            byte[] sequence = asn1.GetChildren()[0].GetValueBytes();
+            if (sequence.Length != RsaEncryptionOid.Length)
+                throw new Exception("Invalid key: Sequence OID is not rsaEncryption.");
+            for (int x = 0; x < sequence.Length; x++)
+            {
+                if (sequence[x] != RsaEncryptionOid[x])
+                    throw new Exception("Invalid key: Sequence OID is not rsaEncryption.");
+            }
+
+            if (asn1.GetChildren()[1].GetChildren().Count < 1 && asn1.GetChildren()[1].GetChildren()[0].Type != Asn1Parsing.Asn1Node.Asn1Tag.Sequence)
+                throw new Exception("Invalid key.");
+
+            // The bit string's first child is the sequence of modulus and exponent.
+            Asn1Parsing.Asn1Node keys = asn1.GetChildren()[1].GetChildren()[0];
+            if (keys.GetChildren().Count < 2)
+                throw new Exception("Invalid key.");
+
+            RSAParameters rsaProvider = new RSAParameters();
+            // GetValueBytes removes a leading zero byte, so the modulus comes back unsigned.
+            rsaProvider.Modulus = keys.GetChildren()[0].GetValueBytes();
+            rsaProvider.Exponent = keys.GetChildren()[1].GetValueBytes();
+
+            return rsaProvider;
+        }
+
+        /// <summary>
+        /// Unlike DecodePem, this also requires the footer label to equal the header label.
+        /// </summary>
+        public static void DecodePublicPem(string peerFile, ref string pemType, ref byte[] data)
+        {
+            string header = "-----BEGIN";
+            string footer = "-----END";
+            string ender = "-----";
+
+            string text = peerFile.Replace("\n", "");
+
+            int start = text.IndexOf(header);
+            int end = -1;
+            string keyType = string.Empty;
+            if (start > -1)
+            {
+                start += header.Length;
+                end = text.IndexOf(ender, start);
+            }
+            else
+                throw new Exception("Invalid PEM header.");
+
+            if (end > -1)
+            {
+                keyType = text.Substring(start, end - start);
+                keyType = keyType.Trim('\n', '\r', ' ');
+                if (!IsPublicKeyType(keyType))
+                    throw new Exception("Invalid Public Key Encoded type.");
+                pemType = keyType;
+            }
+            else
+                throw new Exception("Invalid PEM header.");
+
+            start = end + ender.Length;
+            end = text.IndexOf(footer, start);
+            if (end == -1)
+                throw new Exception("Invalid PEM data.");
+
+            // The footer label runs from after "-----END" to the next "-----".
+            int footEndIndex = text.IndexOf(ender, end + footer.Length);
+            if (footEndIndex > -1)
+            {
+                string val = text.Substring(end + footer.Length, footEndIndex - (end + footer.Length));
+                val = val.Trim('\n', '\r', ' ');
+                if (val != keyType)
+                    throw new Exception("Invalid Public Key footer " + val + ".");
+            }
+            else
+                throw new Exception("Invalid PEM footer.");
+
+            string base64 = text.Substring(start, (end - start));
+            data = Convert.FromBase64String(base64);
+        }
+
+
+        public static bool IsPrivateKeyType(string val)
+        {
+            if (val.Equals(ENCRYPTED))
+                return true;
+            if (val.Equals(PRIVATE))
+                return true;
+            if (val.Equals(RSA_PRIVATE))
+                return true;
+            if (val.Equals(DSA_PRIVATE))
+                return true;
+            return false;
+        }
+
+        public static bool IsPublicKeyType(string val)
+        {
+            if (val.Equals("PUBLIC KEY"))
+                return true;
+            if (val.Equals("RSA PUBLIC KEY"))
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// length is the number of output bytes, so the string must hold exactly twice as many hex
+        /// digits.
+        /// </summary>
+        public static byte[] HexToBytes(string hexString, int length)
+        {
+            if (hexString.Length != (length * 2))
+                throw new Exception("Invalid IV string.");
+            byte[] bytes = new byte[length];
+
+            int val;
+            for (int x = 0; x < hexString.Length; x++)
+            {
+                char chr = hexString[x];
+                if (chr >= '0' && chr <= '9')
+                    val = (chr - '0');
+                else if (chr >= 'A' && chr <= 'F')
+                    val = (chr - 'A' + 10);
+                else if (chr >= 'a' && chr <= 'f')
+                    val = (chr - 'a' + 10);
+                else
+                    throw new Exception("Invalid character in IV string.");
+
+                // Even indices fill the low nibble and odd ones the high nibble, so "1A" gives
+                // 0xA1; this works because the array starts zeroed.
+                bytes[x / 2] |= (byte)(val << ((x & 1) == 1 ? 4 : 0));
+            }
+            return bytes;
+        }
+
+        public static ptNLf0yWv3Q8m42O3kI.WordState CreateWordState(uint mask)
+        {
+            ptNLf0yWv3Q8m42O3kI.WordState des = default(ptNLf0yWv3Q8m42O3kI.WordState);
+
+            // Fixed sizes added into the running totals below; every later value depends on the
+            // setters above having run first.
+            uint n = 8;
+            uint p = 12;
+            uint i = 0;
+            des.vH8eLbLoqX(4);
+            des.ktSeh3ErWc(mask >> 3);
+            des.lM9ebQYRox(mask >> 4);
+            des.WCOemcSSux(mask >> 4);
+            des.xn5eq3B13M(mask >> 4);
+            des.ccXejx6jut(mask >> 4);
+            des.TP9ezPnQ7n(mask >> 4);
+            des.sgQIf3Ij6K(mask >> 3);
+            // Total is the sum of the fixed parts and every field length set above.
+            des.Q2nIW0XkL8(n + p + des.t3HenUSrUd() + des.qqVeFJJD3A() + des.Rk8eYuoiSP() + des.c28IK8UEXq() + des.PVye43EWk0() + des.MFWerMOaG7() + des.TLXIseFCFZ());
+            des.KP6IdfJmFY(n + p + des.t3HenUSrUd());
+            i = n;
+            des.NoUIVVeLUP(i + 8);
+            des.KS6IXytLTa(i + p);
+            des.cPbIAleaMr(des.WlZIyA5u8a() + des.t3HenUSrUd());
+            des.n54ITpxipT(des.cmuIGV80Rx() + des.qqVeFJJD3A());
+            des.G0HIEl5fEL(des.WPAI6A4Ypd() + des.Rk8eYuoiSP());
+            des.a9oIHIVGY4(des.c28IK8UEXq() + des.FFDeRQXBOo());
+            des.dDbIDgwSJD(des.BdMIPQuobe() + des.PVye43EWk0());
+            des.XaPIgiIiGN(des.e7iIZPeMTE() + des.MFWerMOaG7());
+            return des;
+        }
+
+        public static c7jenSyqiNjnxy6SBq7.BlockState CreateBlockState(uint mask)
+        {
+
+            c7jenSyqiNjnxy6SBq7.BlockState des = default(c7jenSyqiNjnxy6SBq7.BlockState);
+            // Here both fixed parts are 8, so each total begins at 16 before the field lengths are
+            // applied.
+            uint n = 8;
+            uint p = 8;
+
+            des.z92ItFy46y(mask >> 3);
+            des.vJEISIlcQA(20);
+
+            des.of4I9uSVli(mask >> 3);
+            des.UEqgxYrZ9K(20);
+
+            des.zr4gOeRHya(mask >> 3);
+            des.GBmgBKAtLx(4);
+            des.wTxg1GKKsO(20);
+
+            // Only the first term is subtracted; the rest of the terms are added.
+            des.UAUg34qMj2(
+                n + p -
+                    des.WsQImhqxlj() +
+                    des.oGGIqyX0ep() +
+                    des.UHDIjg71AZ() +
+                    des.VKkIzTaj9C() +
+                    des.PZpgVWBSpq() +
+                    des.rtggXI611W());
+            des.VfugNMw09P(
+                n + p -
+                    des.WsQImhqxlj() +
+                    des.oGGIqyX0ep() +
+                    des.UHDIjg71AZ() +
+                    des.mKmgfCNSmY() +
+                    des.PZpgVWBSpq() +
+                    des.rtggXI611W());
+
+            uint i = n;
+            des.NkVg7oSmrI(i + p);
+            des.MEPgU5QU7a(des.T9pgAWW42Z() + des.WsQImhqxlj());
+            des.y2MgvW02oC(des.zlcgTrMCsN() + des.oGGIqyX0ep());
+            des.OEJgodpxci(des.NtlgEsspuZ() + des.UHDIjg71AZ());
+            des.I8XgeA6QsW(des.RUagHBfUdx() + des.VKkIzTaj9C());
+            des.SH0g8d2Oqc(des.RUagHBfUdx() + des.mKmgfCNSmY());
+            des.KoigpyVndi(des.EBygDOP3ro() + des.PZpgVWBSpq());
+            des.nExgCMPX6A(des.wH8ggUtohI() + des.PZpgVWBSpq());
+
+            return des;
+        }
+
+
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+internal class SignatureException : System.Exception {
+	public SignatureException(string message) : base(message) {
+	}
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Globalization;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.ComponentModel.Design.Serialization;
+using System.Reflection;
+
+using System.Data.Common;
+using System.Drawing.Design;
+using Devart.Data.PostgreSql;
+
+/// <summary>
+/// Provides a type converter to convert SshOptions class.
+/// </summary>
+internal class SshOptionsConverter : ExpandableObjectConverter
+{
+  /// <summary>
+  /// Supporting InstanceDescriptor lets designer code generation emit a constructor call for
+  /// SshOptions.
+  /// </summary>
+  public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+  {
+    if (destinationType == typeof(InstanceDescriptor))
+      return true;
+    return base.CanConvertTo(context, destinationType);
+  }
+
+  public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+  {
+    if (destinationType == null)
+      throw new ArgumentException("Invalid destination type");
+
+    // Converting to an instance descriptor
+    if (destinationType == typeof(InstanceDescriptor) && (value is SshOptions))
+    {
+      SshOptions options = (SshOptions)value;
+      // The argument array below must match this signature position by position.
+      ConstructorInfo ci = typeof(SshOptions).GetConstructor(
+        new Type[] { typeof(string), typeof(int), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string), typeof(SshAuthenticationType), typeof(string), typeof(bool) });
+      if (ci != null)
+      {
+        object[] args = new object[] { options.Host, options.Port, options.User, options.Password, options.CipherList, options.PrivateKey, options.Passphrase, options.AuthenticationType, options.HostKey, options.StrictHostKeyChecking };
+        return new InstanceDescriptor(ci, args);
+      }
+    }
+
+    // Also reached when the ten-argument constructor is not found.
+    return base.ConvertTo(context, culture, value, destinationType);
+  }
+}

@@ -1,0 +1,27 @@
+namespace Devart.DbForge.PostgreSql
+{
+	/// <summary>
+	/// SQL text fragments used when building PostgreSQL scripts; NewLine is always CRLF regardless
+	/// of platform, and ExecFormat takes one argument after "EXEC ".
+	/// </summary>
+	public class PgSqlSyntaxStatements
+	{
+		public const string Tab = "\t";
+		public const string Comma = ",";
+		public const string QuoteChar = "'";
+		public const string Space = " ";
+		public const string As = "AS";
+		public const string EndSemicolon = ";";
+		public const string On = "ON";
+		public const string Off = "OFF";
+		public const string NewLine = "\r\n";
+		public const string NewLines = "\r\n\r\n";
+		public const string EmptySingleQuotes = @"''";
+		public const string ArraySign = "[]";
+        public const string With = "WITH";
+        public const string Enable = "ENABLE";
+        public const string Disable = "DISABLE";
+        public const string Exec = "EXEC";
+        public const string ExecFormat = Exec + " {0}";
+    }
+}
