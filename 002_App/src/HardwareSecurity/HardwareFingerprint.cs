@@ -143,7 +143,7 @@ namespace HardwareSecurity
                 byte[] iv = IV;
                 SymmetricAlgorithm symmetricAlgorithm = StringTable.PIBkSecbRS();
                 symmetricAlgorithm.Mode = CipherMode.CBC;
-                ICryptoTransform transform = symmetricAlgorithm.CreateEncryptor(iv, key);
+                ICryptoTransform transform = symmetricAlgorithm.CreateEncryptor(key, iv);
                 MemoryStream memoryStream = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
                 byte[] buffer = data;
@@ -546,6 +546,7 @@ namespace HardwareSecurity
             MemoryStream memoryStream = new MemoryStream();
             StreamWriter streamWriter = new StreamWriter(memoryStream);
             report.WriteTo(streamWriter);
+            streamWriter.Flush();
             return memoryStream.ToArray();
         }
 

@@ -131,7 +131,7 @@ namespace Imaging {
     }
 }
 
-namespace Licensing {
+namespace Devart.LicensingService {
     using System;
     
     
@@ -139,7 +139,7 @@ namespace Licensing {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Runtime.Serialization.DataContractAttribute(Name="LicenseStatusRequest", Namespace="http://schemas.datacontract.org/2004/07/Devart.DataLayer.Models")]
     [System.SerializableAttribute()]
-    internal class LicenseStatusRequest : object, System.Runtime.Serialization.IExtensibleDataObject, System.ComponentModel.INotifyPropertyChanged {
+    public class LicenseStatusRequest : object, System.Runtime.Serialization.IExtensibleDataObject, System.ComponentModel.INotifyPropertyChanged {
         [System.NonSerializedAttribute()]
         private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
         [System.Runtime.Serialization.OptionalFieldAttribute()]
@@ -260,8 +260,8 @@ namespace Modes {
         void SetIsActive(bool value) {
             this.isActive = value;
         }
-        public void Apply(D0jOSmuki2bUtp0Qii.ActivationRequest request) {
-            this.SetIsActive(request.eFBxbFC8tB());
+        public void Apply(LicenseClient.LicenseRequestContext request) {
+            this.SetIsActive(request.UseMacAsHardwareId());
         }
         public string GetModeText() {
             if ((this.GetIsActive() == true)) {

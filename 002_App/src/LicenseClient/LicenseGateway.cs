@@ -14,7 +14,7 @@ namespace LicenseClient
 {
     internal class LicenseGateway
     {
-        public async Task ActivateAsync(LicenseRequestContext parameters, IProductInfo productInfo, string licenseNumber, string hardwareId, CancellationToken cancellationToken)
+        public async Task DeactivateAsync(LicenseRequestContext parameters, IProductInfo productInfo, string licenseNumber, string hardwareId, CancellationToken cancellationToken)
         {
             await Task.Run(() => DeactivateLicense(parameters, productInfo, licenseNumber, hardwareId, cancellationToken), cancellationToken);
         }
@@ -62,7 +62,7 @@ namespace LicenseClient
             }
             catch (EndpointNotFoundException)
             {
-                exception = new LicenseException(ErrorMessages.GetString(StringTable.GetString(2092)));
+                exception = new LicenseException(Localizer.Localize(StringTable.GetString(2092)));
             }
             catch (FaultException fex)
             {
@@ -74,7 +74,7 @@ namespace LicenseClient
                 // failures keep the original exception.
                 if (ex.InnerException is FaultException)
                 {
-                    exception = new LicenseException(ErrorMessages.GetString(StringTable.GetString(2162)));
+                    exception = new LicenseException(Localizer.Localize(StringTable.GetString(2162)));
                 }
                 else
                 {
@@ -99,7 +99,7 @@ namespace LicenseClient
             // released first.
             if (exception != null)
             {
-                ErrorLogger.Log(exception.Message);
+                Logging.TraceLog.WriteError(exception.Message);
                 throw exception;
             }
         }
@@ -129,7 +129,7 @@ namespace LicenseClient
             }
             catch (EndpointNotFoundException)
             {
-                exception = new LicenseException(ErrorMessages.GetString(StringTable.GetString(2092)));
+                exception = new LicenseException(Localizer.Localize(StringTable.GetString(2092)));
             }
             catch (FaultException fex)
             {
@@ -139,7 +139,7 @@ namespace LicenseClient
             {
                 if (mex.InnerException is FaultException)
                 {
-                    exception = new LicenseException(ErrorMessages.GetString(StringTable.GetString(2162)));
+                    exception = new LicenseException(Localizer.Localize(StringTable.GetString(2162)));
                 }
                 else
                 {
@@ -158,7 +158,7 @@ namespace LicenseClient
 
             if (exception != null)
             {
-                ErrorLogger.Log(exception.Message);
+                Logging.TraceLog.WriteError(exception.Message);
                 throw exception;
             }
         }
@@ -179,6 +179,7 @@ namespace LicenseClient
                 request.LicenseNumber = authNumber;
                 request.HardwareId = hardwareId;
                 request.Product = productInfo.GetString(ProductInfoString.Product);
+                request.Edition = productInfo.GetString(ProductInfoString.Edition);
                 // ToString(3) sends only major.minor.build, for example 2.1.5 from 2.1.5.300.
                 request.Version = productInfo.Version.ToString(3);
                 LisenseStatus license = port.GetProductLicenseStatus(request);
@@ -188,7 +189,7 @@ namespace LicenseClient
             }
             catch (EndpointNotFoundException)
             {
-                exception = new LicenseException(ErrorMessages.GetString(StringTable.GetString(2092)));
+                exception = new LicenseException(Localizer.Localize(StringTable.GetString(2092)));
             }
             catch (FaultException fex)
             {
@@ -205,7 +206,7 @@ namespace LicenseClient
             }
             if (exception != null)
             {
-                ErrorLogger.Log(exception.Message);
+                Logging.TraceLog.WriteError(exception.Message);
                 throw exception;
             }
             return LisenseStatus.Valid;
@@ -224,6 +225,7 @@ namespace LicenseClient
                 ActivationKey = licenseNumber,
                 HardwareId = hardwareId,
                 Product = productInfo.GetString(ProductInfoString.Product),
+                Edition = productInfo.GetString(ProductInfoString.Edition),
                 Version = version,
                 UseMacHID = parameters.UseMacAsHardwareId()
             };
@@ -233,10 +235,12 @@ namespace LicenseClient
         {
             // TLS protects the transport, and the SOAP message carries the username credentials.
             // Both layers must match the service binding.
-            WSHttpBinding binding = new WSHttpBinding(SecurityMode.TransportWithMessageCredential);
+            // A plain http address (the licence server stand-in on this machine) has no TLS to
+            // carry the credentials, so it is called without security.
+            EndpointAddress address = new EndpointAddress(parameters.GetSelectedHost());
+            WSHttpBinding binding = new WSHttpBinding(address.Uri.Scheme == Uri.UriSchemeHttps ? SecurityMode.TransportWithMessageCredential : SecurityMode.None);
             binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.None;
             binding.Security.Message.ClientCredentialType = MessageCredentialType.UserName;
-            EndpointAddress address = new EndpointAddress(parameters.GetSelectedHost());
 
             ServiceEndpoint endp = new ServiceEndpoint(ContractDescription.GetContract(typeof(DevartLicensing)), binding, address);
             // ClientCredentials is added explicitly because this endpoint is built in code rather

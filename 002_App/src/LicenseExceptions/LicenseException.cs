@@ -20,6 +20,20 @@ namespace LicenseExceptions
         {
         }
 
+        public LicenseException(Exception innerException)
+            : base(innerException.Message, innerException)
+        {
+        }
+
+        /// <summary>
+        /// Records the fault's code: its subcode where the code is the generic sender/receiver one.
+        /// </summary>
+        public LicenseException(FaultException fault)
+            : base(fault.Message, fault)
+        {
+            SetFaultCode(fault.Code.SubCode ?? fault.Code);
+        }
+
         /// <summary>
         /// Gets a <see cref="FaultCode" />.
         /// </summary>

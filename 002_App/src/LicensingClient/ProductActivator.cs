@@ -9,6 +9,8 @@ using Newtonsoft.Json;
 using Devart.LicensingService;
 using Devart.Shell;
 
+using LicenseClient;
+using LicenseExceptions;
 using Logging;
 using ProductInfo;
 
@@ -60,8 +62,10 @@ namespace LicensingClient
 					return Name;
 				if (type == ProductInfoString.SiteCode)
 					return SiteCode;
-				if (type == ProductInfoString.SKU)
+				if (type == ProductInfoString.SKU || type == ProductInfoString.Edition)
 					return Edition;
+				if (type == ProductInfoString.Product)
+					return Name;
 				return string.Empty;
 			}
 
@@ -93,11 +97,11 @@ namespace LicensingClient
     /// <param name="token">Cancellation token to cancel activation.</param>
     /// <param name="useMachineCard">if set to <c>true</c>, the products listed in the card file are activated.</param>
     /// <returns><see cref="ActivationResult"/> object describing result of activation.</returns>
-    public ActivationResult Activate(ActivationRequest sn, IProductInfo product, string codeSite, CancellationToken token, bool useMachineCard)
+    public ActivationResult Activate(LicenseRequestContext sn, IProductInfo product, string codeSite, CancellationToken token, bool useMachineCard)
 		{
 			try
 			{
-				OnlineLicenseClient factory = new OnlineLicenseClient();
+				LicenseGateway factory = new LicenseGateway();
 				string fileName = string.Empty;
 				if (useMachineCard)
 				{
@@ -111,11 +115,11 @@ namespace LicensingClient
 				}
 				if (!success)
 				{
-					factory.Activate(sn, codeSite, product, token);
+					factory.DownloadLicense(sn, codeSite, product, token);
 					ProductActivated?.Invoke(this, new ProductContext(codeSite, product));
 				}
 			}
-			catch (LicensingException ex)
+			catch (LicenseException ex)
 			{
 				ServiceManager.TraceException(this, ex);
 				if (ex.InnerException is OperationCanceledException)
@@ -135,13 +139,13 @@ namespace LicensingClient
 		/// <param name="siteCode">Siteordering code of the product.</param>
 		/// <param name="token">Cancellation token to cancel the operation.</param>
 		/// <returns><see cref="ActivationResult"/> object describing result of the operation.</returns>
-		public ActivationResult ActivateOnline(ActivationRequest sn, IProductInfo product, string siteCode, 
+		public ActivationResult DeactivateOnline(LicenseRequestContext sn, IProductInfo product, string siteCode, 
 			string fileName, CancellationToken token)
 		{
 			try
 			{
-				var factory = new OnlineLicenseClient();
-				factory.Deactivate(sn, product, siteCode, fileName, token);
+				var factory = new LicenseGateway();
+				factory.DeactivateLicense(sn, product, siteCode, fileName, token);
         ProductStatusChanged?.Invoke(this, new ProductStatusEventArgs(product, fileName));
         
         string cardFilePath = sn.GetCardFileName();
@@ -150,7 +154,7 @@ namespace LicensingClient
           DeleteLicensesIn(cardFilePath, fileName);
         }
 			}
-			catch (LicensingException ex)
+			catch (LicenseException ex)
 			{
 				ServiceManager.TraceException(this, ex);
 				if (ex.InnerException is OperationCanceledException)
@@ -189,27 +193,27 @@ namespace LicensingClient
 		/// <param name="factory">The licensing service client.</param>
 		/// <param name="token">Cancellation token to cancel activation.</param>
 		/// <returns><c>true</c> if the card file was read; otherwise <c>false</c>.</returns>
-		private bool ActivateAll(ActivationRequest sn, string file, IProductInfo product, string codeSite, 
-			OnlineLicenseClient factory, CancellationToken token)
+		private bool ActivateAll(LicenseRequestContext sn, string file, IProductInfo product, string codeSite, 
+			LicenseGateway factory, CancellationToken token)
 		{
 			List<ProductRecord> prodList = LoadProductsList(file);
 			if (prodList == null)
 			{
 				return false;
 			}
-			LicensingException activationException = null;
+			LicenseException activationException = null;
 			foreach (ProductRecord prod in prodList)
 			{
 				try
 				{
-					factory.Activate(sn, codeSite, prod, token);
+					factory.DownloadLicense(sn, codeSite, prod, token);
 					ProductActivated?.Invoke(this, new ProductContext(codeSite, prod));
 				}
 				catch (Exception ex)
 				{
 					if (IsX1GrouppedProduct(product, prod))
 					{
-						activationException = new LicensingException(ex);
+						activationException = new LicenseException(ex);
 					}
 				}
 			}
@@ -232,51 +236,51 @@ namespace LicensingClient
         prod.GetString(ProductInfoString.SiteCode), true) == 0;
     }
 
-    private static ActivationResult MakeActivationResult(LicensingException error, IProductInfo product)
+    private static ActivationResult MakeActivationResult(LicenseException error, IProductInfo product)
 		{
 			var exc = error.InnerException as ProtocolException;
 			string message;
-			bool success = true;
+			bool success = false;
 			if (exc != null)
 			{
 				message = Localizer.Localize("License activation is disabled. Contact your distributor for details.");
 			}
-			else if (error.Type == null || error.Type.Name == "Exception")
+			else if (error.GetFaultCode() == null || error.GetFaultCode().Name == "Exception")
 			{
 				message = error.Message;
 			}
-			else if (error.Type.Name == "TvaT4OsSd7mcKqZUlrv")
+			else if (error.GetFaultCode().Name == "TvaT4OsSd7mcKqZUlrv")
 			{
 				message = string.Format(Localizer.Localize(
 						"Serial number is not applicable to this product. Enter a serial number for {0}."),
 					product.GetString(ProductInfoString.ProductNameWithEdition));
 				success = false;
 			}
-			else if (error.Type.Name == "KeyInvalidException" || error.Type.Name == "KeyFormatException")
+			else if (error.GetFaultCode().Name == "KeyInvalidException" || error.GetFaultCode().Name == "KeyFormatException")
 			{
 				message = Localizer.Localize("Serial number is invalid. Please check the serial number.");
 			}
-			else if (error.Type.Name == "KeyVersionException")
+			else if (error.GetFaultCode().Name == "KeyVersionException")
 			{
 				message = string.Format(Localizer.Localize(
 						"Serial number is not appropriate for the current product version. Enter serial number appropriate for version {0}."),
 					product.Version);
 			}
-			else if (error.Type.Name == "KeyDuplicateException")
+			else if (error.GetFaultCode().Name == "KeyDuplicateException")
 			{
 				message = Localizer.Localize("No free licences for the provided serial number.");
 			}
-			else if (error.Type.Name == "KeyCodeSiteInvalidException")
+			else if (error.GetFaultCode().Name == "KeyCodeSiteInvalidException")
 			{
 				message = Localizer.Localize("You cannot use this serial number in this country. For details, contact your distributor.");
 			}
-			else if (error.Type.Name == "ExecutionException")
+			else if (error.GetFaultCode().Name == "ExecutionException")
 			{
 				message = Localizer.Localize("Unexpected error. Please try again later.");
 			}
 			else
 			{
-				message = "Unrecognized exception type " + error.Type.Name;
+				message = "Unrecognized exception type " + error.GetFaultCode().Name;
 			}
 			return new ActivationResult { Success = success, ErrorMessage = message };
 		}
@@ -292,7 +296,7 @@ namespace LicensingClient
 			}
 			catch (Exception exc)
 			{
-				TraceLog.Write(exc.Message);
+				TraceLog.WriteError(exc.Message);
 				return null;
 			}
 			return prodInfos;
@@ -300,15 +304,15 @@ namespace LicensingClient
 
 		#endregion
 
-		public Devart.LicensingService.LisenseStatus CheckStatus(ActivationRequest serialnumber, IProductInfo product, string sitecode, string machineid)
+		public Devart.LicensingService.LisenseStatus CheckStatus(LicenseRequestContext serialnumber, IProductInfo product, string sitecode, string machineid)
 		{
-			var factory = new OnlineLicenseClient();
-			var licenseState = LisenseStatus.Valid;
+			var factory = new LicenseGateway();
+			var licenseState = LisenseStatus.Invalid;
 			try
 			{
-				licenseState = factory.IsCardRequired(serialnumber, product, sitecode, machineid);
+				licenseState = factory.GetLicenseStatus(serialnumber, product, sitecode, machineid);
 			}
-			catch (LicensingException)
+			catch (LicenseException)
 			{
 			}
 			return licenseState;

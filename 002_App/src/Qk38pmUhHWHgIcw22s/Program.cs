@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Devart.Shell;
+using AppLicenseProvider = App.Licensing.EmbeddedLicenseProvider;
 
 namespace Qk38pmUhHWHgIcw22s
 {

@@ -69,6 +69,7 @@ namespace App.Licensing
 
 		internal static void ShowMessage(string message)
 		{
+			Console.Error.WriteLine(message);
 		}
 
 		internal static void WriteToResponse(string txt)
@@ -110,7 +111,7 @@ namespace App.Licensing
 						}
 						catch
 						{
-							string escapedCodeBase = entryAssembly.EscapedCodeBase;
+							string escapedCodeBase = typeof(EmbeddedLicenseProvider).Assembly.EscapedCodeBase;
 							Uri uri = new Uri(escapedCodeBase);
 							// Only file URIs are turned into a local path; any other scheme is
 							// returned as the URI text.
