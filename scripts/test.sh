@@ -19,6 +19,7 @@ if [ ${#need[@]} -gt 0 ]; then
   apt-get install -y -qq --no-install-recommends "${need[@]}" >/dev/null
 fi
 
+SSLSSH_DIR=
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 WORK=$(mktemp -d /tmp/dctest.XXXXXX)
 chmod 755 "$WORK"
@@ -31,7 +32,7 @@ if [ "$(id -u)" = 0 ]; then chown postgres "$WORK"; AS_PG=(runuser -u postgres -
 
 cleanup() {
   set +e
-  [ -f "$WORK/services.stop" ] && bash "$WORK/services.stop" >/dev/null 2>&1
+  [ -f "$SSLSSH_DIR/env" ] && bash .ci/services-ssl-ssh-proxy.sh stop >/dev/null 2>&1
   "${AS_PG[@]}" "$PGBIN/pg_ctl" -D "$WORK/data" -m immediate stop >/dev/null 2>&1
   rm -rf "$WORK"
 }
@@ -42,10 +43,11 @@ echo "$PGTEST_PASSWORD" > "$WORK/pw"; chmod 644 "$WORK/pw"
 "${AS_PG[@]}" "$PGBIN/pg_ctl" -D "$WORK/data" -l "$WORK/pg.log" -w \
   -o "-p $PGTEST_PORT -c listen_addresses=127.0.0.1 -c unix_socket_directories=$WORK -c max_connections=200" start >/dev/null
 
-if [ -f .ci/services-ssl-ssh-proxy.sh ]; then
-  export SERVICES_DIR=$WORK
-  source .ci/services-ssl-ssh-proxy.sh
-fi
+# The SSL cluster, the sshd and the HTTP proxy of the SSL/SSH/proxy tests (ports near the cluster's).
+export SSLSSH_DIR=$WORK/sslssh SSLTEST_PORT=$((PGTEST_PORT + 1)) SSHTEST_PORT=$((PGTEST_PORT + 2)) \
+  SSHTEST_STOCK_PORT=$((PGTEST_PORT + 3)) PROXYTEST_PORT=$((PGTEST_PORT + 4)) PROXYTEST_AUTH_PORT=$((PGTEST_PORT + 5))
+bash .ci/services-ssl-ssh-proxy.sh >/dev/null
+. "$SSLSSH_DIR/env"
 
 export MONO_IOMAP=all
 dotnet build DataCompare.csproj -nologo -v q

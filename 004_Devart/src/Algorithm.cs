@@ -9,12 +9,12 @@ internal class CipherFactory
             switch (encryption)
             {
                 case CipherAlgorithm.tripledes_cbc:
-                    return new TripleDesCipher
+                    return new TripleDESCryptoServiceProvider
                            {
                                Key = key, Mode = CipherMode.ECB
                            };
                 case CipherAlgorithm.blowfish_cbc:
-                    return new BlowfishCipher(key) {Mode = CipherMode.ECB};
+                    throw new CipherNotSupportedException("blowfish-cbc is not supported"); // no Blowfish in the BCL
                 default:
                     throw new CipherNotSupportedException("unknown algorithm " + encryption);
             }
@@ -22,12 +22,12 @@ internal class CipherFactory
         switch (encryption)
         {
             case CipherAlgorithm.tripledes_cbc:
-                return new TripleDesCipher
+                return new TripleDESCryptoServiceProvider
                        {
                            Key = key, Mode = CipherMode.CBC
                        };
             case CipherAlgorithm.blowfish_cbc:
-                return new BlowfishCipher(key) {Mode = CipherMode.CBC};
+                throw new CipherNotSupportedException("blowfish-cbc is not supported"); // no Blowfish in the BCL
             default:
                 throw new CipherNotSupportedException("unknown algorithm " + encryption);
         }
@@ -43,19 +43,19 @@ internal class CipherFactory
         switch (encryption)
         {
             case CipherAlgorithm.tripledes_cbc:
-                return new TripleDesCipher
+                return new TripleDESCryptoServiceProvider
                        {
                            Key = key, IV = IV, Mode = CipherMode.CBC
                        };
             case CipherAlgorithm.blowfish_cbc:
-                return new BlowfishCipher(key, IV) {Mode = CipherMode.CBC};
+                throw new CipherNotSupportedException("blowfish-cbc is not supported"); // no Blowfish in the BCL
             case CipherAlgorithm.aes128_cbc:
                 // aes
                 SymmetricAlgorithm aesRequested128 = AesFactory.Create();
                 aesRequested128.Key = key;
                 aesRequested128.IV = IV;
                 aesRequested128.Mode = CipherMode.CBC;
-                aesRequested128.Padding = PaddingMode.None;
+                aesRequested128.Padding = System.Security.Cryptography.PaddingMode.None;
                 return aesRequested128;
             case CipherAlgorithm.aes128_ctr:
                 return new CtrModeTransform(AesFactory.Create(), IV) {Key = key};
@@ -65,7 +65,7 @@ internal class CipherFactory
                 aesRequested192.Key = key;
                 aesRequested192.IV = IV;
                 aesRequested192.Mode = CipherMode.CBC;
-                aesRequested192.Padding = PaddingMode.None;
+                aesRequested192.Padding = System.Security.Cryptography.PaddingMode.None;
                 return aesRequested192;
             case CipherAlgorithm.aes192_ctr:
                 return new CtrModeTransform(AesFactory.Create(), IV) {Key = key};
@@ -75,7 +75,7 @@ internal class CipherFactory
                 aesRequested256.Key = key;
                 aesRequested256.IV = IV;
                 aesRequested256.Mode = CipherMode.CBC;
-                aesRequested256.Padding = PaddingMode.None;
+                aesRequested256.Padding = System.Security.Cryptography.PaddingMode.None;
                 return aesRequested256;
             case CipherAlgorithm.aes256_ctr:
                 return new CtrModeTransform(AesFactory.Create(), IV) {Key = key};

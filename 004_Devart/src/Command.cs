@@ -96,6 +96,8 @@ internal class Command : IDisposable
   /// </summary>
   public void ReleaseResources(bool disposing)
   {
+    if (disposing && _pendingRow)
+      FinishStream();
     if (_skipDispose || !IsConnected())
     {
       _skipDispose = false;
@@ -155,6 +157,8 @@ internal class Command : IDisposable
   public void SetSuspended(bool value)
   {
     _suspended = value;
+    // A suspended portal has more rows for the next fetch.
+    _fetchPending = value;
   }
 
   public bool IsReadOnlyMode()
@@ -307,6 +311,8 @@ internal class Command : IDisposable
 
   public bool HasNoRows()
   {
+    if (_sequential)
+      return !_pendingRow;
     // In cursor mode the protocol state decides, not the buffered rows. A pending further result
     // also counts as empty.
     if (IsCursorMode())
@@ -342,7 +348,7 @@ internal class Command : IDisposable
   {
     // GetRowCount, GetChunk and IsValueNull all branch on this, so it must not change while rows
     // are held.
-    return GetColumnCount() > 2 && !UsesExtendedProtocol();
+    return _rawMode;
   }
 
   internal string GetCursorName()
@@ -434,6 +440,8 @@ internal class Command : IDisposable
     }
 
     OldVersionSupportSpace();
+    if (_sequential)
+      _recordBuf = new ProtocolBuffer(_bufferSize, GetProtocol().GetEncoding());
     if (IsCursorMode())
     {
       _recordBuf = new ProtocolBuffer(_bufferSize, GetProtocol().GetEncoding());
@@ -510,6 +518,7 @@ internal class Command : IDisposable
 
     if (HasPendingFetch())
     {
+      _fetchPending = false;
       GetProtocol().CompleteQuery(GetThis());
       OldVersionSupportSpace();
     }
@@ -997,4 +1006,146 @@ internal class Command : IDisposable
     _fieldsList.Clear();
     _columnCounts.Clear();
   }
+
+  #region Members the protocol handler, the command and the reader call
+
+  private FieldDescriptor[] _paramFields;
+  private int _paramCount;
+  private byte[][] _paramValues;
+  private bool _rawMode;
+  private bool _implicitPrepare;
+  private bool _active;
+  private bool _cancelled;
+  private bool _noData;
+  private bool _ready;
+  private bool _hasMoreRows;
+  private int _rowsAffected = -1;
+  private long _lastInsertedOid;
+
+  public void Execute() { _active = true; Open(); }
+  public void FastExecute() { AssignCursorName(); }
+  public bool Fetch() { return LoadRows(); }
+  public bool NextResult() { return MoveNextChunk(); }
+  public bool IsActive() { return _active; }
+  public bool IsEmpty() { return HasNoRows(); }
+  public bool IsFetchAll() { return IsAutoFetch(); }
+  public bool GetFetchAll() { return IsAutoFetch(); }
+  public int GetFetchSize() { return GetBatchSize(); }
+  public void SetFetchSize(int value) { SetBatchSize(value); }
+  public int GetFieldCount() { return GetColumnCount(); }
+  public void SetFieldCount(int value) { SetColumnCount(value); }
+  public ArrayList GetRows() { return GetChunks(); }
+  public void SetRows(ArrayList value) { SetChunks(value); }
+  public string GetStatementName() { return GetCursorName(); }
+  public void SetStatementName(string value) { SetCursorName(value); }
+  public int GetResultIndex() { return GetCurrentIndex(); }
+  public string GetPlan() { return GetCommandText(); }
+  public void SetSql(string value) { SetCommandText(value); }
+  public bool IsDelayedPrepareState() { return UsesExtendedProtocol(); }
+  public void SetUnpreparedExecute(bool value) { SetForceExtendedProtocol(value); }
+  public bool UsesLegacyProtocol() { return GetProtocol().GetProtocolVersion() == ProtocolVersion.Ver20; }
+
+  public bool GetRawMode() { return _rawMode; }
+  /// <summary>A raw row is split into its offset/length array and its packed data.</summary>
+  public void AddRawRow(byte[] row, int fieldCount, ArrayList rows) { SplitBinaryRows(row, fieldCount, rows); }
+  public bool GetAdjustErrorPosition() { return false; }
+  public bool IgnoresErrors() { return false; }
+
+  /// <summary>A statement prepared only for one execution is closed when its rows are read.</summary>
+  public void SetImplicitPrepare(bool value) { _implicitPrepare = value; }
+  public bool GetAutoUnprepare() { return _implicitPrepare; }
+  public bool GetKeepPrepared() { return !_implicitPrepare; }
+  public bool GetIsCompleted() { return GetProtocol().State() != MessageType.PortalSuspended; }
+
+  public FieldDescriptor[] GetParameterFields() { return _paramFields; }
+  public void SetParameterFields(FieldDescriptor[] value) { _paramFields = value; }
+  public FieldDescriptor[] GetParamsDescription() { return _paramFields; }
+  public FieldDescriptor[] GetParamDescriptions() { return _paramFields; }
+  public int GetParameterCount() { return _paramCount; }
+  public void SetParameterCount(int value) { _paramCount = value; }
+  public byte[][] GetParameterValues() { return _paramValues; }
+  public void SetParams(byte[][] value) { _paramValues = value; }
+
+  public bool IsCancelled() { return _cancelled; }
+  public void SetCancelled(bool value) { _cancelled = value; }
+  public bool IsClosing() { return _disposing; }
+  public void SetNoData(bool value) { _noData = value; }
+  public void SetReady(bool value) { _ready = value; }
+  public void SetHasMoreRows(bool value) { _hasMoreRows = value; }
+  public void SetRowsAffected(int value) { _rowsAffected = _rowsAffected < 0 ? value : _rowsAffected + value; }
+  public int GetRecordsAffected() { return _rowsAffected; }
+  public void SetLastInsertedOid(long value) { _lastInsertedOid = value; }
+  public long LastInsertOid() { return _lastInsertedOid; }
+
+  public void SetNullMask(byte[] value) { }
+  public void SetFastUpdate(bool value) { }
+  public void SetPrefetch(bool value) { }
+  public void SetUseCursorStatement(bool value) { }
+  public bool HasStatements() { return false; }
+  public string[] GetStatements() { return null; }
+
+  /// <summary>NULL comes back with length -1.</summary>
+  public byte[] GetColumn(int row, int column, out int offset, out int length)
+  {
+    byte[] value = GetChunk(row, column, out offset, out length);
+    if (value == null && !HasBinaryChunkPairs())
+      length = -1;
+    return value;
+  }
+
+  // Sequential access: the protocol stops at each DataRow and leaves its columns in the stream;
+  // the reader takes them one by one (length, then data), and the next row is read on demand.
+  private bool _sequential;
+  private bool _pendingRow;
+
+  public void SetSequentialAccess(bool value) { _sequential = value; }
+  public bool GetSkipRows() { return _sequential; }
+  public void SetPendingRow(bool value) { _pendingRow = value; }
+
+  /// <summary>Drops the rest of the current row and reads on to the next row (true) or the end.</summary>
+  public bool HasPendingRow()
+  {
+    if (!_sequential || !_pendingRow)
+      return false;
+    GetProtocol().DrainPackets();
+    _pendingRow = false;
+    GetProtocol().Sync(false);
+    return _pendingRow;
+  }
+
+  private void FinishStream()
+  {
+    while (HasPendingRow())
+    {
+    }
+  }
+
+  /// <summary>The length of the next column of the row: -1 for NULL.</summary>
+  public int ReadColumnLength()
+  {
+    int length = GetProtocol().ReadNextPacket();
+    return length == -2 ? -1 : length;
+  }
+
+  public byte[] ReadColumn(int length, out int offset)
+  {
+    offset = 0;
+    if (length < 0)
+      return null;
+    byte[] data = new byte[length];
+    int remaining;
+    GetProtocol().ReadBytes(data, 0, length, out remaining);
+    return data;
+  }
+
+  public void SkipColumns(int count)
+  {
+    for (int i = 0; i < count; i++)
+      GetProtocol().ReadNextPacket();
+  }
+
+  public int SkipBytes(int count, out int skipped) { return ReadBinaryRange(count, out skipped); }
+  public int SkipChars(int count) { return ReadString(count); }
+
+  #endregion
 }

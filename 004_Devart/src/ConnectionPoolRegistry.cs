@@ -16,7 +16,7 @@ internal class ConnectionPoolRegistry : ConnectionPool
 
 	~ConnectionPoolRegistry()
 	{
-		c(true);
+		PruneConnections(true);
 	}
 
 	protected override ConnectionStringOptionsBase CreateOptions(string optionsString, ConnectionStringOptionsBase parent)
@@ -30,9 +30,9 @@ internal class ConnectionPoolRegistry : ConnectionPool
 		// When pooling is off there is no pool info: null is returned. Otherwise the sizes,
 		// timeout and lifetime come from the options, and the three flags are the same for every
 		// pool.
-		if (obj.Pooling())
+		if (obj.Pooling)
 		{
-			return new ConnectionOptionsInfo(false, obj.MinPoolSize(), obj.MaxPoolSize(), obj.ConnectionTimeout(), obj.ConnectionLifetime(), false, true);
+			return new ConnectionOptionsInfo(false, obj.MinPoolSize, obj.MaxPoolSize, obj.ConnectionTimeout, obj.ConnectionLifetime, false, true);
 		}
 		return null;
 	}
@@ -44,7 +44,7 @@ internal class ConnectionPoolRegistry : ConnectionPool
 
 	protected override ConnectionInfoBase CreateAdapterInfo(ConnectionBaseImpl connection)
 	{
-		return new ConnectionInfo(connection.ServerVersion(), connection.ServerVersionNormalized());
+		return new ConnectionInfo(connection.ServerVersion, connection.ServerVersionNormalized);
 	}
 
 	protected override ConnectionBaseImpl CreateConnection(ConnectionStringOptionsBase connectionOptions, object providerFactory, DbConnectionBase externalConnection)

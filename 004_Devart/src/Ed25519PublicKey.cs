@@ -60,7 +60,7 @@ internal class Ed25519PublicKey : PublicKeyBase, IKeyEncodable {
 	}
 
 	public override void WriteTo(IKeyWriter writer) {
-		writer.ve(this.keyBytes);
+		writer.WriteBlob(this.keyBytes);
 	}
 
 	public byte[] ReduceWithKey(byte[] scalar) {

@@ -4,12 +4,9 @@ using System.Text;
 /// </summary>
 internal static class EncodingHelper
 {
-	public static Encoding DefaultEncoding
+	public static Encoding DefaultEncoding()
 	{
-		get
-		{
-			return Encoding.Default;
-		}
+		return Encoding.Default;
 	}
 
 	public static Encoding GetEncoding(int codePage)

@@ -34,7 +34,7 @@ internal class NotificationListener
 		this.connection.Open();
 		// Every command on this connection, and the pump loop, locks on this protocol object so
 		// only one of them talks to the socket at a time.
-		this.protocol = this.connection.GetInnerConnection().am();
+		this.protocol = this.connection.GetInnerConnection().Protocol;
 	}
 
 	public void Listen(string[] channels, PgSqlAlerterAlertEventHandler alertHandler, PgSqlAlerterErrorEventHandler errorHandler)
@@ -46,7 +46,8 @@ internal class NotificationListener
 			// not repeated for an exact duplicate.
 			if (!this.subscriptions.ContainsKey(subscription))
 			{
-				this.subscriptions.Add(subscription, null);
+				lock (this.subscriptions)
+					this.subscriptions.Add(subscription, null);
 				this.ListenChannel(subscription.Channel);
 			}
 		}
@@ -88,7 +89,7 @@ internal class NotificationListener
 		}
 		if (this.connection.ProtocolVersion == ProtocolVersion.Ver30)
 		{
-			this.protocol.n(false);
+			this.protocol.ProcessResponse(false);
 		}
 		// With no subscriptions left the thread is aborted and the connection closed; a later
 		// Listen would then use a closed connection.
@@ -116,13 +117,18 @@ internal class NotificationListener
 		// Resetting the event before taking the lock makes the pump thread block on WaitOne
 		// instead of grabbing the protocol again right after this command's lock is released.
 		this.readyEvent.Reset();
+		// A running pump holds the lock while it waits; as in UnlistenChannel, a Sync wakes it.
+		if (this.thread != null && this.connection.ProtocolVersion == ProtocolVersion.Ver30)
+		{
+			this.protocol.ProcessResponse(false);
+		}
 		Monitor.Enter(this.protocol);
 		try
 		{
 			using (Command command = new Command(this.protocol, string.Format("LISTEN \"{0}\"", QuoteIdentifier(channel)), true, true))
 			{
 				this.protocol.SetTimeout(0);
-				command.a1();
+				command.Open();
 			}
 		}
 		finally
@@ -139,7 +145,7 @@ internal class NotificationListener
 		// it inside WaitForReady.
 		if (this.connection.ProtocolVersion == ProtocolVersion.Ver30)
 		{
-			this.protocol.n(false);
+			this.protocol.ProcessResponse(false);
 		}
 		Monitor.Enter(this.protocol);
 		try
@@ -147,7 +153,7 @@ internal class NotificationListener
 			using (Command command = new Command(this.protocol, string.Format("UNLISTEN \"{0}\"", QuoteIdentifier(channel)), true, true))
 			{
 				this.protocol.SetTimeout(0);
-				command.a1();
+				command.Open();
 			}
 		}
 		finally
@@ -172,6 +178,13 @@ internal class NotificationListener
 	internal void Stop()
 	{
 		this.stopped = true;
+		// As in UnlistenChannel: a Sync makes the pump's pending read return, so it leaves its
+		// loop and releases the protocol lock.
+		this.readyEvent.Reset();
+		if (this.thread != null && this.connection.ProtocolVersion == ProtocolVersion.Ver30)
+		{
+			this.protocol.ProcessResponse(false);
+		}
 		Monitor.Enter(this.protocol);
 		try
 		{
@@ -210,7 +223,7 @@ internal class NotificationListener
 			{
 				if (this.connection.ProtocolVersion == ProtocolVersion.Ver20)
 				{
-					this.protocol.n(true);
+					this.protocol.ProcessResponse(true);
 				}
 				else
 				{

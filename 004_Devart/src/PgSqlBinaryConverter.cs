@@ -204,7 +204,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       int zoneSeconds = IPAddress.HostToNetworkOrder(BitConverter.ToInt32(buffer, 8 + offset));
       timeZone = new TimeSpan(0, 0, -1 * zoneSeconds);
     }
-    return new PgSqlTime((long) (seconds * 1000000.0), timeZone);
+    return new PgSqlTime((long) Math.Round(seconds * 1000000.0), timeZone);
   }
 
   protected override PgSqlTimeStamp ParseTimeStamp(byte[] buffer, int offset, int length, PgSqlType type)
@@ -655,7 +655,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
   {
     // Each element is decoded by a converter whose column type is set to the element type, so
     // overrides that switch on columnType follow the element rather than the array.
-    PgSqlBinaryConverter converter = new PgSqlBinaryConverter(this.connection, elementType, this.columnTypeOid, this.ia, this.integerDateTimes, this.isHexFormat, this.useDateTimeOffset, this.isBinaryFormat);
+    PgSqlBinaryConverter converter = new PgSqlBinaryConverter(this.connection, elementType, this.columnTypeOid, this._encoding, this.integerDateTimes, this.isHexFormat, this.useDateTimeOffset, this.isBinaryFormat);
     switch ((int) elementType)
     {
       case 21:
@@ -691,7 +691,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
         // Servers below 09.04 send type 628 as a line segment, while newer ones send a line. A
         // native inner connection always gets the line form. Version strings are compared as
         // zero-padded text.
-        return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ug(), "09.04") < 0 ? (object) converter.ParseLSeg(buffer, offset, length) : (object) converter.ParseLine(buffer, offset, length);
+        return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ServerVersionNormalized, "09.04") < 0 ? (object) converter.ParseLSeg(buffer, offset, length) : (object) converter.ParseLine(buffer, offset, length);
       case 650:
       case 869:
         return (object) converter.ParseInet(buffer, offset, length);
@@ -746,7 +746,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
   {
     // Money is divided by 100 (1000 at scale 1). Servers below 08.03 send it as int32, and newer
     // ones send it as int64.
-    return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ug(), "08.03") < 0 ? (decimal) this.ReadInt32Value(buffer, offset, length) / new decimal(1000, 0, 0, false, (byte) 1) : (decimal) this.ReadInt64Text(buffer, offset, length) / new decimal(1000, 0, 0, false, (byte) 1);
+    return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ServerVersionNormalized, "08.03") < 0 ? (decimal) this.ReadInt32Value(buffer, offset, length) / new decimal(1000, 0, 0, false, (byte) 1) : (decimal) this.ReadInt64Text(buffer, offset, length) / new decimal(1000, 0, 0, false, (byte) 1);
   }
 
   public override string ReadString(byte[] buffer, int offset, int length)
@@ -766,7 +766,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       case 604:
         return this.ParsePolygon(buffer, offset, length).ToString();
       case 628:
-        return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ug(), "09.04") < 0 ? this.ParseLSeg(buffer, offset, length).ToString() : this.ParseLine(buffer, offset, length).ToString();
+        return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ServerVersionNormalized, "09.04") < 0 ? this.ParseLSeg(buffer, offset, length).ToString() : this.ParseLine(buffer, offset, length).ToString();
       case 650:
       case 869:
         return this.ParseInet(buffer, offset, length).ToString();
@@ -824,7 +824,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       case 604:
         return (object) this.ParsePolygon(buffer, offset, length).ToString();
       case 628:
-        return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ug(), "09.04") < 0 ? (object) this.ParseLSeg(buffer, offset, length).ToString() : (object) this.ParseLine(buffer, offset, length).ToString();
+        return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ServerVersionNormalized, "09.04") < 0 ? (object) this.ParseLSeg(buffer, offset, length).ToString() : (object) this.ParseLine(buffer, offset, length).ToString();
       case 650:
       case 869:
         return (object) this.ParseInet(buffer, offset, length).ToString();
@@ -1161,10 +1161,10 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
   protected override PgSqlRow ReadRowValue(byte[] buffer, int offset, int length)
   {
     if (this.columnType != PgSqlType.Row)
-      throw new PgSqlException(PgSqlResources.a("CannotConvert"));
-    PgSqlRowType rowType = PgSqlRowType.a(this.columnTypeOid);
+      throw new PgSqlException(PgSqlResources.GetString("CannotConvert"));
+    PgSqlRowType rowType = PgSqlRowType.GetNotAnonymous(this.columnTypeOid);
     if (rowType == null)
-      throw new PgSqlException(PgSqlResources.a("CannotConvert"));
+      throw new PgSqlException(PgSqlResources.GetString("CannotConvert"));
     // A composite is an int32 field count followed by, for each field, an OID and then a length
     // and value. Field i is matched to Attributes[i] by position, not by OID.
     int attributeCount = this.ReadInt32Value(buffer, offset, 4);
@@ -1181,7 +1181,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       // NULL.
       if (valueLength > 0)
       {
-        row[attribute] = PgSqlValueReader.GetOrCreate(this.connection, TypeMapper.c(attribute.TypeOid, this.connection), attribute.TypeOid, this.isTextFormat, this.ia, this.integerDateTimes, this.isHexFormat, this.useDateTimeOffset, this.isBinaryFormat).ReadValue(buffer, position, valueLength);
+        row[attribute] = PgSqlValueReader.GetOrCreate(this.connection, TypeMapper.ToPgSqlType(attribute.TypeOid, this.connection), attribute.TypeOid, this.isTextFormat, this._encoding, this.integerDateTimes, this.isHexFormat, this.useDateTimeOffset, this.isBinaryFormat).ReadValue(buffer, position, valueLength);
         position += valueLength;
       }
       else

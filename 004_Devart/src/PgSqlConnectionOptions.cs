@@ -209,7 +209,7 @@ internal sealed class PgSqlConnectionOptions : ConnectionStringOptionsBase
 		keywords.Add("validateconnection", "validate connection");
 		keywords.Add("validate connection", "validate connection");
 		keywords.Add("initialization command", "initialization command");
-		keywords.Add("initializationcommand", "initializationcommand");
+		keywords.Add("initializationcommand", "initialization command");
 		keywords.Add("runoncecommand", "run once command");
 		keywords.Add("run once command", "run once command");
 	}
@@ -218,89 +218,89 @@ internal sealed class PgSqlConnectionOptions : ConnectionStringOptionsBase
 		: base(connectionString, keywords, false)
 	{
 		// Each name passed below is a canonical name from the keyword table, not an alias.
-		pooling = bd("pooling", true);
-		minPoolSize = bd("min pool size", 0);
-		maxPoolSize = bd("max pool size", 100);
-		connectionLifetime = bd("connection lifetime", 0);
-		userId = be("user id", "");
-		password = be("password", "");
-		host = be("host", "");
-		database = be("database", "");
-		port = bd("port", 5432);
-		connectionTimeout = bd("connection timeout", 15);
-		commandTimeout = bd("default command timeout", 30);
-		characterSet = be("character set", "");
-		unicode = bd("unicode", false);
+		pooling = ReadOption("pooling", true);
+		minPoolSize = ReadOption("min pool size", 0);
+		maxPoolSize = ReadOption("max pool size", 100);
+		connectionLifetime = ReadOption("connection lifetime", 0);
+		userId = ReadOption("user id", "");
+		password = ReadOption("password", "");
+		host = ReadOption("host", "");
+		database = ReadOption("database", "");
+		port = ReadOption("port", 5432);
+		connectionTimeout = ReadOption("connection timeout", 15);
+		commandTimeout = ReadOption("default command timeout", 30);
+		characterSet = ReadOption("character set", "");
+		unicode = ReadOption("unicode", false);
 		protocol = GetOption("protocol", ProtocolVersion.Undefined);
-		schema = bf("schema", "");
-		persistSecurityInfo = bd("persist security info", false);
-		integratedSecurity = bd("integrated security", false);
-		keepAlive = bd("Keep Alive", 0);
-		unpreparedExecute = bd("unprepared execute", false);
-		ignoreUnnamedParameters = bd("ignore unnamed parameters", false);
-		defaultFetchAll = bd("Default FetchAll", true);
-		applicationName = be("ApplicationName", "");
-		validateConnection = bd("validate connection", false);
+		schema = ReadOption("schema", "");
+		persistSecurityInfo = ReadOption("persist security info", false);
+		integratedSecurity = ReadOption("integrated security", false);
+		keepAlive = ReadOption("Keep Alive", 0);
+		unpreparedExecute = ReadOption("unprepared execute", false);
+		ignoreUnnamedParameters = ReadOption("ignore unnamed parameters", false);
+		defaultFetchAll = ReadOption("Default FetchAll", true);
+		applicationName = ReadOption("ApplicationName", "");
+		validateConnection = ReadOption("validate connection", false);
 		transactionErrorBehavior = GetOption("Transaction Error Behavior", Devart.Data.PostgreSql.TransactionErrorBehavior.None);
-		joinStatementNotices = bd("Join Statement Notices", true);
-		forceIPv4 = bd("Force IPv4", false);
-		enlist = bd("enlist", true);
-		transactionScopeLocal = bd("Transaction Scope Local", false);
-		allowDateTimeOffset = bd("AllowDateTimeOffset", false);
-		sshHost = be("ssh host", "");
-		sshPort = bd("ssh port", 22);
-		sshUser = be("ssh user", "");
-		sshPassword = be("ssh password", "");
-		sshCipherList = be("ssh cipher list", "");
-		sshPrivateKey = be("ssh private key", "");
-		sshPassphrase = be("ssh passphrase", "");
+		joinStatementNotices = ReadOption("Join Statement Notices", true);
+		forceIPv4 = ReadOption("Force IPv4", false);
+		enlist = ReadOption("enlist", true);
+		transactionScopeLocal = ReadOption("Transaction Scope Local", false);
+		allowDateTimeOffset = ReadOption("AllowDateTimeOffset", false);
+		sshHost = ReadOption("ssh host", "");
+		sshPort = ReadOption("ssh port", 22);
+		sshUser = ReadOption("ssh user", "");
+		sshPassword = ReadOption("ssh password", "");
+		sshCipherList = ReadOption("ssh cipher list", "");
+		sshPrivateKey = ReadOption("ssh private key", "");
+		sshPassphrase = ReadOption("ssh passphrase", "");
 		sshAuthenticationType = GetOption("ssh authentication type", Devart.Data.PostgreSql.SshAuthenticationType.Password);
-		sshHostKey = be("ssh host key", "");
-		sshStrictHostKeyChecking = bd("ssh strict host key checking", false);
+		sshHostKey = ReadOption("ssh host key", "");
+		sshStrictHostKeyChecking = ReadOption("ssh strict host key checking", false);
 		sslMode = GetOption("sslmode", Devart.Data.PostgreSql.SslMode.Disable);
-		sslCipherList = be("ssl cipher list", "");
-		sslCaCert = be("ssl ca cert", "");
-		sslCert = be("ssl cert", "");
-		sslKey = be("ssl key", "");
-		sslTlsProtocol = be("ssl tls protocol", "");
-		sslOld = bd("ssl old", false);
-		proxyHost = be(ProxyOptions.ProxyHostKeyword, string.Empty);
-		proxyPort = bd(ProxyOptions.ProxyPortKeyword, 3128);
-		proxyUser = be(ProxyOptions.ProxyUserKeyword, string.Empty);
-		proxyPassword = be(ProxyOptions.ProxyPasswordKeyword, string.Empty);
+		sslCipherList = ReadOption("ssl cipher list", "");
+		sslCaCert = ReadOption("ssl ca cert", "");
+		sslCert = ReadOption("ssl cert", "");
+		sslKey = ReadOption("ssl key", "");
+		sslTlsProtocol = ReadOption("ssl tls protocol", "");
+		sslOld = ReadOption("ssl old", false);
+		proxyHost = ReadOption(ProxyOptions.ProxyHostKeyword, string.Empty);
+		proxyPort = ReadOption(ProxyOptions.ProxyPortKeyword, 3128);
+		proxyUser = ReadOption(ProxyOptions.ProxyUserKeyword, string.Empty);
+		proxyPassword = ReadOption(ProxyOptions.ProxyPasswordKeyword, string.Empty);
 		// Range checks run only after every option has been read. Zero is accepted for both
 		// timeouts, the lifetime, min pool size and port. No upper bound is checked on any of
 		// them.
 		if (connectionTimeout < 0)
 		{
-			throw new ArgumentException(PgSqlResources.a("InvalidConnectionOptionValue", "connection timeout"));
+			throw new ArgumentException(PgSqlResources.GetString("InvalidConnectionOptionValue", "connection timeout"));
 		}
 		if (commandTimeout < 0)
 		{
-			throw new ArgumentException(PgSqlResources.a("InvalidConnectionOptionValue", "default command timeout"));
+			throw new ArgumentException(PgSqlResources.GetString("InvalidConnectionOptionValue", "default command timeout"));
 		}
 		if (connectionLifetime < 0)
 		{
-			throw new ArgumentException(PgSqlResources.a("InvalidConnectionOptionValue", "connection lifetime"));
+			throw new ArgumentException(PgSqlResources.GetString("InvalidConnectionOptionValue", "connection lifetime"));
 		}
 		// Max pool size must be at least 1. It is checked before the min/max comparison, so max 0
 		// reports "max pool size" rather than the pairing error.
 		if (maxPoolSize < 1)
 		{
-			throw new ArgumentException(PgSqlResources.a("InvalidConnectionOptionValue", "max pool size"));
+			throw new ArgumentException(PgSqlResources.GetString("InvalidConnectionOptionValue", "max pool size"));
 		}
 		if (minPoolSize < 0)
 		{
-			throw new ArgumentException(PgSqlResources.a("InvalidConnectionOptionValue", "min pool size"));
+			throw new ArgumentException(PgSqlResources.GetString("InvalidConnectionOptionValue", "min pool size"));
 		}
 		// Each size can be valid on its own while the pair clashes, e.g. min 10 with max 5.
 		if (maxPoolSize < minPoolSize)
 		{
-			throw new ArgumentException(PgSqlResources.a("InvalidMinMaxPoolSizeValues"));
+			throw new ArgumentException(PgSqlResources.GetString("InvalidMinMaxPoolSizeValues"));
 		}
 		if (port < 0)
 		{
-			throw new ArgumentException(PgSqlResources.a("InvalidConnectionOptionValue", "port"));
+			throw new ArgumentException(PgSqlResources.GetString("InvalidConnectionOptionValue", "port"));
 		}
 	}
 
@@ -373,24 +373,24 @@ internal sealed class PgSqlConnectionOptions : ConnectionStringOptionsBase
 	/// </summary>
 	private ProtocolVersion GetOption(string name, ProtocolVersion defaultValue)
 	{
-		return PgSqlConnectionStringBuilder.ConvertToProtocol(be(name, PgSqlConnectionStringBuilder.ProtocolToString(defaultValue)));
+		return PgSqlConnectionStringBuilder.ConvertToProtocol(ReadOption(name, PgSqlConnectionStringBuilder.ProtocolToString(defaultValue)));
 	}
 
 	private TransactionErrorBehavior GetOption(string name, TransactionErrorBehavior defaultValue)
 	{
-		return PgSqlConnectionStringBuilder.ConvertToTransactionErrorBehavior(be(name, PgSqlConnectionStringBuilder.TransactionErrorBehaviorToString(defaultValue)));
+		return PgSqlConnectionStringBuilder.ConvertToTransactionErrorBehavior(ReadOption(name, PgSqlConnectionStringBuilder.TransactionErrorBehaviorToString(defaultValue)));
 	}
 
 	private SslMode GetOption(string name, SslMode defaultValue)
 	{
-		return PgSqlConnectionStringBuilder.ConvertToSslMode(be(name, PgSqlConnectionStringBuilder.SslModeToString(defaultValue)));
+		return PgSqlConnectionStringBuilder.ConvertToSslMode(ReadOption(name, PgSqlConnectionStringBuilder.SslModeToString(defaultValue)));
 	}
 
 	private SshAuthenticationType GetOption(string name, SshAuthenticationType defaultValue)
 	{
 		// The text is lower-cased with the invariant culture before conversion. The default comes
 		// from the enum's ToString(), so Password becomes "password".
-		return PgSqlConnectionStringBuilder.ConvertToSshAuthenticationType(Utils.ToLowerInvariant(be(name, defaultValue.ToString())));
+		return PgSqlConnectionStringBuilder.ConvertToSshAuthenticationType(Utils.ToLowerInvariant(ReadOption(name, defaultValue.ToString())));
 	}
 
 	public override bool Equals(object obj)
@@ -405,7 +405,7 @@ internal sealed class PgSqlConnectionOptions : ConnectionStringOptionsBase
 		}
 		// UserId() is called instead of reading the field. With integrated security, comparing may
 		// therefore fill in userId from the Windows identity on both objects.
-		if (base.Equals(obj) && pooling == other.pooling && minPoolSize == other.minPoolSize && maxPoolSize == other.maxPoolSize && connectionLifetime == other.connectionLifetime && integratedSecurity == other.integratedSecurity && string.Compare(UserId(), other.UserId(), StringComparison.CurrentCulture) == 0 && password == other.password && string.Compare(host, other.host, StringComparison.CurrentCultureIgnoreCase) == 0 && string.Compare(database, other.database, StringComparison.CurrentCulture) == 0 && string.Compare(schema, other.schema, StringComparison.CurrentCultureIgnoreCase) == 0 && port == other.port && connectionTimeout == other.connectionTimeout && commandTimeout == other.commandTimeout && string.Compare(characterSet, other.characterSet, StringComparison.CurrentCultureIgnoreCase) == 0 && unicode == other.unicode && persistSecurityInfo == other.persistSecurityInfo && sshHost == other.sshHost && sshPort == other.sshPort && sshUser == other.sshUser && sshPassword == other.sshPassword && sshCipherList == other.sshCipherList && sshPrivateKey == other.sshPrivateKey && sshPassphrase == other.sshPassphrase && sshAuthenticationType == other.sshAuthenticationType && sshHostKey == other.sshHostKey && sshStrictHostKeyChecking == other.sshStrictHostKeyChecking && sslMode == other.sslMode && sslCipherList == other.sslCipherList && sslCaCert == other.sslCaCert && sslCert == other.sslCert && sslKey == other.sslKey && sslTlsProtocol == other.sslTlsProtocol && sslOld == other.sslOld && string.Compare(reservedText, other.reservedText, ignoreCase: true) == 0 && reservedNumber == other.reservedNumber && reservedCount == other.reservedCount && reservedFlag == other.reservedFlag && string.Compare(proxyHost, other.proxyHost, ignoreCase: true) == 0 && proxyPort == other.proxyPort && string.Compare(proxyUser, other.proxyUser, ignoreCase: true) == 0 && string.Compare(proxyPassword, other.proxyPassword, ignoreCase: true) == 0 && enlist == other.enlist && transactionScopeLocal == other.transactionScopeLocal && allowDateTimeOffset == other.allowDateTimeOffset && unpreparedExecute == other.unpreparedExecute && ignoreUnnamedParameters == other.ignoreUnnamedParameters && joinStatementNotices == other.joinStatementNotices && forceIPv4 == other.forceIPv4 && keepAlive == other.keepAlive && defaultFetchAll == other.defaultFetchAll && applicationName == other.applicationName && protocol == other.protocol && transactionErrorBehavior == other.transactionErrorBehavior)
+		if (base.Equals(obj) && pooling == other.pooling && minPoolSize == other.minPoolSize && maxPoolSize == other.maxPoolSize && connectionLifetime == other.connectionLifetime && integratedSecurity == other.integratedSecurity && string.Compare(UserId, other.UserId, StringComparison.CurrentCulture) == 0 && password == other.password && string.Compare(host, other.host, StringComparison.CurrentCultureIgnoreCase) == 0 && string.Compare(database, other.database, StringComparison.CurrentCulture) == 0 && string.Compare(schema, other.schema, StringComparison.CurrentCultureIgnoreCase) == 0 && port == other.port && connectionTimeout == other.connectionTimeout && commandTimeout == other.commandTimeout && string.Compare(characterSet, other.characterSet, StringComparison.CurrentCultureIgnoreCase) == 0 && unicode == other.unicode && persistSecurityInfo == other.persistSecurityInfo && sshHost == other.sshHost && sshPort == other.sshPort && sshUser == other.sshUser && sshPassword == other.sshPassword && sshCipherList == other.sshCipherList && sshPrivateKey == other.sshPrivateKey && sshPassphrase == other.sshPassphrase && sshAuthenticationType == other.sshAuthenticationType && sshHostKey == other.sshHostKey && sshStrictHostKeyChecking == other.sshStrictHostKeyChecking && sslMode == other.sslMode && sslCipherList == other.sslCipherList && sslCaCert == other.sslCaCert && sslCert == other.sslCert && sslKey == other.sslKey && sslTlsProtocol == other.sslTlsProtocol && sslOld == other.sslOld && string.Compare(reservedText, other.reservedText, ignoreCase: true) == 0 && reservedNumber == other.reservedNumber && reservedCount == other.reservedCount && reservedFlag == other.reservedFlag && string.Compare(proxyHost, other.proxyHost, ignoreCase: true) == 0 && proxyPort == other.proxyPort && string.Compare(proxyUser, other.proxyUser, ignoreCase: true) == 0 && proxyPassword == other.proxyPassword && enlist == other.enlist && transactionScopeLocal == other.transactionScopeLocal && allowDateTimeOffset == other.allowDateTimeOffset && unpreparedExecute == other.unpreparedExecute && ignoreUnnamedParameters == other.ignoreUnnamedParameters && joinStatementNotices == other.joinStatementNotices && forceIPv4 == other.forceIPv4 && keepAlive == other.keepAlive && defaultFetchAll == other.defaultFetchAll && applicationName == other.applicationName && protocol == other.protocol && transactionErrorBehavior == other.transactionErrorBehavior)
 		{
 			return validateConnection == other.validateConnection;
 		}
@@ -414,12 +414,12 @@ internal sealed class PgSqlConnectionOptions : ConnectionStringOptionsBase
 
 	public override string ToDisplayString(bool safe)
 	{
-		// Works on a copy so this instance keeps its own values. When safe is false or c0() is
+		// Works on a copy so this instance keeps its own values. When safe is false or persist security info is
 		// true, base.ToString() is returned.
-		if (safe && !c0())
+		if (safe && !persistSecurityInfo)
 		{
 			PgSqlConnectionOptions copy = new PgSqlConnectionOptions(this);
-			return copy.bf("Password");
+			return copy.ToStringWithout("Password");
 		}
 		return base.ToString();
 	}
@@ -432,276 +432,435 @@ internal sealed class PgSqlConnectionOptions : ConnectionStringOptionsBase
 		return base.GetHashCode();
 	}
 
-	public int MinPoolSize()
+	public int MinPoolSize
 	{
-		return minPoolSize;
-	}
-
-	public int MaxPoolSize()
-	{
-		return maxPoolSize;
-	}
-
-	public bool Pooling()
-	{
-		return pooling;
-	}
-
-	public int ConnectionLifetime()
-	{
-		return connectionLifetime;
-	}
-
-	public string UserId()
-	{
-		// With integrated security and no user id, the current Windows login is used without its
-		// domain: "DOMAIN\name" gives "name". The result is stored in userId, so the identity is
-		// read at most once per instance.
-		if (integratedSecurity && string.IsNullOrEmpty(userId))
+		get
 		{
-			WindowsIdentity current = WindowsIdentity.GetCurrent();
-			userId = current.Name.Split('\\')[1];
+			return minPoolSize;
 		}
-		return userId;
 	}
 
-	public string Password()
+	public int MaxPoolSize
 	{
-		return password;
+		get
+		{
+			return maxPoolSize;
+		}
 	}
 
-	public string Host()
+	public bool Pooling
 	{
-		return host;
+		get
+		{
+			return pooling;
+		}
 	}
 
-	public string Database()
+	public int ConnectionLifetime
 	{
-		return database;
+		get
+		{
+			return connectionLifetime;
+		}
 	}
 
-	public int Port()
+	public string UserId
 	{
-		return port;
+		get
+		{
+			// With integrated security and no user id, the current Windows login is used without its
+			// domain: "DOMAIN\name" gives "name". The result is stored in userId, so the identity is
+			// read at most once per instance.
+			if (integratedSecurity && string.IsNullOrEmpty(userId))
+			{
+				WindowsIdentity current = WindowsIdentity.GetCurrent();
+				userId = current.Name.Substring(current.Name.LastIndexOf('\\') + 1);
+			}
+			return userId;
+		}
 	}
 
-	public int ConnectionTimeout()
+	public string Password
 	{
-		return connectionTimeout;
+		get
+		{
+			return password;
+		}
 	}
 
-	public string CharacterSet()
+	public string Host
 	{
-		return characterSet;
+		get
+		{
+			return host;
+		}
 	}
 
-	public ProtocolVersion Protocol()
+	public string Database
 	{
-		return protocol;
+		get
+		{
+			return database;
+		}
 	}
 
-	public bool Unicode()
+	public int Port
 	{
-		return unicode;
+		get
+		{
+			return port;
+		}
 	}
 
-	public string Schema()
+	public int ConnectionTimeout
 	{
-		return schema;
+		get
+		{
+			return connectionTimeout;
+		}
 	}
 
-	public int CommandTimeout()
+	public string CharacterSet
 	{
-		return commandTimeout;
+		get
+		{
+			return characterSet;
+		}
 	}
 
-	public string SshHost()
+	public ProtocolVersion Protocol
 	{
-		return sshHost;
+		get
+		{
+			return protocol;
+		}
 	}
 
-	public int SshPort()
+	public bool Unicode
 	{
-		return sshPort;
+		get
+		{
+			return unicode;
+		}
 	}
 
-	public string SshUser()
+	public string Schema
 	{
-		return sshUser;
+		get
+		{
+			return schema;
+		}
 	}
 
-	public string SshPassword()
+	public int CommandTimeout
 	{
-		return sshPassword;
+		get
+		{
+			return commandTimeout;
+		}
 	}
 
-	public string SshCipherList()
+	public string SshHost
 	{
-		return sshCipherList;
+		get
+		{
+			return sshHost;
+		}
 	}
 
-	public string SshPrivateKey()
+	public int SshPort
 	{
-		return sshPrivateKey;
+		get
+		{
+			return sshPort;
+		}
 	}
 
-	public string SshPassphrase()
+	public string SshUser
 	{
-		return sshPassphrase;
+		get
+		{
+			return sshUser;
+		}
 	}
 
-	public SshAuthenticationType SshAuthenticationType()
+	public string SshPassword
 	{
-		return sshAuthenticationType;
+		get
+		{
+			return sshPassword;
+		}
 	}
 
-	public string SshHostKey()
+	public string SshCipherList
 	{
-		return sshHostKey;
+		get
+		{
+			return sshCipherList;
+		}
 	}
 
-	public bool SshStrictHostKeyChecking()
+	public string SshPrivateKey
 	{
-		return sshStrictHostKeyChecking;
+		get
+		{
+			return sshPrivateKey;
+		}
 	}
 
-	public SslMode SslMode()
+	public string SshPassphrase
 	{
-		return sslMode;
+		get
+		{
+			return sshPassphrase;
+		}
 	}
 
-	public string SslCipherList()
+	public SshAuthenticationType SshAuthenticationType
 	{
-		return sslCipherList;
+		get
+		{
+			return sshAuthenticationType;
+		}
 	}
 
-	public string SslCaCert()
+	public string SshHostKey
 	{
-		return sslCaCert;
+		get
+		{
+			return sshHostKey;
+		}
 	}
 
-	public string SslCert()
+	public bool SshStrictHostKeyChecking
 	{
-		return sslCert;
+		get
+		{
+			return sshStrictHostKeyChecking;
+		}
 	}
 
-	public string SslKey()
+	public SslMode SslMode
 	{
-		return sslKey;
+		get
+		{
+			return sslMode;
+		}
 	}
 
-	public string SslTlsProtocol()
+	public string SslCipherList
 	{
-		return sslTlsProtocol;
+		get
+		{
+			return sslCipherList;
+		}
 	}
 
-	public bool SslOld()
+	public string SslCaCert
 	{
-		return sslOld;
+		get
+		{
+			return sslCaCert;
+		}
 	}
 
-	public string ReservedText()
+	public string SslCert
 	{
-		return reservedText;
+		get
+		{
+			return sslCert;
+		}
 	}
 
-	public int ReservedNumber()
+	public string SslKey
 	{
-		return reservedNumber;
+		get
+		{
+			return sslKey;
+		}
 	}
 
-	public int ReservedCount()
+	public string SslTlsProtocol
 	{
-		return reservedCount;
+		get
+		{
+			return sslTlsProtocol;
+		}
 	}
 
-	public bool ReservedFlag()
+	public bool SslOld
 	{
-		return reservedFlag;
+		get
+		{
+			return sslOld;
+		}
 	}
 
-	public string ProxyHost()
+	public string ReservedText
 	{
-		return proxyHost;
+		get
+		{
+			return reservedText;
+		}
 	}
 
-	public int ProxyPort()
+	public int ReservedNumber
 	{
-		return proxyPort;
+		get
+		{
+			return reservedNumber;
+		}
 	}
 
-	public string ProxyUser()
+	public int ReservedCount
 	{
-		return proxyUser;
+		get
+		{
+			return reservedCount;
+		}
 	}
 
-	public string ProxyPassword()
+	public bool ReservedFlag
 	{
-		return proxyPassword;
+		get
+		{
+			return reservedFlag;
+		}
 	}
 
-	public override bool Enlist()
+	public string ProxyHost
 	{
-		return enlist;
+		get
+		{
+			return proxyHost;
+		}
 	}
 
-	public override bool TransactionScopeLocal()
+	public int ProxyPort
 	{
-		return transactionScopeLocal;
+		get
+		{
+			return proxyPort;
+		}
 	}
 
-	public bool AllowDateTimeOffset()
+	public string ProxyUser
 	{
-		return allowDateTimeOffset;
+		get
+		{
+			return proxyUser;
+		}
 	}
 
-	public int KeepAlive()
+	public string ProxyPassword
 	{
-		return keepAlive;
+		get
+		{
+			return proxyPassword;
+		}
 	}
 
-	public bool UnpreparedExecute()
+	public override bool Enlist
 	{
-		return unpreparedExecute;
+		get
+		{
+			return enlist;
+		}
 	}
 
-	public bool IgnoreUnnamedParameters()
+	public override bool TransactionScopeLocal
 	{
-		return ignoreUnnamedParameters;
+		get
+		{
+			return transactionScopeLocal;
+		}
 	}
 
-	public bool JoinStatementNotices()
+	public bool AllowDateTimeOffset
 	{
-		return joinStatementNotices;
+		get
+		{
+			return allowDateTimeOffset;
+		}
 	}
 
-	public bool ForceIPv4()
+	public int KeepAlive
 	{
-		return forceIPv4;
+		get
+		{
+			return keepAlive;
+		}
 	}
 
-	public bool DefaultFetchAll()
+	public bool UnpreparedExecute
 	{
-		return defaultFetchAll;
+		get
+		{
+			return unpreparedExecute;
+		}
 	}
 
-	public string ApplicationName()
+	public bool IgnoreUnnamedParameters
 	{
-		return applicationName;
+		get
+		{
+			return ignoreUnnamedParameters;
+		}
 	}
 
-	public bool IntegratedSecurity()
+	public bool JoinStatementNotices
 	{
-		return integratedSecurity;
+		get
+		{
+			return joinStatementNotices;
+		}
 	}
 
-	public override bool ValidateConnection()
+	public bool ForceIPv4
 	{
-		return validateConnection;
+		get
+		{
+			return forceIPv4;
+		}
 	}
 
-	public TransactionErrorBehavior TransactionErrorBehavior()
+	public bool DefaultFetchAll
 	{
-		return transactionErrorBehavior;
+		get
+		{
+			return defaultFetchAll;
+		}
+	}
+
+	public string ApplicationName
+	{
+		get
+		{
+			return applicationName;
+		}
+	}
+
+	public bool IntegratedSecurity
+	{
+		get
+		{
+			return integratedSecurity;
+		}
+	}
+
+	public override bool ValidateConnection
+	{
+		get
+		{
+			return validateConnection;
+		}
+	}
+
+	public TransactionErrorBehavior TransactionErrorBehavior
+	{
+		get
+		{
+			return transactionErrorBehavior;
+		}
 	}
 }

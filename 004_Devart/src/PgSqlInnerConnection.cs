@@ -78,13 +78,14 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
             }
             else
             {
-                protocol = new LegacyProtocolHandler(this);
+                // Protocol 2.0 (servers before 7.4) is not supported by this build.
+                throw new NotSupportedException("Protocol version 2.0 is not supported.");
             }
 
             if (connection != null)
             {
-                protocol.SetGssOptions(new ProxyConfig(connection.OnSshHostKeyConfirmation));
-                protocol.SetSspiOptions(new ConnectionKind(connection.OnAuthenticationPrompt));
+                protocol.SetGssOptions(new ProxyConfig(connection.OnAuthenticationPrompt));
+                protocol.SetSspiOptions(new ConnectionKind(connection.OnSshHostKeyConfirmation));
             }
 
             // The encoding has to be known before Connect, since it is passed into the handshake.
@@ -192,10 +193,10 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
 
     private static PgSqlException CreateConnectionFailure(string context, string sql)
     {
-        return new PgSqlException(Severity.Error, PgSqlResources.GetString("08006"), PgSqlResources.GetString("CONNECTION FAILURE"), string.Empty, string.Empty, 0, string.Empty, string.Empty, 0, context, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, sql);
+        return new PgSqlException(Severity.Error, "08006", "CONNECTION FAILURE", string.Empty, string.Empty, 0, string.Empty, string.Empty, 0, context, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, sql);
     }
 
-    private void GetServerVersion()
+    private void ReadServerVersion()
     {
         using (Command command = new Command(Protocol, "SELECT version()", true, true))
         {
@@ -386,7 +387,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
 
     internal void ApplySessionSettings()
     {
-        PgSqlSession session = Session;
+        PgSqlTransport session = Session;
         string sql = "SET datestyle=ISO";
         string clientEncoding = null;
 
@@ -502,11 +503,11 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
         Options.ToDisplayString(true);
     }
 
-    private void InitSession()
+    internal void InitSession()
     {
         // The version must be read first. Detection, the 09.00 and 08.01 checks and every later
         // step depend on serverVersion.
-        GetServerVersion();
+        ReadServerVersion();
         // Server detection short-circuits, so at most one of isRedshift, isDenodo and isVertica
         // becomes true. Denodo is tested only when not Redshift, and Vertica only when neither.
         isRedshift = !string.IsNullOrEmpty(serverVersion) && serverVersion.IndexOf("Redshift", StringComparison.InvariantCultureIgnoreCase) != -1;
@@ -533,6 +534,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
         // that ran and found nothing, or failed, yields -1.
         if (!isRedshift && !isDenodo && !isVertica)
             GetGeoTypeInfo();
+        Session.SetInitialized(true);
     }
 
     public override DbTransaction BeginTransaction(System.Data.IsolationLevel isolevel)
@@ -589,7 +591,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
     public bool IsOpen
     {
         // Both the Ready and the Active protocol states count as open.
-        get { return protocol != null && (protocol.State == MessageType.Ready || protocol.State == MessageType.Active); }
+        get { return protocol != null && (protocol.State() == MessageType.Ready || protocol.State() == MessageType.Active); }
     }
 
     public ProtocolVersion ProtocolVersion
@@ -603,7 +605,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
         return Session == null || Session.Restricted == true;
     }
 
-    public PgSqlSession Session
+    public PgSqlTransport Session
     {
         get
         {
@@ -685,6 +687,33 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
     public bool IsVertica
     {
         get { return isVertica; }
+    }
+
+    /// <summary>
+    /// Whether the server describes prepared statements (Redshift-like servers may not).
+    /// </summary>
+    internal bool SupportDescribeMetadata()
+    {
+        return !isRedshift && !isVertica && !isDenodo;
+    }
+
+    /// <summary>
+    /// Parameters are sent by position ($n) under protocol 3.0.
+    /// </summary>
+    internal bool IsPositionalQuery()
+    {
+        return ProtocolVersion == ProtocolVersion.Ver30;
+    }
+
+    /// <summary>
+    /// A simple query's rows come in the formats the server describes (text). A prepared
+    /// statement's rows come in the formats the driver asks for at Bind (binary for the types it
+    /// converts itself).
+    /// </summary>
+    internal bool GetUseServerFormats()
+    {
+        Command command = protocol == null ? null : protocol.CurrentCommand();
+        return command != null && command.UsesExtendedProtocol();
     }
 
     public PgSqlConnectionOptions Options

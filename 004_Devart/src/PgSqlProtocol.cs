@@ -57,7 +57,7 @@ internal abstract class PgSqlProtocol
     /// A command that is set decides whether the legacy protocol applies. Without a command, the
     /// negotiated version decides: only Ver20 returns true here.
     /// </summary>
-    public bool UsesProtocolV3()
+    public bool UsesLegacyProtocol()
     {
         if (CurrentCommand() != null)
             return CurrentCommand().UsesLegacyProtocol();
@@ -436,7 +436,7 @@ internal abstract class PgSqlProtocol
         {
             try
             {
-                Connection().RaiseNotices(pendingNotices);
+                Connection().AddErrors(pendingNotices);
             }
             finally
             {
@@ -499,6 +499,31 @@ internal abstract class PgSqlProtocol
             if (currentCommand != null)
                 currentCommand.SetCancelled(true);
         }
+    }
+
+    /// <summary>
+    /// Sends Sync and waits for ReadyForQuery; false when the session no longer answers.
+    /// </summary>
+    public bool SynchronizeState(bool wait)
+    {
+        try
+        {
+            return ProcessResponse(wait, true) && (!wait || State() == MessageType.ReadyForQuery);
+        }
+        catch
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Drops the output not yet sent and a pending error, after a failed exchange.
+    /// </summary>
+    public void Reset()
+    {
+        if (transport != null)
+            transport.Reset();
+        pendingError = null;
     }
 
     public void AddNotice(string notice)
@@ -673,7 +698,7 @@ internal abstract class PgSqlProtocol
                     // A notice is raised at once unless the owner is in the middle of reading. In
                     // that case it is queued and raised after ReadUntilReady finishes.
                     if (Connection() != null && !Connection().GetOwner().IsReading())
-                        Connection().RaiseNotices(new Devart.Data.PostgreSql.PgSqlErrorCollection() { err });
+                        Connection().AddErrors(new Devart.Data.PostgreSql.PgSqlErrorCollection() { err });
                     else
                         pendingNotices.Add(err);
                     return true;
@@ -682,13 +707,13 @@ internal abstract class PgSqlProtocol
             case 'E':
                 {
                     pendingError = new Devart.Data.PostgreSql.PgSqlException(ReadError(message));
-                    if (!UsesProtocolV3() && currentCommand != null && !currentCommand.IgnoresErrors())
+                    if (UsesLegacyProtocol() && currentCommand != null && !currentCommand.IgnoresErrors())
                     {
                         if (currentCommand.IsCancelled() || currentCommand.IsClosing())
                             return false;
                     }
 
-                    return !Devart.Data.PostgreSql.PgSqlUtils.IsFatalError(pendingError);
+                    return !PgSqlUtils.IsFatalError(pendingError);
                 }
 
             case 'S':
@@ -790,7 +815,7 @@ internal abstract class PgSqlProtocol
     }
 
     /// <summary>
-    /// Parses the command tag. The row count is the last word for INSERT, UPDATE, DELETE and MOVE.
+    /// Parses the command tag. The row count is the last word for INSERT, UPDATE, DELETE, MOVE, MERGE, COPY and FETCH.
     /// For INSERT the OID is the middle word, for example "INSERT 0 5" gives OID 0 and 5 rows. A
     /// tag that cannot be parsed becomes a server-status exception.
     /// </summary>
@@ -800,7 +825,7 @@ internal abstract class PgSqlProtocol
         var status = GetTransport().ReadString();
         try
         {
-            if (status.StartsWith("INSERT") || status.StartsWith("UPDATE") || status.StartsWith("DELETE") || status.StartsWith("MOVE"))
+            if (status.StartsWith("INSERT") || status.StartsWith("UPDATE") || status.StartsWith("DELETE") || status.StartsWith("MOVE") || status.StartsWith("MERGE") || status.StartsWith("COPY") || status.StartsWith("FETCH"))
                 CurrentCommand().SetRowsAffected(int.Parse(status.Substring(1 + status.LastIndexOf(' '))));
 
             if (status.StartsWith("INSERT"))

@@ -32,11 +32,11 @@ internal class PgSqlValueReader : ValueReaderBase
     static public PgSqlValueReader CreateFromReaderOptions(PgSqlConnection connection, PgSqlType columnType, int columnTypeOid, bool isTextFormat, PgSqlInnerConnection data)
     {
         return PgSqlValueReader.GetOrCreate(connection, columnType, columnTypeOid, isTextFormat,
-            data.StringEncoding.GetEncoding(),
-            data.BytesByHex,
-            data.DataTime24,
-            data.DataTimeAsLocal,
-            data.ByteArrayAsString);
+            data.Session.GetEncoding(),
+            data.IntegerDatetimes,
+            data.ByteaOutputHex,
+            data.Options.AllowDateTimeOffset,
+            !isTextFormat);
     }
     static public PgSqlValueReader GetOrCreate(PgSqlConnection connection, PgSqlType columnType, int columnTypeOid, bool isTextFormat, Encoding categoryEncoding, bool fastDateTime, bool isHexFormat, bool useDateTimeOffset, bool isBinaryFormat)
     {
@@ -59,7 +59,10 @@ internal class PgSqlValueReader : ValueReaderBase
         lock (fixedValuesCache)
         {
             PgSqlValueReader variable = null;
-            variable = ((PgSqlValueReader) fixedValuesCache[columnTypeOid + categoryIndex]);
+            // The key carries every setting a reader is built with, so readers made for other
+            // settings (or oids above 10000) never meet.
+            string key = (columnTypeOid + categoryIndex) + "|" + columnTypeOid + "|" + isHexFormat + "|" + useDateTimeOffset;
+            variable = ((PgSqlValueReader) fixedValuesCache[key]);
             if (variable == null)
             {
                 // Only the text format gets this class. Every other combination gets the binary
@@ -68,7 +71,7 @@ internal class PgSqlValueReader : ValueReaderBase
                     variable = new PgSqlValueReader(connection, columnType, columnTypeOid, isTextFormat, categoryEncoding, isHexFormat, useDateTimeOffset, isBinaryFormat);
                 else
                     variable = new PgSqlBinaryConverter(connection, columnType, columnTypeOid, categoryEncoding, fastDateTime, isHexFormat, useDateTimeOffset, isBinaryFormat);
-                fixedValuesCache.Add(columnTypeOid + categoryIndex, variable);
+                fixedValuesCache.Add(key, variable);
             }
             else
             {
@@ -1143,7 +1146,7 @@ public System.Type GetValueType()
 	// Line maps to PgSqlLSeg for non-native connections to servers below 9.4. That check compares
 	// the version as text, so it relies on a zero-padded major version such as "09.04". It must
 	// stay in step with the same test in GetValue.
-	if(connection.InnerConnection != null && !(connection.InnerConnection is PgSqlNativeConnection) && String.Compare(connection.InnerConnection.ServerVersion, "09.04") < 0)
+	if(connection.InnerConnection != null && !(connection.InnerConnection is PgSqlNativeConnection) && String.Compare(connection.InnerConnection.ServerVersionNormalized, "09.04") < 0)
 	    return typeof(PgSqlLSeg);
 	else
 	    return typeof(PgSqlLine);
@@ -1223,7 +1226,7 @@ public object GetValue(byte[] value, int index, int length)
     case PgSqlType.Line:
 	// Same server-version rule as GetValueType. The type reported for the column and the object
 	// returned must agree.
-	if(connection.InnerConnection != null && !(connection.InnerConnection is PgSqlNativeConnection) && String.Compare(connection.InnerConnection.ServerVersion, "09.04") < 0)
+	if(connection.InnerConnection != null && !(connection.InnerConnection is PgSqlNativeConnection) && String.Compare(connection.InnerConnection.ServerVersionNormalized, "09.04") < 0)
 	    return ReadLSeg(value, index, length);
 	else
 	    return ReadLine(value, index, length);
@@ -1428,9 +1431,9 @@ protected virtual PgSqlInterval ParseInterval(Byte[] appdata, Int32 index, Int32
 
     PgSqlUtils.ParseInterval(appdata, index, length, out year, out month, out weeks, out day, ref time, out seconds, out timeZoneOffsetSeconds);
 
-    // Weeks are folded into days, so 2 weeks 3 days gives 17 days. Seconds become whole
-    // milliseconds, truncated: 1.2345 s gives 1234 ms.
-    return new PgSqlInterval(year, month, day + weeks * 7, time[0], time[1], time[2], (double)(int)(seconds * 1000));
+    // Weeks are folded into days, so 2 weeks 3 days gives 17 days. The time keeps its
+    // microseconds and may pass 23 hours.
+    return new PgSqlInterval(12 * year + month, day + weeks * 7, 3600 * time[0] + 60 * time[1] + time[2] + seconds);
 }
 
 protected virtual PgSqlTimeStamp ParseTimeStamp(Byte[] bytes, Int32 index, Int32 length, PgSqlType aPgInternalType)
@@ -1527,7 +1530,7 @@ protected virtual BitArray ReadBitString(byte[] bytes, int index, int length)
 
     for(int i = index + length - 1, j = index; j <= i; j++)
 	if(bytes[j] == '1')
-	    result.Set(i - j, true);
+	    result.Set(j - index, true);
     return result;
 }
 
@@ -1543,9 +1546,9 @@ internal static BitArray ParseBitString(String value)
     for (int i = value.Length - 1, j = 0; j <= i; j++)
     {
 	if (value[j] == '1')
-	    result.Set(i - j, true);
+	    result.Set(j, true);
 	else if (value[j] == '0')
-	    result.Set(i - j, false);
+	    result.Set(j, false);
 	else
 	    throw new PgSqlException(PgSqlResources.GetString("CannotConvert"));
     }

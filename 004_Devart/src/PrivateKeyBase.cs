@@ -5,7 +5,7 @@ internal abstract class PrivateKeyBase
 	/// <summary>
 	/// Returns the public values that pair with this private key.
 	/// </summary>
-	public abstract PublicKeyBase Parameters();
+	public abstract PublicKeyBase PublicKey();
 
 	public abstract PublicKeyAlgorithm Algorithm();
 

@@ -51,7 +51,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 	{
 		try
 		{
-			if (!this.UsesProtocolV3())
+			if (!this.UsesLegacyProtocol())
 			{
 				this.UnprepareCommand(command);
 			}
@@ -74,8 +74,9 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		this.SendExecute(GetPortalName(command.GetStatementName()), fetchSize);
 		this.FlushAndWait();
 		this.SetCurrentCommand(command);
-		// Any state other than fetching or executing means the portal ended, so no rows remain.
-		if (this.State() != MessageType.Fetching && this.State() != MessageType.Executing)
+		// Any state other than fetching, executing or a suspended portal means the portal ended,
+		// so no rows remain.
+		if (this.State() != MessageType.Fetching && this.State() != MessageType.Executing && this.State() != MessageType.PortalSuspended)
 		{
 			this.CurrentCommand().SetHasMoreRows(false);
 			if (command.GetAutoUnprepare())
@@ -153,7 +154,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		{
 			if (this.Connection() != null)
 			{
-				this.Connection().Abort();
+				this.Connection().CloseInternals();
 			}
 		}
 	}
@@ -171,7 +172,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 	public override void Finish(Command command)
 	{
 		base.Finish(command);
-		if (!this.UsesProtocolV3())
+		if (!this.UsesLegacyProtocol())
 		{
 			try
 			{
@@ -247,7 +248,8 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		// buffer at offset.
 		this.GetTransport().ReadInt32();
 		int num3 = this.GetTransport().ReadInt32();
-		this.GetTransport().ReadBytes(buffer, offset, num3);
+		if (num3 > 0)
+			this.GetTransport().ReadBytes(buffer, offset, num3);
 		this.Sync(true);
 		return num3;
 	}
@@ -568,7 +570,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		{
 		case 'C':
 			bool result = base.ProcessMessage(type, readAll, raiseErrors);
-			if (this.UsesProtocolV3())
+			if (this.UsesLegacyProtocol())
 			{
 				return result;
 			}
@@ -579,13 +581,17 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			}
 			return result;
 		case 's':
-			if (this.UsesProtocolV3())
+			if (this.UsesLegacyProtocol())
 			{
 				return base.ProcessMessage(type, readAll, raiseErrors);
 			}
 			base.ProcessMessage(type, readAll, raiseErrors);
 			return false;
 		case 'I':
+			// EmptyQueryResponse stands for CommandComplete: reading goes on to ReadyForQuery,
+			// except while a portal is fetched batch by batch without Sync.
+			this.GetTransport().ReadInt32();
+			return this.CurrentCommand() == null || this.CurrentCommand().GetFetchAll() || this.CurrentCommand().UsesExtendedProtocol();
 		case 'K':
 		case 'S':
 			// These messages carry a 4-byte length that is read here before the base handler
@@ -633,7 +639,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		int processId = this.GetTransport().ReadInt32();
 		string channel = this.GetTransport().ReadString();
 		string payload = this.GetTransport().ReadString();
-		this.Connection().OnNotification(processId, channel, payload);
+		this.Connection().AddError(processId, channel, payload);
 	}
 
 	protected override bool ReadDataRow(bool readAll)
@@ -649,6 +655,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		if (this.CurrentCommand() != null && this.CurrentCommand().GetSkipRows())
 		{
 			this.packetsLeft = this.CurrentCommand().GetFieldCount();
+			this.CurrentCommand().SetPendingRow(true);
 			return false;
 		}
 		if (this.CurrentCommand() != null && this.CurrentCommand().GetRawMode())
@@ -715,7 +722,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			field.TypeSize = this.GetTransport().ReadInt16();
 			field.TypeModifier = this.GetTransport().ReadInt32();
 			field.FormatCode = this.GetTransport().ReadInt16();
-			if (this.Connection() != null && (this.Connection().GetBinaryTypeOid() == field.TypeOid || this.Connection().GetBinaryArrayTypeOid() == field.TypeOid))
+			if (this.Connection() != null && (this.Connection().GeometryOid == field.TypeOid || this.Connection().GeographyOid == field.TypeOid))
 			{
 				field.DbType = 17;
 			}
@@ -723,7 +730,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			{
 				field.DbType = (int)TypeMapper.GetDbType(field.TypeOid, true);
 			}
-			if (!this.UsesProtocolV3() && !this.Connection().GetUseServerFormats())
+			if (!this.UsesLegacyProtocol() && !this.Connection().GetUseServerFormats())
 			{
 				field.FormatCode = (short)(TypeMapper.IsTextType(field.DbType) ? 0 : 1);
 			}
@@ -941,7 +948,8 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		{
 			this.CurrentCommand().GetParameterFields()[i] = new FieldDescriptor();
 			int num2 = this.GetTransport().ReadInt32();
-			if (this.Connection() != null && (this.Connection().GetBinaryTypeOid() == num2 || this.Connection().GetBinaryArrayTypeOid() == num2))
+			this.CurrentCommand().GetParameterFields()[i].TypeOid = num2;
+			if (this.Connection() != null && (this.Connection().GeometryOid == num2 || this.Connection().GeographyOid == num2))
 			{
 				this.CurrentCommand().GetParameterFields()[i].DbType = 17;
 			}
@@ -949,7 +957,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			{
 				this.CurrentCommand().GetParameterFields()[i].DbType = (int)TypeMapper.GetDbType(num2, true);
 			}
-			if (!this.UsesProtocolV3())
+			if (!this.UsesLegacyProtocol())
 			{
 				this.CurrentCommand().GetParameterFields()[i].FormatCode = (short)(TypeMapper.IsTextType(this.CurrentCommand().GetParameterFields()[i].DbType) ? 0 : 1);
 			}

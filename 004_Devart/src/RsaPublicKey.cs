@@ -51,7 +51,7 @@ internal class RsaPublicKey : PublicKeyBase, IKeyEncodable {
 	}
 
 	public override void WriteTo(IKeyWriter writer) {
-		writer.vd(this.modulus);
-		writer.vd(this.exponent);
+		writer.WriteMessage(this.modulus);
+		writer.WriteMessage(this.exponent);
 	}
 }

@@ -185,9 +185,10 @@ internal abstract class ByteBufferWriter : IKeyWriter
 
     public void WriteString(string str)
     {
-        WriteInt(str.Length);
-        if (str.Length > 0)
-            Write(Encoding.ASCII.GetBytes(str));
+        byte[] bytes = Encoding.UTF8.GetBytes(str);
+        WriteInt(bytes.Length);
+        if (bytes.Length > 0)
+            Write(bytes);
     }
 
     public void WriteBlob(byte[] buffer)
@@ -259,9 +260,10 @@ internal abstract class MemoryStreamWriter : IKeyWriter
 
     public void WriteString(string str)
     {
-        WriteInt(str.Length);
-        if (str.Length > 0)
-            Write(Encoding.ASCII.GetBytes(str));
+        byte[] bytes = Encoding.UTF8.GetBytes(str);
+        WriteInt(bytes.Length);
+        if (bytes.Length > 0)
+            Write(bytes);
     }
 
     public void WriteBlob(byte[] buffer)

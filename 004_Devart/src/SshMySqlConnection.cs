@@ -103,14 +103,14 @@ internal class SshMySqlConnection : BufferedVio
     catch (Exception e)
     {
       if (IsTimeoutException(e))
-        throw new TimeoutException(PgSqlResources.a("Timeout_Exception"), e);
+        throw new TimeoutException(PgSqlResources.GetString("Timeout_Exception"), e);
       throw e;
     }
   }
 
   protected override bool IsTimeoutException(Exception e)
   {
-    return true;
+    return e is System.Net.Sockets.SocketException && ((System.Net.Sockets.SocketException)e).SocketErrorCode == System.Net.Sockets.SocketError.TimedOut;
   }
 
   protected override void WriteRaw(byte[] buffer, int offset, int count)
@@ -127,6 +127,8 @@ internal class SshMySqlConnection : BufferedVio
         }
         catch
         {
+          if (i == attempts - 1)
+            throw;
           Thread.Sleep(retryDelay);
           continue;
         }
@@ -163,23 +165,23 @@ internal class SshMySqlConnection : BufferedVio
     {
       case "3DES":
       case "3DES(168)":
-        return CipherAlgorithm.TripleDes;
+        return CipherAlgorithm.tripledes_cbc;
       case "AES(128)":
-        return CipherAlgorithm.Aes128;
+        return CipherAlgorithm.aes128_cbc;
       case "AES(128)-CTR":
-        return CipherAlgorithm.Aes128Ctr;
+        return CipherAlgorithm.aes128_ctr;
       case "AES(192)":
-        return CipherAlgorithm.Aes192;
+        return CipherAlgorithm.aes192_cbc;
       case "AES(192)-CTR":
-        return CipherAlgorithm.Aes192Ctr;
+        return CipherAlgorithm.aes192_ctr;
       case "AES":
       case "AES(256)":
-        return CipherAlgorithm.Aes256;
+        return CipherAlgorithm.aes256_cbc;
       case "AES-CTR":
       case "AES(256)-CTR":
-        return CipherAlgorithm.Aes256Ctr;
+        return CipherAlgorithm.aes256_ctr;
       case "Blowfish":
-        return CipherAlgorithm.Blowfish;
+        return CipherAlgorithm.blowfish_cbc;
       default:
         throw new CipherNotSupportedException(string.Format("'{0}' algorithm are not supported.", name));
     }
@@ -187,6 +189,12 @@ internal class SshMySqlConnection : BufferedVio
 
   private void ParseKeyUrl(string url, out StorageType type, out string path)
   {
+    if (string.IsNullOrEmpty(url))
+    {
+      type = StorageType.None;
+      path = "";
+      return;
+    }
     if (url.StartsWith("file://"))
     {
       type = StorageType.File;

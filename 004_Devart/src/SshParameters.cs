@@ -315,6 +315,9 @@ internal class SessionSettings : ICloneable
         p.m_storageType = m_storageType;
         p.m_host = m_host;
         p.m_port = m_port;
+        p.m_timeout = m_timeout;
+        p.m_retryCount = m_retryCount;
+        p.m_newLine = m_newLine;
 
         return p;
     }

@@ -36,15 +36,15 @@ internal class SslOptionsConverter : ExpandableObjectConverter
       SslOptions options = (SslOptions)value;
       // The argument array below must match this signature position by position.
       ConstructorInfo ci = typeof(SslOptions).GetConstructor(
-        new Type[] { typeof(string), typeof(string), typeof(string), typeof(string), typeof(SslMode), typeof(string), typeof(bool) });
+        new Type[] { typeof(string), typeof(string), typeof(string), typeof(string), typeof(SslMode), typeof(string) });
       if (ci != null)
       {
-        object[] args = new object[] { options.CipherList, options.CACert, options.Cert, options.Key, options.SslMode, options.TlsProtocol, options.Old };
+        object[] args = new object[] { options.CipherList, options.CACert, options.Cert, options.Key, options.SslMode, options.TlsProtocol };
         return new InstanceDescriptor(ci, args);
       }
     }
 
-    // Also reached when the seven-argument constructor is not found.
+    // Also reached when the six-argument constructor is not found.
     return base.ConvertTo(context, culture, value, destinationType);
   }
 }

@@ -21,7 +21,7 @@ internal class SslProvider : SecureProviderBase
   private string _host;
   private SslStream _sslStream;
   protected Stream InnerStream;
-  private SslProtocols _sslProtocol = SslProtocols.Tls11; // set default for tls 1.1 support for microsoft
+  private SslProtocols _sslProtocol = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12; // PostgreSQL 14+ refuses TLS 1.0/1.1
 
   public SslProvider(Vio owner, string host)
   {
@@ -63,7 +63,7 @@ internal class SslProvider : SecureProviderBase
           _caCerts = CertificateLoader.ParsePemCertificates(Encoding.ASCII.GetBytes(path));
           break;
         case StorageType.Memory:
-          _caCerts = new X509Certificate2[] { new X509Certificate2(CertificateFactory.c(path).s()) };
+          _caCerts = new X509Certificate2[] { new X509Certificate2(KeyStorage.CertificateStorage.GetCaCertificate(path).RawData) };
           break;
         case StorageType.None:
           _caCerts = null;
@@ -100,7 +100,7 @@ internal class SslProvider : SecureProviderBase
           _clientCert = CertificateLoader.ParsePemCertificates(Encoding.ASCII.GetBytes(path))[0];
           break;
         case StorageType.Memory:
-          _clientCert = new X509Certificate2(CertificateFactory.c(path).s());
+          _clientCert = new X509Certificate2(KeyStorage.CertificateStorage.GetCertificate(path).RawData);
           break;
         case StorageType.None:
           _clientCert = null;
@@ -129,14 +129,14 @@ internal class SslProvider : SecureProviderBase
           pk = Encoding.ASCII.GetBytes(path);
           break;
         case StorageType.Memory:
-          pk = CertificateFactory.a(path);
+          pk = KeyStorage.CertificateStorage.GetPrivateKey(path);
           break;
         case StorageType.None:
           throw new ArgumentException("Client key not found.");
         default:
           throw new ArgumentException(String.Format("Key storage type {0} is not supported.", type));
       }
-      CertificateLoader.SetPrivateKey(_clientCert, pk);
+      _clientCert = CertificateLoader.SetPrivateKey(_clientCert, pk);
     }
     catch (Exception e)
     {
@@ -148,7 +148,7 @@ internal class SslProvider : SecureProviderBase
   {
     if (String.IsNullOrEmpty(tlsProtocol))
     {
-      _sslProtocol = SslProtocols.Tls | SslProtocols.Tls11;//set default for tls 1.1 support for microsoft
+      _sslProtocol = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12; // PostgreSQL 14+ refuses TLS 1.0/1.1
       return;
     }
     string version = tlsProtocol.Trim();
@@ -297,7 +297,7 @@ internal class SslProvider : SecureProviderBase
       throw new ArgumentException("Resource ID " + path + ": resource not found.");
     }
 
-    public static void SetPrivateKey(X509Certificate2 certificate, byte[] pkData)
+    public static X509Certificate2 SetPrivateKey(X509Certificate2 certificate, byte[] pkData)
     {
       if (certificate == null)
         throw new ArgumentNullException("cert");
@@ -305,11 +305,12 @@ internal class SslProvider : SecureProviderBase
       if (pkData == null)
         throw new ArgumentNullException("pkData");
 
-      RSAParameters rsaParams = RsaKeyParser.a(pkData);
+      RSAParameters rsaParams = RsaKeyLoading.RsaKeyReader.ParsePrivateKey(pkData);
       rsaParams = NormalizePrivateKey(rsaParams);
-      RSACryptoServiceProvider rsaCsp = new RSACryptoServiceProvider(new CspParameters(1, null, Guid.NewGuid().ToString(), new CryptoKeySecurity(), null));
-      rsaCsp.ImportParameters(rsaParams);
-      certificate.PrivateKey = rsaCsp;
+      // the PrivateKey setter with a CSP key fails on Mono; the copy carries the key on both runtimes
+      RSA rsa = RSA.Create();
+      rsa.ImportParameters(rsaParams);
+      return certificate.CopyWithPrivateKey(rsa);
     }
 
     private static RSAParameters NormalizePrivateKey(RSAParameters key)
@@ -317,7 +318,7 @@ internal class SslProvider : SecureProviderBase
       RSAParameters rsaParameters = new RSAParameters();
 
       BigNumber modulus = new BigNumber(key.Modulus);
-      RsaFieldSizes sizes = RsaKeyParser.b((uint)modulus.f());
+      ptNLf0yWv3Q8m42O3kI.WordState sizes = RsaKeyLoading.RsaKeyReader.CreateWordState((uint)modulus.f());
 
       rsaParameters.Modulus = TakeLastBytes(key.Modulus, (int)sizes.u());
       rsaParameters.Exponent = TakeLastBytes(key.Exponent, (int)sizes.t());
@@ -332,14 +333,14 @@ internal class SslProvider : SecureProviderBase
     }
 
     // take the specified count of bytes from the end
-    // if the specified count greater or equal to byte array length, take all bytes
+    // if the specified count is greater than the byte array length, pad with leading zeros
     private static byte[] TakeLastBytes(byte[] value, int size)
     {
       int copyCount = size > value.Length ? value.Length : size;
       int offset = size > value.Length ? 0 : value.Length - size;
-      byte[] val = new byte[copyCount];
-      Buffer.BlockCopy(value, offset, val, 0, copyCount);
-      return new BigNumber(val).k();
+      byte[] val = new byte[size];
+      Buffer.BlockCopy(value, offset, val, size - copyCount, copyCount);
+      return val;
     }
     #endregion
 
@@ -405,7 +406,7 @@ internal class SslProvider : SecureProviderBase
         throw new ArgumentException("Invalid certificate string.");
 
       X509Store store = new X509Store(storeLocation);
-      store.Open(OpenFlags.OpenExistingOnly);
+      store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.OpenExistingOnly);
       X509Certificate2 certificate = store.Certificates.Find(X509FindType.FindBySubjectName, storeName, true).OfType<X509Certificate2>().FirstOrDefault();
       store.Close();
 
@@ -480,9 +481,6 @@ internal abstract class SecureProviderBase : BufferedVio
 
   public static SecureProviderBase CreateProvider(Vio owner, string host, bool useSecureVio)
   {
-    if (useSecureVio)
-      return new SecureVio(owner);
-
     return new SslProvider(owner, host);
   }
 
@@ -498,7 +496,7 @@ internal abstract class SecureProviderBase : BufferedVio
     catch (Exception e)
     {
       if (IsTimeoutException(e))
-        throw new TimeoutException(PgSqlResources.a("Timeout_Exception"), e);
+        throw new TimeoutException(PgSqlResources.GetString("Timeout_Exception"), e);
       throw e;
     }
   }

@@ -270,8 +270,6 @@ internal enum VerifyMode
     FailIfNoPeerCertificate = 2,
     ClientOnce = 3,
 }
-internal delegate void ClientCertificateCallback(SessionContext context, Certificate certificate, CertificateChain chain, EnabledFlag accept);
-internal delegate void SessionCallback(SessionContext context, ClientCertificateRequest request, ClientCertificateSink sink);
 /// <summary>
 /// 0xFF01 is the TLS renegotiation_info extension type.
 /// </summary>
@@ -324,7 +322,7 @@ internal enum CommandCode : byte
 /// <summary>
 /// Values are TLS alert descriptions.
 /// </summary>
-internal enum ErrorCode : byte
+internal enum AlertDescription : byte
 {
     CloseNotify = 0,
     UnexpectedMessage = (byte)10,
@@ -359,7 +357,7 @@ internal enum LogLevel
 }
 internal interface IChannelSink : IVersionReader
 {
-    void Attach(ae6 channel);
+    void Attach(object channel);
 }
 internal enum FetchMode
 {
@@ -383,7 +381,7 @@ internal enum PublicKey2
     Dsa = 2,
     Ed25519 = 3,
 }
-internal delegate bool AuthenticationMethod(ae4 args);
+internal delegate bool AuthenticationMethod(object args);
 internal interface ISessionHandler
 {
     void OnAuthenticationResult(bool success, byte[] data);
@@ -398,27 +396,30 @@ internal interface ISessionHandler
 internal interface IChannelEvents
 {
     void OnData(byte[] buffer, int offset, int count);
-    void OnExtendedData(int dataType, byte[] data);
+    void OnExtendedData(byte dataType, byte[] data, int offset, int length);
     void OnEof();
-    void OnOpened();
+    void OnReady();
     void OnError(Exception error, string message);
-    void OnClosed();
-    void OnRequest(byte type, byte[] buffer, int offset, int count);
+    void OnClose();
+    void OnChannelRequest(int requestType, byte[] data);
 }
 internal enum OperationState
 {
     Idle = 0,
     Running = 1,
     Completed = 2,
+    Closed = 3,
+    Failed = 4,
+    Success = 5,
 }
 internal interface IVersionReader
 {
-    void OnClose();
+    void OnComplete();
     void OnError(Exception error, string message);
 }
 internal interface IProtocolHandler : IVersionReader
 {
-    void ProcessPacket(PacketBuffer packet, out int consumed);
+    void ProcessInput(PacketBuffer packet, out int consumed);
 }
 internal interface ICloseHandler : IProtocolHandler, IVersionReader
 {
@@ -447,11 +448,11 @@ internal enum AlertLevel
 }
 internal enum KeyExchangeAlgorithm
 {
-    Rsa = 1,
-    DiffieHellman = 2,
-    DiffieHellmanGroup14 = 3,
-    DiffieHellmanExchange = 4,
-    EllipticCurve = 5,
+    diffie_hellman_group1_sha1 = 1,
+    diffie_hellman_group14_sha1 = 2,
+    diffie_hellman_group14_sha256 = 3,
+    diffie_hellman_group_exchange_sha1 = 4,
+    diffie_hellman_group_exchange_sha256 = 5,
 }
 internal enum ProxyType
 {
@@ -467,14 +468,14 @@ internal enum SshVersion
 }
 internal enum CipherAlgorithm
 {
-    TripleDes = 3,
-    Blowfish = 6,
-    Aes128 = 10,
-    Aes192 = 11,
-    Aes256 = 12,
-    Aes128Ctr = 13,
-    Aes192Ctr = 14,
-    Aes256Ctr = 15,
+    tripledes_cbc = 3,
+    blowfish_cbc = 6,
+    aes128_cbc = 10,
+    aes192_cbc = 11,
+    aes256_cbc = 12,
+    aes128_ctr = 13,
+    aes192_ctr = 14,
+    aes256_ctr = 15,
 }
 /// <summary>
 /// Differs from the public SshAuthenticationType: 2 is PublicKey here but KeyboardInteractive
@@ -482,6 +483,7 @@ internal enum CipherAlgorithm
 /// </summary>
 internal enum AuthenticationMode
 {
+    none = 0,
     PublicKey = 2,
     Password = 3,
     KeyboardInteractive = 4,
@@ -494,9 +496,9 @@ internal enum ChecksumKind
 }
 internal enum HmacAlgorithm
 {
-    Md5 = 0,
-    Sha1 = 1,
-    Sha256 = 2,
+    hmac_sha1 = 1,
+    hmac_sha256 = 2,
+    hmac_sha512 = 3,
 }
 /// <summary>
 /// Zeros = 0 is the default.
@@ -580,8 +582,8 @@ internal interface IKeyEncodable
 }
 internal interface IKeyWriter
 {
-    void WriteBigNumber(BigNumber value);
-    void WriteBytes(byte[] value);
+    void WriteMessage(BigNumber value);
+    void WriteBlob(byte[] value);
 }
 internal enum ByteOrderMark
 {

@@ -4,6 +4,7 @@ namespace Devart.DbForge {
     /// Canceled and Failed are terminal outcomes.
     /// </summary>
     public enum RefactorPhase {
+        None,
         DependencyCheck,
         DependenciesReady,
         ScriptGeneration,

@@ -158,7 +158,7 @@ namespace RsaKeyLoading
             }
 
             Asn1Parsing.Asn1Node asn1 = Asn1Parsing.Asn1Node.Parse(derKey);
-            if (asn1.GetChildren().Count < 2 && asn1.GetChildren()[0].Type != Asn1Parsing.Asn1Node.Asn1Tag.Sequence && asn1.GetChildren()[1].Type != Asn1Parsing.Asn1Node.Asn1Tag.BitString)
+            if (asn1.GetChildren().Count < 2 || asn1.GetChildren()[0].Type != Asn1Parsing.Asn1Node.Asn1Tag.Sequence || asn1.GetChildren()[1].Type != Asn1Parsing.Asn1Node.Asn1Tag.BitString)
                 throw new Exception("Invalid key.");
             // The first child's content bytes are compared with the full encoded OID constant.
             byte[] sequence = asn1.GetChildren()[0].GetValueBytes();
@@ -170,7 +170,7 @@ namespace RsaKeyLoading
                     throw new Exception("Invalid key: Sequence OID is not rsaEncryption.");
             }
 
-            if (asn1.GetChildren()[1].GetChildren().Count < 1 && asn1.GetChildren()[1].GetChildren()[0].Type != Asn1Parsing.Asn1Node.Asn1Tag.Sequence)
+            if (asn1.GetChildren()[1].GetChildren().Count < 1 || asn1.GetChildren()[1].GetChildren()[0].Type != Asn1Parsing.Asn1Node.Asn1Tag.Sequence)
                 throw new Exception("Invalid key.");
 
             // The bit string's first child is the sequence of modulus and exponent.
@@ -286,9 +286,9 @@ namespace RsaKeyLoading
                 else
                     throw new Exception("Invalid character in IV string.");
 
-                // Even indices fill the low nibble and odd ones the high nibble, so "1A" gives
-                // 0xA1; this works because the array starts zeroed.
-                bytes[x / 2] |= (byte)(val << ((x & 1) == 1 ? 4 : 0));
+                // Even indices fill the high nibble and odd ones the low nibble, so "1A" gives
+                // 0x1A; this works because the array starts zeroed.
+                bytes[x / 2] |= (byte)(val << ((x & 1) == 1 ? 0 : 4));
             }
             return bytes;
         }
@@ -344,9 +344,8 @@ namespace RsaKeyLoading
             des.GBmgBKAtLx(4);
             des.wTxg1GKKsO(20);
 
-            // Only the first term is subtracted; the rest of the terms are added.
             des.UAUg34qMj2(
-                n + p -
+                n + p +
                     des.WsQImhqxlj() +
                     des.oGGIqyX0ep() +
                     des.UHDIjg71AZ() +
@@ -354,7 +353,7 @@ namespace RsaKeyLoading
                     des.PZpgVWBSpq() +
                     des.rtggXI611W());
             des.VfugNMw09P(
-                n + p -
+                n + p +
                     des.WsQImhqxlj() +
                     des.oGGIqyX0ep() +
                     des.UHDIjg71AZ() +

@@ -34,16 +34,16 @@ namespace TableDdl
 		#endregion
 
 		/// <summary>
-		/// ALL switches every trigger on the table at once.
+		/// USER switches every user trigger on the table at once (ALL would also need superuser for the FK system triggers).
 		/// </summary>
 		private string ScriptModelEnable(PgSqlTableModel model)
 		{
-			return string.Format("ALTER TABLE {0}\r\n  ENABLE TRIGGER {1}", model.ModelName.ValidFullName, "ALL");
+			return string.Format("ALTER TABLE {0}\r\n  ENABLE TRIGGER {1}", model.ModelName.ValidFullName, "USER");
 		}
 
 		private string ScriptModelDisable(PgSqlTableModel model)
 		{
-			return string.Format("ALTER TABLE {0}\r\n  DISABLE TRIGGER {1}", model.ModelName.ValidFullName, "ALL");
+			return string.Format("ALTER TABLE {0}\r\n  DISABLE TRIGGER {1}", model.ModelName.ValidFullName, "USER");
 		}
 	}
 }

@@ -49,22 +49,22 @@ namespace TriggerDdl
 
 		private string ScriptModelDrop(PgSqlTriggerModel model, IOptionGroup options, IServerInformation serverInfo)
 		{
-			return string.Format("DROP TRIGGER {0}", model.ModelName.ValidFullName);
+			return string.Format("DROP TRIGGER {0} ON {1}", model.ModelName.ValidName, model.Target.Object.ModelName.ValidFullName);
 		}
 
         /// <summary>
-        /// Enable and disable go through ALTER TABLE on the parent table, naming the trigger by its
+        /// Enable and disable go through ALTER TABLE on the target table, naming the trigger by its
         /// bare name.
         /// </summary>
         private string ScriptModelEnable(PgSqlTriggerModel model, IOptionGroup options, IServerInformation serverInfo)
         {
-            DbObjectModel table = (DbObjectModel)model.Parent.Object;
+            DbObjectModel table = (DbObjectModel)model.Target.Object;
             return string.Format("ALTER TABLE {0}\r\n  ENABLE TRIGGER {1}", table.ModelName.ValidFullName, model.ModelName.ValidName);
         }
 
         private string ScriptModelDisable(PgSqlTriggerModel model, IOptionGroup options, IServerInformation serverInfo)
         {
-            DbObjectModel table = (DbObjectModel)model.Parent.Object;
+            DbObjectModel table = (DbObjectModel)model.Target.Object;
             return string.Format("ALTER TABLE {0}\r\n  DISABLE TRIGGER {1}", table.ModelName.ValidFullName, model.ModelName.ValidName);
         }
 	}

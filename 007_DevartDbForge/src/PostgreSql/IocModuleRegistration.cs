@@ -5,7 +5,7 @@ using Devart.Shell;
 
 namespace Devart.DbForge.PostgreSql {
     [IocRegistration]
-    public class IocModuleRegistration : IIocModuleRegistration {
+    public class PgSqlModelIocRegistration : IIocModuleRegistration {
 		/// <summary>
 		/// Maps the general model interfaces to PostgreSQL classes; only the data type helper is
 		/// registered as a single shared instance.
@@ -18,6 +18,7 @@ namespace Devart.DbForge.PostgreSql {
 
 			builder.Register<DbObjectUIDGenerator, IDbObjectUIDGenerator>();
 			builder.RegisterSingletone<PgSqlDataTypeHelper, IDataTypeHelper>();
+			builder.Register<Devart.DbForge.DbObjectModels.PostgreSql.Describe.PgSqlServerObjectsDescriber, Devart.DbForge.Repository.IObjectMapper>();
 		}
 	}
 }

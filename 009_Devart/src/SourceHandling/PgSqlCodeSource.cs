@@ -1,8 +1,6 @@
 using Devart.DbForge;
-using Devart.DbForge.CustomData;
 using Devart.DbForge.LanguageService;
 using Devart.DbForge.Repository;
-using Devart.DbForge.Repository.References;
 using Devart.Shell;
 using Devart.Shell.Common;
 using Devart.Shell.LanguageService;

@@ -4,7 +4,6 @@ using System.Linq;
 using Devart.DbForge.LanguageService.Lexer;
 using Devart.DbForge.LanguageService;
 using Devart.DbForge.LanguageService.HandWrite;
-using Devart.DbForge.LanguageService.Preprocessor;
 using Devart.Shell;
 using Devart.Shell.LanguageService;
 using Devart.DbForge;
@@ -101,7 +100,7 @@ namespace SourceHelpers {
 				first.Type == 16 && second.Type == 13 ||
 				first.Type == 13 && (TokenInfo.IsString(second.Type)) ||
 				(TokenInfo.IsString(first.Type)) && second.Type == 13 ||
-				first.Type == 13 && (TokenInfo.IsString(second.Type)) ||
+				first.Type == 16 && (TokenInfo.IsString(second.Type)) ||
 				(TokenInfo.IsString(first.Type)) && second.Type == 16)
 			{
 				string f = first.Text.Replace("\"", ""), s = second.Text.Replace("\"", "");

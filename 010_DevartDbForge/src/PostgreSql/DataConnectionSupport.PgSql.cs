@@ -81,9 +81,9 @@ namespace Devart.DbForge.PostgreSql
 			// stays connected.
 			if (IsOpen && !IsServerConnectionSupported(ServerInformation))
 			{
-				Close();
 				var con = this.NonexclusiveConnection as PgSqlConnection;
-				// The connection is read for host and port after Close, and an empty version
+				Close();
+				// The connection is read for host and port before Close, and an empty version
 				// string is shown as 'N/A'.
 				throw new MessageException(string.Format(PgSqlSR.ServerVersionNotSupported, string.IsNullOrEmpty(ServerInformation.ServerVersion)
 					? "'N/A'" : ServerInformation.ServerVersion, con.Host, con.Port));
@@ -280,7 +280,7 @@ namespace Devart.DbForge.PostgreSql
 				switch (type)
 				{
 					case ObjectTypeKind.Database:
-						resultObject = DbObjectManager.GetObject(fullName, typeof(PgSqlDatabase), blocks[0], this, ServerInformation);
+						resultObject = DbObjectManager.GetObject(fullName, typeof(PgSqlDatabase), Container, blocks[0], this, ServerInformation);
 						if (describe)
 							DescribeObject(ref resultObject, ref ex, "Minimal");
 						break;
@@ -481,7 +481,7 @@ namespace Devart.DbForge.PostgreSql
 
 			return Devart.Common.Utils.Compare(tempBuilder2.UserId, tempBuiler1.UserId, false)
 				&& Devart.Common.Utils.Compare(tempBuilder2.Host, tempBuiler1.Host, true)
-				&& Devart.Common.Utils.Compare(tempBuilder2.Port.ToString(), tempBuiler1.Port.ToString())
+				&& Devart.Common.Utils.Compare(tempBuilder2.Port.ToString(), tempBuiler1.Port.ToString(), false)
 				&& Devart.Common.Utils.Compare(tempBuilder2.Database, tempBuiler1.Database, true);
 		}
 
@@ -581,6 +581,8 @@ namespace Devart.DbForge.PostgreSql
 		protected override string GetDefaultNameInternal()
 		{
 			PgSqlConnection connection = this.NonexclusiveConnection as PgSqlConnection;
+			if (connection == null)
+				return base.GetDefaultNameInternal();
 
 			StringBuilder sb = new StringBuilder();
 			if (!string.IsNullOrEmpty(connection.Database))
@@ -600,10 +602,10 @@ namespace Devart.DbForge.PostgreSql
 
 		void CreateDatabases(IList list, IDbCommandExtension command, bool force, SchemaType schemaType, IAsyncOperation asyncOperation)
 		{
-			this.CreateObject(DbObjectTypes.Database, list, command, force, schemaType, asyncOperation, true);
+			this.CreateObject(Devart.DbForge.DbObjectTypes.Database, list, command, force, schemaType, asyncOperation, true);
 		}
 
-		void CreateObject(DbObjectTypes types, IList list, IDbCommandExtension command, bool force, SchemaType schemaType, IAsyncOperation asyncOperation, bool useCache)
+		void CreateObject(Devart.DbForge.DbObjectTypes types, IList list, IDbCommandExtension command, bool force, SchemaType schemaType, IAsyncOperation asyncOperation, bool useCache)
 		{
 			IDataReader reader = null;
 			// The command counts as managed when this method had to supply the command or its

@@ -14,7 +14,7 @@ namespace Devart.DbForge.PostgreSql
     {
       // The shared memo editor is registered under a key so the time types below can refer to it
       // by name instead of by editor type.
-      RepositoryItem timeRepository = container.Resolve<IRepositoryItemFactory>().CreateRepositoryEditor(RepositoryEditorType.MemoEdit, null);
+      RepositoryItem timeRepository = (RepositoryItem)container.Resolve<IRepositoryItemFactory>().CreateRepositoryEditor(RepositoryEditorType.MemoEdit, null);
       RegisterRepositoryItem("TimeRepository", timeRepository, true);
 
       // Each registration ties a PgSqlType to an input control and the default value a new
@@ -36,8 +36,8 @@ namespace Devart.DbForge.PostgreSql
       RegisterDbType(PgSqlType.Circle, RepositoryEditorType.MemoEdit, string.Empty, true);
       RegisterDbType(PgSqlType.MacAddr, RepositoryEditorType.MemoEdit, string.Empty, true);
       RegisterDbType(PgSqlType.Inet, RepositoryEditorType.MemoEdit, string.Empty, true);
-      RegisterDbType(PgSqlType.Bit, RepositoryEditorType.CheckBox, string.Empty, true);
-      RegisterDbType(PgSqlType.VarBit, RepositoryEditorType.CheckBox, string.Empty, true);
+      RegisterDbType(PgSqlType.Bit, RepositoryEditorType.MemoEdit, string.Empty, true);
+      RegisterDbType(PgSqlType.VarBit, RepositoryEditorType.MemoEdit, string.Empty, true);
       RegisterDbType(PgSqlType.ByteA, RepositoryEditorType.BinaryEdit, DBNull.Value, true);
       RegisterDbType(PgSqlType.LargeObject, RepositoryEditorType.BinaryEdit, DBNull.Value, true);
       RegisterDbType(PgSqlType.Row, RepositoryEditorType.ButtonEdit, DBNull.Value, true);
@@ -50,13 +50,13 @@ namespace Devart.DbForge.PostgreSql
       // so the user types the value as a string.
       RegisterDbType(PgSqlType.Time, "TimeRepository", "00:00:00", true);
       RegisterDbType(PgSqlType.TimeTZ, "TimeRepository", "00:00:00", true);
-      RegisterDbType(PgSqlType.TsRange, RepositoryEditorType.DateTimeEdit, DBNull.Value, true);
-      RegisterDbType(PgSqlType.TsTzRange, RepositoryEditorType.DateTimeEdit, DBNull.Value, true);
-      RegisterDbType(PgSqlType.DateRange, RepositoryEditorType.DateTimeEdit, DBNull.Value, true);
-      RegisterDbType(PgSqlType.Interval, RepositoryEditorType.DateTimeEdit, 0, true);
-      RegisterDbType(PgSqlType.NumRange, RepositoryEditorType.SpinEdit, 0, true);
-      RegisterDbType(PgSqlType.Int4Range, RepositoryEditorType.SpinEdit, 0, true);
-      RegisterDbType(PgSqlType.Int8Range, RepositoryEditorType.SpinEdit, 0, true);
+      RegisterDbType(PgSqlType.TsRange, RepositoryEditorType.MemoEdit, DBNull.Value, true);
+      RegisterDbType(PgSqlType.TsTzRange, RepositoryEditorType.MemoEdit, DBNull.Value, true);
+      RegisterDbType(PgSqlType.DateRange, RepositoryEditorType.MemoEdit, DBNull.Value, true);
+      RegisterDbType(PgSqlType.Interval, RepositoryEditorType.MemoEdit, "00:00:00", true);
+      RegisterDbType(PgSqlType.NumRange, RepositoryEditorType.MemoEdit, DBNull.Value, true);
+      RegisterDbType(PgSqlType.Int4Range, RepositoryEditorType.MemoEdit, DBNull.Value, true);
+      RegisterDbType(PgSqlType.Int8Range, RepositoryEditorType.MemoEdit, DBNull.Value, true);
       RegisterDbType(PgSqlType.SmallInt, RepositoryEditorType.SpinEdit, 0, true);
       RegisterDbType(PgSqlType.Int, RepositoryEditorType.SpinEdit, 0, true);
       RegisterDbType(PgSqlType.BigInt, RepositoryEditorType.SpinEdit, 0, true);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Devart.DbForge.UI;
 using Devart.Shell;
-using Devart.Shell.UI;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.IO;

@@ -25,7 +25,7 @@ namespace Devart.DbForge.PostgreSql
 
     protected override Guid EditorFactoryId
     {
-      get { return Constants.PgSqlProviderId;  }
+      get { return Constants.PgSqlDocumentFactoryGuid;  }
     }
 
     #endregion
@@ -57,9 +57,8 @@ namespace Devart.DbForge.PostgreSql
         }
       }
       autoParameters.Clear();
-      // Distinct compares by reference here, so two different parameter objects with the same name
-      // both survive.
-      autoParameters.AddRange(collectedParams.ToArray().Distinct().ToList());
+      // One parameter per name: the first statement that names it keeps its parameter object.
+      autoParameters.AddRange(collectedParams.Cast<IDataParameter>().GroupBy(p => p.ParameterName).Select(g => g.First()).ToList());
       // With one statement and some collected parameters, the command already holds them from the
       // base call, so rebuilding the list would only duplicate them.
       if (this.Script.Statements.Count > 1 || preloadedParams.Count == 0)
@@ -224,13 +223,12 @@ namespace Devart.DbForge.PostgreSql
       }
       
           bool isWord = true;           
-          // pos > 1 leaves a match at position 1 unchecked on its left side.
-          if (pos > 1 && Char.IsLetterOrDigit(scriptText[pos - 1]))//check left word delimiter
+          if (pos > 0 && Char.IsLetterOrDigit(scriptText[pos - 1]))//check left word delimiter
           {
             isWord = false;
       }
           int end = pos + subString.Length - 1;
-          if (isWord && end < scriptText.Length - 2 && Char.IsLetterOrDigit(scriptText[end + 1]))
+          if (isWord && end + 1 < scriptText.Length && Char.IsLetterOrDigit(scriptText[end + 1]))
           {
             isWord = false; //Check rigth word delimiter                          
           }    

@@ -91,8 +91,7 @@ namespace Devart.DbForge.PostgreSql
                 return false;
             }
 
-            // The CommandGroup property is passed on here, not the commandGroup parameter.
-            return base.IsCommandAllowed(commandName, CommandGroup);
+            return base.IsCommandAllowed(commandName, commandGroup);
         }
 
         protected override void RegisterCommandHandlers()

@@ -1,7 +1,6 @@
 using Devart.Data.PostgreSql;
 using Devart.DbForge;
 using Devart.DbForge.UI;
-using Devart.Shell.UI;
 
 namespace Devart.DbForge.PostgreSql
 {

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Devart.Shell;
 using Devart.Data.PostgreSql;
-using Devart.Shell.Database;
 using Devart.Shell.Common;
 using Devart.DbForge;
 using Devart.DbForge.Data;
@@ -220,12 +219,12 @@ namespace Devart.DbForge.PostgreSql
                 case "ServerVersionShort":
                     return false;
                 // Redshift is always accepted; otherwise the supported range runs from 8.3 through
-                // the last 14.x number.
+                // the last 15.x number.
                 case "SupportPgSqlServer":
                     if (IsAmazonRedshift)
                         return true;
                     else
-                        return ServerVersionNumber >= 8030000 && ServerVersionNumber <= 14999999;
+                        return ServerVersionNumber >= 8030000 && ServerVersionNumber <= 15999999;
                 case "PostGISInstalled":
                     return ServerVersionNumber >= 9000000;
             }
@@ -240,13 +239,15 @@ namespace Devart.DbForge.PostgreSql
                 case "AnsiQuotes":
                     return mAnsiQuotes;
                 case "MaxAliasLength":
-                    return 128;
+                    return 63;
                 case "User":
                     // This needs a connection support object; the parameterless constructor leaves
                     // it null.
                     return (new PgSqlConnectionStringBuilder(mConnectionSupport.ConnectionString)).UserId;
                 case "IsAmazonRedshift":
                     return IsAmazonRedshift;
+                case "ServerVersion":
+                    return ServerVersion;
                 case "PostGISInstalled":
                     return PostGisInstalled;
             }
@@ -267,10 +268,13 @@ namespace Devart.DbForge.PostgreSql
         {
             var result = mConnectionSupport == null ? new PgSqlServerInformation() : new PgSqlServerInformation(mConnectionSupport);
             result.mConnectionSupport = mConnectionSupport;
-            // The computed number is copied but then reset to zero by the ServerVersion setter on
-            // the next line, so the clone recomputes it.
+            // The fields are copied as they are: the ServerVersion setter expects the full version
+            // text and would turn the short form into an empty version.
             result.mServerVersionNumber = ServerVersionNumber;
-            result.ServerVersion = ServerVersion;
+            result.mServerVersion = mServerVersion;
+            result.mIsAmazonRedshift = mIsAmazonRedshift;
+            result.mAnsiQuotes = mAnsiQuotes;
+            result.mPostGISInstalled = mPostGISInstalled;
 
             return result;
         }

@@ -189,7 +189,14 @@ namespace Devart.DbForge.PostgreSql
                 columnType.Scale = 0;
                 columnType.Precision = 20;
             }
-            else if ((type == typeof(double)) || (type == typeof(float)) || (type == typeof(decimal)))
+            else if (type == typeof(decimal))
+            {
+                columnType.Name = "numeric";
+                columnType.Length = 0;
+                columnType.Scale = 3;
+                columnType.Precision = 10;
+            }
+            else if ((type == typeof(double)) || (type == typeof(float)))
             {
                 columnType.Name = "double precision";
                 columnType.Length = 0;
@@ -214,11 +221,10 @@ namespace Devart.DbForge.PostgreSql
             }
             else if (type == typeof(DateTime))
             {
-                // DateTime maps to date, so any time of day is not kept in the column type.
                 columnType.Scale = 0;
                 columnType.Precision = 0;
                 columnType.Length = 0;
-                columnType.Name = "date";
+                columnType.Name = "timestamp without time zone";
             }
             else if (type == typeof(TimeSpan))
             {
@@ -232,7 +238,7 @@ namespace Devart.DbForge.PostgreSql
                 columnType.Scale = 0;
                 columnType.Precision = 0;
                 columnType.Length = 0;
-                columnType.Name = "time with time zone";
+                columnType.Name = "timestamp with time zone";
             }
             else if (type == typeof(PgSqlTimeStamp))
             {
@@ -347,12 +353,10 @@ namespace Devart.DbForge.PostgreSql
             PgSqlColumnType nativeType = new PgSqlColumnType();
 
             nativeType.Name = this.GetColumnTypeName(row);
-            // Precision and scale are unboxed as short first, so a schema row holding another
-            // numeric type fails the cast.
-            nativeType.Precision = (int?)(short?)row[SchemaTableColumn.NumericPrecision];
+            nativeType.Precision = row.IsNull(SchemaTableColumn.NumericPrecision) ? (int?)null : Convert.ToInt32(row[SchemaTableColumn.NumericPrecision]);
             // A null column size becomes 0, while null precision and scale stay null.
-            nativeType.Length = (int?)row[SchemaTableColumn.ColumnSize] ?? 0;
-            nativeType.Scale = (int?)(short?)row[SchemaTableColumn.NumericScale];
+            nativeType.Length = row.IsNull(SchemaTableColumn.ColumnSize) ? 0 : Convert.ToInt32(row[SchemaTableColumn.ColumnSize]);
+            nativeType.Scale = row.IsNull(SchemaTableColumn.NumericScale) ? (int?)null : Convert.ToInt32(row[SchemaTableColumn.NumericScale]);
 
             return nativeType;
         }
@@ -396,22 +400,19 @@ namespace Devart.DbForge.PostgreSql
                 case OleDbType.Char:
                     return "character";
                 case OleDbType.Currency:
-                    return "double precision";
+                    return "numeric";
                 case OleDbType.DBDate:
                     return "date";
                 case OleDbType.DBTime:
                     return "time without time zone";
                 case OleDbType.DBTimeStamp:
-                    // Timestamps are mapped to date, so the time part is not kept in the column
-                    // type.
-                    return "date";
+                    return "timestamp without time zone";
                 case OleDbType.Date:
                     return "date";
                 case OleDbType.Decimal:
-                    return "double precision";
+                    return "numeric";
                 case OleDbType.Double:
-                    // Double maps to real, which has less precision than double.
-                    return "real";
+                    return "double precision";
                 case OleDbType.Empty:
                     return null;
                 case OleDbType.Error:
@@ -419,7 +420,7 @@ namespace Devart.DbForge.PostgreSql
                 case OleDbType.Filetime:
                     return "date";
                 case OleDbType.Guid:
-                    return "bytea";
+                    return "uuid";
                 case OleDbType.IDispatch:
                     return "bytea";
                 case OleDbType.IUnknown:
@@ -455,7 +456,7 @@ namespace Devart.DbForge.PostgreSql
                 case OleDbType.VarChar:
                     return "character varying";
                 case OleDbType.VarNumeric:
-                    return "double precision";
+                    return "numeric";
                 case OleDbType.VarWChar:
                     return "character varying";
                 case OleDbType.Variant:
@@ -485,11 +486,11 @@ namespace Devart.DbForge.PostgreSql
                 case OdbcType.Date:
                     return "date";
                 case OdbcType.DateTime:
-                    return "date";
+                    return "timestamp without time zone";
                 case OdbcType.Decimal:
-                    return "double precision";
+                    return "numeric";
                 case OdbcType.Double:
-                    return "real";
+                    return "double precision";
                 case OdbcType.Image:
                     return "bytea";
                 case OdbcType.Int:
@@ -518,7 +519,7 @@ namespace Devart.DbForge.PostgreSql
                 case OdbcType.TinyInt:
                     return "smallint";
                 case OdbcType.UniqueIdentifier:
-                    return "bytea";
+                    return "uuid";
                 case OdbcType.VarBinary:
                     return "bytea";
                 case OdbcType.VarChar:

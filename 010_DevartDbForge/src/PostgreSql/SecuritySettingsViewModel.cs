@@ -1,7 +1,6 @@
 using Devart.Common;
 using Devart.Data;
 using Devart.Data.PostgreSql;
-using Devart.DbForge.Common.PostgreSql;
 using System;
 using System.Collections.Generic;
 
@@ -35,8 +34,8 @@ namespace Devart.DbForge.PostgreSql
 		}
 
 		/// <summary>
-		/// Only the chosen protocol is written; with None, existing SSH or SSL values in the
-		/// builder stay unchanged.
+		/// The chosen protocol is written; the other one is switched off (SSL mode no longer
+		/// Require, no SSH host), so the string loads back with the chosen protocol.
 		/// </summary>
 		public void CopyTo(PgSqlConnectionStringBuilder connectionString)
 		{
@@ -46,6 +45,10 @@ namespace Devart.DbForge.PostgreSql
 			{
 				this.SSL.CopyTo(connectionString);
 			}
+			if (this.Protocol != SecurityProtocol.SSL && connectionString.SslMode == SslMode.Require)
+				connectionString.SslMode = SslMode.Prefer;
+			if (this.Protocol != SecurityProtocol.SSH)
+				connectionString.SshHost = string.Empty;
 		}
 	}
 

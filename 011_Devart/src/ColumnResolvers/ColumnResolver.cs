@@ -53,10 +53,10 @@ namespace ColumnResolvers
         // standard types currently doesn't supported in PgObjectModel, some of them incorrect identifiers too (for example in dump it shown as interval(3))
         if (reference.Type == DbObjectType.SystemDataType && reference.Name.StartsWith("interval", StringComparison.OrdinalIgnoreCase))
         {
-          // Shortens a name such as "interval(3)" to "interval" and tries again; the retry's
-          // result is ignored and false is still returned.
+          // Shortens a name such as "interval day to second" to "interval" and tries again; the
+          // retry's result is returned.
           reference.Name = "interval";
-          this.ResolveReference(modelInfo, reference);
+          return this.ResolveReference(modelInfo, reference);
         }
 
         return false;

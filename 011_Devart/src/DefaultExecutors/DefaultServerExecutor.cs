@@ -1,4 +1,5 @@
 using Devart.DbForge;
+using Devart.Shell;
 using Devart.DbForge.Repository;
 using Devart.DbForge.Repository.Describe;
 

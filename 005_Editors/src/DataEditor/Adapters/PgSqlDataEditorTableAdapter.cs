@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.Data;
+using System.Data.Common;
 using System.Collections.Generic;
 using Devart.Shell;
 using DevExpress.XtraEditors.Repository;
@@ -39,7 +40,7 @@ namespace DataEditor.Adapters
             // Columns of these types get no column filter at all. The list is matched against
             // exact types, so subclasses are not caught.
             _typesToRestrictColumnFilter = new List<Type> { typeof(PgSqlInet), typeof(PgSqlMacAddr), typeof(PgSqlCircle), 
-                typeof(PgSqlPath), typeof(PgSqlBox), typeof(PgSqlLSeg), typeof(PgSqlPoint),typeof(PgSqlPolygon), typeof(BitArray), typeof(PgSqlArray), typeof(PgSqlRow), typeof(PgSqlBlob) }; 
+                typeof(PgSqlPath), typeof(PgSqlBox), typeof(PgSqlLSeg), typeof(PgSqlLine), typeof(PgSqlPoint),typeof(PgSqlPolygon), typeof(BitArray), typeof(PgSqlArray), typeof(PgSqlRow), typeof(PgSqlBlob) }; 
             _filterCommands = new List<string> { "FilterMore", "FilterMoreOrEqual", 
                 "FilterLess", "FilterLessOrEqual", "FilterCondition"};
         }
@@ -170,10 +171,9 @@ namespace DataEditor.Adapters
                 {
                     table.Columns[i].ExtendedProperties["Editor"] = CreateRepositoryEditor(RepositoryEditorType.Geometry, null);
                 }
-                // The base method runs once per column, inside the loop, after each column's
-                // editor is set.
-                base.CreateCustomEditors(table);
             }
+            // The base method runs once, after every column's editor is set.
+            base.CreateCustomEditors(table);
         }
 
         /// <summary>

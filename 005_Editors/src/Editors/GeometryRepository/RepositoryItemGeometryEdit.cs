@@ -45,7 +45,7 @@ namespace Editors.GeometryRepository
 
         public override string EditorTypeName
         {
-            get { return "PgSqlClobEdit"; }
+            get { return "PgSqlGeometryEdit"; }
         }
 
         protected override EditorClassInfo EditorClassInfo

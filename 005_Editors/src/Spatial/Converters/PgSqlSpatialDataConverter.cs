@@ -32,10 +32,14 @@ namespace Spatial.Converters
             PgSqlLine line;
             if (TryConvertValue(value, out line))
             {
-                // The line Ax+By+C=0 is drawn between its axis intercepts (-C/A, 0) and (0, -C/B).
-                // For x+y-2=0 that is (2,0) to (0,2). A or B equal to zero gives infinite or NaN
-                // coordinates.
-                return new[] { new GeometryPresentation("LINE", new LineGeometry(new Point(-(line.C / line.A), 0), new Point(0, -(line.C / line.B)))) };
+                // The line Ax+By+C=0 is drawn as a segment centred on its point nearest the origin,
+                // reaching as far each way as that point's distance from the origin (at least 1).
+                // For x+y-2=0 that is (2,0) to (0,2); horizontal, vertical and origin lines work too.
+                double norm = Math.Sqrt(line.A * line.A + line.B * line.B);
+                double reach = Math.Max(1, Math.Abs(line.C) / norm);
+                var foot = new Point(-line.A * line.C / (norm * norm), -line.B * line.C / (norm * norm));
+                var direction = new Vector(line.B / norm, -line.A / norm);
+                return new[] { new GeometryPresentation("LINE", new LineGeometry(foot - reach * direction, foot + reach * direction)) };
             }
 
             PgSqlLSeg segment;
@@ -50,11 +54,9 @@ namespace Spatial.Converters
             PgSqlCircle circle;
             if (TryConvertValue(value, out box))
             {
-                // The rectangle's corner is the upper-left point (LowerLeft.X, UpperRight.Y); the
-                // sizes are absolute differences, so they are never negative.
-                var height = new Point(box.LowerLeft.X, box.UpperRight.Y);
-                return new[] { new GeometryPresentation("POLYGON", new RectangleGeometry(new Rect(new Point(box.LowerLeft.X, box.UpperRight.Y),
-                    new Size(Math.Abs(box.UpperRight.X - height.X), Math.Abs(box.LowerLeft.Y - height.Y))))) };
+                // The rectangle spans the two corners, LowerLeft.Y to UpperRight.Y upwards.
+                return new[] { new GeometryPresentation("POLYGON", new RectangleGeometry(new Rect(new Point(box.LowerLeft.X, box.LowerLeft.Y),
+                    new Point(box.UpperRight.X, box.UpperRight.Y)))) };
             }
             else if (TryConvertValue(value, out path) && path.Points.Length != 0)
             {

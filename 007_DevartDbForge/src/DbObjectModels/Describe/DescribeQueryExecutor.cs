@@ -29,7 +29,7 @@ namespace Devart.DbForge.DbObjectModels.Describe
         protected virtual void InitializeConnection()
         {
             // The connection stays locked until Dispose unlocks it.
-            connection = connectionSupport.LockIDbConnection(null);
+            connection = connectionSupport.LockIDbConnection();
             StringBuilder strBuilder = new StringBuilder();
             foreach (DescribeObjectsQuery query in queries)
                 strBuilder.Append(query.Text).AppendLine().AppendLine();
@@ -67,7 +67,7 @@ namespace Devart.DbForge.DbObjectModels.Describe
             if (dataReader != null && !dataReader.IsClosed)
                 dataReader.Close();
             if (connection != null)
-                connectionSupport.UnlockIDbConnection(connection, false);
+                connectionSupport.UnlockIDbConnection(connection);
         }
     }
 }

@@ -113,6 +113,14 @@ namespace Devart.DbForge.DbObjectModels.Describe
         protected abstract IList<DescribeObjectsQuery> GetQueries(IServerInformation serverInformation);
 
         /// <summary>
+        /// The connection the running describe reads from.
+        /// </summary>
+        protected IDataConnectionSupport ConnectionSupport
+        {
+            get { return connectionSupport; }
+        }
+
+        /// <summary>
         /// Specifies a server info.
         /// </summary>
         protected virtual IServerInformation ServerInformation

@@ -235,7 +235,7 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
                     return Int;
                 case PgSqlType.VarChar:
                     return VarChar;
-                case PgSqlType.Character:
+                case PgSqlType.Char:
                     return Character;
                 case PgSqlType.Boolean:
                     return Boolean;
@@ -249,7 +249,7 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
                     return Double;
                 case PgSqlType.SmallInt:
                     return SmallInt;
-                case PgSqlType.Timestamp:
+                case PgSqlType.TimeStamp:
                     return Timestamp;
                 case PgSqlType.Date:
                     return Date;
@@ -263,9 +263,9 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
                     return Xml;
                 case PgSqlType.BigInt:
                     return BigInt;
-                case PgSqlType.TimestampWithTimeZone:
+                case PgSqlType.TimeStampTZ:
                     return TimestampWithTimeZone;
-                case PgSqlType.TimeWithTimeZone:
+                case PgSqlType.TimeTZ:
                     return TimeWithTimeZone;
 
                 case PgSqlType.ByteA:
@@ -279,11 +279,13 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
 
                 case PgSqlType.Inet:
                     return HostAndNetwork;
-                case PgSqlType.Cidr:
+                case PgSqlType.CIdr:
                     return Network;
 
-                case PgSqlType.MacAddress:
+                case PgSqlType.MacAddr:
                     return MacAddress;
+                case PgSqlType.MacAddr8:
+                    return "macaddr8";
 
                 case PgSqlType.Point:
                     return Point;
@@ -306,21 +308,20 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
                     return Uuid;
                 case PgSqlType.Json:
                     return Json;
-                // Unknown and Record have no SQL type name and throw. Note that
+                // A row (record) has no SQL type name and throws. Note that
                 // InternalTypes.Unknown (705) is a separate code that does return "unknown".
-                case PgSqlType.Unknown:
-                case PgSqlType.Record:
+                case PgSqlType.Row:
                     throw new NotSupportedException(String.Format("The '{0}' data type is not supported.", type));
 
                 case PgSqlType.IntRange:
                     return IntRange;
                 case PgSqlType.BigIntRange:
                     return BigIntRange;
-                case PgSqlType.NumRange:
+                case PgSqlType.NumericRange:
                     return NumericRange;
-                case PgSqlType.TsRange:
+                case PgSqlType.TimeStampRange:
                     return TimeStampRange;
-                case PgSqlType.TsTzRange:
+                case PgSqlType.TimeStampTZRange:
                     return TimeStampTZRange;
                 case PgSqlType.DateRange:
                     return DateRange;
@@ -349,7 +350,7 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
                 case InternalTypes.Float4:
                     return "float4";
                 case InternalTypes.Character:
-                    return Character;
+                    return QuotedChar;
                 case InternalTypes.Interval12:
                     return Interval;
                 case InternalTypes.Cursor:
@@ -388,7 +389,7 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
                 case PgSqlArrayType.ByteA:
                     return Bytea;
                 case PgSqlArrayType.Char:
-                    return Character;
+                    return QuotedChar;
                 case PgSqlArrayType.Name:
                     return Name;
                 case PgSqlArrayType.BigInt:
@@ -570,9 +571,9 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
 			{
 				result = (TResult) Convert.ChangeType(parameters[index], t);
 			}
-			// Equals(0) and Equals(-1) compare boxed ints. They only match when TResult is int or
-			// int?. For a long or decimal TResult, a 0 or -1 passes through unchanged.
-			if (result == null || result.Equals(0) || result.Equals(-1))
+			// Equals(-1) compares boxed ints, so it only matches when TResult is int or int?. A 0 is a
+			// real parameter (timestamp(0), numeric(10,0)) and is kept.
+			if (result == null || result.Equals(-1))
 			{
 				return defaultValue;
 			}
@@ -607,7 +608,7 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
                     dataType.Length = 8;
                     break;
                 case Numeric:
-                    // 0x23FFF marks "numeric" with no declared precision. When the server sends 0,
+                    // 0x23FFF marks "numeric" with no declared precision. When the server sends
                     // -1 or nothing, GetValue returns this sentinel instead of a real precision.
                     dataType.Precision = GetValue<int?>(0x23FFF, parameters, 0);
                     // Scale gets the 0x3FFF default only when precision is still the sentinel, so

@@ -52,6 +52,7 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql {
 		/// exposing a public setter here.
 		/// </summary>
 		string IPgSqlConstraintPropertyProvider.DefinitionText {
+			get { return this.DefinitionText; }
 			set { this.DefinitionText = value; }
 		}
 		#endregion

@@ -86,6 +86,8 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql
         /// <summary>
         /// Trigger always fires.
         /// </summary>
-        Always = 3
+        Always = 3,
+        Origin = OriginMode,
+        Replica = ReplicaMode
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Collections.Generic;
+using Devart.Common;
 
 namespace Devart.Data.PostgreSql
 {

@@ -104,11 +104,11 @@ namespace Devart.Data.PostgreSql
 				throw new InvalidOperationException("Data is Null. This method or property cannot be called on Null values.");
 
 			if (indices.Length > this.Rank)
-				new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
+				throw new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
 			for (int i = 0; i < indices.Length; i++)
 			{
 				if (indices[i] > this.dimensions[i] || indices[i] < 1)
-					new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
+					throw new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
 			}
 
 			if (indices.Length == this.Rank)
@@ -147,7 +147,7 @@ namespace Devart.Data.PostgreSql
 		public int GetLength(int dimension)
 		{
 			if (dimension < 1 || dimension > this.rank)
-				new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
+				throw new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
 
 			return this.dimensions[dimension - 1];
 		}
@@ -161,7 +161,7 @@ namespace Devart.Data.PostgreSql
 		public int GetLowerBound(int dimension)
 		{
 			if (dimension < 1 || dimension > this.rank)
-				new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
+				throw new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
 			return this.lowerBounds[dimension - 1];
 		}
 
@@ -174,8 +174,8 @@ namespace Devart.Data.PostgreSql
 		public int GetUpperBound(int dimension)
 		{
 			if (dimension < 1 || dimension > this.rank)
-				new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
-			return this.dimensions[dimension - 1];
+				throw new ArgumentOutOfRangeException("Index was outside the bounds of the array.");
+			return this.lowerBounds[dimension - 1] + this.dimensions[dimension - 1] - 1;
 		}
 
 		/// <summary>
@@ -277,6 +277,18 @@ namespace Devart.Data.PostgreSql
 			if (val.Replace(" ", "") == "{}")
 				return new PgSqlArray(new Object[0], new int[0], new int[0], elementType);
 
+			// Arrays whose lower bounds are not 1 come with their bounds first, for example
+			// "[0:1][-1:0]={{1,2},{3,4}}".
+			int[] lowerBounds = null;
+			if (val[0] == '[' && val.IndexOf("]=") > 0)
+			{
+				string[] bounds = val.Substring(1, val.IndexOf("]=") - 1).Split(new string[] { "][" }, StringSplitOptions.None);
+				lowerBounds = new int[bounds.Length];
+				for (int i = 0; i < bounds.Length; i++)
+					lowerBounds[i] = int.Parse(bounds[i].Substring(0, bounds[i].IndexOf(':', 1)));
+				val = val.Substring(val.IndexOf("]=") + 2);
+			}
+
 			if (val[0] != '{')
 				throw new InvalidCastException("Incorrect string value");
 
@@ -294,9 +306,12 @@ namespace Devart.Data.PostgreSql
 			ArrayList values = new ArrayList();
 			ParseToArray(val, dim, 1, values, elementType);
 
-			// Validates the parsed shape through the public constructor, so a parsed array gets
-			// lower bounds of 1 on every dimension.
-			return new PgSqlArray(values.ToArray(), elementType, rank, dim);
+			// Validates the parsed shape through the public constructor; the lower bounds are 1
+			// unless the text gave them.
+			PgSqlArray result = new PgSqlArray(values.ToArray(), elementType, rank, dim);
+			if (lowerBounds != null && lowerBounds.Length == rank)
+				result.lowerBounds = lowerBounds;
+			return result;
 		}
 
 		/// <summary>
@@ -397,7 +412,8 @@ namespace Devart.Data.PostgreSql
 				}
 				count = splitData.Length;
 				for (int i = 0; i < splitData.Length; i++)
-					values.Add(PgSqlUtils.ObjectToPgSqlValue(ClearString(splitData[i], type), type));
+					// An unquoted NULL is a null element; a quoted one is the text "NULL".
+					values.Add(string.Equals(splitData[i].Trim(), "NULL", StringComparison.OrdinalIgnoreCase) ? null : PgSqlUtils.ObjectToPgSqlValue(ClearString(splitData[i], type), type));
 			}
 			else
 			{
@@ -716,6 +732,14 @@ namespace Devart.Data.PostgreSql
 			if (rank == 0)
 				return "{}";
 
+			// Lower bounds other than 1 are written before the elements, as the server does.
+			if (Array.Exists(lowerBounds, bound => bound != 1))
+			{
+				for (int i = 0; i < rank; i++)
+					retval.Append('[').Append(lowerBounds[i]).Append(':').Append(lowerBounds[i] + dimensions[i] - 1).Append(']');
+				retval.Append('=');
+			}
+
 			for (int i = 0; i < rank; i++)
 				retval.Append("{");
 
@@ -738,7 +762,7 @@ namespace Devart.Data.PostgreSql
 					}
 					else
 					{
-						string val = PgSqlUtils.ParamValueToStr(EncodingProvider.DefaultEncoding(), this.PgSqlType, elements[i], false, false);
+						string val = PgSqlUtils.ParamValueToStr(EncodingHelper.DefaultEncoding(), this.PgSqlType, elements[i], false, false);
 						if (val == null)
 							retval.Append("NULL");
 						else
@@ -817,9 +841,9 @@ namespace Devart.Data.PostgreSql
 				else if (PgSqlUtils.IsTextTypes(type))
 				{
 					value = Escape(value, type);
-					// Empty strings and values containing braces, commas or spaces are quoted, so
-					// they round-trip through Parse.
-					if (value == string.Empty || value.IndexOfAny(new char[] { '{', '}', ',', ' ' }) != -1)
+					// Empty strings, the text NULL and values containing braces, commas or spaces are
+					// quoted, so they round-trip through Parse.
+					if (value == string.Empty || value.IndexOfAny(new char[] { '{', '}', ',', ' ' }) != -1 || string.Equals(value, "NULL", StringComparison.OrdinalIgnoreCase))
 						value = string.Format("\"{0}\"", value);
 				}
 				else if (PgSqlUtils.IsRangeTypes(type))
@@ -843,7 +867,8 @@ namespace Devart.Data.PostgreSql
 
 				if (value.Length > 1 && value[0] == '\"' && value[value.Length - 1] == '\"')
 				{
-					value = value.Substring(1, value.Length - 2);
+					// Inside quotes the server escapes '"' and '\' with a backslash.
+					value = System.Text.RegularExpressions.Regex.Replace(value.Substring(1, value.Length - 2), @"\\(.)", "$1");
 				}
 				else if (value.Length > 3 && value[0] == 92 && value[1] == '\"' && value[value.Length - 2] == 92 && value[value.Length - 1] == '\"')
 				{

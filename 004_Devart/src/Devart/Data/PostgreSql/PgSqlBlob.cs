@@ -1,4 +1,5 @@
 using System;
+using Devart.Common;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Xml;
@@ -279,7 +280,7 @@ namespace Devart.Data.PostgreSql
 			byte[] res = data.GetBuffer();
 			// The bytes are decoded with the provider's default encoding, not hex or escape
 			// format.
-			return EncodingProvider.DefaultEncoding().GetString(res, 0, res.Length);
+			return EncodingHelper.DefaultEncoding().GetString(res, 0, res.Length);
 		}
 
 		/// <summary>

@@ -183,7 +183,7 @@ namespace Devart.Data.PostgreSql
             if (!InSinglelineComment && !InMultilineComment && !InQuotedString && !InDoubleQoutedString) {
               // With old parameter-name handling on the connection, '?' is left as literal text
               // and never bound.
-              if (c == '?' && Connection != null && ((PgSqlConnectionOptions)Connection.ConnectionOptions).UseOldParamNames()) {
+              if (c == '?' && Connection != null && ((PgSqlConnectionOptions)Connection.ConnectionOptions).IgnoreUnnamedParameters) {
                 break;
               }
 
@@ -300,7 +300,7 @@ namespace Devart.Data.PostgreSql
                   }
                   else
                   {
-                    paramstr = PgSqlUtils.ParamValueToStr(Connection.GetInnerConnection().GetCharset().GetEncoding(), P.PgSqlType, P.Value, true, Connection.GetInnerConnection().GetParameterFormat());
+                    paramstr = PgSqlUtils.ParamValueToStr(Connection.GetInnerConnection().Session.GetEncoding(), P.PgSqlType, P.Value, true, Connection.GetInnerConnection().ByteaOutputHex);
                     // Inlined binary values get an explicit bytea cast so the server does not read
                     // the literal as text.
                     if (P.PgSqlType == PgSqlType.ByteA)
@@ -806,7 +806,7 @@ namespace Devart.Data.PostgreSql
       // prokind exists only on server 11 and later. Before 11 FIsProc comes from the ":proc"
       // marker alone. The server version strings are compared as text, so both must share the
       // "NN.NN" layout.
-      if (String.Compare(Connection.InnerConnection.GetServerVersion(), "11.00") >= 0)
+      if (String.Compare(Connection.InnerConnection.ServerVersionNormalized, "11.00") >= 0)
       {
         optfield = (isProc) ? "" : ",(CASE WHEN prokind = 'p' THEN true ELSE false END) as IsProc";
         proccheck = (isProc) ? "c.prokind = 'p' AND" : "";
@@ -818,7 +818,7 @@ namespace Devart.Data.PostgreSql
 
           string schemanamecheckstr = "n.nspname = current_schema()";
 
-          string searchpath = ((PgSqlConnectionOptions)Connection.ConnectionOptions).GetSchemaList();
+          string searchpath = ((PgSqlConnectionOptions)Connection.ConnectionOptions).Schema;
           if (!String.IsNullOrEmpty(searchpath))
           {
               string[] paths = searchpath.Split(',');
@@ -1014,7 +1014,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
       string SqlStmt = base.CreateSql();
       // Text commands are bound to "$n" placeholders here only for prepared protocol 3.0. Other
       // paths bind at execution time.
-      if ((CommandType == CommandType.Text) && (InnerConn.GetProtocolVersion() == ProtocolVersion.Ver30) && (!UnpreparedExecute))
+      if ((CommandType == CommandType.Text) && (InnerConn.ProtocolVersion == ProtocolVersion.Ver30) && (!UnpreparedExecute))
         return BindParameters(SqlStmt, true);
       else
         return SqlStmt;
@@ -1044,7 +1044,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
             string sServerVersion = "";
             try {
               if (Connection != null && !(Connection.InnerConnection is PgSqlNativeConnection))
-                sServerVersion = Connection.InnerConnection.GetServerVersion();
+                sServerVersion = Connection.InnerConnection.ServerVersionNormalized;
             }
             catch (NotSupportedException) {
             };
@@ -1087,12 +1087,14 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
       }
 
       bool NeedPaging;
-      Command FExecCmd = new Command(InnerConn.GetProtocol(), AddPagingHandling(Sql, startRecord, maxRecords, CommandBehavior.Default, out NeedPaging), FetchAll);
+      Command FExecCmd = new Command(InnerConn.Protocol, AddPagingHandling(Sql, startRecord, maxRecords, CommandBehavior.Default, out NeedPaging), FetchAll);
       FExecCmd.SetUseCursorStatement(NeedPaging);
-      FExecCmd.SetUnpreparedExecute(UnpreparedExecute);
+      // A statement without parameters that is prepared only for this run goes as a simple query,
+      // which also lets one command hold several statements.
+      FExecCmd.SetUnpreparedExecute(UnpreparedExecute || (implicitPrepare && FilledParams.Count == 0 && CommandType != CommandType.StoredProcedure));
       FExecCmd.SetImplicitPrepare(implicitPrepare);
       FExecCmd.SetFastUpdate(InnerConn.SupportDescribeMetadata());
-      InnerConn.GetProtocol().SetDefaultCommandTimeout(CommandTimeout);
+      InnerConn.Protocol.SetTimeout(CommandTimeout);
       // In delayed-prepare state nothing is sent now; the SQL is bound and sent in
       // InternalExecute.
       if (!FExecCmd.IsDelayedPrepareState()) {
@@ -1116,12 +1118,12 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
           // On failure the connection is marked failed. Error events are raised only when local
           // failover is not handling it, and the transaction is rolled back if the options ask for
           // that. Rollback errors are swallowed so the original exception is the one rethrown.
-          Connection.SetFail(E);
+          Connection.HandleFatalError(E);
           if (PgSqlE != null && !this.Connection.LocalFailover)
             FConnection.OnError(this, PgSqlE.Error);
 
 
-          if (Transaction != null && Connection.GetConnectionOptions().GetTransactionErrorBehavior() == TransactionErrorBehavior.RollbackTransaction) {
+          if (Transaction != null && Connection.Options.TransactionErrorBehavior == TransactionErrorBehavior.RollbackTransaction) {
             try {
               Transaction.Rollback();
             }
@@ -1282,7 +1284,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
           Smt.SetSql(BindParameters(AddPagingHandling(Sql, startRecord, maxRecords, behavior, out NeedPaging), true));
           Smt.SetUseCursorStatement(NeedPaging);
         }
-        else Smt.SetParams(SetParamsByte(InnerConn.GetServerVersion(), InnerConn.GetCharset().GetEncoding(), FilledParams, InnerConn.IsPositionalQuery()));
+        else Smt.SetParams(SetParamsByte(InnerConn.ServerVersionNormalized, InnerConn.Session.GetEncoding(), FilledParams, InnerConn.IsPositionalQuery()));
         PgSqlMonitor.TraceExecute(MonitorTracePoint.ExecuteStart, this, Smt.GetPlan(), -1);
         CommandBehavior CorrectedBehavior = behavior;
 
@@ -1291,7 +1293,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
           foreach (FieldDescriptor precDesc in Smt.GetParamDescriptions())
           {
             // A parameter with type modifier 1790 clears SchemaOnly so rows are still fetched.
-            if (precDesc.typeMod == 1790)
+            if (precDesc.TypeOid == 1790)
             {
               int correctedMask = ~ (int)CommandBehavior.SchemaOnly;
               CorrectedBehavior = (CommandBehavior)((int)CorrectedBehavior & (int)correctedMask);
@@ -1316,7 +1318,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
         // A single "return_value" parameter with type modifier 1790 that gives one row and one
         // column is read as a cursor name, and that cursor's data is returned instead.
         if (Smt.GetParamDescriptions() != null && Smt.GetParamDescriptions().Length == 1
-          && Smt.GetParamDescriptions()[0].typeMod == 1790
+          && Smt.GetParamDescriptions()[0].TypeOid == 1790
           && Smt.GetParamDescriptions()[0].name == "return_value"
           && Smt.GetColumnCount() == 1
           && Smt.GetRowCount() == 1
@@ -1340,13 +1342,13 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
         PgSqlMonitor.TraceError(E, this);
 
         PgSqlException PgSqlE = E as PgSqlException;
-        innerConnection.SetFail(E);
+        innerConnection.HandleFatalError(E);
 
 
         if (PgSqlE != null && !Connection.LocalFailover)
           FConnection.OnError(this, PgSqlE.Error);
 
-        if (Transaction != null && innerConnection.GetConnectionOptions().GetTransactionErrorBehavior() == TransactionErrorBehavior.RollbackTransaction) {
+        if (Transaction != null && innerConnection.Options.TransactionErrorBehavior == TransactionErrorBehavior.RollbackTransaction) {
           try {
             Transaction.Rollback();
           }
@@ -1365,7 +1367,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
       if (FConnection != null && FConnection.State != ConnectionState.Closed) {
         PgSqlInnerConnection IntConn = FConnection.GetInnerConnection();
         if (IntConn != null)
-          IntConn.CancelRequest();
+          IntConn.ResetProtocol();
       }
     }
 
@@ -1570,15 +1572,15 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
             PgSqlConnectionOptions connectionOptions = FConnection.ConnectionOptions as PgSqlConnectionOptions;
             if (connectionOptions != null) {
               if (!FCommandTimeoutAssigned) {
-                CommandTimeout = connectionOptions.GetCommandTimeout();
+                CommandTimeout = connectionOptions.CommandTimeout;
                 FCommandTimeoutAssigned = false;
               }
               if (!FUnpreparedExecuteAssigned) {
-                UnpreparedExecute = connectionOptions.GetUnpreparedExecute();
+                UnpreparedExecute = connectionOptions.UnpreparedExecute;
                 FUnpreparedExecuteAssigned = false;
               }
               if (!FFetchAllAssigned) {
-                FetchAll = connectionOptions.GetFetchAll();
+                FetchAll = connectionOptions.DefaultFetchAll;
                 FFetchAllAssigned = false;
               }
             }

@@ -105,9 +105,9 @@ namespace Devart.Data.PostgreSql
 			{
 				if (autocommit != value)
 				{
+					autocommit = value;
 					if (State == ConnectionState.Open)
 						AutoCommitToManual();
-					autocommit = value;
 				}
 			}
 		}
@@ -127,14 +127,14 @@ namespace Devart.Data.PostgreSql
 				PgSqlInnerConnection pgSqlInnerConnection = (InnerConnection as PgSqlInnerConnection);
 				if (pgSqlInnerConnection != null)
 				{
-					if (pgSqlInnerConnection.GetClientEncoding().ToUpper() == "UTF8")
+					if (pgSqlInnerConnection.ClientEncodingName.ToUpper() == "UTF8")
 						return true;
 					return false;
 				}
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return false;
-				return options.GetUnicode();
+				return options.Unicode;
 			}
 			set
 			{
@@ -162,11 +162,11 @@ namespace Devart.Data.PostgreSql
 			{
 				PgSqlInnerConnection pgSqlInnerConnection = (InnerConnection as PgSqlInnerConnection);
 				if (pgSqlInnerConnection != null)
-					return pgSqlInnerConnection.GetClientEncoding();
+					return pgSqlInnerConnection.ClientEncodingName;
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return "";
-				return options.GetCharset();
+				return options.CharacterSet;
 			}
 			set
 			{
@@ -186,11 +186,11 @@ namespace Devart.Data.PostgreSql
 			{
 				PgSqlInnerConnection pgSqlInnerConnection = (InnerConnection as PgSqlInnerConnection);
 				if (pgSqlInnerConnection != null)
-					return pgSqlInnerConnection.GetProtocolVersion();
+					return pgSqlInnerConnection.ProtocolVersion;
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return ProtocolVersion.Undefined;
-				return options.GetProtocolVersion();
+				return options.Protocol;
 			}
 		}
 
@@ -260,7 +260,7 @@ namespace Devart.Data.PostgreSql
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return "";
-				return options.GetUserId();
+				return options.UserId;
 			}
 			set
 			{
@@ -285,7 +285,7 @@ namespace Devart.Data.PostgreSql
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return "";
-				return options.GetPassword();
+				return options.Password;
 			}
 			set
 			{
@@ -314,7 +314,7 @@ namespace Devart.Data.PostgreSql
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return "";
-				return options.GetHost();
+				return options.Host;
 			}
 			set
 			{
@@ -388,7 +388,7 @@ namespace Devart.Data.PostgreSql
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return "";
-				return options.GetInitialSchema();
+				return options.Schema;
 			}
 			set
 			{
@@ -417,11 +417,11 @@ namespace Devart.Data.PostgreSql
 			{
 				PgSqlInnerConnection pgSqlInnerConnection = (InnerConnection as PgSqlInnerConnection);
 				if (pgSqlInnerConnection != null)
-					return pgSqlInnerConnection.GetDatabase();
+					return pgSqlInnerConnection.Options.Database;
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return "";
-				return options.GetDatabase();
+				return options.Database;
 			}
 			set
 			{
@@ -455,7 +455,7 @@ namespace Devart.Data.PostgreSql
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return 5432;
-				return options.GetPort();
+				return options.Port;
 			}
 			set
 			{
@@ -504,7 +504,7 @@ namespace Devart.Data.PostgreSql
 				PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 				if (options == null)
 					return 15;
-				return options.GetConnectionTimeout();
+				return options.ConnectionTimeout;
 			}
 		}
 
@@ -558,9 +558,9 @@ namespace Devart.Data.PostgreSql
 				{
 					base.Open();
 					var inner = GetInnerConnection();
-					if (!inner.GetSession().IsInitialized())
-						inner.InitializeSession();
-					if (inner.GetServerVersion().CompareTo("07.04") < 0)
+					if (!inner.Session.IsInitialized())
+						inner.InitSession();
+					if (inner.ServerVersionNormalized.CompareTo("07.04") < 0)
 						AutoCommitToManual();
 				}
 				catch (PgSqlException ex)
@@ -600,7 +600,7 @@ namespace Devart.Data.PostgreSql
 			}
 			catch (Exception ex)
 			{
-				GetInnerConnection().SetBroken(ex);
+				GetInnerConnection().HandleFatalError(ex);
 				throw ex;
 			}
 		}
@@ -707,7 +707,7 @@ namespace Devart.Data.PostgreSql
 
 					PgSqlInnerConnection pgSqlInnerConnection = GetInnerConnection();
 					PgSqlException exception = (ex as PgSqlException);
-					pgSqlInnerConnection.SetBroken(ex);
+					pgSqlInnerConnection.HandleFatalError(ex);
 					LocalFailoverManager.DoLocalFailoverEvent(this, ConnectionLostCause.Reconnect, RetryMode.Raise, ex);
 					if (exception != null)
 						OnError(this, exception.Error);
@@ -716,6 +716,7 @@ namespace Devart.Data.PostgreSql
 				finally
 				{
 					command.Dispose();
+					transaction = null;
 				}
 			}
 
@@ -745,7 +746,7 @@ namespace Devart.Data.PostgreSql
 
 					PgSqlInnerConnection pgSqlInnerConnection = GetInnerConnection();
 					PgSqlException exception = ex as PgSqlException;
-					pgSqlInnerConnection.SetBroken(ex);
+					pgSqlInnerConnection.HandleFatalError(ex);
 					LocalFailoverManager.DoLocalFailoverEvent(this, ConnectionLostCause.Reconnect, RetryMode.Raise, ex);
 					if (exception != null)
 						OnError(this, exception.Error);
@@ -754,6 +755,7 @@ namespace Devart.Data.PostgreSql
 				finally
 				{
 					command.Dispose();
+					transaction = null;
 				}
 			}
 
@@ -784,9 +786,9 @@ namespace Devart.Data.PostgreSql
 			PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 			if (options != null)
 			{
-				command.UnpreparedExecute = options.GetUnpreparedExecute();
-				command.CommandTimeout = options.GetDefaultCommandTimeout();
-				command.FetchAll = options.GetFetchAll();
+				command.UnpreparedExecute = options.UnpreparedExecute;
+				command.CommandTimeout = options.CommandTimeout;
+				command.FetchAll = options.DefaultFetchAll;
 			}
 			return command;
 		}
@@ -856,6 +858,43 @@ namespace Devart.Data.PostgreSql
 			{
 				base.Close();
 			}
+		}
+
+		/// <summary>
+		/// The metadata collections (PgSqlMetaDataCollectionNames) from the server's catalogs.
+		/// </summary>
+		public override DataTable GetSchema(string collectionName, string[] restrictionValues)
+		{
+			Utils.CheckConnectionOpen(this);
+			return new PgSqlMetaData(this).GetSchema(collectionName, restrictionValues);
+		}
+
+		public override DataTable GetSchema(string collectionName)
+		{
+			return GetSchema(collectionName, null);
+		}
+
+		public override DataTable GetSchema()
+		{
+			return GetSchema(null, null);
+		}
+
+		/// <summary>
+		/// The connection alerters register on.
+		/// </summary>
+		internal PgSqlConnection ProviderSpecificConnection
+		{
+			get { return this; }
+		}
+
+		internal void AddAlerter(string[] names, PgSqlAlerterAlertEventHandler onAlert, PgSqlAlerterErrorEventHandler onError)
+		{
+			GetNotificationListener().Listen(names, onAlert, onError);
+		}
+
+		internal void RemoveAlerter(string[] names, PgSqlAlerterAlertEventHandler onAlert, PgSqlAlerterErrorEventHandler onError)
+		{
+			GetNotificationListener().Unlisten(names, onAlert, onError);
 		}
 
 		internal NotificationListener GetNotificationListener()
@@ -928,9 +967,9 @@ namespace Devart.Data.PostgreSql
 				authenticationPromptHandler(this, eventArgs);
 		}
 
-		internal void OnSshHostKeyConfirmation(string host, string remoteIP, int port, string algorithmName, string fingerprint, string randomart, ref SshHostKeyConfirmation confirmation)
+		internal void OnSshHostKeyConfirmation(string warning, string host, int port, string keyType, string md5Fingerprint, string sha1Fingerprint, ref SshHostKeyConfirmation confirmation)
 		{
-			SshHostKeyConfirmationEventArgs eventArgs = new SshHostKeyConfirmationEventArgs(host, remoteIP, port, algorithmName, fingerprint, randomart, confirmation);
+			SshHostKeyConfirmationEventArgs eventArgs = new SshHostKeyConfirmationEventArgs(warning, host, port, keyType, md5Fingerprint, sha1Fingerprint, confirmation);
 			if (sshHostKeyConfirmationHandler != null)
 			{
 				sshHostKeyConfirmationHandler(this, eventArgs);
@@ -962,7 +1001,7 @@ namespace Devart.Data.PostgreSql
 		{
 			PgSqlInnerConnection pgSqlInnerConnection = (InnerConnection as PgSqlInnerConnection);
 			if (pgSqlInnerConnection != null)
-				pgSqlInnerConnection.ResetDatabase();
+				pgSqlInnerConnection.CloseInternals();
 
 			this.Close();
 			this.Open();
@@ -1073,13 +1112,13 @@ namespace Devart.Data.PostgreSql
 						sslOptions = new SslOptions();
 					else
 						sslOptions = new SslOptions(
-							options.GetSslMode(),
-							options.GetSslCipherList(),
-							options.GetSslCACert(),
-							options.GetSslCert(),
-							options.GetSslOld(),
-							options.GetSslKey(),
-							options.GetSslTlsProtocol());
+							options.SslCipherList,
+							options.SslCaCert,
+							options.SslCert,
+							options.SslKey,
+							options.SslMode,
+							options.SslTlsProtocol,
+							options.SslOld);
 					sslOptions.PropertyChanged += new SslOptionChangedHandler(sslOptions_PropertyChanged);
 				}
 
@@ -1173,16 +1212,16 @@ namespace Devart.Data.PostgreSql
 						sshOptions = new SshOptions();
 					else
 						sshOptions = new SshOptions(
-							options.GetSshHost(),
-							options.GetSshUser(),
-							options.GetSshPort(),
-							options.GetSshPassword(),
-							options.GetSshCipherList(),
-							options.GetSshPrivateKey(),
-							options.GetSshPassphrase(),
-							options.GetSshAuthenticationType(),
-							options.GetSshHostKey(),
-							options.GetSshStrictHostKeyChecking());
+							options.SshHost,
+							options.SshPort,
+							options.SshUser,
+							options.SshPassword,
+							options.SshCipherList,
+							options.SshPrivateKey,
+							options.SshPassphrase,
+							options.SshAuthenticationType,
+							options.SshHostKey,
+							options.SshStrictHostKeyChecking);
 					sshOptions.PropertyChanged += new SshOptionChangedHandler(sshOptions_PropertyChanged);
 				}
 
@@ -1276,7 +1315,7 @@ namespace Devart.Data.PostgreSql
 				{
 					PgSqlConnectionOptions options = ConnectionOptions as PgSqlConnectionOptions;
 					if (options != null)
-						proxyOptions = new ProxyOptions(options.GetProxyHost(), options.GetProxyPort(), options.GetProxyUser(), options.GetProxyPassword());
+						proxyOptions = new ProxyOptions(options.ProxyHost, options.ProxyPort, options.ProxyUser, options.ProxyPassword);
 					else
 						proxyOptions = new ProxyOptions();
 					proxyOptions.PropertyChanged += new ProxyOptionsPropertyChanged(proxyOptions_PropertyChanged);

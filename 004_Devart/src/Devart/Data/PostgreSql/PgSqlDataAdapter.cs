@@ -323,7 +323,7 @@ namespace Devart.Data.PostgreSql
       // Columns are built before the base fill so that the fill loads into them by name.
       BuildColumnsFromReader(dataTable, dataReader, tableMapping, ReturnProviderSpecificTypes, readerMappings, out columnIndexHtRow);
       if (pgSqlTable != null)
-        pgSqlTable.columnIndexHtRow = columnIndexHtRow;
+        pgSqlTable.columnRowTypes = columnIndexHtRow;
 
       if (dataSet != null)
         result = base.Fill(dataSet, srcTable, dataReader, startRecord, maxRecords);
@@ -447,9 +447,9 @@ namespace Devart.Data.PostgreSql
         {
           bool hasBigInt = false;
           // hasBigInt stays false unless the inner connection is a PgSqlInnerConnection.
-          string version = reader.Connection.InnerConnection.ServerVersionNormalized();
+          string version = reader.Connection.InnerConnection.ServerVersionNormalized;
           if (reader.Connection.InnerConnection is PgSqlInnerConnection)
-            hasBigInt = ((PgSqlInnerConnection)reader.Connection.InnerConnection).Options().StreamSupport();
+            hasBigInt = ((PgSqlInnerConnection)reader.Connection.InnerConnection).Options.AllowDateTimeOffset;
 
           // Composite columns are recorded in columnIndexHtRow under their mapped name. FillTable
           // uses this after the base fill to spread their attributes into columns.

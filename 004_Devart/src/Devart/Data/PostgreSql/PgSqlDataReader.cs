@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Text;
 using Devart.Common;
 
@@ -203,8 +204,8 @@ namespace Devart.Data.PostgreSql
 				// an ordinal string comparison orders them correctly: "10.00" compares greater
 				// than "09.04".
 				bool handleInetNet = (this.connection != null &&
-					this.connection.InnerConnection.GetServerInfo() != null &&
-					string.Compare(this.connection.InnerConnection.GetServerVersion(), "08.01") >= 0);
+					this.connection.InnerConnection.ServerVersion != null &&
+					string.Compare(this.connection.InnerConnection.ServerVersionNormalized, "08.01") >= 0);
 				result = new PgSqlValueReader[columnInfos.Length];
 				for (int i = 0; i < columnInfos.Length; i++)
 				{
@@ -225,7 +226,7 @@ namespace Devart.Data.PostgreSql
 					result[i] = PgSqlValueReader.CreateFromReaderOptions(
 						this.connection, realType, columnInfos[i].DataTypeOid,
 						columnInfos[i].Format == 0, this.innerConnection);
-					result[i].ColumnType(realType);
+					result[i].ColumnType = realType;
 				}
 			}
 			return result;
@@ -272,7 +273,7 @@ namespace Devart.Data.PostgreSql
 			else if (innerConnection != null)
 			{
 				// A reader built from an inner connection alone releases itself there instead.
-				innerConnection.ReleaseReader();
+				innerConnection.ReaderClosed();
 			}
 			return;
 		}
@@ -375,7 +376,7 @@ namespace Devart.Data.PostgreSql
 				PgSqlMonitor.TraceError(exception, this.innerConnection);
 				PgSqlException pgEx = exception as PgSqlException;
 
-				this.innerConnection.HandleError(exception);
+				this.innerConnection.HandleFatalError(exception);
 
 				if (Connection != null)
 				{
@@ -495,13 +496,13 @@ namespace Devart.Data.PostgreSql
 			DataColumn IsAliased = resultColumns.Add(SchemaTableColumn.IsAliased, typeof(String));
 			DataColumn DefaultValue = resultColumns.Add(SchemaTableOptionalColumn.DefaultValue, typeof(string));
 			DataColumn ProviderSpecificDataType = resultColumns.Add(SchemaTableOptionalColumn.ProviderSpecificDataType, typeof(Type));
-			DataColumn DataTypeName = resultColumns.Add(SchemaTableOptionalColumn.DataTypeName, typeof(string));
+			DataColumn DataTypeName = resultColumns.Add("DataTypeName", typeof(string));
 
 			PgSqlSelectStatement selectStatement = new PgSqlSelectStatement();
 
 			SelectTableCollection tables = null;
 			SelectColumnCollection columns = null;
-			string serverVersion = innerConnection.GetServerVersion();
+			string serverVersion = innerConnection.ServerVersionNormalized;
 
 			int schemaColumnOrdinal = 0;
 
@@ -838,7 +839,7 @@ namespace Devart.Data.PostgreSql
 						{
 							// Geometry and geography OIDs are reported with OID 17, so they map to
 							// the same CLR type as that OID.
-							if (baseDataType == this.innerConnection.GetGeometryTypeOid() || baseDataType == this.innerConnection.GetGeographyTypeOid())
+							if (baseDataType == this.innerConnection.GeometryOid || baseDataType == this.innerConnection.GeographyOid)
 							{
 								baseDataType = 17;
 							}
@@ -908,12 +909,12 @@ namespace Devart.Data.PostgreSql
 						newRow[SchemaTableColumn.NumericScale] = columnScale;
 						bool isUdtAsBytes = false;
 						if (this.innerConnection != null)
-							isUdtAsBytes = this.innerConnection.GetOptions().IsUdtAsBytes();
+							isUdtAsBytes = this.innerConnection.Options.AllowDateTimeOffset;
 						newRow[SchemaTableColumn.DataType] = PgSqlUtils.PgSqlTypeToType(baseDataType, isUdtAsBytes);
 						int datatype = Convert.ToInt32(fieldInfo["datatype"]);
 						if (this.innerConnection != null)
 						{
-							if (datatype == this.innerConnection.GetGeometryTypeOid() || datatype == this.innerConnection.GetGeographyTypeOid())
+							if (datatype == this.innerConnection.GeometryOid || datatype == this.innerConnection.GeographyOid)
 							{
 								datatype = 17;
 							}
@@ -924,10 +925,10 @@ namespace Devart.Data.PostgreSql
 						if (TypeMapper.IsArrayType(baseDataType) && baseDataType != 1028)
 						{
 							int itemType = (int)TypeMapper.GetElementType(baseDataType, true);
-							newRow[SchemaTableOptionalColumn.DataTypeName] = TypeMapper.GetTypeName(itemType);
+							newRow["DataTypeName"] = TypeMapper.GetTypeName(itemType);
 						}
 						else
-							newRow[SchemaTableOptionalColumn.DataTypeName] = TypeMapper.GetTypeName(baseDataType);
+							newRow["DataTypeName"] = TypeMapper.GetTypeName(baseDataType);
 						newRow[SchemaTableColumn.IsLong] = (type == PgSqlType.ByteA);
 						newRow[SchemaTableColumn.AllowDBNull] = !(bool)fieldInfo["isnull"];
 						newRow[SchemaTableOptionalColumn.IsReadOnly] = (type == PgSqlType.Oid);
@@ -956,7 +957,7 @@ namespace Devart.Data.PostgreSql
 						// Auto-increment detection depends on the connection: an identity-style
 						// default expression, the attidentity flag on "10.00" servers, or
 						// otherwise false.
-						if (this.innerConnection.UsesIdentityDefault())
+						if (this.innerConnection.IsRedshift)
 							newRow[SchemaTableOptionalColumn.IsAutoIncrement] = (fieldInfo["defvalue"] != null
 								&& fieldInfo["defvalue"] != DBNull.Value && fieldInfo["defvalue"].ToString().StartsWith("\"identity\"("));
 						else
@@ -1179,7 +1180,7 @@ namespace Devart.Data.PostgreSql
 					// protocol 2.0) and statements with no resolvable table lose their base names
 					// and become read-only.
 					if (colName.Trim() == "?column?" || (tableOid == 0
-						&& innerConnection.GetProtocolVersion() != ProtocolVersion.Ver20)
+						&& innerConnection.ProtocolVersion != ProtocolVersion.Ver20)
 						|| (schemaName == string.Empty && tableName == string.Empty))
 					{
 						if (colName.Trim() == "?column?")
@@ -1246,7 +1247,7 @@ namespace Devart.Data.PostgreSql
 					{
 						newRow[DataTypeName] = TypeMapper.GetTypeName(resultSet.GetField(i).DataTypeOid);
 					}
-					if (colName.Trim() == "?column?" || (tableOid == 0 && innerConnection.GetProtocolVersion() != ProtocolVersion.Ver20))
+					if (colName.Trim() == "?column?" || (tableOid == 0 && innerConnection.ProtocolVersion != ProtocolVersion.Ver20))
 					{
 						if (colName.Trim() == "?column?")
 						{
@@ -1329,7 +1330,7 @@ namespace Devart.Data.PostgreSql
 					case PgSqlType.Line:
 						// Servers from "09.04" on parse line values with the line parser. Older
 						// servers use the segment parser.
-						if (this.innerConnection.GetServerVersion().CompareTo("09.04") >= 0)
+						if (this.innerConnection.ServerVersionNormalized.CompareTo("09.04") >= 0)
 							PgSqlLine.Parse(aValStr);
 						else
 							PgSqlLSeg.Parse(aValStr);
@@ -1532,14 +1533,14 @@ namespace Devart.Data.PostgreSql
 			VerifyColumnIndex(i);
 			bool isUdtAsBytes = false;
 			if (this.innerConnection != null)
-				isUdtAsBytes = innerConnection.GetOptions().IsUdtAsBytes();
+				isUdtAsBytes = innerConnection.Options.AllowDateTimeOffset;
 			return PgSqlUtils.PgSqlTypeToType(resultSet.GetField(i).TypeOid, isUdtAsBytes);
 		}
 
 		internal PgSqlType GetColumnType(int i)
 		{
 			VerifyColumnIndex(i);
-			return converters[i].ColumnType();
+			return converters[i].ColumnType;
 		}
 
 		/// <summary>
@@ -1549,9 +1550,9 @@ namespace Devart.Data.PostgreSql
 		{
 			VerifyColumnIndex(i);
 			int type = resultSet.GetField(i).DataTypeOid;
-			if (this.innerConnection != null && type == this.innerConnection.GetGeometryTypeOid())
+			if (this.innerConnection != null && type == this.innerConnection.GeometryOid)
 				return "GEOMETRY";
-			if (this.innerConnection != null && type == this.innerConnection.GetGeographyTypeOid())
+			if (this.innerConnection != null && type == this.innerConnection.GeographyOid)
 				return "GEOGRAPHY";
 			// Known provider types report their enum name in upper case. Anything else falls back
 			// to the type mapper's display name.
@@ -1824,7 +1825,7 @@ namespace Devart.Data.PostgreSql
 			if (value_len == UNKNOWN_COLUMN_LENGTH || value_len == 0)
 				return 0;
 
-			return converters[i].ReadByte(value, value_offset, value_len);
+			return converters[i].GetByte(value, value_offset, value_len);
 		}
 
 		/// <summary>
@@ -1839,7 +1840,7 @@ namespace Devart.Data.PostgreSql
 			if (value_len == UNKNOWN_COLUMN_LENGTH || value_len == 0)
 				return '\0';
 
-			return converters[i].ReadChar(value, value_offset, value_len);
+			return converters[i].GetChar(value, value_offset, value_len);
 		}
 
 		/// <summary>
@@ -1869,7 +1870,7 @@ namespace Devart.Data.PostgreSql
 			if (value_len == UNKNOWN_COLUMN_LENGTH || value_len == 0)
 				return Guid.Empty;
 
-			return converters[i].ReadGuid(value, value_offset, value_len);
+			return converters[i].GetGuid(value, value_offset, value_len);
 		}
 
 		/// <summary>
@@ -1896,7 +1897,7 @@ namespace Devart.Data.PostgreSql
 			if (IsSeqAccessMode)
 			{
 				// Sequential chunked byte reads are allowed only on the binary column type.
-				if (converters[i].ColumnType() != PgSqlType.ByteA)
+				if (converters[i].ColumnType != PgSqlType.ByteA)
 					throw new InvalidCastException(MessageResources.GetString("NonBlobColumn", GetName(i)));
 				return ReadSequentialBytes(i, fieldOffset, buffer, bufferOffset, length);
 			}
@@ -1948,19 +1949,19 @@ namespace Devart.Data.PostgreSql
 			CheckAccessorArgs(i, "GetChars");
 			if (IsSeqAccessMode)
 			{
-				PgSqlType columnType = converters[i].ColumnType();
+				PgSqlType columnType = converters[i].ColumnType;
 				if (!PgSqlUtils.IsTextTypes(columnType) && columnType != PgSqlType.ByteA)
 					throw new InvalidCastException(MessageResources.GetString("NonCharColumn", GetName(i)));
 				return ReadSequentialChars(i, fieldOffset, buffer, bufferOffset, length);
 			}
 
-			PgSqlType type = converters[i].ColumnType();
+			PgSqlType type = converters[i].ColumnType;
 			if (!PgSqlUtils.IsTextTypes(type) && type != PgSqlType.ByteA)
 				throw new InvalidCastException(string.Format("Unsupported type for '{0}' field.", GetName(i)));
 
 			int value_offset = 0;
 			int value_len = 0;
-			Encoding encoding = innerConnection.GetProtocol().GetEncoding();
+			Encoding encoding = innerConnection.Protocol.GetEncoding();
 			byte[] value = GetBytes(i, out value_offset, out value_len);
 			if (value == null || value_len == UNKNOWN_COLUMN_LENGTH)
 				return -1;

@@ -8,7 +8,7 @@ using Devart.Common;
 
 #endregion
 
-public class PgSqlDataSourceEnumerator : DbDataSourceEnumerator
+public class PgSqlDataSourceEnumerator : Devart.Common.DbDataSourceEnumerator
 {
   #region Fields
 

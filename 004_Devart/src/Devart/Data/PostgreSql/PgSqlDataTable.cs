@@ -662,7 +662,7 @@ protected override void AddPropertyDescriptor(PropertyDescriptorCollection prope
 
 #region Internal Properties
 
-internal DbDataAdapter DataAdapter
+internal Devart.Common.DbDataAdapter DataAdapter
 {
 	get
 	{
@@ -685,6 +685,14 @@ private void SetSelectCommand()
 internal object GetModifiedObjectTree(DbDataRowView row, object val, PropertyDescriptor property)
 {
 	return MakeModifiedObjectTree(row, val, property);
+}
+
+/// <summary>
+/// Stores a composite value edited through a nested row view into its column.
+/// </summary>
+internal void PgSqlObjectColumnValueSetPatch(DbDataRowView row, object val, PropertyDescriptor property)
+{
+	row.Row[property.Name] = GetModifiedObjectTree(row, val, property);
 }
 
 #endregion

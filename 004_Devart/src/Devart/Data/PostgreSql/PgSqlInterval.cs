@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Xml;
 using System.Text;
+using Devart.Common;
 
 namespace Devart.Data.PostgreSql
 {
@@ -83,9 +84,9 @@ namespace Devart.Data.PostgreSql
       usrMilliseconds = ts.Milliseconds;
 
       months = 0;
-      // The cast applies to TotalSeconds before the divisions, so whole days are truncated toward
-      // zero. For example, 90000 seconds gives 1 day and 3600 remaining seconds.
-      days = (int)ts.TotalSeconds / 24 / 60 / 60;
+      // Whole days are truncated toward zero. For example, 90000 seconds gives 1 day and 3600
+      // remaining seconds.
+      days = (int)(ts.TotalSeconds / 24 / 60 / 60);
       // Seconds keep only the part below one day, including any fraction, and carry the sign of
       // the original span.
       seconds = ts.TotalSeconds - days * 24 * 60 * 60;
@@ -416,17 +417,18 @@ namespace Devart.Data.PostgreSql
         result.Append(Months);
         result.Append(" Month ");
       }
-      if (Days != 0)
+      // Days and hours are written as stored, so 100 hours stay 100 hours and don't become 4 days.
+      if (days != 0)
       {
-        result.Append(Days);
+        result.Append(days);
         result.Append(" Days ");
       }
 
       // A single minus sign is written if any time part is negative, and the parts are then
       // written as absolute values.
-      if (Hours < 0 || Minutes < 0 || Seconds < 0 || Milliseconds < 0)
+      if (Hours < 0 || Minutes < 0 || Seconds < 0 || Milliseconds < 0 || seconds < 0)
         result.Append("-");
-      string oneTime = Math.Abs(Hours).ToString();
+      string oneTime = ((long)Math.Abs(seconds) / 3600).ToString();
       if (oneTime.Length == 1)
         result.Append("0");
       result.Append(oneTime);
@@ -442,8 +444,9 @@ namespace Devart.Data.PostgreSql
       if (oneTime.Length == 1)
         result.Append("0");
       result.Append(oneTime);
-      if (Milliseconds != 0)
-        result.Append("." + Math.Abs(Milliseconds).ToString("000").TrimEnd('0'));
+      long microseconds = (long)Math.Round(Math.Abs(seconds) * 1000000) % 1000000;
+      if (microseconds != 0)
+        result.Append("." + microseconds.ToString("000000").TrimEnd('0'));
 
       return result.ToString();
     }
@@ -463,7 +466,7 @@ namespace Devart.Data.PostgreSql
       if (!string.IsNullOrEmpty(value) && double.TryParse(value, out interval))
         return new PgSqlInterval(0, interval);
       
-      byte[] buf = EncodingProvider.DefaultEncoding().GetBytes(value);
+      byte[] buf = EncodingHelper.DefaultEncoding().GetBytes(value);
       int years, months, daysExt, daysMB, days;
       double seconds;
       sbyte[] time = null;
@@ -643,13 +646,12 @@ namespace Devart.Data.PostgreSql
       if (value.months / 12 < -29986)
         return TimeSpan.MinValue;
 
-      // Leftover months below one year are ignored here. Only whole years are converted into days.
       long tempDays = value.days;
 
-      const int AverageDaysInYear = 355;
-      // Each year counts as 355 days. For example, 24 months and 1 day becomes 711 days plus the
-      // seconds.
-      tempDays += (value.months / 12) * AverageDaysInYear;
+      const int AverageDaysInYear = 365;
+      // Each year counts as 365 days and each leftover month as 30. For example, 26 months and 1
+      // day becomes 791 days plus the seconds.
+      tempDays += (value.months / 12) * AverageDaysInYear + (value.months % 12) * 30;
 
       // The range check is done in double before the cast to long, so a value outside the TimeSpan
       // range clamps to the limit instead of wrapping around.
@@ -658,7 +660,7 @@ namespace Devart.Data.PostgreSql
       if (((tempDays * 24 * 3600 + value.seconds) * 10 * 1000 * 1000) < TimeSpan.MinValue.Ticks)
         return TimeSpan.MinValue;
 
-      return new TimeSpan((long)((tempDays * 24 * 3600 + value.seconds) * 10 * 1000 * 1000));
+      return new TimeSpan((long)Math.Round((tempDays * 24 * 3600 + value.seconds) * 10 * 1000 * 1000));
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Devart.Common;
 using System.Data.SqlTypes;
 using System.IO;
 
@@ -238,7 +239,7 @@ namespace Devart.Data.PostgreSql
       // m_fd is 0 by default until Open runs; -1 marks a descriptor that has already been
       // released, so closing it twice is avoided.
       if (m_fd != -1)
-        LargeObjectApi.CloseFile(m_fd);
+        LargeObjectApi.CloseLargeObject(m_fd);
       m_fd = -1;
       m_isOpen = false;
     }
@@ -283,7 +284,7 @@ namespace Devart.Data.PostgreSql
         checkOpen();
         // In uncached mode the new length is cast to int, so lengths above int.MaxValue are not
         // supported.
-        LargeObjectApi.TruncateFile(m_fd, (int)value);
+        LargeObjectApi.TruncateLargeObject(m_fd, (int)value);
       }
       // The position is clamped so that it never points past the new end.
       m_position = Math.Min(m_position, value);
@@ -309,7 +310,7 @@ namespace Devart.Data.PostgreSql
       {
         // The SeekOrigin values Begin, Current and End are 0, 1 and 2, the same whence codes the
         // server seek uses.
-        retCode = LargeObjectApi.SeekFile(m_fd, (int)offset, ((int)origin));
+        retCode = LargeObjectApi.SeekLargeObject(m_fd, (int)offset, ((int)origin));
       }
       else
       {
@@ -447,7 +448,7 @@ namespace Devart.Data.PostgreSql
     public int Create()
     {
       // Create only assigns the oid. Open must still be called before reading or writing.
-      m_oid = m_connection.GetInnerConnection().GetLargeObjectFunctions().Create();
+      m_oid = m_connection.GetInnerConnection().LargeObjects.CreateLargeObject();
       return m_oid;
     }
 
@@ -489,7 +490,7 @@ namespace Devart.Data.PostgreSql
         throw new InvalidOperationException("Data is Null. This method or property cannot be called on Null values.");
       // The server object is unlinked before local state is reset, so a failed unlink leaves this
       // instance usable. The descriptor is not closed here.
-      m_connection.GetInnerConnection().GetLargeObjectFunctions().UnLink(m_oid);
+      m_connection.GetInnerConnection().LargeObjects.UnlinkLargeObject(m_oid);
       if (m_cached && (m_cache != null))
         m_cache.Close();
       m_cache = null;
@@ -520,7 +521,7 @@ namespace Devart.Data.PostgreSql
       // save the fd that the file was opened under
       // so that Close will only close the fd if it
       // was actually opened
-      m_fd = LargeObjectApi.OpenFile(m_oid, (int)mode);
+      m_fd = LargeObjectApi.OpenLargeObject(m_oid, (int)mode);
       m_isOpen = true;
     }
 
@@ -528,7 +529,7 @@ namespace Devart.Data.PostgreSql
     {
       get
       {
-        return m_connection.GetInnerConnection().GetLargeObjectFunctions();
+        return m_connection.GetInnerConnection().LargeObjects;
       }
     }
 
@@ -536,8 +537,8 @@ namespace Devart.Data.PostgreSql
     {
       checkOpen();
       // remember old position
-      int retCode = LargeObjectApi.SeekFile(m_fd, 0, 2);
-      LargeObjectApi.SeekFile(m_fd, (int)m_position, 0);
+      int retCode = LargeObjectApi.SeekLargeObject(m_fd, 0, 2);
+      LargeObjectApi.SeekLargeObject(m_fd, (int)m_position, 0);
       return retCode;
     }
 
@@ -551,10 +552,14 @@ namespace Devart.Data.PostgreSql
       if (bytesToRetrieve > count)
         bytesToRetrieve = count;
 
-      // The loop keeps going until every requested byte has arrived. If the server returns 0
-      // before that, the loop does not end.
+      // The loop keeps going until every requested byte has arrived, or the server returns none.
       while (result < bytesToRetrieve)
-        result += LargeObjectApi.ReadFromStream(m_fd, bytes, offset + result, Math.Min(bytesToRetrieve - result, MAX_READ_WRITE_LENGTH));
+      {
+        int read = LargeObjectApi.ReadLargeObject(m_fd, bytes, offset + result, Math.Min(bytesToRetrieve - result, MAX_READ_WRITE_LENGTH));
+        if (read <= 0)
+          break;
+        result += read;
+      }
       return result;
     }
 
@@ -564,10 +569,15 @@ namespace Devart.Data.PostgreSql
 
       int result = 0;
 
-      // Writes are split into chunks of at most MAX_READ_WRITE_LENGTH bytes. If the server reports
-      // 0 bytes written, the loop does not end.
+      // Writes are split into chunks of at most MAX_READ_WRITE_LENGTH bytes; a chunk the server
+      // reports as not written ends the loop.
       while (result < count)
-        result += LargeObjectApi.WriteToStream(m_fd, bytes, offset + result, Math.Min(count - result, MAX_READ_WRITE_LENGTH));
+      {
+        int written = LargeObjectApi.WriteLargeObject(m_fd, bytes, offset + result, Math.Min(count - result, MAX_READ_WRITE_LENGTH));
+        if (written <= 0)
+          break;
+        result += written;
+      }
       return result;
     }
 
@@ -604,9 +614,9 @@ namespace Devart.Data.PostgreSql
       {
         // The whole cache is written from offset 0. The object is then truncated to the cache
         // length, so a shortened cache also shortens the server object.
-        LargeObjectApi.SeekFile(m_fd, 0, 0);
+        LargeObjectApi.SeekLargeObject(m_fd, 0, 0);
         writeBytes(m_cache.GetBuffer(), 0, (int)m_cache.Length);
-        LargeObjectApi.TruncateFile(m_fd, (int)(m_cache.Length));
+        LargeObjectApi.TruncateLargeObject(m_fd, (int)(m_cache.Length));
         m_cacheIsTouched = false;
       }
     }

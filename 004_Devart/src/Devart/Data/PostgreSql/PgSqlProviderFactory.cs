@@ -125,7 +125,8 @@ namespace Devart.Data.PostgreSql
 				Assembly assembly = null;
 				foreach (string version in versions)
 				{
-					assembly = Assembly.Load(string.Format(assemblyName, version));
+					try { assembly = Assembly.Load(string.Format(assemblyName, version)); }
+					catch (System.IO.IOException) { assembly = null; }
 					if (assembly != null)
 						break;
 				}

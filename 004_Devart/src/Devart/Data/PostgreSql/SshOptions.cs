@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using Devart.Common;
 
 namespace Devart.Data.PostgreSql
 {
@@ -317,7 +318,7 @@ namespace Devart.Data.PostgreSql
 		[RefreshProperties(RefreshProperties.Repaint)]
 		[Browsable(true)]
 		[ResourceKey("SshOptions_Strict_Host_Key_Checking")]
-		[DefaultValue("")]
+		[DefaultValue(false)]
 		public bool StrictHostKeyChecking
 		{
 			get

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using Devart.Common;
 
 namespace Devart.Data.PostgreSql
 {
@@ -10,7 +11,7 @@ namespace Devart.Data.PostgreSql
 		private string _caCert;
 		private string _cert;
 		private string _key;
-		private SslMode _sslMode;
+		private SslMode _sslMode = SslMode.Disable;
 		private string _tlsProtocol;
 		private bool _old;
 

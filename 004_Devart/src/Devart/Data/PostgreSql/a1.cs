@@ -100,6 +100,13 @@ namespace Devart.Data.PostgreSql
         Json = 114,
         JsonB = 3802,
         MacAddr8 = 774,
+        Oid = 26,
+        Cidr = 650,
+        Int4Range = 3904,
+        Int8Range = 3926,
+        NumRange = 3906,
+        TsRange = 3908,
+        TsTzRange = 3910,
     }
     /// <summary>
     /// These are enum codes, not wire protocol numbers: Ver30 is 2. Undefined is 65535, not 0.

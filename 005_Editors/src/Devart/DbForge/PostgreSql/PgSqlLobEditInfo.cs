@@ -1,12 +1,12 @@
 using Devart.Shell;
 using DevExpress.XtraEditors.Registrator;
 using Devart.Shell.Controls;
-using Devart.Shell.Interfaces;
 using Devart.DbForge.PostgreSql;
 using Editors.BitArrayLob;
 using Editors.BitArrayRepository;
 using Editors.ClobEdit;
 using Editors.GeometryLob;
+using Editors.GeometryRepository;
 using Editors.TextRepository;
 
 namespace Devart.DbForge.PostgreSql
@@ -29,14 +29,14 @@ namespace Devart.DbForge.PostgreSql
             BitArrayInfo = new PgSqlLobEditorClassInfo("PgSqlBitArrayEdit", typeof(PgSqlBitArrayLobEdit), typeof(PgSqlBitArrayRepositoryItem), typeof(ClobEditViewInfo), 
                 new ClobEditPainter(image), false, null);
 
-            // The geometry entry is registered under the name PgSqlClobEdit, the same name the
-            // text and geometry repository items report as their EditorTypeName.
-            GeometryInfo = new PgSqlLobEditorClassInfo("PgSqlClobEdit", typeof(PgSqlGeometryLobEdit), typeof(PgSqlTextRepositoryItem), typeof(ClobEditViewInfo),
+            // The geometry entry has its own name, the one the geometry repository item reports
+            // as its EditorTypeName.
+            GeometryInfo = new PgSqlLobEditorClassInfo("PgSqlGeometryEdit", typeof(PgSqlGeometryLobEdit), typeof(RepositoryItemGeometryEdit), typeof(ClobEditViewInfo),
                 new ClobEditPainter(image), false, image);
 
             // Long text uses a different image from the two entries above.
             image = ServiceManager.Images.GetImage(2208);
-            ClobInfo = new PgSqlLobEditorClassInfo("MySqlClobEdit", typeof(PgSqlClobEdit), typeof(PgSqlTextRepositoryItem), typeof(ClobEditViewInfo),
+            ClobInfo = new PgSqlLobEditorClassInfo("PgSqlClobEdit", typeof(PgSqlClobEdit), typeof(PgSqlTextRepositoryItem), typeof(ClobEditViewInfo),
                 new ClobEditPainter(image), false, image);
         }
     }

@@ -62,7 +62,7 @@ namespace Data.Lob.Formats
 
         public override Guid Provider
         {
-            get { return Constants.PgSqlProviderId; }
+            get { return Devart.DbForge.Constants.PgSqlProviderId; }
         }
 
         /// <summary>

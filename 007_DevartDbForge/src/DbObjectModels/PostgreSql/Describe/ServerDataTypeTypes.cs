@@ -32,6 +32,8 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql.Describe
         /// <summary>
         /// Range type.
         /// </summary>
-        Range = 6
+        Range = 6,
+        Enumerated = Enum,
+        Undefined = Unknown
     }
 }

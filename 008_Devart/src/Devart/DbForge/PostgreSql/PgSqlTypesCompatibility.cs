@@ -9,7 +9,6 @@ namespace Devart.DbForge.PostgreSql
     using DbForge.DbObjectModels.PostgreSql;
     using DbForge.DbObjects;
     using DbForge.DbObjects.PostgreSql;
-    using Resources;
 
     public class PgSqlTypesCompatibility : TypesCompatibility
     {
@@ -1379,7 +1378,7 @@ namespace Devart.DbForge.PostgreSql
             }
             if ((warningType & ColumnWarningTypes.DifferEnums) > 0)
             {
-                strWarning.Append(PgSqlSR.Conversion_DifferentEnumsName);
+                AddWarning(strWarning, PgSqlSR.Conversion_DifferentEnumsName);
             }
             return strWarning.ToString();
 
@@ -1506,7 +1505,7 @@ namespace Devart.DbForge.PostgreSql
             // Blob, xml, json and user data types are never valid for a key. The comparison with
             // UserDataType is an equality test on Type, not a Contains test as in
             // IsTypesCompatible.
-            if (!columnType.IsBlob && !columnType.IsXml && !columnType.IsJson
+            if (!columnType.IsBlob && !columnType.IsXml && !columnType.IsJson && columnType.PgModel != null
                 && columnType.PgModel.Type != DbObjectType.UserDataType)
             {
                 var index = GetTypeIndex(columnType.PgModel);

@@ -558,7 +558,7 @@ namespace Devart.DbForge.Compare.PostgreSql {
         /// <summary>
         /// Splits the text into its runs of digits, so "{1,3}" gives "1" and "3". Non-digits,
         /// including a minus sign, only act as separators, so "-2" gives "2". A run still open at
-        /// the end of the text is not added, so a string ending in a digit loses its last number.
+        /// the end of the text is added too.
         /// </summary>
         private static IList<string> ExtractNumbers(string source) {
             IList<string> list = new List<string>();
@@ -573,6 +573,8 @@ namespace Devart.DbForge.Compare.PostgreSql {
                     items.Length = 0;
                 }
             }
+            if (items.Length > 0)
+                list.Add(items.ToString());
 
             return list;
         }

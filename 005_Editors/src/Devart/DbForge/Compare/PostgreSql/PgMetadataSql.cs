@@ -1,4 +1,5 @@
 using System.Text;
+using Devart.DbForge;
 
 namespace Devart.DbForge.Compare.PostgreSql
 {
@@ -35,5 +36,13 @@ namespace Devart.DbForge.Compare.PostgreSql
 		public const string CustomQueryValidation = "SELECT t.* FROM ({0}) t WHERE (1 = 2)";
 
 		public const string SystemDatabase = "postgres";
+
+		/// <summary>
+		/// The schemas of the database a user can use, one row each, in a column object_name.
+		/// </summary>
+		public static string GetQuerySchema(IServerInformation serverInformation)
+		{
+			return "SELECT ns.nspname AS object_name FROM pg_catalog.pg_namespace ns WHERE " + GetSchemaFilter() + " ORDER BY 1";
+		}
 	}
 }

@@ -1,6 +1,5 @@
 using Devart.DbForge;
 using Devart.Shell;
-using Devart.Shell.Interfaces;
 using Devart.Shell.Controls;
 using DevExpress.XtraEditors.Registrator;
 using Devart.Data.PostgreSql;

@@ -21,9 +21,9 @@ namespace Devart.DbForge.DbObjectModels.Controllers
 		public const string DropConstraint = "ALTER TABLE {0}\r\n  DROP CONSTRAINT {1}";
 
 		/// <summary>
-		/// {0} - Trigger name
+		/// {0} - Trigger name, {1} - Table full name
 		/// </summary>
-		public const string DropTrigger = @"DROP TRIGGER {0}";
+		public const string DropTrigger = @"DROP TRIGGER {0} ON {1}";
 
 		/// <summary>
 		/// {0} - Table name

@@ -57,7 +57,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers
 			if (provider == null)
 				result.Add(new ModelScriptAction(2, model));
 			else
-				return provider.GenerateCreateActions(model, options, serverInfo);
+				return provider.GenerateDropActions(model, options, serverInfo);
 			return result;
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using Devart.Common;
 using Devart.Data.PostgreSql;
 using Devart.DbForge;
@@ -30,7 +31,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers
         protected override void InitializeFromSchemaTable(DbCustomQueryModel query, DataTable schemaTable)
         {
             var nameConverter = Container.Resolve<ISchemaObjectNameConverter>();
-            var dataTypeHelper = (PgSqlDataTypeHelper)Container.Resolve<IDataTypeHelper>(nameConverter);
+            var dataTypeHelper = (PgSqlDataTypeHelper)Container.Resolve<IDataTypeHelper>();
 
             foreach (DataRow row in schemaTable.Rows)
             {

@@ -390,7 +390,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
               continue;
             // A column found in no table gets an unnamed placeholder model.
             IDbObjectModel model = (IDbObjectModel) new PgSqlColumnModel(new ObjectModelName(container.Resolve<ISchemaObjectNameConverter>()), (ILocation) null);
-            dbColumn = new PgSqlColumn(container, model.Name, (DbObject) pgSqlView);
+            dbColumn = new PgSqlColumn(container, columnName, (DbObject) pgSqlView);
           }
           pgSqlView.Columns.Add((IDbObject) dbColumn);
         }

@@ -10,7 +10,6 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     using Devart.DbForge;
     using Devart.DbForge.Data;
     using Devart.DbForge.DbObjectModels.PostgreSql;
-    using Devart.DbForge.Resources;
     using Devart.DbForge.DbObjectModels;
     using Devart.DbForge.PostgreSql;
     using Devart.DbForge.Utils;

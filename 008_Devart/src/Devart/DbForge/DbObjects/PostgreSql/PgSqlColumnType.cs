@@ -17,7 +17,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     public class PgSqlColumnType : DbColumnType
     {
         public PgSqlColumnType()
-            : this(ServiceManager.GetContainer(Constants.PgSqlProviderId).Resolve<ISchemaObjectNameConverter>())
+            : this(ServiceManager.GetContainer(Devart.DbForge.Constants.PgSqlProviderId).Resolve<ISchemaObjectNameConverter>())
         {
         }
 
@@ -118,7 +118,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
 
         public bool IsExactNumeric
         {
-            get { return Name == "numeric" || Name == "double precision"; }
+            get { return Name == "numeric"; }
         }
 
         public bool IsCharacterBased
@@ -223,7 +223,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
         {
             // Resolves the name converter from the PostgreSQL container, so the container must be
             // set up before this cast is used.
-            return new PgSqlColumnType(ServiceManager.GetContainer(Constants.PgSqlProviderId).Resolve<ISchemaObjectNameConverter>()) { Name = columnType };
+            return new PgSqlColumnType(ServiceManager.GetContainer(Devart.DbForge.Constants.PgSqlProviderId).Resolve<ISchemaObjectNameConverter>()) { Name = columnType };
         }
 
         public override void InitializeFromReference(IDbObjectReference reference)

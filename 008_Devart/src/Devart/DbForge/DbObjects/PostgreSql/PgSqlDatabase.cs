@@ -8,9 +8,6 @@ using System.Text;
 using System.Xml;
 
 using App.Actions;
-using Dependencies;
-using NamePairs;
-using Progress;
 using Devart.DbForge;
 using Devart.DbForge.Data;
 using Devart.DbForge.Utils;
@@ -21,11 +18,6 @@ namespace Devart.DbForge.DbObjects.PostgreSql
   public partial class PgSqlDatabase : DbDatabase, IContainerObject
   {
     private string fOwner = String.Empty;
-    private ProgressCounter progressCounter;
-    private Dictionary<NamePair, List<DependencyEntry>> dependencies;
-
-    public event EventHandler<ProgressEventArgs> Progress;
-
     public PgSqlDatabase(IIocContainer container, string name, IDataConnectionSupport connectionSupport, IServerInformation serverInformation)
       : base(container, name, connectionSupport, serverInformation)
     {
@@ -33,14 +25,14 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     }
 
     /// <summary>
-    /// Matching ignores case: the name is lowercased before the compare, so "TempDB" counts as a
-    /// system name. A null or empty name is left as is and matches none of the four names.
+    /// Matching ignores case: the name is lowercased before the compare, so "Template1" counts as a
+    /// system name. A null or empty name is left as is and matches none of the names.
     /// </summary>
     internal static bool IsSystemDatabaseName(string name)
     {
       if (!string.IsNullOrEmpty(name))
         name = name.ToLower();
-      return (name == "master") || (name == "tempdb") || (name == "model") || (name == "msdb");
+      return (name == "template0") || (name == "template1");
     }
 
     public override string Name
@@ -100,10 +92,10 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     }
 
     /// <summary>
-    /// The template has only the {0} and {1} placeholders. With name criteria, {0} gets the empty
-    /// string and {1} gets "''", so the WHERE clause is always true and every schema is listed.
-    /// Otherwise {0} and {1} get the owner criteria and its value. string.Format ignores the extra
-    /// arguments.
+    /// The template has only the {0} and {1} placeholders. With name criteria, {0} and {1} get the
+    /// owner criteria and its value, so only the named schemas are listed. Otherwise {0} gets the
+    /// empty string and {1} gets "''", so the WHERE clause is always true and every schema is
+    /// listed. string.Format ignores the extra arguments.
     /// </summary>
     public static string GetSchemasSql(SchemaType schemaType, object[] criteria, IServerInformation serverInformation, string name)
     {
@@ -128,9 +120,9 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       // The template is formatted with the invariant culture so that the generated SQL does not
       // depend on the current thread culture.
       if (isNameCriteria)
-        return string.Format(CultureInfo.InvariantCulture, sql, string.Empty, "''", ownerCriteria, ownerCriteriaValue);
-      else
         return string.Format(CultureInfo.InvariantCulture, sql, ownerCriteria, ownerCriteriaValue, string.Empty, "''");
+      else
+        return string.Format(CultureInfo.InvariantCulture, sql, string.Empty, "''", ownerCriteria, ownerCriteriaValue);
     }
 
     /// <summary>

@@ -35,8 +35,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     /// constructed afterwards.
     /// </summary>
     public static string[] SystemSchemas = new string[]{
-       "INFORMATION_SCHEMA","sys","db_owner","db_securityadmin","db_ddladmin", "db_datareader",
-       "db_datawriter", "db_denydatareader","db_denydatawriter","db_accessadmin","db_backupoperator"};
+       "information_schema", "pg_catalog", "pg_toast"};
 
     public override string ObjectType
     {
@@ -71,7 +70,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     {
       base.InitializeFromReader(reader, isReaderComplex);
       Name = reader.GetString(reader.GetOrdinal("name"));
-      int objectId = reader.GetInt32(reader.GetOrdinal("schema_id"));
+      int objectId = SafeGetValue(reader, "schema_id", 0);
       ObjectId = objectId;
     }
 

@@ -18,7 +18,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
   /// Table of a PostgreSQL database; adds the PostgreSQL key, index, constraint and trigger
   /// handling on top of DbTable.
   /// </summary>
-  public class PgSqlTable: DbTable
+  public partial class PgSqlTable: DbTable
   {
     /// <summary>
     /// Rebuilds a saved table from XML; the owner's name is passed as the table owner and the owner

@@ -58,5 +58,15 @@ namespace Devart.DbForge.DbObjects.PostgreSql
             CopyTo(result, true);
             return result;
         }
+
+        public override void CopyTo(DbObject o, bool copyOwner)
+        {
+            base.CopyTo(o, copyOwner);
+            PgSqlTrigger trigger = (PgSqlTrigger)o;
+            trigger.isConstraintTrigger = this.isConstraintTrigger;
+            trigger.deferrable = this.deferrable;
+            trigger.initialyDeferred = this.initialyDeferred;
+            trigger.isDisabled = this.isDisabled;
+        }
     }
 }

@@ -383,9 +383,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql {
     #region GetSubObject
     public override DbObject GetSubObject(string objectName, string objectType) {
       if (objectType == "Primary" || objectType == "UniqueKey" || objectType == "Index") {
-        // This reads the field instead of the Indexes property, so it depends on the indexes
-        // having been created earlier.
-        foreach (DbIndex index in (CollectionBase)indexes)
+        foreach (DbIndex index in (CollectionBase)Indexes)
           if (index.Name == objectName)
             return index;
       }

@@ -1,7 +1,5 @@
 using Devart.DbForge;
 using Devart.DbForge.PostgreSql;
-using Devart.DbForge.SQL;
-using Devart.DbForge.SQL.Common;
 
 namespace Devart.DbForge.LanguageService.PgSql
 {
@@ -1209,10 +1207,9 @@ namespace Devart.DbForge.LanguageService.PgSql
             // Keyword. The highlighter therefore does not show them as reserved words, even when
             // they are SQL words such as "abort" or "begin".
             Categories[PgSqlTokens.A] = TokenCategory.Identifier;
-            // This category is not a named TokenCategory member. It is the numeric value of the
-            // Circumflex token code cast to TokenCategory, and the same cast is used for every
-            // built-in function name in this table. Renumbering the Circumflex token therefore
-            // changes the category stored for all of these entries.
+            // The Circumflex token code (64) cast to TokenCategory is TokenCategory.Function; the
+            // same cast is used for every built-in function name in this table. Renumbering the
+            // Circumflex token therefore changes the category stored for all of these entries.
             Categories[PgSqlTokens.Abbrev] = (TokenCategory)PgSqlTokens.Circumflex;
             Categories[PgSqlTokens.Abort] = TokenCategory.Identifier;
             Categories[PgSqlTokens.Abs] = (TokenCategory)PgSqlTokens.Circumflex;
@@ -1299,8 +1296,8 @@ namespace Devart.DbForge.LanguageService.PgSql
             Categories[PgSqlTokens.Boolean] = TokenCategory.Keyword;
             Categories[PgSqlTokens.Both] = TokenCategory.Keyword;
             // This entry and a few others, such as the current_* values, left, right and
-            // session_user, use the value of the Lseg token code cast to TokenCategory. That value
-            // is not the Circumflex one used for the other function names. As with Circumflex,
+            // session_user, use the Lseg token code (576) cast to TokenCategory, which is
+            // TokenCategory.Function | TokenCategory.KeywordFunction. As with Circumflex,
             // renumbering Lseg changes what these entries hold.
             Categories[PgSqlTokens.Box] = (TokenCategory)PgSqlTokens.Lseg;
             Categories[PgSqlTokens.Breadth] = TokenCategory.Identifier;

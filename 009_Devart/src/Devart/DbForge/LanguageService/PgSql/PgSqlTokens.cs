@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 using Devart.DbForge;
-using Antlr3.Runtime;
 
 namespace Devart.DbForge.LanguageService.PgSql
 {

@@ -25,6 +25,7 @@ namespace Devart.DbForge.LanguageService.PostgreSql {
 			builder.Register<CodeColorizer, CodeColorizer>();
 			builder.Register<PgSqlParser, ISqlParser>();
 			builder.Register<TokenBuffer, TokenBuffer>();
+			builder.Register<TokenBuffer, ITokenSourceProvider>();
 		}
 	}
 }

@@ -34,7 +34,7 @@ namespace Devart.DbForge.LanguageService.PostgreSql {
 			get {
 				// This exact string is returned as the service name; changing it changes what
 				// callers see and match against.
-				return "PostrgeSQL";
+				return "PostgreSQL";
 			}
 		}
 

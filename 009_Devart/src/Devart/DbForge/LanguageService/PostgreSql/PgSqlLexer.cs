@@ -10,10 +10,10 @@ namespace Devart.DbForge.LanguageService.PostgreSql {
         }
 
         /// <summary>
-        /// Block comments are not nested, so the first close marker ends the comment.
+        /// PostgreSQL block comments nest, so each /* needs its own */.
         /// </summary>
         protected override bool NestedBlockCommentsSupported {
-            get { return false; }
+            get { return true; }
         }
         protected override bool SkipDouble {
             get { return true; }

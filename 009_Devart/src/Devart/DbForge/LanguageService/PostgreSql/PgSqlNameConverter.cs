@@ -19,7 +19,7 @@ namespace Devart.DbForge.LanguageService.PostgreSql {
         /// Folds to lower case, which is unquoted PostgreSQL's default case.
         /// </summary>
         public override string ToDefaultCase(string text) {
-            return text.ToLower(System.Globalization.CultureInfo.CurrentCulture);
+            return text.ToLowerInvariant();
         }
         /// <summary>
         /// Unquoted identifier letters are lower-case ASCII and '_'; upper-case is accepted only

@@ -38,8 +38,7 @@ namespace Devart.DbForge.LanguageService.PostgreSql {
         }
 
         public override int FromToken {
-            // Returns 0 as the FROM token id.
-            get { return 0; }
+            get { return 400; }
         }
 
         public override int LeftParenthesisToken {

@@ -204,9 +204,8 @@ namespace Devart.Shell.Common.Utils {
                 case "UInt16":
                 case "UInt32":
                 case "UInt64":
-                    // Equals(0) compares with a boxed int, so only a zero Int32 counts as zero.
-                    // For example, a long 0 gives 0 again instead of 1.
-                    int i = ((oldValue != null) && !oldValue.Equals(0)) ? 0 : 1;
+                    // Zero of any of these types gives 1; any other value gives 0.
+                    int i = ((oldValue != null) && !Convert.ToDecimal(oldValue).Equals(0M)) ? 0 : 1;
                     return Convert.ChangeType(i, type);
                 case "Char":
                     return (oldValue == null) || ((System.Char)oldValue == 'a') ? 'b' : 'a';
@@ -216,15 +215,12 @@ namespace Devart.Shell.Common.Utils {
                     return d;
                 case "Double":
                 case "Single":
-                    // The result is always a boxed double, even for a Single field, and
-                    // Equals(0.0) is true only for a double 0.0.
-                    object d2 = (oldValue == null) || oldValue.Equals(0.0) ? 0.1 : 0.0;
-                    return d2;
+                    // The result has the member's own type (double or float).
+                    object d2 = (oldValue == null) || Convert.ToDouble(oldValue).Equals(0.0) ? 0.1 : 0.0;
+                    return Convert.ChangeType(d2, type);
                 case "String":
                 case "Object":
-                    // The cast to String throws if an Object-typed member holds a non-string
-                    // value.
-                    object str = (oldValue != null) && ((System.String)oldValue != "clone test") ? "clone test" : "hello world";
+                    object str = (oldValue != null) && !"clone test".Equals(oldValue) ? "clone test" : "hello world";
                     return str;
                 case "DateTime":
                     // Gives a fixed value, so a member already holding it stays unchanged.

@@ -20,6 +20,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
             builder.Register<PgSqlActionComposer, IActionProvider>();
             builder.Register<PgSqlDdlProvider, IDdlProvider>();
             builder.Register<Snapshot.PostgreSql.PgSnapshotObjectSerializer, Snapshot.ISnapshotObjectSerializer>();
+            builder.Register<SnapshotReaders.SnapshotInfoReader, Snapshot.ISnapshotObjectReader>();
             builder.Register<PgSqlDmlGeneratorHelper, IDmlGeneratorHelper>();
         }
     }

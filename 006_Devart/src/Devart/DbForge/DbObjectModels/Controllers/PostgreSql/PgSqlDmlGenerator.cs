@@ -120,7 +120,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                             if (integerPartLength != null)
                             {
                                 var format = new StringBuilder(dmlColumn.ColumnPrecision.Value);
-                                format.Append('#', integerPartLength.Value - 1).Append('0').Append('.').Append('#', dmlColumn.ColumnScale.Value);
+                                format.Append('#', Math.Max(integerPartLength.Value - 1, 0)).Append('0').Append('.').Append('#', dmlColumn.ColumnScale.Value);
                                 strValue = ((IFormattable) value).ToString(format.ToString(), CultureInfo.InvariantCulture);
                             }
                             else
@@ -364,7 +364,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
         {
             // The last match is used because the date part also contains sign-and-two-digit
             // sequences, while the zone offset comes last.
-            var collection = Regex.Matches(pgSqlTimestamp.ToString(), @"[+-][0-9]{2}");
+            var collection = Regex.Matches(pgSqlTimestamp.ToString(), @"[+-][0-9]{2}(:[0-9]{2}){0,2}");
             if (collection.Count == 0)
                 return String.Empty;
 
@@ -441,9 +441,9 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                 case "\"char\"":
                 case "text":
                 case "name":
-                    // Unlike the scalar path, this dereferences ServerInformation without a null
-                    // check, so it must be set for text arrays.
-                    if(!(bool) serverInformation.GetProperty("IsAmazonRedshift"))
+                    // Without server information the E prefix is written, as for any server but
+                    // Redshift.
+                    if(serverInformation == null || !(bool) serverInformation.GetProperty("IsAmazonRedshift"))
                         output.Write("E");
                     WriteTextSrtingWithQuotes(output, value, true);
                     break;

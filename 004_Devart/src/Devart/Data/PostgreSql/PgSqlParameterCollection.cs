@@ -1,0 +1,204 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.Common;
+
+namespace Devart.Data.PostgreSql
+{
+  /// <summary>
+  /// The parameters of a PgSqlCommand. Names are matched exactly first, then ignoring case, with
+  /// or without a leading prefix character (":", "@").
+  /// </summary>
+  public sealed class PgSqlParameterCollection : DbParameterCollection
+  {
+    private readonly List<PgSqlParameter> items = new List<PgSqlParameter>();
+    private readonly PgSqlCommand command;
+
+    internal PgSqlParameterCollection(PgSqlCommand command)
+    {
+      this.command = command;
+    }
+
+    public new PgSqlParameter this[int index]
+    {
+      get { return items[index]; }
+      set { items[index] = value; }
+    }
+
+    public new PgSqlParameter this[string parameterName]
+    {
+      get
+      {
+        int index = IndexOf(parameterName);
+        if (index < 0)
+          throw new IndexOutOfRangeException(parameterName);
+        return items[index];
+      }
+      set
+      {
+        int index = IndexOf(parameterName);
+        if (index < 0)
+          throw new IndexOutOfRangeException(parameterName);
+        items[index] = value;
+      }
+    }
+
+    public PgSqlParameter Add(PgSqlParameter parameter)
+    {
+      if (parameter == null)
+        throw new ArgumentNullException("parameter");
+      items.Add(parameter);
+      return parameter;
+    }
+
+    public PgSqlParameter Add(string parameterName, PgSqlType type)
+    {
+      return Add(new PgSqlParameter(parameterName, type));
+    }
+
+    public PgSqlParameter Add(string parameterName, PgSqlType type, int size)
+    {
+      PgSqlParameter parameter = new PgSqlParameter(parameterName, type);
+      parameter.Size = size;
+      return Add(parameter);
+    }
+
+    public PgSqlParameter AddWithValue(string parameterName, object value)
+    {
+      return Add(new PgSqlParameter(parameterName, value));
+    }
+
+    public override int Add(object value)
+    {
+      Add((PgSqlParameter)value);
+      return items.Count - 1;
+    }
+
+    public override void AddRange(Array values)
+    {
+      foreach (object value in values)
+        Add(value);
+    }
+
+    private static string StripPrefix(string name)
+    {
+      if (!string.IsNullOrEmpty(name) && (name[0] == ':' || name[0] == '@'))
+        return name.Substring(1);
+      return name;
+    }
+
+    public override int IndexOf(string parameterName)
+    {
+      for (int i = 0; i < items.Count; i++)
+        if (items[i].ParameterName == parameterName)
+          return i;
+      string bare = StripPrefix(parameterName);
+      for (int i = 0; i < items.Count; i++)
+        if (string.Equals(StripPrefix(items[i].ParameterName), bare, StringComparison.OrdinalIgnoreCase))
+          return i;
+      return -1;
+    }
+
+    public override int IndexOf(object value)
+    {
+      return items.IndexOf(value as PgSqlParameter);
+    }
+
+    public override bool Contains(string value)
+    {
+      return IndexOf(value) >= 0;
+    }
+
+    public override bool Contains(object value)
+    {
+      return IndexOf(value) >= 0;
+    }
+
+    public override void Insert(int index, object value)
+    {
+      items.Insert(index, (PgSqlParameter)value);
+    }
+
+    public override void Remove(object value)
+    {
+      items.Remove((PgSqlParameter)value);
+    }
+
+    public override void RemoveAt(int index)
+    {
+      items.RemoveAt(index);
+    }
+
+    public override void RemoveAt(string parameterName)
+    {
+      int index = IndexOf(parameterName);
+      if (index >= 0)
+        items.RemoveAt(index);
+    }
+
+    public override void Clear()
+    {
+      items.Clear();
+    }
+
+    public override int Count
+    {
+      get { return items.Count; }
+    }
+
+    public void CopyTo(PgSqlParameter[] array, int index)
+    {
+      items.CopyTo(array, index);
+    }
+
+    public override void CopyTo(Array array, int index)
+    {
+      ((ICollection)items).CopyTo(array, index);
+    }
+
+    public override IEnumerator GetEnumerator()
+    {
+      return items.GetEnumerator();
+    }
+
+    protected override DbParameter GetParameter(int index)
+    {
+      return items[index];
+    }
+
+    protected override DbParameter GetParameter(string parameterName)
+    {
+      return this[parameterName];
+    }
+
+    protected override void SetParameter(int index, DbParameter value)
+    {
+      items[index] = (PgSqlParameter)value;
+    }
+
+    protected override void SetParameter(string parameterName, DbParameter value)
+    {
+      this[parameterName] = (PgSqlParameter)value;
+    }
+
+    public override object SyncRoot
+    {
+      get { return ((ICollection)items).SyncRoot; }
+    }
+
+    public override bool IsFixedSize
+    {
+      get { return false; }
+    }
+
+    public override bool IsReadOnly
+    {
+      get { return false; }
+    }
+
+    public override bool IsSynchronized
+    {
+      get { return false; }
+    }
+  }
+}
