@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -18,30 +17,6 @@ namespace Tests
   [Collection("Shell")]
   public class DocsTests
   {
-    private class Product : IProductInfo
-    {
-      public string GetString(ProductInfoString type) { return string.Empty; }
-      public Version Version { get { return new Version(1, 0); } }
-      public BuildType BuildType { get { return BuildType.Release; } }
-      public Icon Icon { get { return null; } }
-      public Image GetImage(ProductImage imageType) { return null; }
-    }
-
-    private static string ConnectionString()
-    {
-      return string.Format("Host={0};Port={1};User Id={2};Password={3};Database=postgres",
-        Environment.GetEnvironmentVariable("PGTEST_HOST") ?? "127.0.0.1", Environment.GetEnvironmentVariable("PGTEST_PORT") ?? "54320",
-        Environment.GetEnvironmentVariable("PGTEST_USER") ?? "postgres", Environment.GetEnvironmentVariable("PGTEST_PASSWORD") ?? "devpass");
-    }
-
-    // Behind the licence check: the shell's start code, with a command nothing runs, makes the
-    // registrations and document factories and returns.
-    private static void StartShell()
-    {
-      using (var shell = new ShellHost(new ShellInitParameters(new Product())))
-        shell.Start(new[] { "/nosuchcommand" });
-    }
-
     private static SqlDocument Open(string name, string text)
     {
       string path = Path.Combine(Path.GetTempPath(), "docs_" + Guid.NewGuid().ToString("N") + name);
@@ -49,7 +24,7 @@ namespace Tests
       var document = (SqlDocument)ServiceManager.Documents.CreateDocument(path, null);
       File.Delete(path);
       IDataConnectionSupport support = ServiceManager.GetContainer(Constants.PgSqlProviderId).Resolve<IDataConnectionSupport>();
-      support.ConnectionString = ConnectionString();
+      support.ConnectionString = TestServer.ConnectionString();
       document.ConnectionSupport = support;
       return document;
     }
@@ -86,7 +61,7 @@ namespace Tests
     [Fact]
     public void DocumentRunsTwoStatementsWithAParameterAndKeepsItsValue()
     {
-      StartShell();
+      TestServer.StartShell();
       SqlDocument document = Open(".sql", "SELECT CAST(:a AS int) AS x;\nSELECT CAST(:a AS int) * 2 AS y");
       Assert.IsType<PgSqlDocument>(document);
       using (Answer("21"))
@@ -104,7 +79,7 @@ namespace Tests
     [Fact]
     public void FailedStatementGoesToTheErrorListAndTheNextOneStillRuns()
     {
-      StartShell();
+      TestServer.StartShell();
       SqlDocument document = Open(".QRY", "SELECT * FROM docs_no_such_table; SELECT 1 AS one");
       document.Execute(true);
       Assert.Single(document.Errors);
@@ -115,7 +90,7 @@ namespace Tests
     [Fact]
     public void ParametersControlGivesANewTypeItsDefaultAndEditor()
     {
-      StartShell();
+      TestServer.StartShell();
       var control = (CommandParametersControl)ServiceManager.Container.Resolve<IParametersControl>();
       Assert.IsType<PgSqlCommandParametersEditor>(control);
       var flag = new PgSqlParameter { ParameterName = "flag", PgSqlType = PgSqlType.Int };
@@ -137,7 +112,7 @@ namespace Tests
     [Fact]
     public void FactoryOpensSqlAndQryFilesOnly()
     {
-      StartShell();
+      TestServer.StartShell();
       Assert.Throws<NotSupportedException>(() => ServiceManager.Documents.CreateDocument(Path.Combine(Path.GetTempPath(), "docs_none.txt"), null));
       IDocument document = ServiceManager.Documents.CreateDocument(Path.Combine(Path.GetTempPath(), "docs_new.sql"), null);
       Assert.Equal(string.Empty, ((SqlDocument)document).Text);

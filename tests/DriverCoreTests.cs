@@ -12,21 +12,9 @@ namespace Tests
   /// </summary>
   public class DriverCoreTests
   {
-    static string Env(string name, string fallback)
-    {
-      string value = Environment.GetEnvironmentVariable(name);
-      return string.IsNullOrEmpty(value) ? fallback : value;
-    }
-
-    static string ConnectionString(string password = null)
-    {
-      return string.Format("Host={0};Port={1};User Id={2};Password={3};Database=postgres;",
-        Env("PGTEST_HOST", "127.0.0.1"), Env("PGTEST_PORT", "54320"), Env("PGTEST_USER", "postgres"), password ?? Env("PGTEST_PASSWORD", "devpass"));
-    }
-
     static PgSqlConnection Open()
     {
-      PgSqlConnection connection = new PgSqlConnection(ConnectionString());
+      PgSqlConnection connection = new PgSqlConnection(TestServer.ConnectionString());
       connection.Open();
       return connection;
     }
@@ -58,7 +46,7 @@ namespace Tests
     [Fact]
     public void WrongPasswordGivesPgSqlException()
     {
-      PgSqlConnection connection = new PgSqlConnection(ConnectionString("wrong-password") + "Pooling=false;");
+      PgSqlConnection connection = new PgSqlConnection(TestServer.ConnectionString(password: "wrong-password") + ";Pooling=false;");
       PgSqlException e = Assert.Throws<PgSqlException>(() => connection.Open());
       Assert.Equal("28P01", e.ErrorCode);
       Assert.Equal(ConnectionState.Closed, connection.State);
@@ -338,7 +326,7 @@ namespace Tests
       using (System.Data.Common.DbConnection connection = factory.CreateConnection())
       {
         System.Data.Common.DbConnectionStringBuilder builder = factory.CreateConnectionStringBuilder();
-        builder.ConnectionString = ConnectionString();
+        builder.ConnectionString = TestServer.ConnectionString();
         connection.ConnectionString = builder.ConnectionString;
         connection.Open();
         System.Data.Common.DbCommand command = factory.CreateCommand();

@@ -172,9 +172,7 @@ namespace Tests
   /// </summary>
   public class DriverTypesServerTests
   {
-    static readonly string ConnectionString = string.Format("Host={0};Port={1};User Id={2};Password={3};Database=postgres",
-      Environment.GetEnvironmentVariable("PGTEST_HOST") ?? "127.0.0.1", Environment.GetEnvironmentVariable("PGTEST_PORT") ?? "54320",
-      Environment.GetEnvironmentVariable("PGTEST_USER") ?? "postgres", Environment.GetEnvironmentVariable("PGTEST_PASSWORD") ?? "devpass");
+    static readonly string ConnectionString = TestServer.ConnectionString();
 
     // Column types and literals per family; {0} is the test's schema.
     static readonly Dictionary<string, string[]> Families = new Dictionary<string, string[]>

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.Common;
-using System.Drawing;
 using System.Text;
 using Devart.Data.PostgreSql;
 using Devart.DbForge;
@@ -27,18 +26,9 @@ namespace Tests
   [Collection("Shell")]
   public class EditorsTests
   {
-    private class Product : IProductInfo
-    {
-      public string GetString(ProductInfoString type) { return string.Empty; }
-      public Version Version { get { return new Version(1, 0); } }
-      public BuildType BuildType { get { return BuildType.Release; } }
-      public Icon Icon { get { return null; } }
-      public Image GetImage(ProductImage imageType) { return null; }
-    }
-
     public EditorsTests()
     {
-      new ShellHost(new ShellInitParameters(new Product())).Initialize(false);
+      new ShellHost(new ShellInitParameters(new TestProduct())).Initialize(false);
     }
 
     private static DataEditorTableAdapter Adapter

@@ -159,8 +159,7 @@ namespace Tests
     [Fact]
     public void ShellResolvesTheLanguageService()
     {
-      using (var shell = new ShellHost(new ShellInitParameters(new ShellTestsProduct())))
-        shell.Start(new[] { "/nosuchcommand" });
+      TestServer.StartShell(new TestProduct(type => "Language Test"));
       IDbLanguageService language = ServiceManager.GetContainer(Devart.DbForge.Constants.PgSqlProviderId).ResolveDbLanguage();
       Assert.Equal(Devart.DbForge.Constants.LanguageServiceIdPgSql, language.Id);
       Assert.Equal("PostgreSQL", language.Name);
@@ -170,15 +169,6 @@ namespace Tests
       Assert.Equal(4, Tokens(ServiceManager.Container, "select x from \"T\"").Count);
       Assert.True(ServiceManager.Container.Resolve<ISourceHelper>().Compare("select 1 -- one", "SELECT 1", null));
       Assert.IsType<Devart.DbForge.LanguageService.PostgreSql.FormatProfiler.PgSqlFormatProfileOptionGroup>(ServiceManager.Options.GetOptionGroup("FormatProfiles"));
-    }
-
-    private class ShellTestsProduct : IProductInfo
-    {
-      public string GetString(ProductInfoString type) { return "Language Test"; }
-      public Version Version { get { return new Version(1, 0); } }
-      public BuildType BuildType { get { return BuildType.Release; } }
-      public System.Drawing.Icon Icon { get { return null; } }
-      public System.Drawing.Image GetImage(ProductImage imageType) { return null; }
     }
   }
 }

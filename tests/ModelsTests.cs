@@ -31,16 +31,9 @@ namespace Tests
         public readonly IList<BinderModelInfo> Unresolved;
         public readonly IDataConnectionSupport Support;
 
-        public static string ConnectionString(string database)
-        {
-            return string.Format("Host={0};Port={1};User Id={2};Password={3};Database={4}",
-                Environment.GetEnvironmentVariable("PGTEST_HOST") ?? "127.0.0.1", Environment.GetEnvironmentVariable("PGTEST_PORT") ?? "54320",
-                Environment.GetEnvironmentVariable("PGTEST_USER") ?? "postgres", Environment.GetEnvironmentVariable("PGTEST_PASSWORD") ?? "devpass", database);
-        }
-
         public static IDbConnection Open(string database)
         {
-            IDbConnection connection = new PgSqlConnection(ConnectionString(database));
+            IDbConnection connection = new PgSqlConnection(TestServer.ConnectionString(database));
             connection.Open();
             return connection;
         }
@@ -74,7 +67,7 @@ CREATE TABLE ms.dml_t (id int PRIMARY KEY, i bigint, n numeric(10,2), n2 numeric
             new PgSqlModelIocRegistration().Register(Container);
             new Devart.DbForge.Repository.PostgreSql.IocModuleRegistration().Register(Container);
             new Devart.DbForge.DbObjectModels.Controllers.PostgreSql.IocModuleRegistration().Register(Container);
-            Support = new PgSqlDataConnectionSupport { ConnectionString = ConnectionString(Database) };
+            Support = new PgSqlDataConnectionSupport { ConnectionString = TestServer.ConnectionString(Database) };
             Repository = Container.Resolve<ServerExecutor>(Support).Describe(Container.Resolve<IObjectMapper>(), Database);
             Unresolved = Container.Resolve<IDbObjectBinder>(Repository, Repository.Get("Database[" + Database + "]")).Bind();
         }

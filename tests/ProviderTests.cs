@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Drawing;
 using System.Linq;
 using Devart.DbForge;
 using Devart.DbForge.Data;
@@ -18,34 +17,10 @@ namespace Tests
   [Collection("Shell")]
   public class ProviderTests
   {
-    private class Product : IProductInfo
-    {
-      public string GetString(ProductInfoString type) { return string.Empty; }
-      public Version Version { get { return new Version(1, 0); } }
-      public BuildType BuildType { get { return BuildType.Release; } }
-      public Icon Icon { get { return null; } }
-      public Image GetImage(ProductImage imageType) { return null; }
-    }
-
-    private static string ConnectionString(string database)
-    {
-      return string.Format("Host={0};Port={1};User Id={2};Password={3};Database={4}",
-        Environment.GetEnvironmentVariable("PGTEST_HOST") ?? "127.0.0.1", Environment.GetEnvironmentVariable("PGTEST_PORT") ?? "54320",
-        Environment.GetEnvironmentVariable("PGTEST_USER") ?? "postgres", Environment.GetEnvironmentVariable("PGTEST_PASSWORD") ?? "devpass", database);
-    }
-
-    // Behind the licence check: the shell is started directly; a command it has no runner for
-    // ends console mode after the parts' registrations are made.
-    private static void StartShell()
-    {
-      using (var shell = new ShellHost(new ShellInitParameters(new Product())))
-        shell.Start(new[] { "/nosuchcommand" });
-    }
-
     private static IDataConnectionSupport OpenSupport()
     {
       IDataConnectionSupport support = ServiceManager.Container.Resolve<IDataConnectionSupport>();
-      support.ConnectionString = ConnectionString("postgres");
+      support.ConnectionString = TestServer.ConnectionString();
       support.Open();
       return support;
     }
@@ -53,7 +28,7 @@ namespace Tests
     [Fact]
     public void ShellGivesConnectionSupportThatListsDatabasesAndRunsQueries()
     {
-      StartShell();
+      TestServer.StartShell();
       IDataConnectionSupport support = OpenSupport();
       try
       {
@@ -83,7 +58,7 @@ namespace Tests
     [Fact]
     public void ExecutorGoesOnAfterAnErrorUnlessStopOnError()
     {
-      StartShell();
+      TestServer.StartShell();
       IDataConnectionSupport support = OpenSupport();
       try
       {
@@ -107,7 +82,7 @@ namespace Tests
     [Fact]
     public void ExecutorRunsTwoStatementsWithAParameter()
     {
-      StartShell();
+      TestServer.StartShell();
       IDataConnectionSupport support = OpenSupport();
       try
       {
@@ -130,7 +105,7 @@ namespace Tests
     [Fact]
     public void ExecutorCancelStopsALongQuery()
     {
-      StartShell();
+      TestServer.StartShell();
       IDataConnectionSupport support = OpenSupport();
       try
       {
@@ -175,7 +150,7 @@ namespace Tests
     [Fact]
     public void SchemaQueryByNameGivesOnlyThatSchema()
     {
-      StartShell();
+      TestServer.StartShell();
       IDataConnectionSupport support = OpenSupport();
       try
       {
@@ -193,7 +168,7 @@ namespace Tests
     [Fact]
     public void TypesMapKeepsTimeAndExactness()
     {
-      StartShell();
+      TestServer.StartShell();
       var map = new PgSqlTypesMap(null);
       var type = new PgSqlColumnType();
       map.SetType(type, typeof(DateTime), 0, 0, 0);
@@ -232,7 +207,7 @@ namespace Tests
     [Fact]
     public void NarrowingPairWarnsOfOverflowAndWideningDoesNot()
     {
-      StartShell();
+      TestServer.StartShell();
       var compatibility = ServiceManager.Container.Resolve<TypesCompatibility>();
       var table = new PgSqlTable(ServiceManager.Container, "t", "db", "public", null, null);
       PgSqlColumn big = Column(table, ColumnModel("t", "big", "bigint", false));
@@ -253,7 +228,7 @@ namespace Tests
     [Fact]
     public void TableModelBecomesTableWithColumnsAndKeys()
     {
-      StartShell();
+      TestServer.StartShell();
       var table = new PgSqlTableModel(Name("db", "public", "orders"), null);
       PgSqlColumnModel id = ColumnModel("orders", "id", "integer", false);
       PgSqlColumnModel code = ColumnModel("orders", "code", "character varying", true);

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 using Devart.DbForge;
 using Devart.DbForge.LanguageService.PostgreSql;
@@ -13,13 +12,9 @@ namespace Tests
   [Collection("Shell")]
   public class ShellTests
   {
-    private class Product : IProductInfo
+    private static TestProduct Product()
     {
-      public string GetString(ProductInfoString type) { return type == ProductInfoString.ProductName ? "Shell Test Product" : string.Empty; }
-      public Version Version { get { return new Version(1, 0); } }
-      public BuildType BuildType { get { return BuildType.Release; } }
-      public Icon Icon { get { return null; } }
-      public Image GetImage(ProductImage imageType) { return null; }
+      return new TestProduct(type => type == ProductInfoString.ProductName ? "Shell Test Product" : string.Empty);
     }
 
     private class Service { }
@@ -39,10 +34,7 @@ namespace Tests
     [Fact]
     public void StartedShellResolvesRegistrations()
     {
-      using (var shell = new ShellHost(new ShellInitParameters(new Product())))
-      {
-        Assert.Equal(ShellHost.UsageErrorCode, shell.Start(new[] { "/nosuchcommand" }));
-      }
+      Assert.Equal(ShellHost.UsageErrorCode, TestServer.StartShell(Product()));
       Assert.True(ServiceManager.Features.IsAvailable("DataComparerCommandLine"));
       Assert.False(ServiceManager.Features.IsAvailable("SchemaComparer"));
       Assert.IsType<PgSqlNameConverter>(ServiceManager.Container.Resolve<ISchemaObjectNameConverter>());
@@ -79,7 +71,7 @@ namespace Tests
           Application.OpenForms[0].Close();
         };
         timer.Start();
-        using (var shell = new ShellHost(new ShellInitParameters(new Product())))
+        using (var shell = new ShellHost(new ShellInitParameters(Product())))
           code = shell.Start(new string[0]);
       }
       thread.SetApartmentState(System.Threading.ApartmentState.STA);

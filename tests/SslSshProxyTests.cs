@@ -3,6 +3,7 @@ using System.Text;
 using Devart.Common;
 using Devart.Data.PostgreSql;
 using Xunit;
+using static Tests.TestServer;
 
 namespace Tests
 {
@@ -12,12 +13,6 @@ namespace Tests
     /// </summary>
     public class SslSshProxyTests
     {
-        static string Env(string name, string fallback)
-        {
-            string v = Environment.GetEnvironmentVariable(name);
-            return string.IsNullOrEmpty(v) ? fallback : v;
-        }
-
         static readonly string Dir = Env("SSLSSH_DIR", "/tmp/sslsshproxy");
         static readonly string PgHost = Env("PGTEST_HOST", "127.0.0.1");
         static readonly int PgPort = int.Parse(Env("PGTEST_PORT", "54320"));
@@ -75,8 +70,7 @@ namespace Tests
 
         static string PlainConnection()
         {
-            return string.Format("Host={0};Port={1};User Id={2};Password={3};Database=postgres;Pooling=false;",
-                PgHost, PgPort, Env("PGTEST_USER", "postgres"), Env("PGTEST_PASSWORD", "devpass"));
+            return ConnectionString() + ";Pooling=false;";
         }
 
         [Fact]
