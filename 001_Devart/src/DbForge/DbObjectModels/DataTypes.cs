@@ -71,6 +71,21 @@ namespace Devart.DbForge.DbObjectModels
                     result.Add(ModelName.Parts[i]);
             return result;
         }
+
+        /// <summary>
+        /// Two type models are equal when they name the same type with the same parameters.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            DataTypeModel other = obj as DataTypeModel;
+            return other != null && GetType() == other.GetType() && GetFullName().SequenceEqual(other.GetFullName()) && IsArray == other.IsArray
+                && Length == other.Length && Precision == other.Precision && Scale == other.Scale;
+        }
+
+        public override int GetHashCode()
+        {
+            return string.Join(".", GetFullName()).GetHashCode();
+        }
     }
 
     /// <summary>

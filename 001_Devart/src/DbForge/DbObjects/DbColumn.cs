@@ -30,6 +30,14 @@ namespace Devart.DbForge.DbObjects
 
     public DataTypeModel Model { get; set; }
 
+    /// <summary>
+    /// The same type name with the same length, precision and scale.
+    /// </summary>
+    public bool IsEqual(DbColumnType other)
+    {
+      return other != null && Name == other.Name && Length == other.Length && Precision == other.Precision && Scale == other.Scale;
+    }
+
     public virtual bool IsBlob
     {
       get { return false; }
