@@ -38,7 +38,7 @@ namespace DataSynchronizationSettingsPages
 
 		private PgSqlDataSynchronizationOptionGroup MyOptions
 		{
-			get { return (PgSqlDataSynchronizationOptionGroup)DatabaseSynchronizationWizard.Options; }
+			get { return (PgSqlDataSynchronizationOptionGroup)DatabaseSynchronizationWizard.Options.SynchronizationOptions; }
 		}
 
 		protected override bool ShowDescription

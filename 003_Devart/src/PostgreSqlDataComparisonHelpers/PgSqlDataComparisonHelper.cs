@@ -288,7 +288,7 @@ namespace PostgreSqlDataComparisonHelpers
 		/// <summary>
 		/// Infinity and -Infinity cannot be cast to NUMERIC, so they pass through unrounded.
 		/// </summary>
-		private string ExprCheckMinMax = " CASE WHEN {0} IN ('Infinity','-Infinity')\r\n  THEN {0}\r\n  ELSE {1} END AS {0}";
+		private string ExprCheckMinMax = " CASE WHEN {0} IN ('Infinity','-Infinity')\r\n  THEN {0}\r\n  ELSE {1} END";
 
 		private string EXTRACT_EPOCH_FORMAT_STRING = "EXTRACT(EPOCH FROM {0})";
 

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Devart.DbForge.Compare;
 using Devart.Shell;
 
@@ -7,13 +8,14 @@ namespace App.Comparison
     /// <summary>
     /// Adds no behaviour of its own; all comparison logic comes from ComparisonService.
     /// </summary>
-    internal class ContainerComparisonService : ComparisonService
+    [Guid("5B0E7C41-8C1D-4E54-9E0B-2F6A3C7D9A10")]
+    internal class PgSqlComparisonService : ComparisonService
     {
         /// <summary>
         /// NoInlining keeps this constructor as a separate frame in call stacks.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public ContainerComparisonService(IIocContainer container)
+        public PgSqlComparisonService(IIocContainer container)
             : base(container)
         {
         }

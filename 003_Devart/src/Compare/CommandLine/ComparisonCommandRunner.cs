@@ -37,7 +37,7 @@ namespace Compare.CommandLine
         /// Adds the host, port, database and server version to the report header. It only does this
         /// when the storage is a live database; other storage types add nothing.
         /// </summary>
-        protected virtual void AddPgSqlConnectionRecords(
+        protected override void AddConnectionRecords(
                 DatabaseMetadataProvider source, string sourcePrefix,
                 bool isSource)
         {
@@ -153,9 +153,10 @@ namespace Compare.CommandLine
                     return;
                 }
 
-                // Skipped while the lock is set. The call then falls through to the base class
-                // instead of returning here.
-                if (optionInfo.MemberInfo.Name == "DisableForeignKeys" && !blockDisableForeignKeys)
+                // Skipped while the lock is set, so a later argument cannot turn it off again.
+                if (optionInfo.MemberInfo.Name == "DisableForeignKeys" && blockDisableForeignKeys)
+                    return;
+                if (optionInfo.MemberInfo.Name == "DisableForeignKeys")
                 {
                     bool value = (bool)GetOptionValueByArgument(optionField);
                     optionGroup.SetValue("DisableForeignKeys", value);

@@ -11,7 +11,9 @@ using Devart.DbForge.DbObjectModels.Controllers;
 using Devart.DbForge.DbObjectModels.Controllers.PostgreSql;
 using Devart.Shell;
 using Devart.Shell.Common;
-using ComparisonServices;
+using App.Comparison;
+using Compare.CommandLine;
+using PostgreSqlComparisonCache;
 using DataComparerDocuments;
 using DataComparisonMappingPages;
 using DirectSynchronization;
@@ -22,7 +24,7 @@ using PgSqlDataPlanStrategies;
 namespace Devart.DbForge.PostgreSql
 {
 	[IocRegistration]
-	public class IocModuleRegistration : IIocModuleRegistration
+	public class PgSqlCompareIocRegistration : IIocModuleRegistration
 	{
 		/// <summary>
 		/// Registers the service as a singleton in the parent container, then fills a child
@@ -44,7 +46,7 @@ namespace Devart.DbForge.PostgreSql
 			if (ServiceManager.Features.IsAvailable("DataComparerCustomQuery"))
 			{
 				containerBuilder.Register<PgDbCustomQuery, DbCustomQuery>();
-				containerBuilder.Register<PgSqlDbCustomQueryDescriber, DbCustomQueryDescriber>();
+				containerBuilder.Register<PgSqlDbCustomQueryModelDescriber, DbCustomQueryModelDescriber>();
 			}
 			if (ServiceManager.Features.IsAvailable("DataComparer"))
 			{
@@ -59,7 +61,8 @@ namespace Devart.DbForge.PostgreSql
 				containerBuilder.Register<ComparisonReportWizard, ComparisonReportWizard>();
 				containerBuilder.Register<PgSqlComparisonReportFormatHelper, ComparisonReportFormatHelper>();
 				containerBuilder.Register<PgSqlServerComparisonSourceTargetForm, DatabaseComparisonDestinationForm>();
-				containerBuilder.Register<CacheBuilder, ICacheBuilder>();
+				containerBuilder.Register<PostgreSqlCacheBuilder, ICacheBuilder>();
+				containerBuilder.Register<PgSqlRecordsReader, RecordsReader>();
 				containerBuilder.Register<DataComparisonCustomColumnMappingForm, DataComparisonCustomColumnMappingForm>();
 				containerBuilder.Register<CustomQueriesMappingForm, CustomQueriesMappingForm>();
 				containerBuilder.Register<MappingOwnersForm, MappingOwnersForm>();
@@ -107,6 +110,7 @@ namespace Devart.DbForge.PostgreSql
 			// the early return skips them otherwise.
 			if (!ServiceManager.Features.IsAvailable("DataComparerCommandLine"))
 				return;
+			containerBuilder.Register<ComparisonCommandRunner, CompareCommandLineWorker>();
 			containerBuilder.Register<PgSqlServerCompareCommandLineGenerator, CompareCommandLineGenerator>();
 			containerBuilder.Register<PgSqlServerCompareCommandLineArguments, CompareCommandLineArguments>();
 			containerBuilder.Register<CommandLineDescriptionProvider, Devart.DbForge.Compare.ConsoleMode.Description.DescriptionProvider>();

@@ -103,9 +103,9 @@ namespace Devart.DbForge.Compare.PostgreSql
             if (this.Options.GetValue<bool>("IgnoreSerialColumns"))
             {
                 string typeName = column.DataType.ToString();
-                // Only the exact type names serial and bigserial are skipped; other spellings fall
-                // through to the base check.
-                if (typeName == "serial" || typeName == "bigserial")
+                // Only the exact type names smallserial, serial and bigserial are skipped; other
+                // spellings fall through to the base check.
+                if (typeName == "smallserial" || typeName == "serial" || typeName == "bigserial")
                 {
                     return false;
                 }

@@ -89,7 +89,7 @@ namespace Devart.DbForge.Compare.Wizards.PostgreSql
 		/// </summary>
 		protected override bool IsWizardValid()
 		{
-			DataSynchronizationOptionGroup options = Options as DataSynchronizationOptionGroup;
+			DataSynchronizationOptionGroup options = Options.SynchronizationOptions;
 
 			if (options != null && options.SynchronizeType == SynchronizeType.ToDestination)
 			{
