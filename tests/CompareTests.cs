@@ -102,6 +102,8 @@ namespace Tests
       DataComparisonResult result = Find(comparison, "t_key").Result;
       Assert.Equal(new object[] { 5 }, result.OnlyInSource.Select(r => r[0]).ToArray());
       Assert.Equal(new object[] { 6 }, result.OnlyInTarget.Select(r => r[0]).ToArray());
+      // The text column brings a helper value (its length) into each row: the columns' values skip it.
+      Assert.Equal(new object[] { 5, "e", 5 }, result.ColumnValues(result.OnlyInSource[0]));
       Assert.Equal(new object[] { 2, 3 }, result.Different.Select(d => d.Key[0]).ToArray());
       Assert.Equal(new[] { "name" }, result.Different[0].DifferentColumns);
       Assert.Equal(new[] { "name", "qty" }, result.Different[1].DifferentColumns);

@@ -67,6 +67,20 @@ namespace Devart.DbForge.Compare
 
     public int EqualCount { get; set; }
 
+    /// <summary>
+    /// Where each compared column's value stands in a row (rows also hold helper values, such as
+    /// the length of a text column, after the value they belong to).
+    /// </summary>
+    public int[] ColumnPositions { get; set; }
+
+    /// <summary>
+    /// The compared columns' values of a row.
+    /// </summary>
+    public object[] ColumnValues(object[] row)
+    {
+      return ColumnPositions.Select(p => p < 0 ? null : row[p]).ToArray();
+    }
+
     public bool HasDifferences
     {
       get { return OnlyInSource.Count > 0 || OnlyInTarget.Count > 0 || Different.Count > 0; }
@@ -227,9 +241,10 @@ namespace Devart.DbForge.Compare
         RecordsReader targetRecords = Container.Resolve<RecordsReader>();
         targetRecords.Initialize(columnsInfo, schema);
 
-        // Cache positions of the key values: the first value of each key column.
-        int[] keyPositions = Enumerable.Range(0, keyCount)
+        // Cache positions of each column's value; the key values are the first ones.
+        result.ColumnPositions = Enumerable.Range(0, included.Count)
           .Select(k => Array.FindIndex(schema.DataRowIndexes, r => compareColumnOf[r] == k && !targetIdentifiers[r])).ToArray();
+        int[] keyPositions = result.ColumnPositions.Take(keyCount).ToArray();
         bool ignoreCase = options.IsOptionSupported("IgnoreCase") && options.GetValue<bool>("IgnoreCase");
         Merge(sourceRecords, sourceReader, targetRecords, targetReader, keyPositions, (source, target) =>
         {

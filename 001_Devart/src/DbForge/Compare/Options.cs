@@ -83,7 +83,9 @@ namespace Devart.DbForge.Compare
     [DefaultValue(false)]
     public bool DisableDmlTriggers { get; set; }
 
-    [DefaultValue(false)]
+    // On by default: rows of tables that reference each other are deleted, updated and inserted
+    // in an order the keys would refuse.
+    [DefaultValue(true)]
     public bool DisableForeignKeys { get; set; }
 
     [DefaultValue(false)]

@@ -156,11 +156,11 @@ namespace Devart.DbForge.Compare
         writer.WriteLine();
         writer.WriteLine("-- {0} ({1})", Name(item), string.Join(", ", item.CompareColumns.Where(c => c.Included).Select(c => c.Source.Name)));
         foreach (object[] row in item.Result.OnlyInSource)
-          writer.WriteLine("-- only in source: {0}", Row(row));
+          writer.WriteLine("-- only in source: {0}", Row(item.Result.ColumnValues(row)));
         foreach (object[] row in item.Result.OnlyInTarget)
-          writer.WriteLine("-- only in target: {0}", Row(row));
+          writer.WriteLine("-- only in target: {0}", Row(item.Result.ColumnValues(row)));
         foreach (RowDifference row in item.Result.Different)
-          writer.WriteLine("-- different ({0}): {1} | {2}", string.Join(", ", row.DifferentColumns), Row(row.SourceValues), Row(row.TargetValues));
+          writer.WriteLine("-- different ({0}): {1} | {2}", string.Join(", ", row.DifferentColumns), Row(item.Result.ColumnValues(row.SourceValues)), Row(item.Result.ColumnValues(row.TargetValues)));
       }
     }
   }
@@ -197,11 +197,11 @@ namespace Devart.DbForge.Compare
         List<string> columns = item.CompareColumns.Where(c => c.Included).Select(c => c.Source.Name).ToList();
         writer.WriteLine("<h2>{0}</h2><table border=\"1\"><tr><th>Row</th><th>{1}</th></tr>", H(Name(item)), string.Join("</th><th>", columns.Select(H)));
         foreach (object[] row in item.Result.OnlyInSource)
-          writer.WriteLine("<tr><td>Only in source</td><td>{0}</td></tr>", string.Join("</td><td>", row.Take(columns.Count).Select(v => H(Value(v)))));
+          writer.WriteLine("<tr><td>Only in source</td><td>{0}</td></tr>", string.Join("</td><td>", item.Result.ColumnValues(row).Select(v => H(Value(v)))));
         foreach (object[] row in item.Result.OnlyInTarget)
-          writer.WriteLine("<tr><td>Only in target</td><td>{0}</td></tr>", string.Join("</td><td>", row.Take(columns.Count).Select(v => H(Value(v)))));
+          writer.WriteLine("<tr><td>Only in target</td><td>{0}</td></tr>", string.Join("</td><td>", item.Result.ColumnValues(row).Select(v => H(Value(v)))));
         foreach (RowDifference row in item.Result.Different)
-          writer.WriteLine("<tr><td>Different: {0}</td><td>{1}</td></tr>", H(string.Join(", ", row.DifferentColumns)), string.Join("</td><td>", row.SourceValues.Take(columns.Count).Select(v => H(Value(v)))));
+          writer.WriteLine("<tr><td>Different: {0}</td><td>{1}</td></tr>", H(string.Join(", ", row.DifferentColumns)), string.Join("</td><td>", item.Result.ColumnValues(row.SourceValues).Select(v => H(Value(v)))));
         writer.WriteLine("</table>");
       }
       foreach (string[] error in builder.GetRecords("Error"))

@@ -159,22 +159,25 @@ namespace Devart.DbForge.Compare
         List<string> tableDeletes = new List<string>();
         if (options.DeleteRecords)
           foreach (object[] row in result.OnlyInTarget)
-            tableDeletes.Add(generator.GenerateDelete(parameters, columns.Take(keyCount).Select((c, i) => Column(helper, c, true, false, row[i])).ToList()));
+            tableDeletes.Add(generator.GenerateDelete(parameters, columns.Take(keyCount).Select((c, i) => Column(helper, c, true, false, row[result.ColumnPositions[i]])).ToList()));
         deletes.InsertRange(0, tableDeletes);
 
         if (!options.InsertRecords && !options.UpdateRecords)
           continue;
-        // The values written are the source's plain values, read again for the rows concerned.
+        // The values written are the source's values, read again for the rows concerned.
         Dictionary<DataComparison.RowKey, RowDifference> different = result.Different.ToDictionary(d => KeyOf(d.Key), d => d);
-        HashSet<DataComparison.RowKey> onlyInSource = new HashSet<DataComparison.RowKey>(result.OnlyInSource.Select(r => KeyOf(r.Take(keyCount).ToArray())));
+        HashSet<DataComparison.RowKey> onlyInSource = new HashSet<DataComparison.RowKey>(result.OnlyInSource.Select(r => KeyOf(result.ColumnValues(r).Take(keyCount).ToArray())));
         string sql = Container.Resolve<IDataComparisonHelper>().GenerateDataSelect(item, true, ComparisonResult.Options.ComparisonOptions);
         DataComparison.Read(item.Source.ConnectionSupport, sql, reader =>
         {
+          object[] keyValues = new object[reader.FieldCount];
           object[] values = new object[reader.FieldCount];
           while (reader.Read())
           {
-            reader.GetValues(values);
-            DataComparison.RowKey key = KeyOf(values.Take(keyCount).ToArray());
+            // The generator formats the driver's own value types (timestamps, times, ...).
+            reader.GetValues(keyValues);
+            reader.GetProviderSpecificValues(values);
+            DataComparison.RowKey key = KeyOf(keyValues.Take(keyCount).ToArray());
             RowDifference difference;
             if (options.InsertRecords && onlyInSource.Contains(key))
               inserts.Add(generator.GenerateInsert(parameters, columns.Select((c, i) => Column(helper, c, false, false, values[i])).ToList()));
