@@ -218,7 +218,7 @@ namespace Devart.DbForge.Compare
       }
       catch (Exception e)
       {
-        Error.WriteLine("Error: {0}", e);
+        Error.WriteLine("Error: {0}", e.Message);
         Tracer.WriteException(e);
         return ErrorCode;
       }
