@@ -202,9 +202,9 @@ namespace Devart.DbForge.Compare
         return;
       }
       List<ColumnComparisonObject> columns = item.CompareColumns.Where(c => c.Included).ToList();
-      onlyInSource.DataSource = Rows(columns, item.Result.OnlyInSource.Select(r => r).ToList(), false);
-      onlyInTarget.DataSource = Rows(columns, item.Result.OnlyInTarget.Select(r => r).ToList(), false);
-      different.DataSource = Rows(columns, item.Result.Different.Select(d => d.SourceValues.Concat(d.TargetValues).ToArray()).ToList(), true);
+      onlyInSource.DataSource = Rows(columns, item.Result.OnlyInSource.Select(item.Result.ColumnValues).ToList(), false);
+      onlyInTarget.DataSource = Rows(columns, item.Result.OnlyInTarget.Select(item.Result.ColumnValues).ToList(), false);
+      different.DataSource = Rows(columns, item.Result.Different.Select(d => item.Result.ColumnValues(d.SourceValues).Concat(item.Result.ColumnValues(d.TargetValues)).ToArray()).ToList(), true);
     }
 
     /// <summary>

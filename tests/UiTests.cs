@@ -1,0 +1,180 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Devart.DbForge;
+using Devart.DbForge.Compare;
+using Devart.DbForge.Compare.Wizards;
+using Devart.DbForge.UI.Interfaces;
+using Devart.Shell;
+using Xunit;
+
+namespace Tests
+{
+  // The screens of the data comparison (issue 18). They need a display: run under xvfb-run.
+  [Collection("Shell")]
+  public class UiTests
+  {
+    // Behind the licence check: the shell is started directly (TestServer); the comparison
+    // service's container holds the screens the module registers.
+    private static IIocContainer StartShell()
+    {
+      TestServer.StartShell();
+      return ServiceManager.GetService<IComparisonService>().Container;
+    }
+
+    private static void OnUiThread(Action action)
+    {
+      Exception error = null;
+      Thread thread = new Thread(() =>
+      {
+        try { action(); }
+        catch (Exception e) { error = e; }
+      });
+      thread.SetApartmentState(ApartmentState.STA);
+      thread.Start();
+      thread.Join();
+      if (error != null)
+        throw new Exception(error.ToString());
+    }
+
+    private static void Execute(IDataConnectionSupport support, params string[] statements)
+    {
+      foreach (string sql in statements)
+        Devart.DbForge.Utils.QueryHelper.ExecuteReader(support, sql, reader => { });
+    }
+
+    private static IDataConnection Connect(string database)
+    {
+      return ServiceManager.GetService<IDataConnectionService>().AddConnection(Constants.PgSqlProviderId, TestServer.ConnectionString(database));
+    }
+
+    private static void CreatePair(string source, string target)
+    {
+      IDataConnectionSupport server = Connect("postgres").ConnectionSupport;
+      server.Open();
+      foreach (string db in new[] { source, target })
+        Execute(server, "DROP DATABASE IF EXISTS " + db, "CREATE DATABASE " + db);
+      server.Close();
+      foreach (string db in new[] { source, target })
+      {
+        IDataConnectionSupport side = Connect(db).ConnectionSupport;
+        side.Open();
+        Execute(side, "CREATE TABLE t_key (id int PRIMARY KEY, name varchar(20))",
+          db == source ? "INSERT INTO t_key VALUES (1,'a'),(2,'b'),(3,'c')" : "INSERT INTO t_key VALUES (1,'a'),(2,'B'),(4,'d')");
+        side.Close();
+      }
+    }
+
+    // The options page the PostgreSQL wizard registers shows the PostgreSQL options through the
+    // option group's controller: computed-column ignoring is not offered.
+    [Fact]
+    public void OptionsPageShowsThePostgreSqlOptions()
+    {
+      IIocContainer container = StartShell();
+      OnUiThread(() =>
+      {
+        using (Form wizard = (Form)container.Resolve<IDataComparisonWizard>())
+        {
+          wizard.Show();
+          ((Devart.Shell.Wizards.Wizard)wizard).ShowPage(1);
+          DataGridView grid = AllControls(((Devart.Shell.Wizards.Wizard)wizard).CurrentPage).OfType<DataGridView>().First();
+          string[] options = grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray();
+          Assert.Contains("IgnoreCase", options);
+          Assert.DoesNotContain("IgnoreComputedColumns", options);
+          Assert.Equal("PgSqlDataComparison", ((Devart.Shell.Wizards.Wizard)wizard).CurrentPage.Name);
+        }
+      });
+    }
+
+    // The PostgreSQL wizard controller maps again when IgnoreSerialColumns changes, as for the
+    // base's mapping options, but not for an option that only changes how values compare.
+    [Fact]
+    public void SerialColumnsOptionMakesTheMappingStartAgain()
+    {
+      IIocContainer container = StartShell();
+      DataComparisonWizardController controller = container.Resolve<DataComparisonWizardController>();
+      DataComparison comparison = (DataComparison)container.Resolve<IDataComparison>();
+      IDataComparisonOptions before = container.Resolve<IDataComparisonOptions>(), after = container.Resolve<IDataComparisonOptions>();
+      after.ComparisonOptions.SetValue("IgnoreCase", !before.ComparisonOptions.GetValue<bool>("IgnoreCase"));
+      Assert.False(controller.MappingOptionsChanged(comparison, before.ComparisonOptions, after.ComparisonOptions));
+      after.ComparisonOptions.SetValue("IgnoreSerialColumns", !before.ComparisonOptions.GetValue<bool>("IgnoreSerialColumns"));
+      Assert.True(controller.MappingOptionsChanged(comparison, before.ComparisonOptions, after.ComparisonOptions));
+    }
+
+    private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
+    {
+      foreach (Control child in parent.Controls)
+      {
+        yield return child;
+        foreach (Control grandChild in AllControls(child))
+          yield return grandChild;
+      }
+    }
+
+    // The whole path: the wizard compares two databases, the document shows the result (a
+    // screenshot is kept), the .dcomp is saved and opened again, the synchronization wizard writes
+    // a script file.
+    [Fact]
+    public void WizardDocumentAndSynchronizationWorkOnTwoDatabases()
+    {
+      IIocContainer container = StartShell();
+      CreatePair("ui_cmp_src", "ui_cmp_tgt");
+      IDataConnection source = Connect("ui_cmp_src"), target = Connect("ui_cmp_tgt");
+      string dcomp = Path.Combine(Path.GetTempPath(), "ui_cmp.dcomp");
+      string script = Path.Combine(Path.GetTempPath(), "ui_cmp_sync.sql");
+      File.Delete(script);
+      OnUiThread(() =>
+      {
+        DataComparisonWizard wizard = (DataComparisonWizard)container.Resolve<IDataComparisonWizard>();
+        wizard.Show();
+        DatabaseComparisonDestinationForm page = (DatabaseComparisonDestinationForm)wizard.CurrentPage;
+        page.SourceTarget.SourceDestination.SetProperty(DestinationProperty.Connection, source);
+        page.SourceTarget.SourceDestination.SetProperty(DestinationProperty.Database, "ui_cmp_src");
+        page.SourceTarget.TargetDestination.SetProperty(DestinationProperty.Connection, target);
+        page.SourceTarget.TargetDestination.SetProperty(DestinationProperty.Database, "ui_cmp_tgt");
+        Assert.True(wizard.Finish());
+        DataComparisonResult result = wizard.Comparison.Objects.Single(o => o.Source.Name == "t_key").Result;
+        Assert.Equal(new object[] { 3 }, result.OnlyInSource.Select(r => r[0]).ToArray());
+        Assert.Equal(new object[] { 4 }, result.OnlyInTarget.Select(r => r[0]).ToArray());
+        Assert.Equal(new object[] { 2 }, result.Different.Select(d => d.Key[0]).ToArray());
+
+        DataComparisonDocument document = new DataComparisonDocument(container, Constants.PgSqlProviderId);
+        document.Open(wizard.Comparison);
+        using (Form form = new Form { Size = new Size(900, 600) })
+        {
+          form.Controls.Add(document.ComparisonControl);
+          form.Show();
+          Application.DoEvents();
+          form.Refresh();
+          using (Bitmap shot = new Bitmap(form.Width, form.Height))
+          {
+            using (Graphics graphics = Graphics.FromImage(shot))
+              graphics.CopyFromScreen(form.Location, Point.Empty, form.Size);
+            shot.Save(Path.Combine(Path.GetTempPath(), "ui_cmp_document.png"));
+          }
+          document.ComparisonControl.Save(dcomp);
+
+          DataComparisonDocument reopened = (DataComparisonDocument)ServiceManager.Documents.CreateDocument(dcomp, null);
+          Assert.Equal("ui_cmp.dcomp", reopened.Name);
+          Assert.Equal(1, reopened.ComparisonControl.Comparison.Objects.Single(o => o.Source.Name == "t_key").Result.Different.Count);
+
+          using (DatabaseSynchronizationWizard<DataComparisonObject> sync = container.Resolve<DatabaseSynchronizationWizard<DataComparisonObject>>())
+          {
+            sync.Initialize(reopened.ComparisonControl.Comparison, reopened.Name, dcomp);
+            sync.Options.SynchronizationOptions.SynchronizeType = SynchronizeType.ToFile;
+            sync.Options.SetValue("SynchronizationFileName", script);
+            sync.Show();
+            Assert.True(sync.Finish());
+          }
+        }
+      });
+      string sql = File.ReadAllText(script);
+      Assert.Contains("DELETE", sql);
+      Assert.Contains("INSERT", sql);
+      Assert.Contains("UPDATE", sql);
+    }
+  }
+}
