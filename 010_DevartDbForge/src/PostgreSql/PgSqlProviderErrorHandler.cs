@@ -2,7 +2,6 @@ using System;
 using Devart.Data.PostgreSql;
 using Devart.DbForge;
 using Devart.Common;
-using Devart.DbForge.Common.PostgreSql;
 
 namespace Devart.DbForge.PostgreSql
 {

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Devart.Data.PostgreSql;
 using Devart.Shell;
 using Devart.DbForge;
-using Devart.DbForge.Commands;
 using Devart.DbForge.Data;
 namespace Devart.DbForge.PostgreSql
 {

@@ -39,6 +39,14 @@ namespace Devart.DbForge.Data
   {
   }
 
+  /// <summary>
+  /// A provider's SQL monitor: while active it receives the driver's trace events.
+  /// </summary>
+  public interface IDbMonitor
+  {
+    bool IsActive { get; set; }
+  }
+
   public interface IDbDataTable
   {
     DataColumnCollection Columns { get; }

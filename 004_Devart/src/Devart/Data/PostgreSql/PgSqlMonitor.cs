@@ -8,7 +8,7 @@ namespace Devart.Data.PostgreSql {
   using Devart.Common;
 
   [ResourceKey("DbMonitor_Description")]
-  public class PgSqlMonitor : DbMonitorHelper {
+  public class PgSqlMonitor : DbMonitorHelper, Devart.DbForge.Data.IDbMonitor {
     /// <summary>
     /// Held weakly, so an active monitor no longer referenced elsewhere can be collected and
     /// tracing then receives a null instance.
