@@ -41,7 +41,7 @@ namespace Devart.DbForge.Compare.PostgreSql
 			get
 			{
 				PgSqlConnectionStringBuilder connection = new PgSqlConnectionStringBuilder(connectionSupport.ConnectionString);
-				return string.Format(CultureInfo.CurrentCulture, PgSqlCompareSR.MetadataProviderNameFormat, schemaName, connection.Host, connection.Port, connection.Database);
+				return string.Format(CultureInfo.CurrentCulture, PgSqlCompareSR.MetadataProviderNameFormat, schemaName, connection.Host, connection.Port, string.Empty);
 			}
 		}
 
