@@ -119,11 +119,12 @@ namespace Tests
         [Fact]
         public void QueryThroughSshTunnelWithKeyboardInteractive()
         {
-            // the stock sshd asks through PAM; the SSH password answers, and the prompt is raised as an event
+            // the stock sshd asks through PAM; the prompt is raised as an event and its handler's answer
+            // is sent (the connection string's SSH password is wrong)
             string cs = PlainConnection() + string.Format("SSH Host={0};SSH Port={1};SSH User={2};SSH Password={3};SSH Authentication Type=KeyboardInteractive",
-                SshHost, SshStockPort, SshUser, SshPassword);
+                SshHost, SshStockPort, SshUser, "wrong" + SshPassword);
             string[] prompts = null;
-            Assert.Equal("kbd", Scalar(cs, "select 'kbd'", c => c.AuthenticationPrompt += (sender, e) => prompts = e.PromptDescriptions));
+            Assert.Equal("kbd", Scalar(cs, "select 'kbd'", c => c.AuthenticationPrompt += (sender, e) => { prompts = e.PromptDescriptions; e.Responses = new[] { SshPassword }; }));
             Assert.Contains("Password", prompts[0]);
         }
 

@@ -964,7 +964,12 @@ namespace Devart.Data.PostgreSql
 		{
 			PgSqlAuthenticationPromptEventArgs eventArgs = new PgSqlAuthenticationPromptEventArgs(user, prompt, promptDescription, promptHints);
 			if (authenticationPromptHandler != null)
+			{
 				authenticationPromptHandler(this, eventArgs);
+				// The caller reads the answers back from the array it passed.
+				if (eventArgs.Responses != null && promptHints != null)
+					Array.Copy(eventArgs.Responses, promptHints, Math.Min(eventArgs.Responses.Length, promptHints.Length));
+			}
 		}
 
 		internal void OnSshHostKeyConfirmation(string warning, string host, int port, string keyType, string md5Fingerprint, string sha1Fingerprint, ref SshHostKeyConfirmation confirmation)
