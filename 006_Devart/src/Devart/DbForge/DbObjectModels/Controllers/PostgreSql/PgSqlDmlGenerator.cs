@@ -183,10 +183,10 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                     WriteTextSrtingWithQuotes(output, CreateStrFromPgSqlTimeStamp((PgSqlTimeStamp)value, dmlColumn.ConvertType));
                     break;
                 case "time without time zone":
-                    WriteTextSrtingWithQuotes(output, ((PgSqlTime)value).ToString("HH24:MI:SS.MS"));
+                    WriteTextSrtingWithQuotes(output, ((PgSqlTime)value).ToString("HH24:MI:SS.US"));
                     break;
                 case "time with time zone":
-                    WriteTextSrtingWithQuotes(output, ((PgSqlTime)value).ToString("HH24:MI:SS.MSTZ"));
+                    WriteTextSrtingWithQuotes(output, ((PgSqlTime)value).ToString("HH24:MI:SS.USTZ"));
                     break;
 
                 case "interval":
