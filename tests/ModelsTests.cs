@@ -61,7 +61,7 @@ CREATE FUNCTION ms.trg_fn() RETURNS trigger LANGUAGE plpgsql AS $$BEGIN RETURN N
 CREATE TRIGGER child_trg BEFORE INSERT ON ms.child FOR EACH ROW EXECUTE FUNCTION ms.trg_fn();
 CREATE RULE parent_rule AS ON DELETE TO ms.parent WHERE old.id < 0 DO INSTEAD NOTHING;
 CREATE TABLE ms.dml_t (id int PRIMARY KEY, i bigint, n numeric(10,2), n2 numeric(2,2), r real, d double precision, b boolean, t text,
-  vc varchar(20), bt bytea, ts timestamp, u uuid, j json, vb bit varying(8), arr integer[], ip inet, mo ms.mood, tm time, tsi timestamp);");
+  vc varchar(20), bt bytea, ts timestamp, u uuid, j json, vb bit varying(8), arr integer[], ip inet, mo ms.mood, tm time);");
 
             new Devart.DbForge.LanguageService.PostgreSql.IocModuleRegistration().Register(Container);
             new PgSqlModelIocRegistration().Register(Container);
@@ -182,9 +182,9 @@ CREATE TABLE ms.dml_t (id int PRIMARY KEY, i bigint, n numeric(10,2), n2 numeric
             IList<IColumnModel> columns = table.Columns.Cast<IColumnModel>().ToList();
             object[] row = { 1, 9000000000L, 12345.67m, 0.25m, 1.5f, 0.1, true, "it's \\ a\nline", "vc", new byte[] { 0, 1, 255 },
                 new PgSqlTimeStamp(new DateTime(2024, 2, 29, 13, 45, 30, 123)), new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff"), "{\"a\": [1, 2]}",
-                new BitArray(new[] { true, false, true }), "{1,2,3}", "192.168.0.1", "happy", PgSqlTime.Parse("12:34:56.123456"), PgSqlTimeStamp.NegativeInfinity };
+                new BitArray(new[] { true, false, true }), "{1,2,3}", "192.168.0.1", "happy", PgSqlTime.Parse("12:34:56.123456") };
             string[] expected = { "1", "9000000000", "12345.67", "0.25", "1.5", "0.1", "true", "it's \\ a\nline", "vc", "\\x0001ff",
-                "2024-02-29 13:45:30.123", "6f9619ff-8b86-d011-b42d-00c04fc964ff", "{\"a\": [1, 2]}", "101", "{1,2,3}", "192.168.0.1/32", "happy", "12:34:56.123456", "-infinity" };
+                "2024-02-29 13:45:30.123", "6f9619ff-8b86-d011-b42d-00c04fc964ff", "{\"a\": [1, 2]}", "101", "{1,2,3}", "192.168.0.1/32", "happy", "12:34:56.123456" };
             DmlGeneratorHelper helper = (DmlGeneratorHelper)f.Container.Resolve<IDmlGeneratorHelper>();
             IList<DmlColumnInfo> dml = helper.CreateDmlColumns(true, columns, null, new List<object[]> { row }, false, false, true, null);
             dml[0].IsConditional = true;

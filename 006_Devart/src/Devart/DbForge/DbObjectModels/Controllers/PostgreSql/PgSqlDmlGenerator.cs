@@ -342,9 +342,6 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
         
         private string CreateStrFromPgSqlTimeStamp(PgSqlTimeStamp pgSqlTimestamp, string convertType)
         {
-            // "infinity" and "-infinity" have no date or time parts.
-            if (pgSqlTimestamp.Equals(PgSqlTimeStamp.PositiveInfinity) || pgSqlTimestamp.Equals(PgSqlTimeStamp.NegativeInfinity))
-                return pgSqlTimestamp.ToString();
             var str = pgSqlTimestamp.ToString("yyyy-MM-dd");
             if (convertType != "date")
             {
