@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 
 /// <summary>
 /// Message texts of the PostgreSQL protocol layer, looked up by key; arguments are formatted into
@@ -29,11 +28,6 @@ internal static class PgSqlResources
 
     public static string GetString(string key, params object[] args)
     {
-        string text;
-        if (key == null || !texts.TryGetValue(key, out text))
-            text = key;
-        if (args != null && args.Length > 0)
-            return string.Format(CultureInfo.CurrentCulture, text, args);
-        return text;
+        return Devart.Common.MessageResources.Format(texts, key, args);
     }
 }

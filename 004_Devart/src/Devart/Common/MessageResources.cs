@@ -50,8 +50,16 @@ namespace Devart.Common
 
     public static string GetString(string key, params object[] args)
     {
+      return Format(texts, key, args);
+    }
+
+    /// <summary>
+    /// The text of the key in the table (the key itself when unknown) with the arguments formatted in.
+    /// </summary>
+    internal static string Format(IDictionary<string, string> table, string key, object[] args)
+    {
       string text;
-      if (key == null || !texts.TryGetValue(key, out text))
+      if (key == null || !table.TryGetValue(key, out text))
         text = key;
       if (args != null && args.Length > 0)
         return string.Format(CultureInfo.CurrentCulture, text, args);
