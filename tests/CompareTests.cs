@@ -121,6 +121,28 @@ namespace Tests
       Assert.Contains(File.ReadAllLines(file), l => l.StartsWith("Not compared:") && l.Contains("t_nokey"));
     }
 
+    // A pair of queries is compared like a table, on the key the column mapping gives it.
+    [Fact]
+    public void CustomQueriesAreComparedOnTheKeyChosen()
+    {
+      IIocContainer container = StartShell();
+      CreatePair("compare_cq_src", "compare_cq_tgt");
+      DataComparison comparison = Compare(container, "compare_cq_src", "compare_cq_tgt");
+      DataComparisonObject query = comparison.AddCustomQuery("q", "SELECT id, upper(name) AS name FROM t_key WHERE id < 5", "SELECT id, name FROM t_key");
+      Assert.Equal(new[] { "id", "name" }, query.CompareColumns.Select(c => c.Source.Name).ToArray());
+      Assert.False(query.Included);
+
+      query.CompareColumns[0].IsKey = true;
+      query.MapColumns(query.CompareColumns.ToList());
+      query.Included = true;
+      comparison.Compare();
+      DataComparisonResult result = comparison.Objects.Single(o => o.Source.ObjectType == "CustomQuery").Result;
+      Assert.Empty(result.OnlyInSource);
+      Assert.Equal(new object[] { 6 }, result.OnlyInTarget.Select(r => r[0]).ToArray());
+      Assert.Equal(new object[] { 1, 4 }, result.Different.Select(d => d.Key[0]).ToArray());
+      Assert.Equal(2, result.EqualCount);
+    }
+
     [Fact]
     public void ScriptRunOnTheTargetMakesItEqualToTheSource()
     {

@@ -97,6 +97,7 @@ namespace Devart.DbForge.Compare
     private readonly List<DataComparisonObject> objects = new List<DataComparisonObject>();
     private readonly List<IDbObject> sourceUnmapped = new List<IDbObject>();
     private readonly List<IDbObject> targetUnmapped = new List<IDbObject>();
+    private readonly List<DataComparisonObject> customQueries = new List<DataComparisonObject>();
 
     public DataComparison(IIocContainer container)
     {
@@ -132,6 +133,14 @@ namespace Devart.DbForge.Compare
     public IList<DataComparisonObject> Objects
     {
       get { return objects; }
+    }
+
+    /// <summary>
+    /// The pairs of queries compared like tables, kept over each new mapping.
+    /// </summary>
+    public IList<DataComparisonObject> CustomQueries
+    {
+      get { return customQueries; }
     }
 
     public IList<IDbObject> SourceUnmappedObjects
@@ -175,6 +184,7 @@ namespace Devart.DbForge.Compare
         mapper.Map(sourceObjects, targetObjects, Options.ComparisonOptions);
         objects.Clear();
         objects.AddRange(mapper.MappedObjects);
+        objects.AddRange(customQueries);
         sourceUnmapped.Clear();
         sourceUnmapped.AddRange(mapper.SourceUnmappedObjects);
         targetUnmapped.Clear();
@@ -187,6 +197,39 @@ namespace Devart.DbForge.Compare
       {
         IsRunning = false;
       }
+    }
+
+    /// <summary>
+    /// Adds a pair of queries compared like tables, the source query run on the source connection
+    /// and the target query on the target's, their result columns mapped by name. A query has no
+    /// keys of its own: the comparison key is chosen in the column mapping.
+    /// </summary>
+    public DataComparisonObject AddCustomQuery(string name, string sourceSql, string targetSql)
+    {
+      DataComparisonObjectMapper mapper = CreateMapper();
+      mapper.Options = Options.ComparisonOptions;
+      DataComparisonObject item = mapper.MapPair(CreateCustomQuery(name, sourceSql, Source.ConnectionSupport), CreateCustomQuery(name, targetSql, Target.ConnectionSupport));
+      item.Included = item.Note == null;
+      customQueries.Add(item);
+      objects.Add(item);
+      return item;
+    }
+
+    public void RemoveCustomQuery(DataComparisonObject item)
+    {
+      customQueries.Remove(item);
+      objects.Remove(item);
+    }
+
+    private IDbTable CreateCustomQuery(string name, string sql, IDataConnectionSupport connection)
+    {
+      DbCustomQuery query = Container.Resolve<DbCustomQuery>();
+      query.Name = name;
+      query.Sql = sql;
+      query.ConnectionSupport = connection;
+      connection.Open();
+      query.Describe();
+      return query;
     }
 
     private IList<IDbObject> Filter(IList<IDbObject> list)

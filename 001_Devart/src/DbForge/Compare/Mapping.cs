@@ -87,6 +87,20 @@ namespace Devart.DbForge.Compare
     {
       return GetObjectFullName(GetFullNamePurpose.Report, Source, null, null);
     }
+
+    /// <summary>
+    /// Maps the columns anew (as the column mapping gives them): the key columns go first, in the
+    /// order given; without a key the object is not compared. The result is dropped.
+    /// </summary>
+    public void MapColumns(IEnumerable<ColumnComparisonObject> columns)
+    {
+      List<ColumnComparisonObject> list = columns.ToList();
+      CompareColumns.Clear();
+      CompareColumns.AddRange(list.Where(c => c.IsKey));
+      CompareColumns.AddRange(list.Where(c => !c.IsKey));
+      Note = list.Any(c => c.IsKey) ? null : "NoComparisonKey";
+      Result = null;
+    }
   }
 
   public class SchemaMappingObject
@@ -233,11 +247,7 @@ namespace Devart.DbForge.Compare
         else
         {
           targets.Remove(target);
-          DataComparisonObject comparisonObject = Container.Resolve<DataComparisonObject>();
-          comparisonObject.Source = (IDbTable)source;
-          comparisonObject.Target = (IDbTable)target;
-          MapColumns(comparisonObject);
-          ChooseKey(comparisonObject);
+          DataComparisonObject comparisonObject = MapPair((IDbTable)source, (IDbTable)target);
           comparisonObject.Included = markIncluded && comparisonObject.Note == null;
           MappedObjects.Add(comparisonObject);
           OnObjectProcessed(1);
@@ -246,6 +256,19 @@ namespace Devart.DbForge.Compare
       }
       TargetUnmappedObjects.AddRange(targets);
       OnObjectProcessed(targets.Count);
+    }
+
+    /// <summary>
+    /// A source and a target compared with each other: their columns mapped by name, the key chosen.
+    /// </summary>
+    public DataComparisonObject MapPair(IDbTable source, IDbTable target)
+    {
+      DataComparisonObject comparisonObject = Container.Resolve<DataComparisonObject>();
+      comparisonObject.Source = source;
+      comparisonObject.Target = target;
+      MapColumns(comparisonObject);
+      ChooseKey(comparisonObject);
+      return comparisonObject;
     }
 
     private void MapColumns(DataComparisonObject comparisonObject)

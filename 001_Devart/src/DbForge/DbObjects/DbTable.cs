@@ -352,5 +352,28 @@ namespace Devart.DbForge
       base.CopyTo(o, copyOwner);
       ((DbCustomQuery)o).Sql = Sql;
     }
+
+    /// <summary>
+    /// Reads the columns of the query's result: the provider's describer fills a custom query model
+    /// from the schema of the result, the transformer makes that model's columns, which the query
+    /// takes as its own.
+    /// </summary>
+    public void Describe()
+    {
+      ObjectModelName name = new ObjectModelName(Container.Resolve<ISchemaObjectNameConverter>());
+      name.Name = Name;
+      DbCustomQueryModel model = Container.Resolve<DbCustomQueryModel>(name, new ServerLocation(ConnectionSupport));
+      model.DefinitionText = Sql;
+      Container.Resolve<DbObjectModels.Controllers.DbCustomQueryModelDescriber>().Describe(model);
+      IDbTable table = (IDbTable)Container.Resolve<Interfaces.IDbObjectTransformer>().ToDbObjectFromModel(Container, model, ServerInformation);
+      InitializeFromModel(model);
+      Columns.Clear();
+      foreach (DbColumn column in table.Columns)
+      {
+        DbColumn own = (DbColumn)CreateColumn();
+        column.CopyTo(own, false);
+        Columns.Add(own);
+      }
+    }
   }
 }

@@ -287,7 +287,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers
         {
             return new DmlParameters
             {
-                TableName = isUseFullName ? table.ModelName.ValidFullName : table.ModelName.ValidName,
+                TableName = table is DbCustomQueryModel ? ((DbCustomQueryModel)table).GetQuery() : isUseFullName ? table.ModelName.ValidFullName : table.ModelName.ValidName,
                 ServerInformation = serverInformation
             };
         }

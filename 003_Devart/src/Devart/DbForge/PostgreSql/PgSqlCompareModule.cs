@@ -47,6 +47,7 @@ namespace Devart.DbForge.PostgreSql
 			{
 				containerBuilder.Register<PgDbCustomQuery, DbCustomQuery>();
 				containerBuilder.Register<PgSqlDbCustomQueryModelDescriber, DbCustomQueryModelDescriber>();
+				containerBuilder.Register<Devart.DbForge.DbObjectModels.PostgreSql.PgSqlDbCustomQueryModel, Devart.DbForge.DbObjectModels.DbCustomQueryModel>();
 			}
 			if (ServiceManager.Features.IsAvailable("DataComparer"))
 			{
