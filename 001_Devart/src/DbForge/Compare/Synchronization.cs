@@ -157,9 +157,16 @@ namespace Devart.DbForge.Compare
         int keyCount = columns.TakeWhile(c => c.IsKey).Count();
         DmlParameters parameters = helper.CreateDmlParameters(item.Target);
         List<string> tableDeletes = new List<string>();
-        if (options.DeleteRecords)
-          foreach (object[] row in result.OnlyInTarget)
-            tableDeletes.Add(generator.GenerateDelete(parameters, columns.Take(keyCount).Select((c, i) => Column(helper, c, true, false, row[result.ColumnPositions[i]])).ToList()));
+        if (options.DeleteRecords && result.OnlyInTarget.Count > 0)
+        {
+          // The keys written are the target's, read again like the source's values below.
+          HashSet<DataComparison.RowKey> onlyInTarget = new HashSet<DataComparison.RowKey>(result.OnlyInTarget.Select(r => KeyOf(result.ColumnValues(r).Take(keyCount).ToArray())));
+          ReadRows(item, false, keyCount, (key, values) =>
+          {
+            if (onlyInTarget.Contains(key))
+              tableDeletes.Add(generator.GenerateDelete(parameters, columns.Take(keyCount).Select((c, i) => Column(helper, c, true, false, values[i])).ToList()));
+          });
+        }
         deletes.InsertRange(0, tableDeletes);
 
         if (!options.InsertRecords && !options.UpdateRecords)
@@ -167,35 +174,45 @@ namespace Devart.DbForge.Compare
         // The values written are the source's values, read again for the rows concerned.
         Dictionary<DataComparison.RowKey, RowDifference> different = result.Different.ToDictionary(d => KeyOf(d.Key), d => d);
         HashSet<DataComparison.RowKey> onlyInSource = new HashSet<DataComparison.RowKey>(result.OnlyInSource.Select(r => KeyOf(result.ColumnValues(r).Take(keyCount).ToArray())));
-        string sql = Container.Resolve<IDataComparisonHelper>().GenerateDataSelect(item, true, ComparisonResult.Options.ComparisonOptions);
-        DataComparison.Read(item.Source.ConnectionSupport, sql, reader =>
+        ReadRows(item, true, keyCount, (key, values) =>
         {
-          object[] keyValues = new object[reader.FieldCount];
-          object[] values = new object[reader.FieldCount];
-          while (reader.Read())
+          RowDifference difference;
+          if (options.InsertRecords && onlyInSource.Contains(key))
+            inserts.Add(generator.GenerateInsert(parameters, columns.Select((c, i) => Column(helper, c, false, false, values[i])).ToList()));
+          else if (options.UpdateRecords && different.TryGetValue(key, out difference))
           {
-            // The generator formats the driver's own value types (timestamps, times, ...).
-            reader.GetValues(keyValues);
-            reader.GetProviderSpecificValues(values);
-            DataComparison.RowKey key = KeyOf(keyValues.Take(keyCount).ToArray());
-            RowDifference difference;
-            if (options.InsertRecords && onlyInSource.Contains(key))
-              inserts.Add(generator.GenerateInsert(parameters, columns.Select((c, i) => Column(helper, c, false, false, values[i])).ToList()));
-            else if (options.UpdateRecords && different.TryGetValue(key, out difference))
-            {
-              List<DmlColumnInfo> set = new List<DmlColumnInfo>();
-              for (int i = keyCount; i < columns.Count; i++)
-                if (difference.DifferentColumns.Contains(columns[i].Source.Name))
-                  set.Add(Column(helper, columns[i], false, false, values[i]));
-              if (set.Count == 0)
-                continue;
-              set.AddRange(columns.Take(keyCount).Select((c, i) => Column(helper, c, true, false, values[i])));
-              updates.Add(generator.GenerateUpdate(parameters, set));
-            }
+            List<DmlColumnInfo> set = new List<DmlColumnInfo>();
+            for (int i = keyCount; i < columns.Count; i++)
+              if (difference.DifferentColumns.Contains(columns[i].Source.Name))
+                set.Add(Column(helper, columns[i], false, false, values[i]));
+            if (set.Count == 0)
+              return;
+            set.AddRange(columns.Take(keyCount).Select((c, i) => Column(helper, c, true, false, values[i])));
+            updates.Add(generator.GenerateUpdate(parameters, set));
           }
         });
       }
       return deletes.Concat(updates).Concat(inserts).ToList();
+    }
+
+    /// <summary>
+    /// Reads the mapped columns of one side row by row: the key of each row and its values as the
+    /// driver's own types, which the generator formats (timestamps, times, ...).
+    /// </summary>
+    private void ReadRows(DataComparisonObject item, bool isSource, int keyCount, Action<DataComparison.RowKey, object[]> action)
+    {
+      string sql = Container.Resolve<IDataComparisonHelper>().GenerateDataSelect(item, isSource, ComparisonResult.Options.ComparisonOptions);
+      DataComparison.Read((isSource ? item.Source : item.Target).ConnectionSupport, sql, reader =>
+      {
+        object[] keyValues = new object[reader.FieldCount];
+        object[] values = new object[reader.FieldCount];
+        while (reader.Read())
+        {
+          reader.GetValues(keyValues);
+          reader.GetProviderSpecificValues(values);
+          action(KeyOf(keyValues.Take(keyCount).ToArray()), values);
+        }
+      });
     }
 
     private static DataComparison.RowKey KeyOf(object[] key)
