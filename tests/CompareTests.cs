@@ -52,7 +52,8 @@ namespace Tests
     }
 
     // Source and target: t_key differs (5 only in source, 6 only in target, 2 and 3 different,
-    // 1 and 4 equal); t_nokey has no key; child refers to parent, whose rows are only in the source.
+    // 1 and 4 equal); t_nokey has no key; child refers to parent, whose rows are only in the source;
+    // t_ts, keyed by a timestamp, has a row only in the target.
     private static void CreatePair(string source, string target)
     {
       IDataConnectionSupport server = Open("postgres");
@@ -63,6 +64,7 @@ namespace Tests
       {
         "CREATE TABLE t_key (id int PRIMARY KEY, name text, qty int)",
         "CREATE TABLE t_nokey (a int, b text)",
+        "CREATE TABLE t_ts (ts timestamp PRIMARY KEY)",
         "CREATE TABLE parent (id int PRIMARY KEY, name varchar(20))",
         "CREATE TABLE child (id int PRIMARY KEY, parent_id int REFERENCES parent(id))",
         "INSERT INTO t_nokey VALUES (1, 'x')"
@@ -74,7 +76,7 @@ namespace Tests
       src.Close();
       IDataConnectionSupport tgt = Open(target);
       Execute(tgt, common);
-      Execute(tgt, "INSERT INTO t_key VALUES (1,'a',1),(2,'B',2),(3,'C',30),(4,'d',4),(6,'f',6)");
+      Execute(tgt, "INSERT INTO t_key VALUES (1,'a',1),(2,'B',2),(3,'C',30),(4,'d',4),(6,'f',6)", "INSERT INTO t_ts VALUES ('2024-01-03 10:00:00.5')");
       tgt.Close();
     }
 
@@ -141,6 +143,17 @@ namespace Tests
       Assert.Equal(new object[] { 6 }, result.OnlyInTarget.Select(r => r[0]).ToArray());
       Assert.Equal(new object[] { 1, 4 }, result.Different.Select(d => d.Key[0]).ToArray());
       Assert.Equal(2, result.EqualCount);
+    }
+
+    // A filter is checked on the server before it is used: one the server rejects gives its message.
+    [Fact]
+    public void WhereFilterIsCheckedOnTheServer()
+    {
+      WhereExpressionValidator validator = StartShell().Resolve<WhereExpressionValidator>();
+      IDataConnectionSupport connection = Open("postgres");
+      Assert.Null(validator.Validate(connection, "pg_class", "relname <> 'x'"));
+      Assert.Contains("nosuch", validator.Validate(connection, "pg_class", "nosuch <> 'x'"));
+      Assert.NotNull(validator.Validate(connection, "pg_class", "relpages + 1"));
     }
 
     [Fact]

@@ -114,6 +114,79 @@ namespace Tests
       }
     }
 
+    private static DataComparisonWizard ShowWizard(IIocContainer container, IDataConnection source, string sourceDatabase, IDataConnection target, string targetDatabase)
+    {
+      DataComparisonWizard wizard = (DataComparisonWizard)container.Resolve<IDataComparisonWizard>();
+      wizard.Show();
+      DatabaseComparisonDestinationForm page = (DatabaseComparisonDestinationForm)wizard.CurrentPage;
+      page.SourceTarget.SourceDestination.SetProperty(DestinationProperty.Connection, source);
+      page.SourceTarget.SourceDestination.SetProperty(DestinationProperty.Database, sourceDatabase);
+      page.SourceTarget.TargetDestination.SetProperty(DestinationProperty.Connection, target);
+      page.SourceTarget.TargetDestination.SetProperty(DestinationProperty.Database, targetDatabase);
+      return wizard;
+    }
+
+    // Clicks a toolbar command of the mapping page on the object of the list named; the dialog it
+    // opens is filled in and closed with OK once it shows.
+    private static void RunDialog<T>(DatabaseComparisonMappingPage page, string command, string objectName, Action<T> fill) where T : Form
+    {
+      ListView list = AllControls(page).OfType<ListView>().First();
+      foreach (ListViewItem item in list.Items)
+        item.Selected = item.Text.Contains(objectName);
+      EventHandler idle = null;
+      idle = (sender, e) =>
+      {
+        T form = Application.OpenForms.OfType<T>().FirstOrDefault();
+        if (form == null)
+          return;
+        Application.Idle -= idle;
+        fill(form);
+        ((Button)form.AcceptButton).PerformClick();
+      };
+      Application.Idle += idle;
+      AllControls(page).OfType<ToolStrip>().First().Items[command].PerformClick();
+    }
+
+    // The mapping page's dialogs: a custom query keyed in the column mapping, and a filter, are
+    // compared on Finish; the .dcomp keeps them.
+    [Fact]
+    public void MappingDialogsAddACustomQueryAndAFilter()
+    {
+      IIocContainer container = StartShell();
+      CreatePair("ui_map_src", "ui_map_tgt");
+      string dcomp = Path.Combine(Path.GetTempPath(), "ui_map.dcomp");
+      OnUiThread(() =>
+      {
+        DataComparisonWizard wizard = ShowWizard(container, Connect("ui_map_src"), "ui_map_src", Connect("ui_map_tgt"), "ui_map_tgt");
+        Button next = AllControls(wizard).OfType<Button>().First(b => b.Text == "&Next >");
+        next.PerformClick();
+        next.PerformClick();
+        DatabaseComparisonMappingPage page = (DatabaseComparisonMappingPage)wizard.CurrentPage;
+        RunDialog<CustomQueriesMappingForm>(page, DatabaseComparisonMappingPage.CmdCustomQuery, "t_key", form =>
+        {
+          foreach (CustomQueryEditControl query in AllControls(form).OfType<CustomQueryEditControl>())
+            query.QueryText = "SELECT id, upper(name) AS name FROM t_key";
+        });
+        RunDialog<DataComparisonCustomColumnMappingForm>(page, DatabaseComparisonMappingPage.CmdColumnMapping, "CustomQuery1", form =>
+          AllControls(form).OfType<DataGridView>().First().Rows[0].Cells[2].Value = true);
+        RunDialog<FilterForm>(page, DatabaseComparisonMappingPage.CmdFilter, "t_key", form =>
+          AllControls(form).OfType<TextBox>().First().Text = "id <> 3");
+        Assert.True(wizard.Finish());
+
+        DataComparisonDocument document = new DataComparisonDocument(container, Constants.PgSqlProviderId);
+        document.Open(wizard.Comparison);
+        document.ComparisonControl.Save(dcomp);
+        DataComparison reopened = ((DataComparisonDocument)ServiceManager.Documents.CreateDocument(dcomp, null)).ComparisonControl.Comparison;
+        foreach (DataComparison comparison in new[] { wizard.Comparison, reopened })
+        {
+          DataComparisonResult query = comparison.Objects.Single(o => o.Source.Name == "CustomQuery1").Result;
+          Assert.Equal(new object[] { 3 }, query.OnlyInSource.Select(r => r[0]).ToArray());
+          Assert.Equal(2, query.EqualCount);
+          Assert.Empty(comparison.Objects.Single(o => o.Source.Name == "t_key").Result.OnlyInSource);
+        }
+      });
+    }
+
     // The whole path: the wizard compares two databases, the document shows the result (a
     // screenshot is kept), the .dcomp is saved and opened again, the synchronization wizard writes
     // a script file.
@@ -128,13 +201,7 @@ namespace Tests
       File.Delete(script);
       OnUiThread(() =>
       {
-        DataComparisonWizard wizard = (DataComparisonWizard)container.Resolve<IDataComparisonWizard>();
-        wizard.Show();
-        DatabaseComparisonDestinationForm page = (DatabaseComparisonDestinationForm)wizard.CurrentPage;
-        page.SourceTarget.SourceDestination.SetProperty(DestinationProperty.Connection, source);
-        page.SourceTarget.SourceDestination.SetProperty(DestinationProperty.Database, "ui_cmp_src");
-        page.SourceTarget.TargetDestination.SetProperty(DestinationProperty.Connection, target);
-        page.SourceTarget.TargetDestination.SetProperty(DestinationProperty.Database, "ui_cmp_tgt");
+        DataComparisonWizard wizard = ShowWizard(container, source, "ui_cmp_src", target, "ui_cmp_tgt");
         Assert.True(wizard.Finish());
         DataComparisonResult result = wizard.Comparison.Objects.Single(o => o.Source.Name == "t_key").Result;
         Assert.Equal(new object[] { 3 }, result.OnlyInSource.Select(r => r[0]).ToArray());

@@ -60,7 +60,7 @@ namespace Devart.DbForge.Compare
       DataComparison comparison = serializer.Load(moniker, (connectionString, database) => ComparisonControl.FindConnection(providerId, connectionString, database));
       comparison.Compare();
       serializer.ApplyObjects(moniker, comparison);
-      foreach (DataComparisonObject item in comparison.Objects.Where(o => o.Included && o.Filter != null))
+      foreach (DataComparisonObject item in comparison.Objects.Where(o => o.Included && o.Result == null))
         comparison.CompareObject(item);
       ComparisonControl.Comparison = comparison;
       FileName = moniker;

@@ -29,9 +29,13 @@ namespace Devart.DbForge.Compare
         Side("Target", comparison.Target),
         Options("ComparisonOptions", comparison.Options.ComparisonOptions),
         Options("SynchronizationOptions", comparison.Options.SynchronizationOptions),
+        new XElement("CustomQueries", comparison.CustomQueries.Select(q => new XElement("CustomQuery", new XAttribute("Name", q.Source.Name),
+          new XAttribute("Source", ((DbCustomQuery)q.Source).Sql), new XAttribute("Target", ((DbCustomQuery)q.Target).Sql)))),
         new XElement("Objects", comparison.Objects.Select(o => new XElement("Object",
           new XAttribute("Source", o.Source.FullName), new XAttribute("Target", o.Target.FullName),
-          new XAttribute("Included", o.Included), o.Filter == null ? null : new XAttribute("Filter", o.Filter)))));
+          new XAttribute("Included", o.Included), o.Filter == null ? null : new XAttribute("Filter", o.Filter),
+          o.CompareColumns.Select(c => new XElement("Column", new XAttribute("Source", c.Source.Name), new XAttribute("Target", c.Target.Name),
+            new XAttribute("Key", c.IsKey), new XAttribute("Included", c.Included)))))));
       new XDocument(root).Save(fileName);
     }
 
@@ -61,6 +65,8 @@ namespace Devart.DbForge.Compare
       ReadOptions(root.Element("SynchronizationOptions"), options.SynchronizationOptions);
       DataComparison comparison = (DataComparison)Container.Resolve<IDataComparison>();
       comparison.Initialize(ReadSide(root.Element("Source"), connect), ReadSide(root.Element("Target"), connect), options);
+      foreach (XElement query in root.Elements("CustomQueries").Elements("CustomQuery"))
+        comparison.AddCustomQuery((string)query.Attribute("Name"), (string)query.Attribute("Source"), (string)query.Attribute("Target"));
       return comparison;
     }
 
@@ -91,7 +97,8 @@ namespace Devart.DbForge.Compare
     }
 
     /// <summary>
-    /// After the comparison: the objects the document left out are left out again, the filters set.
+    /// After the comparison: the objects the document left out are left out again, the filters and
+    /// the column mappings set; an object whose filter or columns changed is left to be compared.
     /// </summary>
     public void ApplyObjects(string fileName, DataComparison comparison)
     {
@@ -104,11 +111,23 @@ namespace Devart.DbForge.Compare
         if (item == null)
           continue;
         item.Filter = (string)element.Attribute("Filter");
-        if (!(bool)element.Attribute("Included"))
+        List<ColumnComparisonObject> columns = new List<ColumnComparisonObject>();
+        foreach (XElement saved in element.Elements("Column"))
         {
-          item.Included = false;
-          item.Result = null;
+          ColumnComparisonObject column = Container.Resolve<ColumnComparisonObject>();
+          column.Source = item.Source.Columns.Cast<IDbColumn>().FirstOrDefault(c => c.Name == (string)saved.Attribute("Source"));
+          column.Target = item.Target.Columns.Cast<IDbColumn>().FirstOrDefault(c => c.Name == (string)saved.Attribute("Target"));
+          column.IsKey = (bool)saved.Attribute("Key");
+          column.Included = (bool)saved.Attribute("Included");
+          if (column.Source != null && column.Target != null)
+            columns.Add(column);
         }
+        Func<ColumnComparisonObject, string> text = c => c.Source.Name + "\0" + c.Target.Name + "\0" + c.IsKey + c.Included;
+        if (columns.Count > 0 && !columns.Select(text).SequenceEqual(item.CompareColumns.Select(text)))
+          item.MapColumns(columns);
+        item.Included = (bool)element.Attribute("Included") && item.Note == null;
+        if (!item.Included || item.Filter != null)
+          item.Result = null;
       }
     }
   }

@@ -16,6 +16,9 @@ namespace Devart.DbForge.Compare.Wizards
   public class DatabaseComparisonMappingPage : WizardPage
   {
     public const string CmdRefresh = "Refresh";
+    public const string CmdCustomQuery = "CustomQuery";
+    public const string CmdColumnMapping = "ColumnMapping";
+    public const string CmdFilter = "Filter";
 
     private readonly ToolStrip toolBar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
     private readonly ListView list = new ListView { Dock = DockStyle.Fill, View = View.Details, CheckBoxes = true, FullRowSelect = true };
@@ -32,6 +35,11 @@ namespace Devart.DbForge.Compare.Wizards
       Controls.Add(list);
       Controls.Add(toolBar);
       AddToolBarButton(CmdRefresh, "Refresh", delegate { if (RefreshMapping != null) RefreshMapping(this, EventArgs.Empty); });
+      if (ServiceManager.Features.IsAvailable("DataComparerCustomQuery"))
+        AddToolBarButton(CmdCustomQuery, "Custom Query...", delegate { if (CustomQuery != null) CustomQuery(this, EventArgs.Empty); });
+      AddToolBarButton(CmdColumnMapping, "Column Mapping...", delegate { if (ColumnMapping != null) ColumnMapping(this, EventArgs.Empty); });
+      AddToolBarButton(CmdFilter, "Filter...", delegate { if (FilterObject != null) FilterObject(this, EventArgs.Empty); });
+      list.SelectedIndexChanged += delegate { EnableObjectButtons(); };
       list.ItemChecked += (sender, e) =>
       {
         DataComparisonObject item = e.Item.Tag as DataComparisonObject;
@@ -41,6 +49,29 @@ namespace Devart.DbForge.Compare.Wizards
     }
 
     public event EventHandler RefreshMapping;
+
+    /// <summary>
+    /// Add a custom query, or change the one selected.
+    /// </summary>
+    public event EventHandler CustomQuery;
+
+    public event EventHandler ColumnMapping;
+
+    public event EventHandler FilterObject;
+
+    /// <summary>
+    /// The mapped object selected in the list; null when none is.
+    /// </summary>
+    public DataComparisonObject SelectedObject
+    {
+      get { return list.SelectedItems.Count == 0 ? null : list.SelectedItems[0].Tag as DataComparisonObject; }
+    }
+
+    private void EnableObjectButtons()
+    {
+      EnableToolBarButton(CmdColumnMapping, SelectedObject != null);
+      EnableToolBarButton(CmdFilter, SelectedObject != null);
+    }
 
     /// <summary>
     /// The direction the page shows: source on the left.
@@ -89,13 +120,14 @@ namespace Devart.DbForge.Compare.Wizards
         ListViewItem row = new ListViewItem(item.GetObjectFullName(GetFullNamePurpose.DocumentTitle, item.Source, null, null)) { Tag = item, Checked = item.Included };
         row.SubItems.Add(item.GetObjectFullName(GetFullNamePurpose.DocumentTitle, item.Target, null, null));
         row.SubItems.Add(string.Join(", ", item.KeyColumns.Select(c => c.Source.Name)));
-        row.SubItems.Add(item.Note ?? string.Empty);
+        row.SubItems.Add(item.Note ?? (item.Filter == null ? string.Empty : "WHERE " + item.Filter));
         list.Items.Add(row);
       }
       foreach (IDbObject item in comparison.SourceUnmappedObjects)
         list.Items.Add(new ListViewItem(new[] { item.FullName, string.Empty, string.Empty, "No target" }) { ForeColor = SystemColors.GrayText, Tag = null });
       list.EndUpdate();
       filling = false;
+      EnableObjectButtons();
     }
   }
 
@@ -127,6 +159,9 @@ namespace Devart.DbForge.Compare.Wizards
       Comparison = comparison;
       Messages = messageService;
       page.RefreshMapping += delegate { StartMapping(true, ResetMapType.None); };
+      page.CustomQuery += delegate { ShowForm<CustomQueriesMappingForm>(form => form.Initialize(Comparison, Comparison.CustomQueries.Contains(Page.SelectedObject) ? Page.SelectedObject : null)); };
+      page.ColumnMapping += delegate { ShowForm<DataComparisonCustomColumnMappingForm>(form => form.Initialize(Page.SelectedObject)); };
+      page.FilterObject += delegate { ShowForm<FilterForm>(form => form.Initialize(Page.SelectedObject)); };
     }
 
     /// <summary>
@@ -170,6 +205,20 @@ namespace Devart.DbForge.Compare.Wizards
     protected T CreateForm<T>()
     {
       return Container.Resolve<T>();
+    }
+
+    /// <summary>
+    /// Shows a dialog of the page; the mapping shown is updated when it is closed with OK (the
+    /// objects changed are compared on Finish).
+    /// </summary>
+    private void ShowForm<T>(Action<T> initialize) where T : Form
+    {
+      using (T form = CreateForm<T>())
+      {
+        initialize(form);
+        if (form.ShowDialog(Page) == DialogResult.OK)
+          Page.Fill(Comparison);
+      }
     }
 
     public void Dispose()
@@ -224,41 +273,28 @@ namespace Devart.DbForge.Compare.Wizards
   /// <summary>
   /// Edits the schema mapping of a comparison.
   /// </summary>
-  public class MappingOwnersForm : Form
+  public class MappingOwnersForm : MappingDialog
   {
     private ISchemaMapping mapping;
     private DataMappingOwnersControl control;
 
     public MappingOwnersForm()
+      : base("Map Schemas", new Size(480, 360))
     {
-      Text = "Map Schemas";
-      Size = new Size(480, 360);
-      StartPosition = FormStartPosition.CenterParent;
-      ShowInTaskbar = false;
-      Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-      Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-      FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft };
-      buttons.Controls.AddRange(new Control[] { cancel, ok });
-      Controls.Add(buttons);
-      AcceptButton = ok;
-      CancelButton = cancel;
-      ok.Click += delegate { Apply(); };
     }
 
     public void Initialize(DataComparison comparison, ISchemaMapping schemaMapping, DataMappingOwnersControl ownersControl, object context)
     {
       mapping = schemaMapping;
       control = ownersControl;
-      control.Dock = DockStyle.Fill;
-      Controls.Add(control);
-      control.BringToFront();
+      AddContent(control);
       control.Fill(schemaMapping.MappingData);
     }
 
     /// <summary>
     /// Writes the changed pairs to the mapping; a source with no target is left out.
     /// </summary>
-    private void Apply()
+    protected override bool Apply()
     {
       SchemaMapping schemaMapping = mapping as SchemaMapping;
       foreach (KeyValuePair<string, string> pair in control.Mapping)
@@ -276,6 +312,7 @@ namespace Devart.DbForge.Compare.Wizards
             schemaMapping.Map(pair.Key, pair.Value);
         }
       }
+      return true;
     }
   }
 }

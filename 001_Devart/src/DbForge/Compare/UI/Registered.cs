@@ -12,22 +12,6 @@ namespace Devart.DbForge.Compare
   {
   }
 
-  public class DataComparisonCustomColumnMappingForm : Form
-  {
-  }
-
-  public class CustomQueriesMappingForm : Form
-  {
-  }
-
-  public class FilterForm : Form
-  {
-  }
-
-  public class CustomQueryEditControl : UserControl
-  {
-  }
-
   public class DataObjectsViewControl : UserControl
   {
   }
