@@ -148,7 +148,7 @@ namespace Tests
     }
 
     // The mapping page's dialogs: a custom query keyed in the column mapping, and a filter, are
-    // compared on Finish; the .dcomp keeps them.
+    // compared on Finish; the .dcomp keeps them, and so does a refresh.
     [Fact]
     public void MappingDialogsAddACustomQueryAndAFilter()
     {
@@ -176,7 +176,9 @@ namespace Tests
         DataComparisonDocument document = new DataComparisonDocument(container, Constants.PgSqlProviderId);
         document.Open(wizard.Comparison);
         document.ComparisonControl.Save(dcomp);
-        DataComparison reopened = ((DataComparisonDocument)ServiceManager.Documents.CreateDocument(dcomp, null)).ComparisonControl.Comparison;
+        DataComparisonControl control = ((DataComparisonDocument)ServiceManager.Documents.CreateDocument(dcomp, null)).ComparisonControl;
+        control.Recompare();
+        DataComparison reopened = control.Comparison;
         foreach (DataComparison comparison in new[] { wizard.Comparison, reopened })
         {
           DataComparisonResult query = comparison.Objects.Single(o => o.Source.Name == "CustomQuery1").Result;

@@ -288,13 +288,10 @@ namespace Devart.DbForge.Compare
       Cursor = Cursors.WaitCursor;
       try
       {
-        List<DataComparisonObject> excluded = Comparison.Objects.Where(o => !o.Included).ToList();
-        Comparison.Compare();
-        foreach (DataComparisonObject item in Comparison.Objects.Where(o => excluded.Any(x => x.Source.FullName == o.Source.FullName)))
-        {
-          item.Included = false;
-          item.Result = null;
-        }
+        // The mapping stays as it is (objects left out, filters, column mappings, custom queries):
+        // the data is read again.
+        foreach (DataComparisonObject item in Comparison.Objects.Where(o => o.Included))
+          Comparison.CompareObject(item);
       }
       finally
       {
