@@ -53,7 +53,7 @@ namespace Tests
 
     // Source and target: t_key differs (5 only in source, 6 only in target, 2 and 3 different,
     // 1 and 4 equal); t_nokey has no key; child refers to parent, whose rows are only in the source;
-    // t_ts, keyed by a timestamp, has a row only in the target.
+    // t_ts, keyed by a timestamp, has a row only in each side, the source's with binary data.
     private static void CreatePair(string source, string target)
     {
       IDataConnectionSupport server = Open("postgres");
@@ -64,7 +64,7 @@ namespace Tests
       {
         "CREATE TABLE t_key (id int PRIMARY KEY, name text, qty int)",
         "CREATE TABLE t_nokey (a int, b text)",
-        "CREATE TABLE t_ts (ts timestamp PRIMARY KEY)",
+        "CREATE TABLE t_ts (ts timestamp PRIMARY KEY, data bytea)",
         "CREATE TABLE parent (id int PRIMARY KEY, name varchar(20))",
         "CREATE TABLE child (id int PRIMARY KEY, parent_id int REFERENCES parent(id))",
         "INSERT INTO t_nokey VALUES (1, 'x')"
@@ -72,7 +72,7 @@ namespace Tests
       IDataConnectionSupport src = Open(source);
       Execute(src, common);
       Execute(src, "INSERT INTO t_key VALUES (1,'a',1),(2,'b',2),(3,'c',3),(4,'d',4),(5,'e',5)",
-        "INSERT INTO parent VALUES (1,'p1'),(2,'p2')", "INSERT INTO child VALUES (10,1),(11,2)");
+        "INSERT INTO parent VALUES (1,'p1'),(2,'p2')", "INSERT INTO child VALUES (10,1),(11,2)", "INSERT INTO t_ts VALUES ('2024-01-04', '\\x0102')");
       src.Close();
       IDataConnectionSupport tgt = Open(target);
       Execute(tgt, common);

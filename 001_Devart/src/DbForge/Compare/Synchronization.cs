@@ -210,6 +210,9 @@ namespace Devart.DbForge.Compare
         {
           reader.GetValues(keyValues);
           reader.GetProviderSpecificValues(values);
+          // The driver leaves a blob at its end; the generator reads it from where it stands.
+          foreach (Stream blob in values.OfType<Stream>())
+            blob.Position = 0;
           action(KeyOf(keyValues.Take(keyCount).ToArray()), values);
         }
       });
