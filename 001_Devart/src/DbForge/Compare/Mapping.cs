@@ -89,6 +89,19 @@ namespace Devart.DbForge.Compare
     }
 
     /// <summary>
+    /// A pair of this object's columns by their names; null when a side has no such column.
+    /// </summary>
+    public ColumnComparisonObject CreateColumn(string source, string target, bool isKey, bool included)
+    {
+      ColumnComparisonObject column = Container.Resolve<ColumnComparisonObject>();
+      column.Source = Source.Columns.Cast<IDbColumn>().FirstOrDefault(c => c.Name == source);
+      column.Target = Target.Columns.Cast<IDbColumn>().FirstOrDefault(c => c.Name == target);
+      column.IsKey = isKey;
+      column.Included = included;
+      return column.Source == null || column.Target == null ? null : column;
+    }
+
+    /// <summary>
     /// Maps the columns anew (as the column mapping gives them): the key columns go first, in the
     /// order given; without a key the object is not compared. The result is dropped.
     /// </summary>

@@ -160,7 +160,7 @@ namespace Devart.DbForge.Compare
         if (options.DeleteRecords && result.OnlyInTarget.Count > 0)
         {
           // The keys written are the target's, read again like the source's values below.
-          HashSet<DataComparison.RowKey> onlyInTarget = new HashSet<DataComparison.RowKey>(result.OnlyInTarget.Select(r => KeyOf(result.ColumnValues(r).Take(keyCount).ToArray())));
+          HashSet<DataComparison.RowKey> onlyInTarget = KeysOf(result, result.OnlyInTarget, keyCount);
           ReadRows(item, false, keyCount, (key, values) =>
           {
             if (onlyInTarget.Contains(key))
@@ -173,7 +173,7 @@ namespace Devart.DbForge.Compare
           continue;
         // The values written are the source's values, read again for the rows concerned.
         Dictionary<DataComparison.RowKey, RowDifference> different = result.Different.ToDictionary(d => KeyOf(d.Key), d => d);
-        HashSet<DataComparison.RowKey> onlyInSource = new HashSet<DataComparison.RowKey>(result.OnlyInSource.Select(r => KeyOf(result.ColumnValues(r).Take(keyCount).ToArray())));
+        HashSet<DataComparison.RowKey> onlyInSource = KeysOf(result, result.OnlyInSource, keyCount);
         ReadRows(item, true, keyCount, (key, values) =>
         {
           RowDifference difference;
@@ -216,6 +216,11 @@ namespace Devart.DbForge.Compare
           action(KeyOf(keyValues.Take(keyCount).ToArray()), values);
         }
       });
+    }
+
+    private static HashSet<DataComparison.RowKey> KeysOf(DataComparisonResult result, IEnumerable<object[]> rows, int keyCount)
+    {
+      return new HashSet<DataComparison.RowKey>(rows.Select(r => KeyOf(result.ColumnValues(r).Take(keyCount).ToArray())));
     }
 
     private static DataComparison.RowKey KeyOf(object[] key)

@@ -111,17 +111,8 @@ namespace Devart.DbForge.Compare
         if (item == null)
           continue;
         item.Filter = (string)element.Attribute("Filter");
-        List<ColumnComparisonObject> columns = new List<ColumnComparisonObject>();
-        foreach (XElement saved in element.Elements("Column"))
-        {
-          ColumnComparisonObject column = Container.Resolve<ColumnComparisonObject>();
-          column.Source = item.Source.Columns.Cast<IDbColumn>().FirstOrDefault(c => c.Name == (string)saved.Attribute("Source"));
-          column.Target = item.Target.Columns.Cast<IDbColumn>().FirstOrDefault(c => c.Name == (string)saved.Attribute("Target"));
-          column.IsKey = (bool)saved.Attribute("Key");
-          column.Included = (bool)saved.Attribute("Included");
-          if (column.Source != null && column.Target != null)
-            columns.Add(column);
-        }
+        List<ColumnComparisonObject> columns = element.Elements("Column").Select(c => item.CreateColumn((string)c.Attribute("Source"),
+          (string)c.Attribute("Target"), (bool)c.Attribute("Key"), (bool)c.Attribute("Included"))).Where(c => c != null).ToList();
         Func<ColumnComparisonObject, string> text = c => c.Source.Name + "\0" + c.Target.Name + "\0" + c.IsKey + c.Included;
         if (columns.Count > 0 && !columns.Select(text).SequenceEqual(item.CompareColumns.Select(text)))
           item.MapColumns(columns);

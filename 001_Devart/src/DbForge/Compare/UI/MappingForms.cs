@@ -147,15 +147,13 @@ namespace Devart.DbForge.Compare
   /// </summary>
   public class DataComparisonCustomColumnMappingForm : MappingDialog
   {
-    private readonly IIocContainer container;
     private readonly DataGridView grid = new DataGridView { AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
     private readonly DataGridViewComboBoxColumn targetColumn = new DataGridViewComboBoxColumn { HeaderText = "Target column" };
     private DataComparisonObject item;
 
-    public DataComparisonCustomColumnMappingForm(IIocContainer container)
+    public DataComparisonCustomColumnMappingForm()
       : base("Column Mapping", new Size(560, 400))
     {
-      this.container = container;
       grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Source column", ReadOnly = true });
       grid.Columns.Add(targetColumn);
       grid.Columns.Add(new DataGridViewCheckBoxColumn { HeaderText = "Key" });
@@ -187,14 +185,8 @@ namespace Devart.DbForge.Compare
       foreach (DataGridViewRow row in grid.Rows)
       {
         string target = row.Cells[1].Value as string;
-        if (string.IsNullOrEmpty(target))
-          continue;
-        ColumnComparisonObject column = container.Resolve<ColumnComparisonObject>();
-        column.Source = item.Source.Columns.Cast<IDbColumn>().First(c => c.Name == (string)row.Cells[0].Value);
-        column.Target = item.Target.Columns.Cast<IDbColumn>().First(c => c.Name == target);
-        column.IsKey = Equals(row.Cells[2].Value, true);
-        column.Included = Equals(row.Cells[3].Value, true);
-        columns.Add(column);
+        if (!string.IsNullOrEmpty(target))
+          columns.Add(item.CreateColumn((string)row.Cells[0].Value, target, Equals(row.Cells[2].Value, true), Equals(row.Cells[3].Value, true)));
       }
       item.MapColumns(columns);
       item.Included = item.Note == null;
