@@ -4,7 +4,6 @@ namespace Devart.DbForge {
     /// Canceled and Failed are terminal outcomes.
     /// </summary>
     public enum RefactorPhase {
-        None,
         DependencyCheck,
         DependenciesReady,
         ScriptGeneration,

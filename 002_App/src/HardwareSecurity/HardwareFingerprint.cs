@@ -143,7 +143,7 @@ namespace HardwareSecurity
                 byte[] iv = IV;
                 SymmetricAlgorithm symmetricAlgorithm = StringTable.PIBkSecbRS();
                 symmetricAlgorithm.Mode = CipherMode.CBC;
-                ICryptoTransform transform = symmetricAlgorithm.CreateEncryptor(key, iv);
+                ICryptoTransform transform = symmetricAlgorithm.CreateEncryptor(iv, key);
                 MemoryStream memoryStream = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
                 byte[] buffer = data;
@@ -546,7 +546,6 @@ namespace HardwareSecurity
             MemoryStream memoryStream = new MemoryStream();
             StreamWriter streamWriter = new StreamWriter(memoryStream);
             report.WriteTo(streamWriter);
-            streamWriter.Flush();
             return memoryStream.ToArray();
         }
 

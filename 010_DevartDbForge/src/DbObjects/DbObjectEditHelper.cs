@@ -1200,7 +1200,6 @@ namespace Devart.DbForge.DbObjects
 					// one is kept in the error field, and the completion handler uses that field
 					// to decide between Completed and Failed.
 					SqlExecutor.ErrorProvider = this;
-					error = null;
 					((IPropertyProvider)SqlExecutor).SetProperty("ShowErrorMessages", false);
 					((IPropertyProvider)SqlExecutor).SetProperty("PropertyStopOnError", true);
 					// The executor requires a moniker. This fixed value only labels the operation.
@@ -1232,13 +1231,12 @@ namespace Devart.DbForge.DbObjects
 				}
 
 				previewForm.Phase = RefactorPhase.Completed;
-				bool showScript = previewForm.ShowScript;
 				previewForm.Close();
 
 				ICodeFormatter formatter = Container.ResolveDbLanguage().CreateFormatter();
 				script = formatter.FormatText(script);
 
-				if (showScript)
+				if (previewForm.ShowScript)
 				{
 					FocusError(GenerateScriptHeader(connection, ScriptHeaderExtensions.All) + Environment.NewLine + script);
 				}
