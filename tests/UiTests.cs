@@ -189,6 +189,42 @@ namespace Tests
       });
     }
 
+    // The result grids show every compared column, each value in the text of the cell editor the
+    // PostgreSQL table adapter picks for the column (issue 26).
+    [Fact]
+    public void ResultGridsShowEveryColumnThroughTheProviderEditors()
+    {
+      IIocContainer container = StartShell();
+      CreatePair("ui_val_src", "ui_val_tgt");
+      foreach (string db in new[] { "ui_val_src", "ui_val_tgt" })
+      {
+        IDataConnectionSupport side = Connect(db).ConnectionSupport;
+        side.Open();
+        Execute(side, "CREATE TABLE vals (id int PRIMARY KEY, b bit(4), by bytea, d date, ts timestamp)");
+        if (db == "ui_val_src")
+          Execute(side, "INSERT INTO vals VALUES (1, B'1010', '\\xdeadbeef', '2024-02-29', '2024-02-29 13:14:15.123456')");
+        side.Close();
+      }
+      OnUiThread(() =>
+      {
+        DataComparisonWizard wizard = ShowWizard(container, Connect("ui_val_src"), "ui_val_src", Connect("ui_val_tgt"), "ui_val_tgt");
+        Assert.True(wizard.Finish());
+        DataComparisonDocument document = new DataComparisonDocument(container, Constants.PgSqlProviderId);
+        document.Open(wizard.Comparison);
+        using (Form form = new Form())
+        {
+          form.Controls.Add(document.ComparisonControl);
+          form.Show();
+          DataGridView[] grids = AllControls(form).OfType<DataGridView>().ToArray();
+          DataGridView objects = grids.Single(g => !(g.Parent is TabPage));
+          objects.CurrentCell = objects.Rows.Cast<DataGridViewRow>().Single(r => ((string)r.Cells[0].Value).EndsWith("vals")).Cells[0];
+          DataGridView onlyInSource = grids.Single(g => g.Parent.Text == "Only in source");
+          Assert.Equal(new object[] { "1", "1010", "\\xdeadbeef", "2024-02-29", "2024-02-29 13:14:15.123456" },
+            onlyInSource.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.FormattedValue).ToArray());
+        }
+      });
+    }
+
     // The whole path: the wizard compares two databases, the document shows the result (a
     // screenshot is kept), the .dcomp is saved and opened again, the synchronization wizard writes
     // a script file.

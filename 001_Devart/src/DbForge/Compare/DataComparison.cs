@@ -74,6 +74,13 @@ namespace Devart.DbForge.Compare
     public int[] ColumnPositions { get; set; }
 
     /// <summary>
+    /// The readers' schema rows of the compared columns, in their order (one side each).
+    /// </summary>
+    public DataTable SourceSchema { get; set; }
+
+    public DataTable TargetSchema { get; set; }
+
+    /// <summary>
     /// The compared columns' values of a row.
     /// </summary>
     public object[] ColumnValues(object[] row)
@@ -278,7 +285,8 @@ namespace Devart.DbForge.Compare
       {
         ICacheBuilder cacheBuilder = Container.Resolve<ICacheBuilder>();
         RecordSchema schema;
-        ColumnsInfo columnsInfo = cacheBuilder.Build(sourceReader.GetSchemaTable(), targetReader.GetSchemaTable(), out schema);
+        DataTable sourceSchema = sourceReader.GetSchemaTable(), targetSchema = targetReader.GetSchemaTable();
+        ColumnsInfo columnsInfo = cacheBuilder.Build(sourceSchema, targetSchema, out schema);
         RecordsReader sourceRecords = Container.Resolve<RecordsReader>();
         sourceRecords.Initialize(columnsInfo, schema);
         RecordsReader targetRecords = Container.Resolve<RecordsReader>();
@@ -287,6 +295,8 @@ namespace Devart.DbForge.Compare
         // Cache positions of each column's value; the key values are the first ones.
         result.ColumnPositions = Enumerable.Range(0, included.Count)
           .Select(k => Array.FindIndex(schema.DataRowIndexes, r => compareColumnOf[r] == k && !targetIdentifiers[r])).ToArray();
+        result.SourceSchema = ColumnSchema(sourceSchema, schema, result.ColumnPositions);
+        result.TargetSchema = ColumnSchema(targetSchema, schema, result.ColumnPositions);
         int[] keyPositions = result.ColumnPositions.Take(keyCount).ToArray();
         bool ignoreCase = options.IsOptionSupported("IgnoreCase") && options.GetValue<bool>("IgnoreCase");
         Merge(sourceRecords, sourceReader, targetRecords, targetReader, keyPositions, (source, target) =>
@@ -317,6 +327,22 @@ namespace Devart.DbForge.Compare
         });
       });
       comparisonObject.Result = result;
+    }
+
+    /// <summary>
+    /// The reader's schema rows of the values at these record positions (an empty row where there is none).
+    /// </summary>
+    private static DataTable ColumnSchema(DataTable readerSchema, RecordSchema schema, int[] positions)
+    {
+      DataTable table = readerSchema.Clone();
+      foreach (int position in positions)
+      {
+        if (position < 0)
+          table.Rows.Add(table.NewRow());
+        else
+          table.ImportRow(readerSchema.Rows[schema.DataRowIndexes[position]]);
+      }
+      return table;
     }
 
     /// <summary>

@@ -7,8 +7,11 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Devart.DbForge.Compare.Wizards;
+using Devart.DbForge.Data;
+using Devart.DbForge.DataEditor;
 using Devart.Shell;
 using Devart.Shell.Common.Document;
+using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 
@@ -111,7 +114,10 @@ namespace Devart.DbForge.Compare
       AddButton("Report...", delegate { Run(Report); });
       objects.SelectionChanged += delegate { ShowSelected(); };
       foreach (DataGridView grid in new[] { onlyInSource, onlyInTarget, different })
+      {
+        grid.AutoGenerateColumns = false;
         grid.CellFormatting += OnCellFormatting;
+      }
     }
 
     protected override void OnLoad(EventArgs e)
@@ -198,23 +204,40 @@ namespace Devart.DbForge.Compare
       DataComparisonObject item = SelectedObject;
       if (item == null)
       {
-        onlyInSource.DataSource = onlyInTarget.DataSource = different.DataSource = null;
+        foreach (DataGridView grid in new[] { onlyInSource, onlyInTarget, different })
+          Bind(grid, null);
         return;
       }
       List<ColumnComparisonObject> columns = item.CompareColumns.Where(c => c.Included).ToList();
-      onlyInSource.DataSource = Rows(columns, item.Result.OnlyInSource.Select(item.Result.ColumnValues).ToList(), false);
-      onlyInTarget.DataSource = Rows(columns, item.Result.OnlyInTarget.Select(item.Result.ColumnValues).ToList(), false);
-      different.DataSource = Rows(columns, item.Result.Different.Select(d => item.Result.ColumnValues(d.SourceValues).Concat(item.Result.ColumnValues(d.TargetValues)).ToArray()).ToList(), true);
+      DataComparisonResult result = item.Result;
+      Bind(onlyInSource, Rows(columns, result.OnlyInSource.Select(result.ColumnValues).ToList(), result.SourceSchema));
+      Bind(onlyInTarget, Rows(columns, result.OnlyInTarget.Select(result.ColumnValues).ToList(), result.TargetSchema));
+      Bind(different, Rows(columns, result.Different.Select(d => result.ColumnValues(d.SourceValues).Concat(result.ColumnValues(d.TargetValues)).ToArray()).ToList(), result.SourceSchema, result.TargetSchema));
     }
 
     /// <summary>
-    /// A table of rows; with both sides, each column twice (source, target).
+    /// Shows every column of the table, each with the cell editor the provider's adapter gave it.
     /// </summary>
-    private static DataTable Rows(IList<ColumnComparisonObject> columns, IList<object[]> rows, bool bothSides)
+    private static void Bind(DataGridView grid, DataTable table)
     {
-      DataTable table = new DataTable();
+      grid.DataSource = null;
+      grid.Columns.Clear();
+      if (table == null)
+        return;
+      foreach (DataColumn column in table.Columns)
+        grid.Columns.Add(new DataGridViewTextBoxColumn { Name = column.ColumnName, HeaderText = column.ColumnName, DataPropertyName = column.ColumnName, ValueType = column.DataType, Tag = column.ExtendedProperties["Editor"] });
+      grid.DataSource = table;
+    }
+
+    /// <summary>
+    /// A table of rows readied by the provider's table adapter; with both sides (two schemas), each
+    /// column twice (source, target).
+    /// </summary>
+    private DataTable Rows(IList<ColumnComparisonObject> columns, IList<object[]> rows, params DataTable[] schemas)
+    {
+      ResultTable table = new ResultTable();
       List<string> names = columns.Select(c => c.Source.Name).ToList();
-      if (bothSides)
+      if (schemas.Length > 1)
         names = names.Select(n => n + " (source)").Concat(names.Select(n => n + " (target)")).ToList();
       int width = rows.Count == 0 ? names.Count : rows[0].Length;
       for (int i = 0; i < width; i++)
@@ -224,7 +247,19 @@ namespace Devart.DbForge.Compare
       }
       foreach (object[] row in rows)
         table.Rows.Add(row.Select(v => v ?? DBNull.Value).ToArray());
+      DataTable schema = schemas[0].Copy();
+      foreach (DataRow row in schemas.Skip(1).SelectMany(s => s.Rows.Cast<DataRow>()))
+        schema.ImportRow(row);
+      table.GetInfo().Schema = schema;
+      Container.Resolve<DataEditorTableAdapter>().PrepareTable(table);
       return table;
+    }
+
+    /// <summary>
+    /// A result table as the table adapter takes it.
+    /// </summary>
+    private class ResultTable : DataTable, IDbDataTable
+    {
     }
 
     private static string UniqueName(DataTable table, string name)
@@ -241,7 +276,7 @@ namespace Devart.DbForge.Compare
       if (e.RowIndex < 0 || e.ColumnIndex < 0 || e.Value == null)
         return;
       DataGridViewColumn column = grid.Columns[e.ColumnIndex];
-      CustomColumnDisplayTextEventArgs args = new CustomColumnDisplayTextEventArgs(new GridColumn(column.DataPropertyName, column.ValueType), e.Value, Convert.ToString(e.Value));
+      CustomColumnDisplayTextEventArgs args = new CustomColumnDisplayTextEventArgs(new GridColumn(column.DataPropertyName, column.ValueType), e.Value, ((RepositoryItem)column.Tag).GetDisplayText(e.Value));
       ConfigureGridViewDisplayText(args);
       e.Value = args.DisplayText;
       e.FormattingApplied = true;
