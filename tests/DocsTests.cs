@@ -110,6 +110,24 @@ namespace Tests
     }
 
     [Fact]
+    public void ParametersControlRefusesAValueNotOfItsTypeAndTakesNoTextAsNull()
+    {
+      TestServer.StartShell();
+      var control = (CommandParametersControl)ServiceManager.Container.Resolve<IParametersControl>();
+      var v = new PgSqlParameter { ParameterName = "v", PgSqlType = PgSqlType.Int };
+      control.LoadParameters(new IDataParameter[] { v });
+      var grid = Find<DataGridView>(control);
+      grid.Rows[0].Cells[1].Value = "VarBit";
+      grid.Rows[0].Cells[2].Value = "10x1";
+      Assert.False(control.CheckParametersValid());
+      // The Int editor allows NULL (its default is 0).
+      grid.Rows[0].Cells[1].Value = "Int";
+      grid.Rows[0].Cells[2].Value = string.Empty;
+      Assert.True(control.CheckParametersValid());
+      Assert.Equal(DBNull.Value, v.Value);
+    }
+
+    [Fact]
     public void FactoryOpensSqlAndQryFilesOnly()
     {
       TestServer.StartShell();

@@ -171,7 +171,7 @@ namespace Devart.DbForge
         SetDbType(parameter, dbType);
         object value = row[ValueColumn];
         TypeEditor editor;
-        if (value is string && (string)value == string.Empty && editors.TryGetValue(dbType, out editor) && editor.AllowNull && editor.DefaultValue == DBNull.Value)
+        if (value is string && (string)value == string.Empty && editors.TryGetValue(dbType, out editor) && editor.AllowNull)
           value = DBNull.Value;
         parameter.Value = value ?? DBNull.Value;
       }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using Devart.Common;
 
 namespace Devart.Data.PostgreSql
@@ -96,12 +97,36 @@ namespace Devart.Data.PostgreSql
     }
 
     /// <summary>
-    /// The value in the provider's own types (e.g. a PgSqlCursor for a refcursor).
+    /// The value in the provider's own types (e.g. a PgSqlCursor for a refcursor), converted to
+    /// PgSqlType as it is sent: numbers as Bind converts them, other values parsed from their text.
+    /// A value that doesn't convert throws InvalidCastException.
     /// </summary>
     [Browsable(false)]
     public object PgSqlValue
     {
-      get { return value; }
+      get
+      {
+        if (!typeSet || value == null || value is DBNull)
+          return value;
+        try
+        {
+          switch (pgSqlType)
+          {
+            case PgSqlType.SmallInt: return Convert.ToInt16(value, CultureInfo.InvariantCulture);
+            case PgSqlType.Int: return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+            case PgSqlType.BigInt: return Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            case PgSqlType.Real: return Convert.ToSingle(value, CultureInfo.InvariantCulture);
+            case PgSqlType.Double: return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            case PgSqlType.Bit:
+            case PgSqlType.VarBit: return value is string ? PgSqlValueReader.ParseBitString((string)value) : value;
+            default: return PgSqlUtils.ObjectToPgSqlValue(value, pgSqlType);
+          }
+        }
+        catch (Exception e) when (e is FormatException || e is OverflowException || e is PgSqlException)
+        {
+          throw new InvalidCastException(e.Message, e);
+        }
+      }
       set { this.value = value; }
     }
 
