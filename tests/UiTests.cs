@@ -104,6 +104,20 @@ namespace Tests
       Assert.True(controller.MappingOptionsChanged(comparison, before.ComparisonOptions, after.ComparisonOptions));
     }
 
+    // A connection that fails (a wrong password) keeps the wizard on the source and target page.
+    [Fact]
+    public void WizardStaysOnTheConnectionPageAfterAConnectionError()
+    {
+      IIocContainer container = StartShell();
+      IDataConnection wrong = ServiceManager.GetService<IDataConnectionService>().AddConnection(Constants.PgSqlProviderId, TestServer.ConnectionString("postgres", "wrong"));
+      OnUiThread(() =>
+      {
+        DataComparisonWizard wizard = ShowWizard(container, wrong, "postgres", Connect("postgres"), "postgres");
+        AllControls(wizard).OfType<Button>().First(b => b.Text == "&Next >").PerformClick();
+        Assert.IsAssignableFrom<DatabaseComparisonDestinationForm>(wizard.CurrentPage);
+      });
+    }
+
     private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
     {
       foreach (Control child in parent.Controls)

@@ -29,6 +29,7 @@ namespace Devart.DbForge.Compare
   public class DatabaseComparisonDestinationForm : WizardPage
   {
     private SourceTargetControl sourceTarget;
+    private bool connectionFailed;
 
     public DatabaseComparisonDestinationForm(IWizard wizard)
       : base(wizard)
@@ -63,19 +64,32 @@ namespace Devart.DbForge.Compare
     {
       get
       {
-        return SourceTarget.SourceDestination.Connection != null && SourceTarget.TargetDestination.Connection != null
+        return !connectionFailed && SourceTarget.SourceDestination.Connection != null && SourceTarget.TargetDestination.Connection != null
           && !string.IsNullOrEmpty(SourceTarget.SourceDestination.DatabaseName) && !string.IsNullOrEmpty(SourceTarget.TargetDestination.DatabaseName);
       }
     }
 
     /// <summary>
-    /// Gives the comparison its source and target.
+    /// Gives the comparison its source and target and connects to both; while a connection fails
+    /// (the error is shown), the page is not valid and the wizard stays on it.
     /// </summary>
     public override void SaveState()
     {
+      connectionFailed = false;
       if (!IsValid)
         return;
-      ((DataComparisonWizard)Wizard).SetDestinations(Create(SourceTarget.SourceDestination.DestinationPresenter), Create(SourceTarget.TargetDestination.DestinationPresenter));
+      DataComparisonWizard wizard = (DataComparisonWizard)Wizard;
+      wizard.SetDestinations(Create(SourceTarget.SourceDestination.DestinationPresenter), Create(SourceTarget.TargetDestination.DestinationPresenter));
+      try
+      {
+        wizard.Comparison.Source.ConnectionSupport.Open();
+        wizard.Comparison.Target.ConnectionSupport.Open();
+      }
+      catch (Exception e)
+      {
+        connectionFailed = true;
+        ServiceManager.HandleException(this, e);
+      }
     }
 
     private DatabaseMetadataProvider Create(IDestinationPresenter presenter)
