@@ -123,6 +123,22 @@ namespace Tests
       Assert.Contains(File.ReadAllLines(file), l => l.StartsWith("Not compared:") && l.Contains("t_nokey"));
     }
 
+    // A differing row shows its values on both sides; a timestamp keeps its fraction.
+    [Fact]
+    public void HtmlReportShowsBothSidesAndFullTimestamps()
+    {
+      IIocContainer container = StartShell();
+      CreatePair("compare_html_src", "compare_html_tgt");
+      DataComparison comparison = Compare(container, "compare_html_src", "compare_html_tgt");
+      string file = Path.GetTempFileName();
+      new ReportBuilder(file).RenderReport(new DataComparisonDetailReportRenderer(new ComparisonReportOptionGroup(), comparison,
+        container.Resolve<Devart.DbForge.Compare.Cache.IDataSerializer>(), container.Resolve<IDmlGenerator>()));
+      string html = File.ReadAllText(file);
+      Assert.Contains("<td>2</td><td>b</td><td>2</td>", html);
+      Assert.Contains("<td>2</td><td>B</td><td>2</td>", html);
+      Assert.Contains("<td>2024-01-03 10:00:00.5</td>", html);
+    }
+
     // A pair of queries is compared like a table, on the key the column mapping gives it.
     [Fact]
     public void CustomQueriesAreComparedOnTheKeyChosen()

@@ -96,6 +96,9 @@ namespace Devart.DbForge.Compare
       byte[] bytes = value as byte[];
       if (bytes != null)
         return "0x" + BitConverter.ToString(bytes).Replace("-", string.Empty);
+      // As PostgreSQL prints a timestamp: its fraction of a second up to microseconds, if any.
+      if (value is DateTime)
+        return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFF", CultureInfo.InvariantCulture);
       return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
@@ -201,7 +204,10 @@ namespace Devart.DbForge.Compare
         foreach (object[] row in item.Result.OnlyInTarget)
           writer.WriteLine("<tr><td>Only in target</td><td>{0}</td></tr>", string.Join("</td><td>", item.Result.ColumnValues(row).Select(v => H(Value(v)))));
         foreach (RowDifference row in item.Result.Different)
-          writer.WriteLine("<tr><td>Different: {0}</td><td>{1}</td></tr>", H(string.Join(", ", row.DifferentColumns)), string.Join("</td><td>", item.Result.ColumnValues(row.SourceValues).Select(v => H(Value(v)))));
+        {
+          writer.WriteLine("<tr><td>Different: {0} (source)</td><td>{1}</td></tr>", H(string.Join(", ", row.DifferentColumns)), string.Join("</td><td>", item.Result.ColumnValues(row.SourceValues).Select(v => H(Value(v)))));
+          writer.WriteLine("<tr><td>Different: {0} (target)</td><td>{1}</td></tr>", H(string.Join(", ", row.DifferentColumns)), string.Join("</td><td>", item.Result.ColumnValues(row.TargetValues).Select(v => H(Value(v)))));
+        }
         writer.WriteLine("</table>");
       }
       foreach (string[] error in builder.GetRecords("Error"))
