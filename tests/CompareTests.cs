@@ -253,12 +253,37 @@ namespace Tests
       };
       string line = new Devart.DbForge.Compare.CommadLineSettingsEditor.ComparisonCmdEditorBuilder(container, parameters).Build();
       Assert.Contains("/IgnoreCase:Yes", line);
-      List<string> arguments = new List<string>();
-      foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(line, "(?:[^\\s\"]|\"[^\"]*\")+"))
-        arguments.Add(m.Value);
       // Case is ignored, so only rows 5, 6 and 3 differ; the direct sync fixes them.
-      Assert.Equal(CompareCommandLineWorker.DifferencesFoundCode, RunConsole(arguments.ToArray()));
+      Assert.Equal(CompareCommandLineWorker.DifferencesFoundCode, RunConsole(Split(line).ToArray()));
       Assert.Equal(CompareCommandLineWorker.NoDifferencesCode, RunConsole("/datacompare", "/source:" + ConnectionString("compare_gen_src"), "/target:" + ConnectionString("compare_gen_tgt"), "/IgnoreCase:Yes"));
+    }
+
+    private static List<string> Split(string line)
+    {
+      return System.Text.RegularExpressions.Regex.Matches(line, "(?:[^\\s\"]|\"[^\"]*\")+").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value).ToList();
+    }
+
+    // The command line of a saved document compares as the document does: here with its filter.
+    [Fact]
+    public void GeneratedCommandLineComparesAsTheSavedDocument()
+    {
+      CreatePair("compare_doc_src", "compare_doc_tgt");
+      IIocContainer container = StartShell();
+      DataComparison comparison = Compare(container, "compare_doc_src", "compare_doc_tgt");
+      Find(comparison, "t_key").Filter = "id <> 3";
+      string dcomp = Path.Combine(Path.GetTempPath(), "compare_doc.dcomp"), report = Path.GetTempFileName();
+      container.Resolve<DataCompareSerializer>().Save(comparison, dcomp);
+      var parameters = new Devart.DbForge.Compare.ConsoleMode.CompareCommandLineParameters
+      {
+        SourceConnectionString = ConnectionString("compare_doc_src"),
+        TargetConnectionString = ConnectionString("compare_doc_tgt"),
+        CompFile = dcomp
+      };
+      List<string> arguments = Split(new Devart.DbForge.Compare.CommadLineSettingsEditor.ComparisonCmdEditorBuilder(container, parameters).Build());
+      arguments.Add("/report:" + report);
+      Assert.Equal(CompareCommandLineWorker.DifferencesFoundCode, RunConsole(arguments.ToArray()));
+      string counts = File.ReadAllLines(report).Single(l => l.Contains("t_key"));
+      Assert.Equal(new[] { "1", "1", "1", "2" }, counts.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());
     }
 
     [Fact]
@@ -268,6 +293,16 @@ namespace Tests
       Assert.Equal(CompareCommandLineWorker.UsageErrorCode, RunConsole("/datacompare", source, target, "/IgnoreCse:Yes"));
       Assert.Equal(CompareCommandLineWorker.UsageErrorCode, RunConsole("/datacompare", source, target, "/reportformat:Htm", "/report:x.htm"));
       Assert.Equal(CompareCommandLineWorker.UsageErrorCode, RunConsole("/datacompre", source, target));
+    }
+
+    // A value its option does not take, or a report format given as a number, is refused before
+    // connecting: the databases named don't exist.
+    [Fact]
+    public void ConsoleModeRejectsABadValueBeforeConnecting()
+    {
+      string source = "/source:" + ConnectionString("compare_none_src"), target = "/target:" + ConnectionString("compare_none_tgt");
+      Assert.Equal(CompareCommandLineWorker.UsageErrorCode, RunConsole("/datacompare", source, target, "/IgnoreCase:maybe"));
+      Assert.Equal(CompareCommandLineWorker.UsageErrorCode, RunConsole("/datacompare", source, target, "/report:x.txt", "/reportformat:0"));
     }
 
     private static System.Data.Common.DbDataReader Rows(params object[][] rows)

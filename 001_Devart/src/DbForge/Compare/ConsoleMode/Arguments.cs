@@ -16,10 +16,11 @@ namespace Devart.DbForge.Compare
     public const string Report = "report";
     public const string ReportFormat = "reportformat";
     public const string Sync = "sync";
+    public const string CompFile = "compfile";
 
     public virtual IList<string> Names
     {
-      get { return new[] { Source, Target, Report, ReportFormat, Sync }; }
+      get { return new[] { Source, Target, Report, ReportFormat, Sync, CompFile }; }
     }
   }
 
@@ -56,8 +57,9 @@ namespace Devart.DbForge.Compare.ConsoleMode.Description
     {
       IDataComparisonOptions options = Container.Resolve<IDataComparisonOptions>();
       StringBuilder builder = new StringBuilder();
-      builder.AppendLine("Usage: /" + CompareCommandLineProvider.Command + " /source:<connection string> /target:<connection string> [/report:<file> [/reportformat:PlainText|Txt|Html]] [/sync[:<script file>]] [/<option>:Yes|No|<value> ...]");
+      builder.AppendLine("Usage: /" + CompareCommandLineProvider.Command + " /source:<connection string> /target:<connection string> [/compfile:<file.dcomp>] [/report:<file> [/reportformat:PlainText|Txt|Html]] [/sync[:<script file>]] [/<option>:Yes|No|<value> ...]");
       builder.AppendLine("  /sync:<file> writes a synchronization script; /sync alone synchronizes the target.");
+      builder.AppendLine("  /compfile:<file.dcomp> compares as the saved comparison does, on the source and target given.");
       builder.AppendLine("Comparison options: " + string.Join(", ", OptionGroupInfo.FromType(options.ComparisonOptions.GetType()).Options.Select(o => o.MemberInfo.Name)));
       builder.AppendLine("Synchronization options: " + string.Join(", ", OptionGroupInfo.FromType(options.SynchronizationOptions.GetType()).Options.Select(o => o.MemberInfo.Name)));
       builder.Append("Exit codes: 0 no differences, 100 differences found, 1 error, 64 wrong arguments.");

@@ -103,9 +103,10 @@ namespace Devart.DbForge.Compare
   }
 
   /// <summary>
-  /// Compares the source and target the arguments name with the options they set, writes the
-  /// report, synchronizes to a script file (/sync:file) or directly (/sync), and returns the exit
-  /// code: 0 no differences, 100 differences found, 1 an error, 64 a wrong argument.
+  /// Compares the source and target the arguments name (as the saved comparison /compfile names
+  /// does) with the options they set, writes the report, synchronizes to a script file (/sync:file)
+  /// or directly (/sync), and returns the exit code: 0 no differences, 100 differences found, 1 an
+  /// error, 64 a wrong argument.
   /// </summary>
   public class CompareCommandLineWorker
   {
@@ -149,43 +150,55 @@ namespace Devart.DbForge.Compare
         if (!isKnown)
           return UsageError(string.Format(CultureInfo.InvariantCulture, "Unknown option: /{0}", argument.Name));
       }
-      ICommandLineOption source, target, report, reportFormat, sync;
+      ICommandLineOption source, target, report, reportFormat, sync, compFile;
       arguments.TryGetValue(CompareCommandLineArguments.Source, out source);
       arguments.TryGetValue(CompareCommandLineArguments.Target, out target);
       arguments.TryGetValue(CompareCommandLineArguments.Report, out report);
       arguments.TryGetValue(CompareCommandLineArguments.ReportFormat, out reportFormat);
       arguments.TryGetValue(CompareCommandLineArguments.Sync, out sync);
+      arguments.TryGetValue(CompareCommandLineArguments.CompFile, out compFile);
       if (source == null || string.IsNullOrEmpty(source.Value) || target == null || string.IsNullOrEmpty(target.Value))
         return UsageError("Both /source and /target connections are required.");
       ReportType reportType = ReportType.PlainText;
-      if (reportFormat != null && !Enum.TryParse(reportFormat.Value, true, out reportType))
+      if (reportFormat != null && (!Enum.GetNames(typeof(ReportType)).Contains(reportFormat.Value, StringComparer.OrdinalIgnoreCase) || !Enum.TryParse(reportFormat.Value, true, out reportType)))
         return UsageError(string.Format(CultureInfo.InvariantCulture, "Unknown report format: {0}", reportFormat.Value));
+      ComparisonReportFormatHelper formatHelper = factory.Resolve<ComparisonReportFormatHelper>();
+      formatHelper.Initialize(comparisonType);
+      if (reportType == ReportType.None || (formatHelper.OptionGroup.EnabledReports & reportType) != reportType)
+        return UsageError(string.Format(CultureInfo.InvariantCulture, "The report format {0} is not available.", reportType));
+      ReportBuilder = new ReportBuilder(report == null ? null : report.Value);
+      ICommandLineOption invalid = SetOptions(arguments, options, sync != null);
+      if (invalid != null)
+        return UsageError(string.Format(CultureInfo.InvariantCulture, "Invalid value: /{0}:{1}", invalid.Name, invalid.Value));
 
       try
       {
-        ReportBuilder = new ReportBuilder(report == null ? null : report.Value);
-        foreach (OptionInfo info in comparisonOptions)
-        {
-          ICommandLineOption argument = Find(arguments, info);
-          if (argument != null)
-            SetOptionValue(options.ComparisonOptions, info, argument);
-        }
         if (sync == null)
           AnalyzeSynchronizationArguments(arguments);
-        else
-          foreach (OptionInfo info in synchronizationOptions)
-          {
-            ICommandLineOption argument = Find(arguments, info);
-            if (argument != null)
-              SetOptionValue(options.SynchronizationOptions, info, argument);
-          }
 
         DatabaseMetadataProvider sourceProvider = CreateProvider(source.Value);
         DatabaseMetadataProvider targetProvider = CreateProvider(target.Value);
         IDataComparison comparison = factory.Resolve<IDataComparison>();
+        DataCompareSerializer serializer = factory.Resolve<DataCompareSerializer>();
+        if (compFile != null)
+        {
+          // The saved comparison (its options, custom queries, objects) on the connections given:
+          // the document names the source's connection first, then the target's.
+          Queue<IDataConnectionSupport> connections = new Queue<IDataConnectionSupport>(new[] { sourceProvider.ConnectionSupport, targetProvider.ConnectionSupport });
+          DataComparison document = serializer.Load(compFile.Value, (connectionString, database) => connections.Dequeue());
+          options = document.Options;
+          SetOptions(arguments, options, sync != null);
+          comparison = document;
+        }
         comparison.Initialize(sourceProvider, targetProvider, options);
         Output.WriteLine("Comparing {0} with {1}...", sourceProvider.DatabaseName, targetProvider.DatabaseName);
         comparison.Compare();
+        if (compFile != null)
+        {
+          serializer.ApplyObjects(compFile.Value, (DataComparison)comparison);
+          foreach (DataComparisonObject item in comparison.Objects.Where(o => o.Included && o.Result == null))
+            ((DataComparison)comparison).CompareObject(item);
+        }
         foreach (DataComparisonObject item in comparison.Objects.Where(o => o.Result != null))
           Output.WriteLine("{0}: only in source {1}, only in target {2}, different {3}, identical {4}", item, item.Result.OnlyInSource.Count,
             item.Result.OnlyInTarget.Count, item.Result.Different.Count, item.Result.EqualCount);
@@ -195,10 +208,6 @@ namespace Devart.DbForge.Compare
         {
           AddConnectionRecords(sourceProvider, "Source", true);
           AddConnectionRecords(targetProvider, "Target", false);
-          ComparisonReportFormatHelper formatHelper = factory.Resolve<ComparisonReportFormatHelper>();
-          formatHelper.Initialize(comparisonType);
-          if ((formatHelper.OptionGroup.EnabledReports & reportType) != reportType)
-            return UsageError(string.Format(CultureInfo.InvariantCulture, "The report format {0} is not available.", reportType));
           formatHelper.OptionGroup.ReportType = reportType;
           formatHelper.OptionGroup.FileName = report.Value;
           GenerateComparisonReport(formatHelper.OptionGroup, comparison);
@@ -222,6 +231,30 @@ namespace Devart.DbForge.Compare
         Tracer.WriteException(e);
         return ErrorCode;
       }
+    }
+
+    /// <summary>
+    /// Sets the options the arguments give (the synchronization options only with /sync); returns
+    /// the argument whose value its option does not take, null when all are taken.
+    /// </summary>
+    private ICommandLineOption SetOptions(IDictionary<string, ICommandLineOption> arguments, IDataComparisonOptions options, bool synchronize)
+    {
+      IOptionGroup[] groups = synchronize ? new IOptionGroup[] { options.ComparisonOptions, options.SynchronizationOptions } : new IOptionGroup[] { options.ComparisonOptions };
+      foreach (IOptionGroup group in groups)
+        foreach (OptionInfo info in OptionGroupInfo.FromType(group.GetType()).Options)
+        {
+          ICommandLineOption argument = Find(arguments, info);
+          try
+          {
+            if (argument != null)
+              SetOptionValue(group, info, argument);
+          }
+          catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+          {
+            return argument;
+          }
+        }
+      return null;
     }
 
     private static ICommandLineOption Find(IDictionary<string, ICommandLineOption> arguments, OptionInfo info)
@@ -343,7 +376,8 @@ namespace Devart.DbForge.Compare
 
   /// <summary>
   /// Writes the command line of a comparison (and synchronization) that console mode runs: the
-  /// connections, the options that differ from their defaults, the report and the synchronization.
+  /// connections, the saved comparison, the options that differ from their defaults, the report and
+  /// the synchronization.
   /// </summary>
   public class CompareCommandLineGenerator
   {
@@ -370,6 +404,8 @@ namespace Devart.DbForge.Compare
       IDataSynchronization synchronization = Parameters.Synchronization;
       Append(builder, CompareCommandLineArguments.Source, Parameters.SourceConnectionString ?? synchronization.SourceProvider.ConnectionSupport.ConnectionString);
       Append(builder, CompareCommandLineArguments.Target, Parameters.TargetConnectionString ?? synchronization.TargetProvider.ConnectionSupport.ConnectionString);
+      if (!string.IsNullOrEmpty(Parameters.CompFile))
+        Append(builder, CompareCommandLineArguments.CompFile, Parameters.CompFile);
       AppendOptions(builder, Parameters.ComparisonOptions, Parameters.DefaultComparisonOptions);
       ComparisonReportFormatHelper report = Parameters.ReportFormatHelper;
       if (report != null && !string.IsNullOrEmpty(report.OptionGroup.FileName))
