@@ -150,6 +150,22 @@ namespace Tests
         }
 
         [Fact]
+        public void StrictHostKeyCheckingRefusesAnotherHostKey()
+        {
+            string cs = PlainConnection() + string.Format("SSH Host={0};SSH Port={1};SSH User={2};SSH Password={3};SSH Strict Host Key Checking=true;SSH Host Key=", SshHost, SshPort, SshUser, SshPassword);
+            PgSqlException e = Assert.Throws<PgSqlException>(() => Scalar(cs + Md5Fingerprint(Dir + "/ssh_host_ed25519_key.pub"), "select 1"));
+            Assert.Contains("not the SSH Host Key given", e.Message);
+            Assert.Equal("known host", Scalar(cs + Md5Fingerprint(Dir + "/ssh_host_rsa_key.pub"), "select 'known host'"));
+        }
+
+        static string Md5Fingerprint(string publicKeyFile)
+        {
+            byte[] blob = Convert.FromBase64String(System.IO.File.ReadAllText(publicKeyFile).Split(' ')[1]);
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(blob)).Replace('-', ':');
+        }
+
+        [Fact]
         public void SslWithCertificatesFromMemoryStorageAndPkcs8Key()
         {
             string id = Guid.NewGuid().ToString();

@@ -17,6 +17,8 @@ internal class ConnectionSettings
     private bool enabled;
     private StorageType keyStorage;
     private int timeout;
+    private string hostKey;
+    private bool strictHostKeyChecking;
 
     public ConnectionSettings(
         ProxyConfig aOwner,
@@ -33,7 +35,9 @@ internal class ConnectionSettings
         string aPassword,
         bool aEnabled,
         StorageType aKeyStorage,
-        int aTimeout)
+        int aTimeout,
+        string aHostKey,
+        bool aStrictHostKeyChecking)
     {
         owner = aOwner;
         kind = aKind;
@@ -50,6 +54,8 @@ internal class ConnectionSettings
         enabled = aEnabled;
         keyStorage = aKeyStorage;
         timeout = aTimeout;
+        hostKey = aHostKey;
+        strictHostKeyChecking = aStrictHostKeyChecking;
     }
 
     public ConnectionKind GetKind() { return kind; }
@@ -81,4 +87,8 @@ internal class ConnectionSettings
     public StorageType GetKeyStorage() { return keyStorage; }
 
     public int GetTimeout() { return timeout; }
+
+    public string GetHostKey() { return hostKey; }
+
+    public bool IsStrictHostKeyChecking() { return strictHostKeyChecking; }
 }

@@ -30,6 +30,8 @@ internal static class PgSqlVioFactory
 			tunnel.SetAuthentication(ssh.GetAuthMethod());
 			tunnel.SetProxy(prompt);
 			tunnel.SetTunnel(hostKey);
+			tunnel.SetHostKey(ssh.HostKey);
+			tunnel.SetStrictHostKeyChecking(ssh.StrictHostKeyChecking);
 			tunnel.SetKeepAliveInterval(keepAlive);
 			tunnel.SetTimeout(timeoutMs);
 			tunnel.Open();

@@ -802,17 +802,29 @@ internal class SshClient
             return;
         }
         serverHostKey = hostKey;
+        string md5Fingerprint, sha1Fingerprint;
+        using (MD5 hash = MD5.Create())
+            md5Fingerprint = BitConverter.ToString(hash.ComputeHash(hostKey)).Replace('-', ':').ToLowerInvariant();
+        using (SHA1 hash = SHA1.Create())
+            sha1Fingerprint = BitConverter.ToString(hash.ComputeHash(hostKey)).Replace('-', ':').ToLowerInvariant();
+        string warning = string.Format("Confirm the {2} host key of the SSH server {0}:{1}.", session.Host, session.Port, keyType);
+        if (!string.IsNullOrEmpty(settings.GetHostKey()))
+        {
+            // the SSH Host Key option: MD5 or SHA-1 fingerprints as the SshHostKeyConfirmation event shows them
+            foreach (string known in settings.GetHostKey().Split(','))
+            {
+                if (string.Equals(known.Trim(), md5Fingerprint, StringComparison.OrdinalIgnoreCase) || string.Equals(known.Trim(), sha1Fingerprint, StringComparison.OrdinalIgnoreCase))
+                    return;
+            }
+            warning = string.Format("The {2} host key of the SSH server {0}:{1} (MD5 {3}) is not the SSH Host Key given.", session.Host, session.Port, keyType, md5Fingerprint);
+            if (settings.IsStrictHostKeyChecking())
+                throw new CipherNotSupportedException(warning);
+        }
         ConnectionKind confirm = settings.GetKind();
         if (confirm != null)
         {
-            string md5, sha1;
-            using (MD5 hash = MD5.Create())
-                md5 = BitConverter.ToString(hash.ComputeHash(hostKey)).Replace('-', ':').ToLowerInvariant();
-            using (SHA1 hash = SHA1.Create())
-                sha1 = BitConverter.ToString(hash.ComputeHash(hostKey)).Replace('-', ':').ToLowerInvariant();
             SshHostKeyConfirmation confirmation = SshHostKeyConfirmation.Confirm;
-            string warning = string.Format("Confirm the {2} host key of the SSH server {0}:{1}.", session.Host, session.Port, keyType);
-            confirm(warning, session.Host, session.Port, keyType, md5, sha1, ref confirmation);
+            confirm(warning, session.Host, session.Port, keyType, md5Fingerprint, sha1Fingerprint, ref confirmation);
             if (confirmation != SshHostKeyConfirmation.Confirm)
                 throw new CipherNotSupportedException("The SSH host key was not confirmed.");
         }

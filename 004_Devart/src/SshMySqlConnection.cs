@@ -23,6 +23,8 @@ internal class SshMySqlConnection : BufferedVio
   private ProxyConfig _proxy;
   private ConnectionKind _tunnel;
   private int _keepAliveInterval;
+  private string _hostKey;
+  private bool _strictHostKeyChecking;
   internal const int BufferSize = 131072;
 
   public SshMySqlConnection(string aHost, int aPort)
@@ -60,7 +62,7 @@ internal class SshMySqlConnection : BufferedVio
     StorageType keyStorage;
     ParseKeyUrl(_privateKeyUrl, out keyStorage, out keyPath);
 
-    ConnectionSettings settings = new ConnectionSettings(_proxy, _tunnel, _localHost, _mode, _sshUser, _sshPassword, ciphers, certificatePath, _keyPassphrase, _authentication, certificateStorage, keyPath, _compression, keyStorage, _keepAliveInterval);
+    ConnectionSettings settings = new ConnectionSettings(_proxy, _tunnel, _localHost, _mode, _sshUser, _sshPassword, ciphers, certificatePath, _keyPassphrase, _authentication, certificateStorage, keyPath, _compression, keyStorage, _keepAliveInterval, _hostKey, _strictHostKeyChecking);
 
     timeoutDetails = "ConnectoToSSHServer";
     SshClient client = SshClientFactory.a(settings);
@@ -347,6 +349,16 @@ internal class SshMySqlConnection : BufferedVio
   public void SetKeepAliveInterval(int value)
   {
     _keepAliveInterval = value;
+  }
+
+  public void SetHostKey(string value)
+  {
+    _hostKey = value;
+  }
+
+  public void SetStrictHostKeyChecking(bool value)
+  {
+    _strictHostKeyChecking = value;
   }
 
   #endregion AutoGen properties
