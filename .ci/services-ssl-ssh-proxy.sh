@@ -17,6 +17,8 @@
 #   SSHTEST_PORT       sshd (default 54322), local forwarding allowed, ssh-rsa and the CBC ciphers on
 #   SSHTEST_USER, SSHTEST_PASSWORD   a local user (sshtest / sshpass) with a password
 #   SSHTEST_KEY        a PEM RSA private key (no passphrase) whose public key is authorized for that user
+#   SSHTEST_KEY_ENCRYPTED  a second authorized PEM RSA key, encrypted (AES-128-CBC, as ssh-keygen -m PEM -N
+#                      writes it) with the passphrase SSHTEST_KEY_PASSPHRASE (keypass)
 #   SSHTEST_STOCK_PORT a second sshd with OpenSSH's default algorithms and only an Ed25519 host key
 #                      (default 54324), same user and password, also keyboard-interactive (PAM)
 #   PROXYTEST_HOST     127.0.0.1
@@ -35,6 +37,7 @@ PROXYTEST_USER=${PROXYTEST_USER:-proxyuser}
 PROXYTEST_PASSWORD=${PROXYTEST_PASSWORD:-proxypass}
 SSHTEST_USER=${SSHTEST_USER:-sshtest}
 SSHTEST_PASSWORD=${SSHTEST_PASSWORD:-sshpass}
+SSHTEST_KEY_PASSPHRASE=${SSHTEST_KEY_PASSPHRASE:-keypass}
 PGPASS=${SSLTEST_PASSWORD:-devpass}
 
 if [ "$1" = stop ]; then
@@ -92,6 +95,11 @@ if [ ! -f ssh_client_rsa ]; then
   cp ssh_client_rsa.pub authorized_keys
   chmod 644 authorized_keys ssh_client_rsa
 fi
+if [ ! -f ssh_client_rsa_encrypted ]; then
+  ssh-keygen -q -t rsa -b 2048 -m PEM -N "$SSHTEST_KEY_PASSPHRASE" -f ssh_client_rsa_encrypted
+  chmod 644 ssh_client_rsa_encrypted
+fi
+grep -qF "$(cat ssh_client_rsa_encrypted.pub)" authorized_keys || cat ssh_client_rsa_encrypted.pub >> authorized_keys
 cat > sshd_config <<EOF
 Port $SSHTEST_PORT
 ListenAddress 127.0.0.1
@@ -176,6 +184,8 @@ export SSHTEST_PORT=$SSHTEST_PORT
 export SSHTEST_USER=$SSHTEST_USER
 export SSHTEST_PASSWORD=$SSHTEST_PASSWORD
 export SSHTEST_KEY=$D/ssh_client_rsa
+export SSHTEST_KEY_ENCRYPTED=$D/ssh_client_rsa_encrypted
+export SSHTEST_KEY_PASSPHRASE=$SSHTEST_KEY_PASSPHRASE
 export SSHTEST_STOCK_PORT=$SSHTEST_STOCK_PORT
 export PROXYTEST_HOST=127.0.0.1
 export PROXYTEST_PORT=$PROXYTEST_PORT

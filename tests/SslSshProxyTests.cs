@@ -28,6 +28,8 @@ namespace Tests
         static readonly string SshUser = Env("SSHTEST_USER", "sshtest");
         static readonly string SshPassword = Env("SSHTEST_PASSWORD", "sshpass");
         static readonly string SshKey = Env("SSHTEST_KEY", Dir + "/ssh_client_rsa");
+        static readonly string SshKeyEncrypted = Env("SSHTEST_KEY_ENCRYPTED", Dir + "/ssh_client_rsa_encrypted");
+        static readonly string SshKeyPassphrase = Env("SSHTEST_KEY_PASSPHRASE", "keypass");
         static readonly int SshStockPort = int.Parse(Env("SSHTEST_STOCK_PORT", "54324"));
         static readonly string ProxyHost = Env("PROXYTEST_HOST", "127.0.0.1");
         static readonly int ProxyPort = int.Parse(Env("PROXYTEST_PORT", "54323"));
@@ -114,6 +116,15 @@ namespace Tests
         {
             string cs = PlainConnection() + string.Format("SSH Host={0};SSH Port={1};SSH User={2};SSH Authentication Type=PublicKey;SSH Private Key=file://{3}", SshHost, SshPort, SshUser, SshKey);
             Assert.Equal("sshtest key", Scalar(cs, "select 'sshtest key'"));
+        }
+
+        [Fact]
+        public void QueryThroughSshTunnelWithEncryptedRsaKey()
+        {
+            // PEM "Proc-Type: 4,ENCRYPTED" / "DEK-Info: AES-128-CBC,..." as ssh-keygen -m PEM -N writes it
+            string cs = PlainConnection() + string.Format("SSH Host={0};SSH Port={1};SSH User={2};SSH Authentication Type=PublicKey;SSH Private Key=file://{3};SSH Passphrase=", SshHost, SshPort, SshUser, SshKeyEncrypted);
+            Assert.Equal("encrypted key", Scalar(cs + SshKeyPassphrase, "select 'encrypted key'"));
+            Assert.Throws<PgSqlException>(() => Scalar(cs + "wrong" + SshKeyPassphrase, "select 1"));
         }
 
         [Fact]

@@ -944,7 +944,15 @@ internal class SshClient
             default:
                 throw new CipherNotSupportedException(string.Format("Key storage {0} is not supported.", session.KeyStorage));
         }
-        RSAParameters p = RsaKeyLoading.RsaKeyReader.ParsePrivateKey(pem);
+        RSAParameters p;
+        try
+        {
+            p = RsaKeyLoading.RsaKeyReader.ParsePrivateKey(pem, settings.GetKeyPath());
+        }
+        catch (Exception ex)
+        {
+            throw new CipherNotSupportedException("Cannot load the SSH private key: " + ex.Message);
+        }
         // RsaPrivateKey takes (e, d, n, coefficient, ...) and combines the CRT halves as p2 + h*p1 with
         // coefficient = p1^-1 mod p2, so PKCS#1's q goes first.
         return new RsaPrivateKey(new BigNumber(p.Exponent), new BigNumber(p.D), new BigNumber(p.Modulus),

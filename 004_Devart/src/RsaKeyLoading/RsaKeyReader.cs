@@ -41,13 +41,14 @@ namespace RsaKeyLoading
 
         /// <summary>
         /// Takes raw PEM bytes; a "PRIVATE KEY" wrapper is unwrapped first, and the other accepted
-        /// labels go straight to the inner RSA sequence.
+        /// labels go straight to the inner RSA sequence. An encrypted body (DEK-Info header) is
+        /// decrypted with the passphrase.
         /// </summary>
-        public static RSAParameters ParsePrivateKey(byte[] bytes)
+        public static RSAParameters ParsePrivateKey(byte[] bytes, string passphrase = null)
         {
             string pemType = "";
             byte[] derKey = null;
-            DecodePem(bytes, ref pemType, ref derKey);
+            DecodePem(bytes, ref pemType, ref derKey, passphrase);
             long size = 0;
 
             // The wrapped form has an outer sequence, a version and an algorithm element before
@@ -95,15 +96,22 @@ namespace RsaKeyLoading
             return rsaKey;
         }
 
-        public static void DecodePem(byte[] bytes, ref string pemType, ref byte[] data)
+        public static void DecodePem(byte[] bytes, ref string pemType, ref byte[] data, string passphrase)
         {
-            // ASCII decode; only "\n" is removed, so "\r" may stay in the base64 text.
-            string text = Encoding.ASCII.GetString(bytes, 0, bytes.Length);
+            // ASCII decode; only "\n" is removed, so "\r" may stay in the base64 text. The header
+            // lines of an encrypted key ("Proc-Type: 4,ENCRYPTED", "DEK-Info: cipher,iv") are left out.
+            string text = "";
+            string dekInfo = null;
+            foreach (string line in Encoding.ASCII.GetString(bytes, 0, bytes.Length).Split('\n'))
+            {
+                if (line.StartsWith("DEK-Info:"))
+                    dekInfo = line.Substring(9).Trim();
+                if (line.IndexOf(':') < 0)
+                    text += line;
+            }
             string header = "-----BEGIN";
             string footer = "-----END";
             string ender = "-----";
-
-            text = text.Replace("\n", "");
 
             int start = text.IndexOf(header);
             int end = -1;
@@ -140,6 +148,61 @@ namespace RsaKeyLoading
             string base64 = text.Substring(start, (end - start));
             // Throws FormatException if the body is not valid base64.
             data = Convert.FromBase64String(base64);
+            if (dekInfo != null)
+                data = DecryptPem(data, dekInfo, passphrase);
+        }
+
+        /// <summary>
+        /// Decrypts a PEM body with the cipher and IV of its DEK-Info header. The key is OpenSSL's
+        /// EVP_BytesToKey with MD5 and one round: MD5 blocks of (previous block, passphrase, first
+        /// 8 bytes of the IV) until the key is long enough.
+        /// </summary>
+        static byte[] DecryptPem(byte[] data, string dekInfo, string passphrase)
+        {
+            string[] parts = dekInfo.Split(',');
+            SymmetricAlgorithm cipher;
+            switch (parts[0].Trim())
+            {
+                case "AES-128-CBC":
+                case "AES-192-CBC":
+                case "AES-256-CBC":
+                    cipher = Aes.Create();
+                    cipher.KeySize = int.Parse(parts[0].Substring(4, 3));
+                    break;
+                case "DES-EDE3-CBC":
+                    cipher = TripleDES.Create();
+                    break;
+                default:
+                    throw new Exception("Unsupported key encryption " + parts[0] + ".");
+            }
+            if (string.IsNullOrEmpty(passphrase))
+                throw new Exception("The key is encrypted: a passphrase is needed.");
+
+            byte[] iv = HexToBytes(parts[1].Trim(), cipher.BlockSize / 8);
+            byte[] secret = Encoding.UTF8.GetBytes(passphrase);
+            byte[] key = new byte[cipher.KeySize / 8];
+            byte[] block = new byte[0];
+            using (MD5 md5 = MD5.Create())
+            {
+                for (int done = 0; done < key.Length; done += block.Length)
+                {
+                    byte[] input = new byte[block.Length + secret.Length + 8];
+                    Buffer.BlockCopy(block, 0, input, 0, block.Length);
+                    Buffer.BlockCopy(secret, 0, input, block.Length, secret.Length);
+                    Buffer.BlockCopy(iv, 0, input, block.Length + secret.Length, 8);
+                    block = md5.ComputeHash(input);
+                    Buffer.BlockCopy(block, 0, key, done, Math.Min(block.Length, key.Length - done));
+                }
+            }
+            try
+            {
+                using (ICryptoTransform decryptor = cipher.CreateDecryptor(key, iv))
+                    return decryptor.TransformFinalBlock(data, 0, data.Length);
+            }
+            catch (CryptographicException)
+            {
+                throw new Exception("Invalid key or wrong passphrase.");
+            }
         }
 
 
