@@ -28,6 +28,8 @@ namespace Tests
         static readonly string SshUser = Env("SSHTEST_USER", "sshtest");
         static readonly string SshPassword = Env("SSHTEST_PASSWORD", "sshpass");
         static readonly string SshKey = Env("SSHTEST_KEY", Dir + "/ssh_client_rsa");
+        static readonly string SshKeyEncrypted = Env("SSHTEST_KEY_ENCRYPTED", Dir + "/ssh_client_rsa_encrypted");
+        static readonly string SshKeyPassphrase = Env("SSHTEST_KEY_PASSPHRASE", "keypass");
         static readonly int SshStockPort = int.Parse(Env("SSHTEST_STOCK_PORT", "54324"));
         static readonly string ProxyHost = Env("PROXYTEST_HOST", "127.0.0.1");
         static readonly int ProxyPort = int.Parse(Env("PROXYTEST_PORT", "54323"));
@@ -117,6 +119,15 @@ namespace Tests
         }
 
         [Fact]
+        public void QueryThroughSshTunnelWithEncryptedRsaKey()
+        {
+            // PEM "Proc-Type: 4,ENCRYPTED" / "DEK-Info: AES-128-CBC,..." as ssh-keygen -m PEM -N writes it
+            string cs = PlainConnection() + string.Format("SSH Host={0};SSH Port={1};SSH User={2};SSH Authentication Type=PublicKey;SSH Private Key=file://{3};SSH Passphrase=", SshHost, SshPort, SshUser, SshKeyEncrypted);
+            Assert.Equal("encrypted key", Scalar(cs + SshKeyPassphrase, "select 'encrypted key'"));
+            Assert.Throws<PgSqlException>(() => Scalar(cs + "wrong" + SshKeyPassphrase, "select 1"));
+        }
+
+        [Fact]
         public void QueryThroughSshTunnelWithKeyboardInteractive()
         {
             // the stock sshd asks through PAM; the prompt is raised as an event and its handler's answer
@@ -147,6 +158,31 @@ namespace Tests
                 e.Confirmation = SshHostKeyConfirmation.NotConfirm;
             }));
             Assert.Equal("ssh-rsa", keyType);
+        }
+
+        [Fact]
+        public void StrictHostKeyCheckingRefusesAnotherHostKey()
+        {
+            string cs = PlainConnection() + string.Format("SSH Host={0};SSH Port={1};SSH User={2};SSH Password={3};SSH Strict Host Key Checking=true;SSH Host Key=", SshHost, SshPort, SshUser, SshPassword);
+            PgSqlException e = Assert.Throws<PgSqlException>(() => Scalar(cs + Md5Fingerprint(Dir + "/ssh_host_ed25519_key.pub"), "select 1"));
+            Assert.Contains("not the SSH Host Key given", e.Message);
+            Assert.Equal("known host", Scalar(cs + Md5Fingerprint(Dir + "/ssh_host_rsa_key.pub"), "select 'known host'"));
+        }
+
+        static string Md5Fingerprint(string publicKeyFile)
+        {
+            byte[] blob = Convert.FromBase64String(System.IO.File.ReadAllText(publicKeyFile).Split(' ')[1]);
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(blob)).Replace('-', ':');
+        }
+
+        [Fact]
+        public void SslOldSslCipherListAndBlowfishAreTakenButNotHonoured()
+        {
+            // README, Notes: SSL always goes through SslStream, which chooses its own cipher suite; there is no Blowfish here
+            Assert.Equal(true, Scalar(SslConnection(Ca) + ";SSL Old=true;SSL Cipher List=DES-CBC-SHA", "select ssl from pg_stat_ssl where pid = pg_backend_pid()"));
+            string cs = PlainConnection() + string.Format("SSH Host={0};SSH Port={1};SSH User={2};SSH Password={3};SSH Cipher List=Blowfish", SshHost, SshPort, SshUser, SshPassword);
+            Assert.Contains("blowfish-cbc", Assert.Throws<PgSqlException>(() => Scalar(cs, "select 1")).Message);
         }
 
         [Fact]
