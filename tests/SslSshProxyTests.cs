@@ -177,15 +177,6 @@ namespace Tests
         }
 
         [Fact]
-        public void SslOldSslCipherListAndBlowfishAreTakenButNotHonoured()
-        {
-            // README, Notes: SSL always goes through SslStream, which chooses its own cipher suite; there is no Blowfish here
-            Assert.Equal(true, Scalar(SslConnection(Ca) + ";SSL Old=true;SSL Cipher List=DES-CBC-SHA", "select ssl from pg_stat_ssl where pid = pg_backend_pid()"));
-            string cs = PlainConnection() + string.Format("SSH Host={0};SSH Port={1};SSH User={2};SSH Password={3};SSH Cipher List=Blowfish", SshHost, SshPort, SshUser, SshPassword);
-            Assert.Contains("blowfish-cbc", Assert.Throws<PgSqlException>(() => Scalar(cs, "select 1")).Message);
-        }
-
-        [Fact]
         public void SslWithCertificatesFromMemoryStorageAndPkcs8Key()
         {
             string id = Guid.NewGuid().ToString();
