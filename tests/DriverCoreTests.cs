@@ -126,6 +126,20 @@ namespace Tests
     }
 
     [Fact]
+    public void CommandTimeoutCancelsAndKeepsTheConnectionInStep()
+    {
+      using (PgSqlConnection connection = Open())
+      {
+        PgSqlCommand command = new PgSqlCommand("select pg_sleep(4)", connection);
+        command.CommandTimeout = 1;
+        Stopwatch watch = Stopwatch.StartNew();
+        Assert.Throws<TimeoutException>(() => command.ExecuteNonQuery());
+        Assert.True(watch.Elapsed < TimeSpan.FromSeconds(3));
+        Assert.Equal(3, Scalar(connection, "select 3"));
+      }
+    }
+
+    [Fact]
     public void ServerErrorKeepsTheConnectionUsable()
     {
       using (PgSqlConnection connection = Open())

@@ -423,9 +423,23 @@ internal abstract class PgSqlProtocol
             message = stopMessage;
         if (!noFlush)
             Flush();
+        TimeoutException timeout = null;
         while (noFlush || (stopMessage == message) == whileMatches)
         {
-            message = GetTransport().ReadChar();
+            try
+            {
+                message = GetTransport().ReadChar();
+            }
+            catch (TimeoutException e)
+            {
+                // The command ran past its timeout: the server is asked to cancel it and its reply
+                // is read on, so the session stays in step; the timeout is raised at the end.
+                if (timeout != null)
+                    throw;
+                timeout = e;
+                Cancel();
+                continue;
+            }
             if (!ProcessMessage(message, fetchRows, noFlush))
                 break;
         }
@@ -442,6 +456,12 @@ internal abstract class PgSqlProtocol
             {
                 pendingNotices.Clear();
             }
+        }
+
+        if (timeout != null)
+        {
+            pendingError = null;
+            throw timeout;
         }
 
         // An error message does not end the read on its own. The exception is stored until the

@@ -202,7 +202,7 @@ internal class TcpVio : ProxyVio
 		if (iose != null)
 		{
 			SocketException se = iose.InnerException as SocketException;
-			if (se != null && se.SocketErrorCode == SocketError.TimedOut)
+			if (se != null && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
 				return true;
 		}
 		return false;
