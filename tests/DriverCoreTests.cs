@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Devart.Data.PostgreSql;
 using Xunit;
@@ -226,6 +227,23 @@ namespace Tests
         Assert.Equal(42, command.Parameters["b"].Value);
         Assert.Equal("x", command.Parameters["c"].Value.ToString());
         Scalar(connection, "drop function public.drivercore_f");
+      }
+    }
+
+    [Fact]
+    public void ParameterCheckDescribesAProcedureOncePerRun()
+    {
+      using (PgSqlConnection connection = Open())
+      {
+        Scalar(connection, "create or replace procedure public.drivercore_bump(a int, inout n int) language plpgsql as $$ begin n := n + a; end $$");
+        PgSqlCommand command = new PgSqlCommand("public.drivercore_bump", connection) { CommandType = CommandType.StoredProcedure, ParameterCheck = true };
+        command.Parameters.AddWithValue("a", 1);
+        command.Parameters.AddWithValue("n", 40).Direction = ParameterDirection.InputOutput;
+        command.ExecuteNonQuery();
+        command.ExecuteNonQuery();
+        Assert.Equal(new[] { "a", "n" }, command.Parameters.Cast<PgSqlParameter>().Select(p => p.ParameterName));
+        Assert.Equal(42, command.Parameters["n"].Value);
+        Scalar(connection, "drop procedure public.drivercore_bump");
       }
     }
 

@@ -122,6 +122,7 @@ namespace Devart.Common
           sql = CreateSql();
         return sql;
       }
+      set { sql = value; }
     }
 
     protected IDisposable Stmt

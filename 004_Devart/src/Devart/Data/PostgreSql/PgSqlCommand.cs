@@ -736,20 +736,17 @@ namespace Devart.Data.PostgreSql
     }
 
     /// <summary>
-    /// Runs only when there are input parameters. It drops pure Input parameters from the
-    /// collection and keeps output and return-value ones, so re-describing does not duplicate
-    /// inputs.
+    /// Drops the arguments (input, input-output and output parameters) from the collection and
+    /// keeps a return value, so re-describing adds each argument once.
     /// </summary>
     private void ClearInputParams() {
-      if (FilledParams.Count > 0) {
-        FilledParams.Clear();
-        int K = 0;
-        while (K < FParameters.Count) {
-          if (FParameters[K].Direction == ParameterDirection.Input)
-            FParameters.RemoveAt(K);
-          else
-            K++;
-        }
+      FilledParams.Clear();
+      int K = 0;
+      while (K < FParameters.Count) {
+        if (FParameters[K].Direction != ParameterDirection.ReturnValue)
+          FParameters.RemoveAt(K);
+        else
+          K++;
       }
     }
 
@@ -1076,7 +1073,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
       // collection.
       PartitionParameters();
       if (ParameterCheck && !IsPrepared)
-        CreateSql();
+        Sql = CreateSql();
       PartitionParameters();
 
       for (int i = 0; i < Parameters.Count; i++) {
