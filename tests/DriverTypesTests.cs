@@ -233,6 +233,31 @@ namespace Tests
       }
     }
 
+    [Fact]
+    public void CompositeAndRecordColumnsRead()
+    {
+      string type = "drivertypes_c" + Guid.NewGuid().ToString("N").Substring(0, 8);
+      using (PgSqlConnection connection = new PgSqlConnection(ConnectionString))
+      {
+        connection.Open();
+        Execute(connection, "CREATE TYPE " + type + " AS (n int, s text)");
+        try
+        {
+          using (PgSqlCommand command = new PgSqlCommand("SELECT '(7,x)'::" + type + ", ROW(1, 'a')", connection))
+          using (PgSqlDataReader reader = command.ExecuteReader())
+          {
+            Assert.True(reader.Read());
+            Assert.Equal(7, reader.GetPgSqlRow(0)["n"]);
+            Assert.Equal("(1,a)", reader.GetValue(1));
+          }
+        }
+        finally
+        {
+          Execute(connection, "DROP TYPE " + type);
+        }
+      }
+    }
+
     static void RoundTrip(string[] columns)
     {
       string schema = "drivertypes_" + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -179,7 +179,7 @@ internal static class PgSqlUtils
             case PgSqlType.Uuid: return UuidAsString ? typeof(string) : typeof(Guid);
             case PgSqlType.Bit:
             case PgSqlType.VarBit: return typeof(BitArray);
-            case PgSqlType.Row: return typeof(PgSqlRow);
+            case PgSqlType.Row: return PgSqlRowType.GetNotAnonymous(oid) != null ? typeof(PgSqlRow) : typeof(string);
             case (PgSqlType)22: return typeof(short[]);
             case (PgSqlType)30:
             case (PgSqlType)10001: return typeof(int[]);

@@ -220,6 +220,13 @@ namespace Devart.Data.PostgreSql
 					}
 
 					PgSqlType realType = TypeMapper.ToPgSqlType(columnInfos[i].TypeOid, this.connection);
+					// A user type the driver has not met yet is described when its column arrives,
+					// so a composite reads as a row; a row without a layout (a record) reads as its
+					// text.
+					if (realType == PgSqlType.VarChar && columnInfos[i].TypeOid >= FirstUserOid && TypeMapper.GetTypeName(columnInfos[i].TypeOid) == "unknown" && DescribeRowType(columnInfos[i].TypeOid) != null)
+						realType = PgSqlType.Row;
+					else if (realType == PgSqlType.Row && PgSqlRowType.GetNotAnonymous(columnInfos[i].TypeOid) == null)
+						realType = PgSqlType.VarChar;
 
 					// A descriptor Format of 0 selects the text-format reader, and any other value
 					// selects the binary one.
@@ -232,6 +239,31 @@ namespace Devart.Data.PostgreSql
 			return result;
 		}
 
+
+		// The oids below are the server's own types.
+		private const int FirstUserOid = 16384;
+
+		/// <summary>
+		/// Describes the composite type of that oid (null when it is none), over a second
+		/// connection while this one still has rows to send.
+		/// </summary>
+		private PgSqlRowType DescribeRowType(int oid)
+		{
+			if (this.connection == null)
+				return null;
+			PgSqlConnection describer = PgSqlUtils.GetCloneIfConnectionIsBusy(this.connection);
+			try
+			{
+				if (describer.State != ConnectionState.Open)
+					describer.Open();
+				return PgSqlRowType.Create(oid, describer);
+			}
+			finally
+			{
+				if (describer != this.connection)
+					describer.Dispose();
+			}
+		}
 
 		internal void ResetRowIndex()
 		{
