@@ -275,6 +275,20 @@ namespace Tests
     }
 
     [Fact]
+    public void DataTableWithoutCachedUpdatesDeletesAtOnce()
+    {
+      using (PgSqlConnection connection = Open())
+      {
+        Scalar(connection, "drop table if exists drivercore_del; create table drivercore_del(id int primary key); insert into drivercore_del values (1), (2)");
+        PgSqlDataTable table = new PgSqlDataTable("select id from drivercore_del order by id", connection) { CachedUpdates = false };
+        table.Open();
+        table.Rows[0].Delete();
+        Assert.Equal("2", Scalar(connection, "select string_agg(id::text, ',') from drivercore_del"));
+        Scalar(connection, "drop table drivercore_del");
+      }
+    }
+
+    [Fact]
     public void ScriptRunsEveryStatement()
     {
       using (PgSqlConnection connection = Open())

@@ -49,6 +49,7 @@ namespace Devart.Common
       ConflictOption = ConflictOption.OverwriteChanges;
       UpdatingTable = UpdatingKeyFields = UpdatingFields = RefreshingFields = string.Empty;
       RowChanged += OnRowChangedWriteBack;
+      RowDeleted += OnRowChangedWriteBack;
       TableNewRow += (sender, e) => InitNewRow(e.Row);
     }
 
