@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Devart.Data.PostgreSql;
 using Xunit;
@@ -126,6 +127,20 @@ namespace Tests
     }
 
     [Fact]
+    public void CommandTimeoutCancelsAndKeepsTheConnectionInStep()
+    {
+      using (PgSqlConnection connection = Open())
+      {
+        PgSqlCommand command = new PgSqlCommand("select pg_sleep(4)", connection);
+        command.CommandTimeout = 1;
+        Stopwatch watch = Stopwatch.StartNew();
+        Assert.Throws<TimeoutException>(() => command.ExecuteNonQuery());
+        Assert.True(watch.Elapsed < TimeSpan.FromSeconds(3));
+        Assert.Equal(3, Scalar(connection, "select 3"));
+      }
+    }
+
+    [Fact]
     public void ServerErrorKeepsTheConnectionUsable()
     {
       using (PgSqlConnection connection = Open())
@@ -216,6 +231,23 @@ namespace Tests
     }
 
     [Fact]
+    public void ParameterCheckDescribesAProcedureOncePerRun()
+    {
+      using (PgSqlConnection connection = Open())
+      {
+        Scalar(connection, "create or replace procedure public.drivercore_bump(a int, inout n int) language plpgsql as $$ begin n := n + a; end $$");
+        PgSqlCommand command = new PgSqlCommand("public.drivercore_bump", connection) { CommandType = CommandType.StoredProcedure, ParameterCheck = true };
+        command.Parameters.AddWithValue("a", 1);
+        command.Parameters.AddWithValue("n", 40).Direction = ParameterDirection.InputOutput;
+        command.ExecuteNonQuery();
+        command.ExecuteNonQuery();
+        Assert.Equal(new[] { "a", "n" }, command.Parameters.Cast<PgSqlParameter>().Select(p => p.ParameterName));
+        Assert.Equal(42, command.Parameters["n"].Value);
+        Scalar(connection, "drop procedure public.drivercore_bump");
+      }
+    }
+
+    [Fact]
     public void AdapterAndCommandBuilderWriteChangesBack()
     {
       using (PgSqlConnection connection = Open())
@@ -239,6 +271,20 @@ namespace Tests
         self.Rows[0]["name"] = "z";
         Assert.Equal("1z,3c,4d", Scalar(connection, "select string_agg(id || name, ',' order by id) from drivercore_ad"));
         Scalar(connection, "drop table drivercore_ad");
+      }
+    }
+
+    [Fact]
+    public void DataTableWithoutCachedUpdatesDeletesAtOnce()
+    {
+      using (PgSqlConnection connection = Open())
+      {
+        Scalar(connection, "drop table if exists drivercore_del; create table drivercore_del(id int primary key); insert into drivercore_del values (1), (2)");
+        PgSqlDataTable table = new PgSqlDataTable("select id from drivercore_del order by id", connection) { CachedUpdates = false };
+        table.Open();
+        table.Rows[0].Delete();
+        Assert.Equal("2", Scalar(connection, "select string_agg(id::text, ',') from drivercore_del"));
+        Scalar(connection, "drop table drivercore_del");
       }
     }
 
