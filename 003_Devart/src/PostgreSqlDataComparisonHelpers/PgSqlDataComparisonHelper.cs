@@ -224,8 +224,8 @@ namespace PostgreSqlDataComparisonHelpers
 			string typeName;
 
 			// When this model property is set, the bare type name is used instead of the full type
-			// string.
-			if (castType.Model.Properties.GetProperty<bool>((byte)10))
+			// string; so it is for a serial type, whose serial name is no type to cast to.
+			if (castType.Model.Properties.GetProperty<bool>((byte)10) || ((Devart.DbForge.DbObjects.PostgreSql.PgSqlColumnType)castType).PgModel.IsSerial)
 				typeName = castType.Name;
 			else
 				typeName = castType.GetTypeString();
