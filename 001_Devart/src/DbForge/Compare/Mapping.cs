@@ -357,6 +357,10 @@ namespace Devart.DbForge.Compare
       DbColumnType type = column.DataType as DbColumnType;
       if (type != null && type.IsBlob && Options != null && Options.GetValue<bool>("IgnoreBlobColumns"))
         return false;
+      optionName = "IgnoreComputedColumns";
+      DbColumn dbColumn = column as DbColumn;
+      if (dbColumn != null && dbColumn.IsComputed && Options != null && Options.GetValue<bool>("IgnoreComputedColumns"))
+        return false;
       optionName = string.Empty;
       return true;
     }

@@ -126,6 +126,7 @@ namespace Devart.DbForge.DbObjectModels
 
         public bool Nullable { get; set; }
         public bool IsAutoIncrement { get; set; }
+        public bool IsComputed { get; set; }
         public bool IsUnique { get; set; }
         public bool IsPrimary { get; set; }
         public string Collation { get; set; }

@@ -234,6 +234,8 @@ namespace Devart.DbForge.DbObjects
 
     public virtual bool IsAutoIncrement { get; set; }
 
+    public bool IsComputed { get; set; }
+
     public bool IsVirtual { get; set; }
 
     public bool IsPrimary { get; set; }
@@ -257,6 +259,7 @@ namespace Devart.DbForge.DbObjects
       DbColumn column = (DbColumn)o;
       column.dataType = (DbColumnType)DataType.Clone();
       column.IsAutoIncrement = IsAutoIncrement;
+      column.IsComputed = IsComputed;
       column.IsVirtual = IsVirtual;
       column.IsPrimary = IsPrimary;
       column.IsUnique = IsUnique;

@@ -48,7 +48,7 @@ namespace Devart.DbForge.DbObjectModels.PostgreSql.Describe
             "ELSE et.typname || CASE WHEN et.oid <> t.oid THEN '[]' ELSE '' END END AS formatedtype, " +
             "a.attndims::int AS dimensions_number, " +
             "EXISTS (SELECT 1 FROM pg_catalog.pg_depend d JOIN pg_catalog.pg_class s ON s.oid = d.objid AND s.relkind = 'S' " +
-            "WHERE d.refobjid = c.oid AND d.refobjsubid = a.attnum AND d.deptype = 'a') AS \"isSerial\", " +
+            "WHERE d.refobjid = c.oid AND d.refobjsubid = a.attnum AND d.deptype = 'a') AS \"isSerial\", a.attgenerated <> '' AS is_generated, " +
             "en.nspname IN ('pg_catalog', 'information_schema') AS is_system_type, et.typtype AS type_type, en.nspname AS schema_type_name " +
             "FROM pg_catalog.pg_attribute a JOIN pg_catalog.pg_class c ON c.oid = a.attrelid JOIN pg_catalog.pg_namespace n ON n.oid = c.relnamespace " +
             "JOIN pg_catalog.pg_type t ON t.oid = a.atttypid " +

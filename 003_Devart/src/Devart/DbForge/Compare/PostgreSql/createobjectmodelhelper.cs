@@ -173,6 +173,8 @@ namespace Devart.DbForge.Compare.PostgreSql {
             model.Position = reader.GetInt32(reader.GetOrdinal("column_position"));
             // The catalog stores a not-null flag, so it is negated to get Nullable.
             model.Nullable = !reader.GetBoolean(reader.GetOrdinal("is_not_null"));
+            // A generated column is computed by the server.
+            model.IsComputed = reader.GetBoolean(reader.GetOrdinal("is_generated"));
 
             // The type reference is built from the formatted type text, and the parsed object is
             // also stored as the reference Data. Name comes from type.GetName(), so it reflects

@@ -120,6 +120,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       dbColumn.IsUnique = columnModel.IsUnique;
       dbColumn.IsPrimary = columnModel.IsPrimary;
       dbColumn.IsAutoIncrement = columnModel.IsAutoIncrement;
+      dbColumn.IsComputed = columnModel.IsComputed;
     }
 
     private static void TransformDataTypeModelIntoDiagramDataType(IIocContainer container, IDbColumnType dbDataType, IDbObjectModel model)
