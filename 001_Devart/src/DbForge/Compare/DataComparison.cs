@@ -302,13 +302,13 @@ namespace Devart.DbForge.Compare
             return;
           }
           List<string> different = new List<string>();
-          for (int i = 0; i < source.Values.Length; i++)
+          // Only the columns' own values are compared, not the helper values read with them.
+          for (int k = 0; k < result.ColumnPositions.Length; k++)
           {
-            if (ValuesEqual(source.Values[i], target.Values[i], ignoreCase))
+            int p = result.ColumnPositions[k];
+            if (p < 0 || ValuesEqual(source.Values[p], target.Values[p], ignoreCase))
               continue;
-            string name = included[compareColumnOf[schema.DataRowIndexes[i]]].Source.Name;
-            if (!different.Contains(name))
-              different.Add(name);
+            different.Add(included[k].Source.Name);
           }
           if (different.Count == 0)
             result.EqualCount++;
