@@ -34,16 +34,16 @@ namespace TableDdl
 		#endregion
 
 		/// <summary>
-		/// USER switches every user trigger on the table at once (ALL would also need superuser for the FK system triggers).
+		/// ALL switches every trigger on the table at once.
 		/// </summary>
 		private string ScriptModelEnable(PgSqlTableModel model)
 		{
-			return string.Format("ALTER TABLE {0}\r\n  ENABLE TRIGGER {1}", model.ModelName.ValidFullName, "USER");
+			return string.Format("ALTER TABLE {0}\r\n  ENABLE TRIGGER {1}", model.ModelName.ValidFullName, "ALL");
 		}
 
 		private string ScriptModelDisable(PgSqlTableModel model)
 		{
-			return string.Format("ALTER TABLE {0}\r\n  DISABLE TRIGGER {1}", model.ModelName.ValidFullName, "USER");
+			return string.Format("ALTER TABLE {0}\r\n  DISABLE TRIGGER {1}", model.ModelName.ValidFullName, "ALL");
 		}
 	}
 }
