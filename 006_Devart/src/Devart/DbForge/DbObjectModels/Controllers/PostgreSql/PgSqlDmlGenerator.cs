@@ -255,7 +255,11 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                     else if (value is byte[]) 
                         WriteByteaBlob(output, GetStream(value));
                     else
-                        WriteTextSrtingWithQuotes(output, value.ToString());
+                    {
+                        if (dmlParams.ServerInformation != null && !(bool) dmlParams.ServerInformation.GetProperty("IsAmazonRedshift"))
+                            output.Write("E");
+                        WriteTextSrtingWithQuotes(output, value.ToString(), true);
+                    }
                     break;
 
             }
