@@ -575,12 +575,13 @@ internal static class PgSqlUtils
         else if (value is float)
         {
             text = ((float)value).ToString("R", Invariant);
-            numeric = true;
+            // Infinity, -Infinity and NaN are written as quoted text.
+            numeric = !float.IsInfinity((float)value) && !float.IsNaN((float)value);
         }
         else if (value is double)
         {
             text = ((double)value).ToString("R", Invariant);
-            numeric = true;
+            numeric = !double.IsInfinity((double)value) && !double.IsNaN((double)value);
         }
         else if (value is IConvertible && !(value is string) && !(value is char))
         {

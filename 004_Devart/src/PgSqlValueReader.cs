@@ -516,6 +516,11 @@ internal class PgSqlValueReader : ValueReaderBase
                 return ReadInt32Array(bytes, index, length);
             case PgSqlType.Row:
                 return ReadRowValue(bytes, index, length);
+            case PgSqlType.Numeric:
+                // NaN has no decimal value: it is read as its text.
+                if (length == 3 && ReadText(bytes, index, length) == "NaN")
+                    return "NaN";
+                return base.ReadValue(bytes, index, length);
             default:
                 return base.ReadValue(bytes, index, length);
         }

@@ -378,7 +378,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
 
         /// <summary>
         /// Returns true only when it wrote NaN or an infinity as a quoted string, the form
-        /// PostgreSQL accepts for these floats; finite values and non-float types return false.
+        /// PostgreSQL accepts for these floats and for a numeric NaN; other values return false.
         /// </summary>
         private bool WriteInfinity(OutputProvider output, object value)
         {
@@ -412,6 +412,13 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                     return false;
 
                 WriteTextSrtingWithQuotes(output, strValue);
+                return true;
+            }
+
+            // A numeric NaN is read as its text.
+            if ("NaN".Equals(value))
+            {
+                WriteTextSrtingWithQuotes(output, "NaN");
                 return true;
             }
 
