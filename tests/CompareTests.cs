@@ -173,6 +173,78 @@ namespace Tests
       Assert.False(Compare(container, "compare_scr_src", "compare_scr_tgt").HasDifferences);
     }
 
+    // Databases <name>_src and <name>_tgt, each made by its statements.
+    private static void CreatePair(string name, string source, string target)
+    {
+      IDataConnectionSupport server = Open("postgres");
+      foreach (string db in new[] { name + "_src", name + "_tgt" })
+        Execute(server, "DROP DATABASE IF EXISTS " + db, "CREATE DATABASE " + db);
+      server.Close();
+      foreach (string[] db in new[] { new[] { name + "_src", source }, new[] { name + "_tgt", target } })
+      {
+        IDataConnectionSupport support = Open(db[0]);
+        Execute(support, db[1]);
+        support.Close();
+      }
+    }
+
+    // Writes the synchronization script of <name>_src to <name>_tgt, runs it on the target and compares again.
+    private static bool SyncByScriptLeavesDifferences(IIocContainer container, string name)
+    {
+      IDataComparisonOptions options = container.Resolve<IDataComparisonOptions>();
+      DataComparison comparison = Compare(container, name + "_src", name + "_tgt", options);
+      IDataSynchronization synchronization = container.Resolve<IDataSynchronization>();
+      synchronization.Initialize(comparison, options, (IDatabaseMetadataProvider)comparison.SourceProvider, (IDatabaseMetadataProvider)comparison.TargetProvider);
+      synchronization.FileName = Path.GetTempFileName();
+      synchronization.Synchronize();
+      Execute(Open(name + "_tgt"), File.ReadAllText(synchronization.FileName));
+      return Compare(container, name + "_src", name + "_tgt").HasDifferences;
+    }
+
+    // A column of another type in the target is read as the target's type; IgnoreSerialColumns leaves a serial column out.
+    [Fact]
+    public void DifferingColumnTypesAreComparedAndSerialColumnsLeftOut()
+    {
+      IIocContainer container = StartShell();
+      CreatePair("compare_types", "CREATE TABLE t (id int PRIMARY KEY, a int, v varchar(10), s serial); INSERT INTO t VALUES (1, 1, 'x', 1), (2, 2, 'y', 2)",
+        "CREATE TABLE t (id int PRIMARY KEY, a bigint, v varchar(20), s serial); INSERT INTO t VALUES (1, 1, 'x', 5), (2, 3, 'y', 6)");
+      IDataComparisonOptions options = container.Resolve<IDataComparisonOptions>();
+      options.ComparisonOptions.SetValue("IgnoreSerialColumns", true);
+      DataComparisonObject t = Find(Compare(container, "compare_types_src", "compare_types_tgt", options), "t");
+      Assert.Equal(new[] { "id", "a", "v" }, t.CompareColumns.Select(c => c.Source.Name).ToArray());
+      Assert.Equal(new[] { "a" }, t.Result.Different.Single().DifferentColumns);
+    }
+
+    [Fact]
+    public void GeneratedColumnsAreLeftOutOfTheSync()
+    {
+      IIocContainer container = StartShell();
+      string table = "CREATE TABLE t (id int PRIMARY KEY, a int, g int GENERATED ALWAYS AS (a * 2) STORED); ";
+      CreatePair("compare_generated", table + "INSERT INTO t (id, a) VALUES (1, 1), (2, 2)", table + "INSERT INTO t (id, a) VALUES (1, 5), (3, 3)");
+      Assert.False(SyncByScriptLeavesDifferences(container, "compare_generated"));
+    }
+
+    [Fact]
+    public void LeadingAndTrailingSpacesOfTextAreIgnored()
+    {
+      IIocContainer container = StartShell();
+      CreatePair("compare_spaces", "CREATE TABLE t (id int PRIMARY KEY, s text); INSERT INTO t VALUES (1, '  lead'), (2, 'trail  ')",
+        "CREATE TABLE t (id int PRIMARY KEY, s text); INSERT INTO t VALUES (1, 'lead'), (2, 'trail')");
+      IDataComparisonOptions options = container.Resolve<IDataComparisonOptions>();
+      options.ComparisonOptions.IgnoreLeadingSpaces = true;
+      options.ComparisonOptions.IgnoreTrailingSpaces = true;
+      Assert.False(Compare(container, "compare_spaces_src", "compare_spaces_tgt", options).HasDifferences);
+    }
+
+    [Fact]
+    public void DomainValueWithAQuoteIsSynchronized()
+    {
+      IIocContainer container = StartShell();
+      string table = "CREATE DOMAIN dtext AS text; CREATE TABLE t (id int PRIMARY KEY, d dtext); ";
+      CreatePair("compare_domain", table + "INSERT INTO t VALUES (1, 'it''s'), (2, 'x')", table + "INSERT INTO t VALUES (1, 'its')");
+      Assert.False(SyncByScriptLeavesDifferences(container, "compare_domain"));
+    }
+
     [Fact]
     public void DirectSyncMakesTheTargetEqualAndKeepsTheForeignKey()
     {

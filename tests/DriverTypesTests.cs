@@ -233,6 +233,28 @@ namespace Tests
       }
     }
 
+    // A numeric NaN has no decimal value and is read as its text; an inlined non-finite double is quoted.
+    [Fact]
+    public void NumericNaNIsReadAsTextAndInfiniteDoublesAreInlined()
+    {
+      using (PgSqlConnection connection = new PgSqlConnection(ConnectionString))
+      {
+        connection.Open();
+        using (PgSqlCommand command = new PgSqlCommand("SELECT 'NaN'::numeric, :d::float8", connection))
+        {
+          command.UnpreparedExecute = true;
+          command.Parameters.Add("d", PgSqlType.Double).Value = double.NegativeInfinity;
+          using (PgSqlDataReader reader = command.ExecuteReader())
+          {
+            Assert.True(reader.Read());
+            Assert.Equal("NaN", reader.GetValue(0));
+            Assert.Equal("NaN", reader.GetString(0));
+            Assert.Equal(double.NegativeInfinity, reader.GetValue(1));
+          }
+        }
+      }
+    }
+
     static void RoundTrip(string[] columns)
     {
       string schema = "drivertypes_" + Guid.NewGuid().ToString("N").Substring(0, 8);

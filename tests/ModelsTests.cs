@@ -167,6 +167,16 @@ CREATE TABLE ms.dml_t (id int PRIMARY KEY, i bigint, n numeric(10,2), n2 numeric
         }
 
         [Fact]
+        public void TableTriggersAreSwitchedWithAll()
+        {
+            IDdlProvider ddl = f.Container.Resolve<IDdlProvider>();
+            PgSqlActionComposer composer = new PgSqlActionComposer();
+            PgSqlTableModel child = f.Get<PgSqlTableModel>("Table[child]");
+            Assert.Equal("ALTER TABLE ms.child\r\n  DISABLE TRIGGER ALL", ddl.GenerateDdl(composer.GenerateAction(ActionType.DisableTableTriggers, child, null, null), null, null));
+            Assert.Equal("ALTER TABLE ms.child\r\n  ENABLE TRIGGER ALL", ddl.GenerateDdl(composer.GenerateAction(ActionType.EnableTableTriggers, child, null, null), null, null));
+        }
+
+        [Fact]
         public void DropActionsDropAndUnknownActionIsRefused()
         {
             PgSqlActionComposer composer = new PgSqlActionComposer();
