@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Devart.DbForge;
 using Devart.DbForge.Compare;
 using Devart.DbForge.Compare.Wizards;
+using Devart.DbForge.LanguageService;
 using Devart.DbForge.UI.Interfaces;
 using Devart.Shell;
 using Xunit;
@@ -112,6 +113,43 @@ namespace Tests
         foreach (Control grandChild in AllControls(child))
           yield return grandChild;
       }
+    }
+
+    // File > Open of a .sql file: the SQL document's text view shows the text as the provider's
+    // CodeColorizer colours it line by line (a block comment and a dollar-quoted string go on over
+    // lines), and colours it again when the text changes.
+    [Fact]
+    public void SqlDocumentColoursItsTextWithTheProvidersColorizer()
+    {
+      StartShell();
+      string path = Path.Combine(Path.GetTempPath(), "ui_colours.sql");
+      File.WriteAllText(path, "SELECT \"Name\", count(*) -- all\nFROM t /* a /* b\n*/ */ WHERE x >= $fn$ 'y\n$fn$;\n");
+      var document = (Devart.DbForge.Controls.SqlDocument)ServiceManager.Documents.CreateDocument(path, null);
+      File.Delete(path);
+      OnUiThread(() =>
+      {
+        using (MainWindow window = new MainWindow(new TestProduct()))
+        {
+          window.ShowDocument(document);
+          window.Show();
+          RichTextBox box = AllControls(window).OfType<RichTextBox>().Single();
+          CodeColorizer colorizer = ServiceManager.GetContainer(Constants.PgSqlProviderId).Resolve<CodeColorizer>();
+          // As opened, then with "/*" typed at the start of the second line.
+          foreach (string edit in new[] { "", "/*" })
+          {
+            box.Select(box.GetFirstCharIndexFromLine(1), 0);
+            box.SelectedText = edit;
+            var state = new Devart.Shell.Parsing.LexerState();
+            for (int line = 0; line < box.Lines.Length; line++)
+              foreach (var token in colorizer.Colorize(box.Lines[line], state))
+                for (int i = 0; i < token.Key.Text.Length; i++)
+                {
+                  box.Select(box.GetFirstCharIndexFromLine(line) + token.Key.Start + i, 1);
+                  Assert.Equal(token.Value.ToArgb(), box.SelectionColor.ToArgb());
+                }
+          }
+        }
+      });
     }
 
     private static DataComparisonWizard ShowWizard(IIocContainer container, IDataConnection source, string sourceDatabase, IDataConnection target, string targetDatabase)

@@ -7,7 +7,10 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Devart.DbForge.Data;
+using Devart.DbForge.LanguageService;
+using Devart.DbForge.LanguageService.Lexer;
 using Devart.Shell;
+using Devart.Shell.Parsing;
 
 namespace Devart.DbForge.Controls
 {
@@ -21,8 +24,9 @@ namespace Devart.DbForge.Controls
 
   /// <summary>
   /// An SQL text document: the text in its text view ("Text", "Design" and "Code" all show the
-  /// text), a toolbar that runs it on a connection of the provider, the rows of the run in the
-  /// "Data" view and its errors in a list. Parameters the text names are asked for before a run.
+  /// text, coloured by the provider's CodeColorizer), a toolbar that runs it on a connection of
+  /// the provider, the rows of the run in the "Data" view and its errors in a list. Parameters
+  /// the text names are asked for before a run.
   /// </summary>
   public class SqlDocument : IDocument, IDocumentView, IErrorProvider, IDisposable
   {
@@ -67,6 +71,108 @@ namespace Devart.DbForge.Controls
           TabPage page = new TabPage("Result " + (i + 1));
           page.Controls.Add(new DataGridView { Dock = DockStyle.Fill, DataSource = tables[i], ReadOnly = readOnly, AllowUserToAddRows = false });
           TabPages.Add(page);
+        }
+      }
+    }
+
+    /// <summary>
+    /// The text view: colours its text line by line as the colorizer says, again whenever the
+    /// text changes; the lexer state goes on from one line to the next, so a comment or string
+    /// that spans lines keeps its colour.
+    /// </summary>
+    private class CodeView : RichTextBox
+    {
+      private readonly CodeColorizer colorizer;
+      // The lines as they were coloured last and the lexer state at the start of each.
+      private string[] colored = new string[0];
+      private LexerState[] starts = new LexerState[0];
+      private bool colorizing;
+
+      public CodeView(CodeColorizer colorizer)
+      {
+        this.colorizer = colorizer;
+      }
+
+      /// <summary>
+      /// A text set anew has no colours yet.
+      /// </summary>
+      public override string Text
+      {
+        get { return base.Text; }
+        set
+        {
+          colored = new string[0];
+          base.Text = value;
+        }
+      }
+
+      protected override void OnTextChanged(EventArgs e)
+      {
+        Colorize();
+        base.OnTextChanged(e);
+      }
+
+      /// <summary>
+      /// Once its window is made, Mono's text box gives a text set before that the box's own font
+      /// and colour again: the colours go on after that.
+      /// </summary>
+      protected override void OnHandleCreated(EventArgs e)
+      {
+        base.OnHandleCreated(e);
+        colored = new string[0];
+        Colorize();
+      }
+
+      /// <summary>
+      /// Colours the lines that are not as they were coloured last, or that now start in another
+      /// lexer state; the others keep their colours (under Mono each selection walks the text).
+      /// Before the window is made there is nothing to colour yet.
+      /// </summary>
+      private void Colorize()
+      {
+        if (colorizing || !IsHandleCreated)
+          return;
+        colorizing = true;
+        int start = SelectionStart;
+        int length = SelectionLength;
+        string[] lines = Lines;
+        int first = 0;
+        while (first < lines.Length && first < colored.Length && lines[first] == colored[first])
+          first++;
+        int last = 0;
+        while (last < lines.Length - first && last < colored.Length - first && lines[lines.Length - 1 - last] == colored[colored.Length - 1 - last])
+          last++;
+        LexerState state = new LexerState();
+        LexerState[] lineStates = new LexerState[lines.Length];
+        for (int i = 0; i < lines.Length; i++)
+        {
+          int old = i < first ? i : i >= lines.Length - last ? i - lines.Length + colored.Length : -1;
+          bool same = old >= 0 && state.StateToken == starts[old].StateToken && state.Depth == starts[old].Depth && state.Tag == starts[old].Tag;
+          lineStates[i] = new LexerState { StateToken = state.StateToken, Depth = state.Depth, Tag = state.Tag };
+          IList<KeyValuePair<SqlToken, Color>> tokens = colorizer.Colorize(lines[i], state);
+          if (!same)
+            ColorLine(GetFirstCharIndexFromLine(i), tokens);
+        }
+        colored = lines;
+        starts = lineStates;
+        Select(start, length);
+        colorizing = false;
+      }
+
+      /// <summary>
+      /// Neighbouring tokens of one colour are coloured at once.
+      /// </summary>
+      private void ColorLine(int lineStart, IList<KeyValuePair<SqlToken, Color>> tokens)
+      {
+        for (int i = 0; i < tokens.Count; )
+        {
+          int j = i;
+          while (j + 1 < tokens.Count && tokens[j + 1].Value == tokens[i].Value)
+            j++;
+          int from = lineStart + tokens[i].Key.Start;
+          Select(from, lineStart + tokens[j].Key.Start + tokens[j].Key.Text.Length - from);
+          SelectionColor = tokens[i].Value;
+          i = j + 1;
         }
       }
     }
@@ -197,7 +303,8 @@ namespace Devart.DbForge.Controls
     #endregion
 
     /// <summary>
-    /// Makes the control of a view: the rows for "Data", an editor of the text for the others.
+    /// Makes the control of a view: the rows for "Data", an editor of the text for the others,
+    /// coloured by the CodeColorizer of the provider's container.
     /// </summary>
     protected virtual void CreateViewControl(IDocumentView view)
     {
@@ -205,7 +312,7 @@ namespace Devart.DbForge.Controls
       if (view.Name == "Data")
         sqlView.Control = new ResultsView();
       else
-        sqlView.Control = new TextBox { Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, AcceptsTab = true, Font = new Font(FontFamily.GenericMonospace, 10f) };
+        sqlView.Control = new CodeView(container.Resolve<CodeColorizer>()) { ScrollBars = RichTextBoxScrollBars.Both, WordWrap = false, AcceptsTab = true, DetectUrls = false, Font = new Font(FontFamily.GenericMonospace, 10f) };
     }
 
     public void Load(string moniker)
@@ -358,7 +465,7 @@ namespace Devart.DbForge.Controls
       if (!CanNavigate(error))
         return;
       ISqlStatement statement = ((StatementInfo)((Error)error).Value).SqlStatement;
-      TextBox box = textView.Control as TextBox;
+      TextBoxBase box = textView.Control as TextBoxBase;
       if (box != null && statement != null && statement.StartPosition + statement.Text.Length <= box.TextLength)
       {
         box.Select(statement.StartPosition, statement.Text.Length);
