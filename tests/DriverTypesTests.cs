@@ -233,6 +233,21 @@ namespace Tests
       }
     }
 
+    [Fact]
+    public void BlobWrittenInPiecesSendsOnlyItsData()
+    {
+      using (PgSqlConnection connection = new PgSqlConnection(ConnectionString))
+      using (PgSqlCommand command = new PgSqlCommand("select length(cast(:b as bytea))", connection))
+      {
+        connection.Open();
+        PgSqlBlob blob = new PgSqlBlob();
+        blob.Write(new byte[600], 0, 600);
+        blob.Write(new byte[400], 0, 400);
+        command.Parameters.Add("b", PgSqlType.ByteA).Value = blob;
+        Assert.Equal(1000, command.ExecuteScalar());
+      }
+    }
+
     static void RoundTrip(string[] columns)
     {
       string schema = "drivertypes_" + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -75,9 +75,7 @@ namespace Devart.Data.PostgreSql
 			if (mIsNull || data == null)
 				return new byte[0];
 
-			// GetBuffer returns the internal buffer, which can be longer than Length when the
-			// capacity grew beyond the data. The same holds for Value and ToString.
-			return data.GetBuffer();
+			return data.ToArray();
 		}
 
 		#region Stream's overrided members
@@ -161,7 +159,7 @@ namespace Devart.Data.PostgreSql
 				{
 					return null;
 				}
-				return data.GetBuffer();
+				return data.ToArray();
 			}
 		}
 
@@ -277,7 +275,7 @@ namespace Devart.Data.PostgreSql
 			if (mIsNull || data == null)
 				return "";
 
-			byte[] res = data.GetBuffer();
+			byte[] res = data.ToArray();
 			// The bytes are decoded with the provider's default encoding, not hex or escape
 			// format.
 			return EncodingHelper.DefaultEncoding().GetString(res, 0, res.Length);
