@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Devart.Data.PostgreSql;
 using Xunit;
@@ -245,6 +246,23 @@ namespace Tests
         blob.Write(new byte[400], 0, 400);
         command.Parameters.Add("b", PgSqlType.ByteA).Value = blob;
         Assert.Equal(1000, command.ExecuteScalar());
+      }
+    }
+
+    [Fact]
+    public void SequentialBytesOfByteaAreItsValue()
+    {
+      using (PgSqlConnection connection = new PgSqlConnection(ConnectionString))
+      using (PgSqlCommand command = new PgSqlCommand("select '\\x00ff10'::bytea", connection))
+      {
+        connection.Open();
+        using (PgSqlDataReader reader = command.ExecuteReader(CommandBehavior.SequentialAccess))
+        {
+          Assert.True(reader.Read());
+          byte[] buffer = new byte[10];
+          Assert.Equal(3L, reader.GetBytes(0, 0, buffer, 0, buffer.Length));
+          Assert.Equal(new byte[] { 0, 0xff, 0x10 }, buffer.Take(3).ToArray());
+        }
       }
     }
 

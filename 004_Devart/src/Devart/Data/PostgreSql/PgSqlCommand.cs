@@ -1094,6 +1094,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
       FExecCmd.SetUnpreparedExecute(UnpreparedExecute || (implicitPrepare && FilledParams.Count == 0 && CommandType != CommandType.StoredProcedure));
       FExecCmd.SetImplicitPrepare(implicitPrepare);
       FExecCmd.SetFastUpdate(InnerConn.SupportDescribeMetadata());
+      FExecCmd.SetHexEncoding(InnerConn.ByteaOutputHex);
       InnerConn.Protocol.SetTimeout(CommandTimeout);
       // In delayed-prepare state nothing is sent now; the SQL is bound and sent in
       // InternalExecute.
