@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Threading;
@@ -253,6 +254,29 @@ namespace Tests
         script.Execute();
         Assert.Equal("a;b,x,y", Scalar(connection, "select string_agg(t, ',' order by t) from drivercore_s"));
       }
+    }
+
+    [Fact]
+    public void MonitorReportsConnectAndBeginTransaction()
+    {
+      PgSqlMonitor monitor = new PgSqlMonitor();
+      List<string> seen = new List<string>();
+      using (PgSqlConnection connection = new PgSqlConnection(TestServer.ConnectionString() + ";Pooling=false"))
+      {
+        monitor.TraceEvent += (sender, e) => { if (e.Sender == connection) seen.Add(e.EventType + " " + e.TracePoint); };
+        monitor.IsActive = true;
+        try
+        {
+          connection.Open();
+          connection.BeginTransaction().Rollback();
+        }
+        finally
+        {
+          monitor.IsActive = false;
+        }
+      }
+      Assert.Contains("OpenConnection AfterEvent", seen);
+      Assert.Contains("BeginTransaction AfterEvent", seen);
     }
 
     [Fact]

@@ -122,16 +122,21 @@ namespace Devart.Common
         connection = Take(pool);
       if (connection == null)
       {
+        DbMonitorHelper monitor = GetMonitor() as DbMonitorHelper;
+        string connectionString = monitor != null ? options.ToDisplayString(true) : null;
+        DbMonitorHelper.OnConnect(monitor, MonitorTracePoint.BeforeEvent, owner, connectionString);
         try
         {
           connection = CreateConnection(options, GetProviderFactory(), owner);
         }
-        catch
+        catch (Exception e)
         {
+          DbMonitorHelper.OnError(monitor, e, owner);
           if (pool != null)
             lock (pool) { pool.Count--; Monitor.PulseAll(pool); }
           throw;
         }
+        DbMonitorHelper.OnConnect(monitor, MonitorTracePoint.AfterEvent, owner, connectionString);
       }
       connection.Pool = this;
       connection.Attach(owner);

@@ -106,7 +106,7 @@ namespace Devart.Common
       return sb.Append(']').ToString();
     }
 
-    protected static void OnConnect(DbMonitorHelper monitor, MonitorTracePoint point, object connection, string connectionString)
+    protected internal static void OnConnect(DbMonitorHelper monitor, MonitorTracePoint point, object connection, string connectionString)
     {
       if (monitor != null)
         monitor.Raise(MonitorEventFilter.OpenConnection, point, connection, connectionString);
@@ -130,10 +130,16 @@ namespace Devart.Common
         monitor.Raise(MonitorEventFilter.Prepare, point, command, text);
     }
 
-    protected static void OnError(DbMonitorHelper monitor, Exception e, object obj)
+    protected internal static void OnError(DbMonitorHelper monitor, Exception e, object obj)
     {
       if (monitor != null)
         monitor.Raise(MonitorEventFilter.Error, MonitorTracePoint.AfterEvent, obj, e.Message);
+    }
+
+    protected static void OnBeginTransaction(DbMonitorHelper monitor, MonitorTracePoint point, IDbConnection connection)
+    {
+      if (monitor != null)
+        monitor.Raise(MonitorEventFilter.BeginTransaction, point, connection, "BeginTransaction");
     }
 
     protected static void OnCommit(DbMonitorHelper monitor, MonitorTracePoint point, IDbConnection connection)

@@ -68,6 +68,10 @@ namespace Devart.Data.PostgreSql {
       OnError(SingletonInstance, e, obj);
     }
 
+    internal static void TraceBeginTransaction(DbForge.Data.MonitorTracePoint point, PgSqlConnection connection) {
+      OnBeginTransaction(SingletonInstance, point, connection);
+    }
+
     internal static void TraceCommit(DbForge.Data.MonitorTracePoint point, PgSqlConnection connection) {
       OnCommit(SingletonInstance, point, connection);
     }

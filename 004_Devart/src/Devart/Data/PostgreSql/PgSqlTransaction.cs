@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using Devart.Common;
+using Devart.DbForge.Data;
 
 namespace Devart.Data.PostgreSql
 {
@@ -20,7 +21,9 @@ namespace Devart.Data.PostgreSql
         throw new InvalidOperationException(MessageResources.GetString("TransactionAlreadyStarted"));
       this.connection = connection;
       this.isolationLevel = isolationLevel == IsolationLevel.Unspecified ? IsolationLevel.ReadCommitted : isolationLevel;
+      PgSqlMonitor.TraceBeginTransaction(MonitorTracePoint.BeforeEvent, connection);
       Execute("BEGIN ISOLATION LEVEL " + IsolationLevelText(this.isolationLevel));
+      PgSqlMonitor.TraceBeginTransaction(MonitorTracePoint.AfterEvent, connection);
       connection.Transaction = this;
     }
 
