@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Threading;
+using TransactionScope = System.Transactions.TransactionScope;
 using Devart.Data.PostgreSql;
 using Xunit;
 
@@ -167,6 +168,27 @@ namespace Tests
       {
         Assert.Equal(0L, Scalar(connection, "select count(*) from drivercore_close"));
         Scalar(connection, "drop table drivercore_close");
+      }
+    }
+
+    [Fact]
+    public void TransactionScopeKeepsTheRowOnlyWhenCompleted()
+    {
+      using (PgSqlConnection connection = Open())
+        Scalar(connection, "drop table if exists drivercore_scope; create table drivercore_scope(id int)");
+      using (new TransactionScope())
+      using (PgSqlConnection connection = Open())
+        Scalar(connection, "insert into drivercore_scope values (1)");
+      using (TransactionScope scope = new TransactionScope())
+      {
+        using (PgSqlConnection connection = Open())
+          Scalar(connection, "insert into drivercore_scope values (2)");
+        scope.Complete();
+      }
+      using (PgSqlConnection connection = Open())
+      {
+        Assert.Equal("2", Scalar(connection, "select string_agg(id::text, ',') from drivercore_scope"));
+        Scalar(connection, "drop table drivercore_scope");
       }
     }
 

@@ -31,6 +31,7 @@ namespace LicenseClient
         /// </summary>
         public void DownloadLicense(LicenseRequestContext parameters, string licenseNumber, IProductInfo productInfo, CancellationToken cancellationToken)
         {
+            System.Transactions.Transaction ambient = System.Transactions.Transaction.Current;
             DevartLicensingClient port = CreateClient(parameters);
 
             Exception exception = null;
@@ -89,6 +90,9 @@ namespace LicenseClient
             }
             finally
             {
+                // Under Mono the channel factory opens a transaction scope it never leaves; the thread's
+                // ambient transaction is put back, or connections opened later would enlist in it.
+                System.Transactions.Transaction.Current = ambient;
                 // Faulted or closed channels are skipped, because disposing a faulted WCF client
                 // throws and would hide the exception captured above.
                 if (port.State == CommunicationState.Opened || port.State == CommunicationState.Created)
@@ -110,6 +114,7 @@ namespace LicenseClient
         /// </summary>
         public void DeactivateLicense(LicenseRequestContext parameters, IProductInfo productInfo, string authNumber, string hardwareId, CancellationToken cancellationToken)
         {
+            System.Transactions.Transaction ambient = System.Transactions.Transaction.Current;
             DevartLicensingClient port = CreateClient(parameters);
 
             Exception exception = null;
@@ -152,6 +157,7 @@ namespace LicenseClient
             }
             finally
             {
+                System.Transactions.Transaction.Current = ambient;
                 if (port.State == CommunicationState.Opened || port.State == CommunicationState.Created)
                     (port as IDisposable).Dispose();
             }
@@ -170,6 +176,7 @@ namespace LicenseClient
         public LisenseStatus GetLicenseStatus(LicenseRequestContext parameters, IProductInfo productInfo, string authNumber, string hardwareId)
         {
 
+            System.Transactions.Transaction ambient = System.Transactions.Transaction.Current;
             DevartLicensingClient port = CreateClient(parameters);
 
             Exception exception = null;
@@ -201,6 +208,7 @@ namespace LicenseClient
             }
             finally
             {
+                System.Transactions.Transaction.Current = ambient;
                 if (port.State == CommunicationState.Opened || port.State == CommunicationState.Created)
                     (port as IDisposable).Dispose();
             }

@@ -23,6 +23,7 @@ namespace Devart.Common
     private LocalFailoverManager failoverManager;
     private bool localFailover;
     private ConnectionLostEventHandler connectionLost;
+    private TransactionEnlistment enlistment;
 
     internal DbConnectionBase(ConnectionPool pool)
     {
@@ -201,7 +202,7 @@ namespace Devart.Common
       state = ConnectionState.Connecting;
       try
       {
-        innerConnection = pool.Open(this, options);
+        innerConnection = enlistment != null ? enlistment.Inner : pool.Open(this, options);
       }
       catch
       {
@@ -215,6 +216,119 @@ namespace Devart.Common
         using (DbCommand command = CreateInitializationCommand())
           command.ExecuteNonQuery();
       }
+      if (enlistment == null && options.Enlist && System.Transactions.Transaction.Current != null)
+        EnlistTransaction(System.Transactions.Transaction.Current);
+    }
+
+    /// <summary>
+    /// Runs the connection's work in a local transaction that commits or rolls back with the
+    /// given one; the session stays with it until it ends, even if the connection closes first.
+    /// </summary>
+    public override void EnlistTransaction(System.Transactions.Transaction transaction)
+    {
+      if (transaction == null || (enlistment != null && enlistment.Transaction == transaction))
+        return;
+      if (enlistment != null)
+        throw new InvalidOperationException(MessageResources.GetString("TransactionAlreadyStarted"));
+      IsolationLevel level = (IsolationLevel)Enum.Parse(typeof(IsolationLevel), transaction.IsolationLevel.ToString());
+      DbTransaction local = BeginDbTransaction(level);
+      TransactionEnlistment e = new TransactionEnlistment(this, transaction, local);
+      try
+      {
+        transaction.EnlistVolatile(e, System.Transactions.EnlistmentOptions.None);
+      }
+      catch
+      {
+        local.Rollback();
+        throw;
+      }
+      enlistment = e;
+    }
+
+    private sealed class TransactionEnlistment : System.Transactions.ISinglePhaseNotification
+    {
+      private readonly DbConnectionBase owner;
+      private readonly DbTransaction local;
+      public readonly ConnectionBaseImpl Inner;
+      public readonly System.Transactions.Transaction Transaction;
+
+      public TransactionEnlistment(DbConnectionBase owner, System.Transactions.Transaction transaction, DbTransaction local)
+      {
+        this.owner = owner;
+        this.local = local;
+        Inner = owner.innerConnection;
+        Transaction = transaction;
+      }
+
+      /// <summary>
+      /// Commits or rolls back the local transaction; a connection closed meanwhile gets its
+      /// session back for that and then gives it to the pool.
+      /// </summary>
+      private void End(bool commit)
+      {
+        if (owner.enlistment != this)
+          throw new InvalidOperationException(MessageResources.GetString("ConnMustOpen"));
+        owner.enlistment = null;
+        bool closed = owner.state == ConnectionState.Closed;
+        if (closed)
+        {
+          owner.innerConnection = Inner;
+          owner.state = ConnectionState.Open;
+        }
+        try
+        {
+          if (commit)
+            local.Commit();
+          else
+            local.Rollback();
+        }
+        finally
+        {
+          if (closed)
+          {
+            owner.innerConnection = null;
+            owner.state = ConnectionState.Closed;
+            owner.pool.Release(owner, Inner);
+          }
+        }
+      }
+
+      public void Prepare(System.Transactions.PreparingEnlistment preparingEnlistment)
+      {
+        preparingEnlistment.Prepared();
+      }
+
+      public void Commit(System.Transactions.Enlistment e)
+      {
+        try { End(true); }
+        finally { e.Done(); }
+      }
+
+      public void Rollback(System.Transactions.Enlistment e)
+      {
+        try { End(false); }
+        catch { }
+        e.Done();
+      }
+
+      public void InDoubt(System.Transactions.Enlistment e)
+      {
+        Rollback(e);
+      }
+
+      public void SinglePhaseCommit(System.Transactions.SinglePhaseEnlistment e)
+      {
+        try
+        {
+          End(true);
+        }
+        catch (Exception ex)
+        {
+          e.Aborted(ex);
+          return;
+        }
+        e.Committed();
+      }
     }
 
     /// <summary>
@@ -225,10 +339,12 @@ namespace Devart.Common
       if (state == ConnectionState.Closed)
         return;
       ConnectionBaseImpl inner = innerConnection;
+      if (enlistment != null && (inner == null || inner.IsClosed))
+        enlistment = null;
       try
       {
         CloseReaders();
-        if (inner != null && !inner.IsClosed && InTransaction())
+        if (enlistment == null && inner != null && !inner.IsClosed && InTransaction())
         {
           try
           {
@@ -244,7 +360,7 @@ namespace Devart.Common
       {
         innerConnection = null;
         state = ConnectionState.Closed;
-        if (inner != null)
+        if (inner != null && enlistment == null)
           pool.Release(this, inner);
         OnStateChange(new StateChangeEventArgs(ConnectionState.Open, ConnectionState.Closed));
       }
@@ -260,6 +376,7 @@ namespace Devart.Common
         return;
       inner.CloseInternals();
       innerConnection = null;
+      enlistment = null;
       state = ConnectionState.Closed;
       pool.Release(this, inner);
       OnStateChange(new StateChangeEventArgs(ConnectionState.Open, ConnectionState.Closed));
