@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using TransactionScope = System.Transactions.TransactionScope;
 using Devart.Data.PostgreSql;
 using Xunit;
 
@@ -185,6 +187,27 @@ namespace Tests
     }
 
     [Fact]
+    public void TransactionScopeKeepsTheRowOnlyWhenCompleted()
+    {
+      using (PgSqlConnection connection = Open())
+        Scalar(connection, "drop table if exists drivercore_scope; create table drivercore_scope(id int)");
+      using (new TransactionScope())
+      using (PgSqlConnection connection = Open())
+        Scalar(connection, "insert into drivercore_scope values (1)");
+      using (TransactionScope scope = new TransactionScope())
+      {
+        using (PgSqlConnection connection = Open())
+          Scalar(connection, "insert into drivercore_scope values (2)");
+        scope.Complete();
+      }
+      using (PgSqlConnection connection = Open())
+      {
+        Assert.Equal("2", Scalar(connection, "select string_agg(id::text, ',') from drivercore_scope"));
+        Scalar(connection, "drop table drivercore_scope");
+      }
+    }
+
+    [Fact]
     public void PageReaderAndNoticesAndPool()
     {
       using (PgSqlConnection connection = Open())
@@ -299,6 +322,29 @@ namespace Tests
         script.Execute();
         Assert.Equal("a;b,x,y", Scalar(connection, "select string_agg(t, ',' order by t) from drivercore_s"));
       }
+    }
+
+    [Fact]
+    public void MonitorReportsConnectAndBeginTransaction()
+    {
+      PgSqlMonitor monitor = new PgSqlMonitor();
+      List<string> seen = new List<string>();
+      using (PgSqlConnection connection = new PgSqlConnection(TestServer.ConnectionString() + ";Pooling=false"))
+      {
+        monitor.TraceEvent += (sender, e) => { if (e.Sender == connection) seen.Add(e.EventType + " " + e.TracePoint); };
+        monitor.IsActive = true;
+        try
+        {
+          connection.Open();
+          connection.BeginTransaction().Rollback();
+        }
+        finally
+        {
+          monitor.IsActive = false;
+        }
+      }
+      Assert.Contains("OpenConnection AfterEvent", seen);
+      Assert.Contains("BeginTransaction AfterEvent", seen);
     }
 
     [Fact]
