@@ -131,7 +131,8 @@ namespace Tests
 
     // File > Open of a .sql file: the SQL document's text view shows the text as the provider's
     // CodeColorizer colours it line by line (a block comment and a dollar-quoted string go on over
-    // lines), and colours it again when the text changes.
+    // lines), and colours it again when the text changes, also where a pasted line repeats the
+    // line it lands on.
     [Fact]
     public void SqlDocumentColoursItsTextWithTheProvidersColorizer()
     {
@@ -148,8 +149,9 @@ namespace Tests
           window.Show();
           RichTextBox box = AllControls(window).OfType<RichTextBox>().Single();
           CodeColorizer colorizer = ServiceManager.GetContainer(Constants.PgSqlProviderId).Resolve<CodeColorizer>();
-          // As opened, then with "/*" typed at the start of the second line.
-          foreach (string edit in new[] { "", "/*" })
+          // As opened, then with a copy of the second line pasted in front of it, then with "/*"
+          // typed at the start of the second line.
+          foreach (string edit in new[] { "", box.Lines[1] + "\n", "/*" })
           {
             box.Select(box.GetFirstCharIndexFromLine(1), 0);
             box.SelectedText = edit;

@@ -83,8 +83,9 @@ namespace Devart.DbForge.Controls
     private class CodeView : RichTextBox
     {
       private readonly CodeColorizer colorizer;
-      // The lines as they were coloured last and the lexer state at the start of each.
-      private string[] colored = new string[0];
+      // The text as it was coloured last (null: nothing coloured yet) and the lexer state at the
+      // start of each of its lines.
+      private string colored;
       private LexerState[] starts = new LexerState[0];
       private bool colorizing;
 
@@ -101,7 +102,7 @@ namespace Devart.DbForge.Controls
         get { return base.Text; }
         set
         {
-          colored = new string[0];
+          colored = null;
           base.Text = value;
         }
       }
@@ -119,14 +120,14 @@ namespace Devart.DbForge.Controls
       protected override void OnHandleCreated(EventArgs e)
       {
         base.OnHandleCreated(e);
-        colored = new string[0];
+        colored = null;
         Colorize();
       }
 
       /// <summary>
-      /// Colours the lines that are not as they were coloured last, or that now start in another
-      /// lexer state; the others keep their colours (under Mono each selection walks the text).
-      /// Before the window is made there is nothing to colour yet.
+      /// Colours the lines that hold characters changed since the text was coloured last, or that
+      /// now start in another lexer state; the others keep their colours (under Mono each
+      /// selection walks the text). Before the window is made there is nothing to colour yet.
       /// </summary>
       private void Colorize()
       {
@@ -135,25 +136,41 @@ namespace Devart.DbForge.Controls
         colorizing = true;
         int start = SelectionStart;
         int length = SelectionLength;
+        string text = Text;
         string[] lines = Lines;
         int first = 0;
-        while (first < lines.Length && first < colored.Length && lines[first] == colored[first])
-          first++;
         int last = 0;
-        while (last < lines.Length - first && last < colored.Length - first && lines[lines.Length - 1 - last] == colored[colored.Length - 1 - last])
-          last++;
+        if (colored == text)
+          first = lines.Length;
+        else if (colored != null)
+        {
+          int common = Math.Min(text.Length, colored.Length);
+          int prefix = 0;
+          while (prefix < common && text[prefix] == colored[prefix])
+            prefix++;
+          int suffix = 0;
+          while (suffix < common && text[text.Length - 1 - suffix] == colored[colored.Length - 1 - suffix])
+            suffix++;
+          // Text put in (or taken out) beside the same text could stand at any place where prefix
+          // and suffix overlap: the characters of all those places count as changed.
+          int kept = Math.Min(suffix, common - prefix);
+          int from = prefix - (suffix - kept);
+          int to = Math.Max(from, text.Length - kept - 1);
+          first = Math.Min(text.Take(from).Count(c => c == '\n'), starts.Length);
+          last = Math.Max(0, Math.Min(lines.Length - 1 - text.Take(to).Count(c => c == '\n'), starts.Length - first));
+        }
         LexerState state = new LexerState();
         LexerState[] lineStates = new LexerState[lines.Length];
         for (int i = 0; i < lines.Length; i++)
         {
-          int old = i < first ? i : i >= lines.Length - last ? i - lines.Length + colored.Length : -1;
+          int old = i < first ? i : i >= lines.Length - last ? i - lines.Length + starts.Length : -1;
           bool same = old >= 0 && state.StateToken == starts[old].StateToken && state.Depth == starts[old].Depth && state.Tag == starts[old].Tag;
           lineStates[i] = new LexerState { StateToken = state.StateToken, Depth = state.Depth, Tag = state.Tag };
           IList<KeyValuePair<SqlToken, Color>> tokens = colorizer.Colorize(lines[i], state);
           if (!same)
             ColorLine(GetFirstCharIndexFromLine(i), tokens);
         }
-        colored = lines;
+        colored = text;
         starts = lineStates;
         Select(start, length);
         colorizing = false;
