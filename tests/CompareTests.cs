@@ -330,7 +330,7 @@ namespace Tests
       Assert.Equal(CompareCommandLineWorker.NoDifferencesCode, RunConsole("/datacompare", "/source:" + ConnectionString("compare_gen_src"), "/target:" + ConnectionString("compare_gen_tgt"), "/IgnoreCase:Yes"));
     }
 
-    private static List<string> Split(string line)
+    internal static List<string> Split(string line)
     {
       return System.Text.RegularExpressions.Regex.Matches(line, "(?:[^\\s\"]|\"[^\"]*\")+").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value).ToList();
     }

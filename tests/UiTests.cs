@@ -187,6 +187,17 @@ namespace Tests
       ListView list = AllControls(page).OfType<ListView>().First();
       foreach (ListViewItem item in list.Items)
         item.Selected = item.Text.Contains(objectName);
+      OnceShown<T>(form =>
+      {
+        fill(form);
+        ((Button)form.AcceptButton).PerformClick();
+      });
+      AllControls(page).OfType<ToolStrip>().First().Items[command].PerformClick();
+    }
+
+    // Once a dialog of the type shows, it is handed to the action.
+    private static void OnceShown<T>(Action<T> action) where T : Form
+    {
       EventHandler idle = null;
       idle = (sender, e) =>
       {
@@ -194,11 +205,9 @@ namespace Tests
         if (form == null)
           return;
         Application.Idle -= idle;
-        fill(form);
-        ((Button)form.AcceptButton).PerformClick();
+        action(form);
       };
       Application.Idle += idle;
-      AllControls(page).OfType<ToolStrip>().First().Items[command].PerformClick();
     }
 
     // The mapping page's dialogs: a custom query keyed in the column mapping, and a filter, are
@@ -280,8 +289,9 @@ namespace Tests
     }
 
     // The whole path: the wizard compares two databases, the document shows the result (a
-    // screenshot is kept), the .dcomp is saved and opened again, the synchronization wizard writes
-    // a script file.
+    // screenshot is kept), the .dcomp is saved and opened again, the synchronization wizard, with
+    // Delete records unticked, writes a script file without DELETE, and so does its saved command
+    // line, run in console mode.
     [Fact]
     public void WizardDocumentAndSynchronizationWorkOnTwoDatabases()
     {
@@ -291,6 +301,7 @@ namespace Tests
       string dcomp = Path.Combine(Path.GetTempPath(), "ui_cmp.dcomp");
       string script = Path.Combine(Path.GetTempPath(), "ui_cmp_sync.sql");
       File.Delete(script);
+      string line = null;
       OnUiThread(() =>
       {
         DataComparisonWizard wizard = ShowWizard(container, source, "ui_cmp_src", target, "ui_cmp_tgt");
@@ -325,15 +336,29 @@ namespace Tests
             sync.Initialize(reopened.ComparisonControl.Comparison, reopened.Name, dcomp);
             sync.Options.SynchronizationOptions.SynchronizeType = SynchronizeType.ToFile;
             sync.Options.SetValue("SynchronizationFileName", script);
+            sync.Options.SynchronizationOptions.DeleteRecords = false;
             sync.Show();
+            OnceShown<Devart.DbForge.Wizards.CmdSettingsEditorForm>(form =>
+            {
+              line = form.CommandLine;
+              form.Close();
+            });
+            sync.SaveAsCommandLine();
             Assert.True(sync.Finish());
           }
         }
       });
       string sql = File.ReadAllText(script);
-      Assert.Contains("DELETE", sql);
+      Assert.DoesNotContain("DELETE", sql);
       Assert.Contains("INSERT", sql);
       Assert.Contains("UPDATE", sql);
+      Assert.Contains("/DeleteRecords:No", line);
+      File.Delete(script);
+      using (ShellHost shell = new ShellHost(new ShellInitParameters(new TestProduct())))
+        Assert.Equal(CompareCommandLineWorker.DifferencesFoundCode, shell.Start(CompareTests.Split(line).ToArray()));
+      sql = File.ReadAllText(script);
+      Assert.DoesNotContain("DELETE", sql);
+      Assert.Contains("INSERT", sql);
     }
   }
 }

@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using Devart.DbForge.Wizards;
 using Devart.Shell;
+using Devart.Shell.Common.OptionGroup;
 using Devart.Shell.Wizards;
 
 namespace Devart.DbForge.Compare.Wizards
@@ -27,12 +28,10 @@ namespace Devart.DbForge.Compare.Wizards
     }
 
     /// <summary>
-    /// The comparison's options: the comparison and the synchronization groups.
+    /// The options the wizard's pages edit (the comparison and the synchronization groups): at first
+    /// those of the comparison, which keeps its own. Finish synchronizes with them.
     /// </summary>
-    public DataComparisonOptions Options
-    {
-      get { return (DataComparisonOptions)databaseSynchronization.Options; }
-    }
+    public DataComparisonOptions Options { get; private set; }
 
     public DataSynchronization Synchronization
     {
@@ -86,6 +85,15 @@ namespace Devart.DbForge.Compare.Wizards
       databaseSynchronization.Initialize(comparison, comparison.Options, comparison.Source, comparison.Target);
       databaseSynchronization.DocumentBaseName = documentBaseName;
       SavedDocumentFilePath = documentPath;
+      Options = (DataComparisonOptions)Container.Resolve<IDataComparisonOptions>();
+      CopyOptions(comparison.Options.ComparisonOptions, Options.ComparisonOptions);
+      CopyOptions(comparison.Options.SynchronizationOptions, Options.SynchronizationOptions);
+    }
+
+    private static void CopyOptions(IOptionGroup from, IOptionGroup to)
+    {
+      foreach (OptionInfo info in OptionGroupInfo.FromType(from.GetType()).Options)
+        to.SetValue(info.MemberInfo.Name, from.GetValue(info.MemberInfo.Name));
     }
 
     protected override void OnLoad(EventArgs e)
@@ -109,13 +117,16 @@ namespace Devart.DbForge.Compare.Wizards
       try
       {
         bool toFile = Options.SynchronizationOptions.SynchronizeType != SynchronizeType.ToDestination;
+        IDataSynchronization synchronization = Container.Resolve<IDataSynchronization>();
+        synchronization.Initialize(databaseSynchronization.ComparisonResult, Options, databaseSynchronization.SourceProvider, databaseSynchronization.TargetProvider);
+        synchronization.DocumentBaseName = databaseSynchronization.DocumentBaseName;
         if (toFile)
-          databaseSynchronization.FileName = Options.GetValue<string>("SynchronizationFileName");
-        databaseSynchronization.Synchronize();
+          synchronization.FileName = Options.GetValue<string>("SynchronizationFileName");
+        synchronization.Synchronize();
         if (toFile && (!string.IsNullOrEmpty(ScriptBefore) || !string.IsNullOrEmpty(ScriptAfter)))
         {
-          string script = File.ReadAllText(databaseSynchronization.FileName);
-          File.WriteAllText(databaseSynchronization.FileName, Frame(ScriptBefore) + script + Frame(ScriptAfter));
+          string script = File.ReadAllText(synchronization.FileName);
+          File.WriteAllText(synchronization.FileName, Frame(ScriptBefore) + script + Frame(ScriptAfter));
         }
       }
       finally
