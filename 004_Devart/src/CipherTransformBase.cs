@@ -53,8 +53,12 @@ internal abstract class CipherTransformBase : ICryptoTransform, IDisposable
 	public virtual byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount)
 	{
 		// No padding is added or removed, so the output length equals inputCount. An empty final
-		// block throws in ValidateArguments.
+		// block yields an empty result.
 		byte[] j = new byte[inputCount];
+		if (inputCount == 0)
+		{
+			return j;
+		}
 		this.TransformBlock(inputBuffer, inputOffset, inputCount, j, 0);
 		return j;
 	}
