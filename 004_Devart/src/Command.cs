@@ -431,7 +431,8 @@ internal class Command : IDisposable
 
     if (UsesExtendedProtocol())
     {
-      ClearFields();
+      if (_portals == null)
+        ClearFields();
       GetProtocol().Execute(GetThis(), true);
     }
     else
@@ -610,7 +611,7 @@ internal class Command : IDisposable
 
       int[] i = (int[])_rowsAl[pos];
 
-      return i[index + _recordLen] == 0;
+      return i[index + _recordLen] < 0;
     }
 
     return _rowsAl[(idx * _recordLen + index)] == null;
@@ -685,7 +686,7 @@ internal class Command : IDisposable
     {
       buf = _recordBuf.GetBuffer();
     }
-    GetProtocol().ReadBytes(buf, 0, count, out len);
+    length = GetProtocol().ReadBytes(buf, 0, count, out len);
     return buf;
   }
 
@@ -822,7 +823,7 @@ internal class Command : IDisposable
       len = _recordBuf.Length;
       read = GetProtocol().ReadBytes(_recordBuf.GetBuffer(), len, _recordBuf.Capacity - len, out sink);
       _recordBuf.SetRange(0, len + read);
-      total += PgSqlUtils.EscapedBinaryStringToBytes(_recordBuf, null, 0, n);
+      total += PgSqlUtils.EscapedBinaryStringToBytes(_recordBuf, null, 0, n - total);
       bytesSkipped += (_recordBuf.Length - _recordBuf.Start);
       next = total < n && sink > 0;
     }
