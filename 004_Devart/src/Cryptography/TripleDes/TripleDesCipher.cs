@@ -15,6 +15,7 @@ namespace Cryptography.TripleDes
         private uint[] secondKeySchedule;
         private uint[] thirdKeySchedule;
         private bool decryptMode;
+        private byte[] initialIV;
 
         private static KeySizes[] legalBlockSizes =
         {
@@ -35,10 +36,12 @@ namespace Cryptography.TripleDes
             Key = new byte[24];
             KeyValue = new byte[24];
             IVValue = new byte[24];
+            initialIV = new byte[24];
         }
 
         public override ICryptoTransform CreateEncryptor()
         {
+            IVValue = (byte[])initialIV.Clone();
             if(ModeValue == CipherMode.CBC){
                 return new CbcEncryptor(this);
             }
@@ -54,6 +57,7 @@ namespace Cryptography.TripleDes
 
         public override ICryptoTransform CreateDecryptor()
         {
+            IVValue = (byte[])initialIV.Clone();
             if (ModeValue == CipherMode.CBC)
                 return new CbcDecryptor(this);
             throw new NotSupportedException("Only CBC cipher mode is supported.");
@@ -132,11 +136,13 @@ namespace Cryptography.TripleDes
         public override void GenerateIV()
         {
             IVValue = BlockPrimitives.GetRandomBytes(24);
+            initialIV = (byte[])IVValue.Clone();
         }
 
         public override void GenerateKey()
         {
             KeyValue = BlockPrimitives.GetRandomBytes(24);
+            Key = KeyValue;
         }
 
         /// <summary>
@@ -199,6 +205,7 @@ namespace Cryptography.TripleDes
 
                 Buffer.BlockCopy(value, 0, tmp, 0, 8);
                 IVValue = tmp;
+                initialIV = (byte[])tmp.Clone();
             }
         }
 
