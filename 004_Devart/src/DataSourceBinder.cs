@@ -134,7 +134,7 @@ internal class DataSourceBinder : IDisposable
 			if (arrayValueA.Length != arrayValueB.Length)
 				return false;
 			for (int i = 0; i < arrayValueA.Length; i++)
-				if (arrayValueA[i] != arrayValueB[i])
+				if (!CompareValues(arrayValueA[i], arrayValueB[i]))
 					return false;
 			
 			return true;
