@@ -41,10 +41,9 @@ namespace Devart.Common
 			}
 			set
 			{
-				// This checks the current field rather than the new value, so it does not stop a
-				// null value from being assigned.
-				if (name == null)
-					throw new ArgumentNullException("name");
+				// This checks the new value, so a null value is not assigned.
+				if (value == null)
+					throw new ArgumentNullException("value");
 				name = value;
 			}
 		}
