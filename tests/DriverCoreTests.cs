@@ -62,7 +62,8 @@ namespace Tests
     {
       using (PgSqlConnection connection = Open())
       {
-        PgSqlCommand command = new PgSqlCommand("select :i::int, :s::text, :d::numeric, :t::timestamp, :b::bytea, :f::float8, :o::bool, :n::text", connection);
+        // A tab inside a "--" comment leaves it open: the quote and :x after it are comment text.
+        PgSqlCommand command = new PgSqlCommand("select :i::int, -- the\tuser's :x\n :s::text, :d::numeric, :t::timestamp, :b::bytea, :f::float8, :o::bool, :n::text", connection);
         command.UnpreparedExecute = unprepared;
         DateTime stamp = new DateTime(2024, 2, 29, 13, 14, 15, 123);
         command.Parameters.AddWithValue("i", -7);

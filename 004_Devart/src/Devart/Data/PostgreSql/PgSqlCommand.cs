@@ -423,8 +423,10 @@ namespace Devart.Data.PostgreSql
               InSinglelineComment = true;
             break;
 
-          // Only a tab or a newline ends a "--" comment; the comment then runs to that character.
+          // Only a newline ends a "--" comment; the comment then runs to that character. A tab
+          // inside the comment leaves it open.
           case '\t':
+            break;
           case '\n':
             InSinglelineComment = false;
             break;
