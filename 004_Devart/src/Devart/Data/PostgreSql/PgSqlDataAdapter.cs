@@ -165,12 +165,12 @@ namespace Devart.Data.PostgreSql
           handler1(this, pgSqlRowUpdatedEvent);
       }
       
-      // After every row update that was not a delete, the command's InsertOid is written to the
+      // After every row insert that finished without errors, the command's InsertOid is written to the
       // oid column. This step also runs when the event args are not the PgSql type.
       DataRow dataRow = value.Row;
       // If no oid column was found, insertedOidColumn is null and IndexOf gives -1, so nothing is
       // written. The column must also belong to this row's table.
-      if (dataRow != null && dataRow.RowState != DataRowState.Deleted && dataRow.Table.Columns.IndexOf(insertedOidColumn) >= 0) 
+      if (dataRow != null && value.StatementType == StatementType.Insert && value.Errors == null && dataRow.RowState != DataRowState.Deleted && dataRow.Table.Columns.IndexOf(insertedOidColumn) >= 0) 
       {
         dataRow[insertedOidColumn] = ((PgSqlCommand)value.Command).InsertOid;
         // Accepting changes keeps the oid write from leaving the row Modified after the update.
@@ -268,7 +268,7 @@ namespace Devart.Data.PostgreSql
 
       if (insertOidColumnName != null) 
       {
-        if (table.TableName == null || (TableMappings != null && TableMappings.Count > 0 && TableMappings.Contains(table.TableName))) 
+        if (table.TableName == null || (TableMappings != null && TableMappings.Count > 0 && TableMappings.IndexOfDataSetTable(table.TableName) >= 0)) 
         {
           DataTableMapping tableMapping = TableMappings.GetByDataSetTable(table.TableName);
           if (tableMapping.ColumnMappings.Contains(insertOidColumnName))
@@ -338,8 +338,8 @@ namespace Devart.Data.PostgreSql
         for (int i = 0; i < dataTable.Columns.Count; i++) 
         {
           DataColumn dataColumn = dataTable.Columns[i];
-          // Only a top-level composite column (a name with no dot) starts the expansion. The loop
-          // stops after the first one it finds.
+          // Only a top-level composite column (a name with no dot) starts the expansion. Each one
+          // found is expanded in turn.
           if (columnIndexHtRow[dataColumn.ColumnName] != null && dataColumn.ColumnName.IndexOf('.') < 0)
           {
             // A PgSqlDataTable without splitting keeps the composite values as whole row objects,
@@ -351,7 +351,7 @@ namespace Devart.Data.PostgreSql
             PgSqlRowType dtRow = (PgSqlRowType)columnIndexHtRow[rowColumnName];
 
             FillObjectColumns(rowColumnName + ".", dataColumn, dataTable, dtRow.Attributes, splitObjects);
-            break;
+            continue;
           }
         }
       }
@@ -397,10 +397,10 @@ namespace Devart.Data.PostgreSql
           {
             string newColumnName = columnName + columnIndex.ToString();
             bool found = false;
-            // A candidate is rejected if the table already has such a column, if this pass already
-            // chose it in any casing, or if any reader column has exactly that name. The last
-            // check keeps a later original name from being taken.
-            if (dataTable.Columns[newColumnName] != null || upperColumnNames.IndexOf(newColumnName.ToUpper()) >= 0)
+            // A candidate is rejected if this pass already chose it in any casing, or if any
+            // reader column has exactly that name. The last check keeps a later original name
+            // from being taken.
+            if (upperColumnNames.IndexOf(newColumnName.ToUpper()) >= 0)
               found = true;
             else
               for (int j = 0; j < columnCount; j++)
@@ -615,7 +615,7 @@ namespace Devart.Data.PostgreSql
         {
           try 
           {
-            result = command.ExecuteNonQuery();
+            result += command.ExecuteNonQuery();
           }
           catch (Exception e) 
           {
