@@ -1042,7 +1042,7 @@ namespace Devart.Data.PostgreSql
 							da.Dispose();
 						if (cmd != null)
 							cmd.Dispose();
-						if (!resultSet.IsFetchAll())
+						if (!resultSet.IsFetchAll() && connection2 != null)
 						{
 							connection2.Close();
 						}
