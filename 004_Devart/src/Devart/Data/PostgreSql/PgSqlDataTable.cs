@@ -401,11 +401,12 @@ protected override object[] GetDataRow()
 		object ind = readerMappings[i];
 		int iCol = -1;
 
-		// A reader field with no mapping passes -1.
+		// A reader field with no mapping, or with a negative mapping, is skipped.
 		if (ind != null)
 			iCol = (int)ind;
 
-		GetField(dataRow, iCol, reader, i);
+		if (iCol >= 0)
+			GetField(dataRow, iCol, reader, i);
 	}
 	return dataRow;
 }
@@ -488,6 +489,7 @@ protected override void AfterUpdatingRow(DataRow row)
 public override DataTable Clone()
 {
 	PgSqlDataTable res = (PgSqlDataTable)base.Clone();
+	res.ObjectView = ObjectView;
 	res.SplitObjects = SplitObjects;
 	return res;
 }
@@ -583,7 +585,7 @@ protected override int FillPage(DbCommand command, int startRecord, int maxRecor
 	if (command.Connection != null && command.Connection.State == System.Data.ConnectionState.Closed)
 	{
 		command.Connection.Open();
-		commBehavior = CommandBehavior.CloseConnection;
+		commBehavior |= CommandBehavior.CloseConnection;
 	}
 
 	// This is a no-op in this class, and the schema is read lazily by GetSchemaTable.
