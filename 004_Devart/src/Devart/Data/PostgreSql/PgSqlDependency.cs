@@ -80,7 +80,14 @@ namespace Devart.Data.PostgreSql
       PgSqlConnection conn = new PgSqlConnection(connectionString);
       conn.Open();
 
-      Start(conn);
+      try
+      {
+        Start(conn);
+      }
+      finally
+      {
+        conn.Close();
+      }
     }
 
     ///<summary>
@@ -127,6 +134,8 @@ namespace Devart.Data.PostgreSql
     public void Stop()
     {
       StopAlerter();
+      if (connection != null)
+        connection.Close();
     }
 
     #region IDisposable Members
@@ -212,7 +221,7 @@ namespace Devart.Data.PostgreSql
         // The alerter's exception is wrapped so handlers receive the dependency as sender.
         PgSqlDependencyErrorEventArgs args = new PgSqlDependencyErrorEventArgs(eventArgs.Exception);
 
-        errorDelegate.BeginInvoke(this, args, null, null);
+        errorDelegate(this, args);
         eventArgs.Terminated = args.Terminated;
       }
     }
