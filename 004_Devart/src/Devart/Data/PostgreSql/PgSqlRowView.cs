@@ -504,14 +504,15 @@ namespace Devart.Data.PostgreSql
 
 		#region Helpper Functions
 		/// <summary>
-		/// The first change after BeginEdit starts the edit copy; without a BeginEdit, changes go
-		/// straight into newValue, which for a row is still null, so the whole value is replaced.
+		/// The first change after BeginEdit, or the first change outside an edit, starts the edit
+		/// copy; later changes go into that copy.
 		/// </summary>
 		internal void SetValue(RowPropertyDescriptor propertyDescriptor, object value)
 		{
 			if (!inEditMode)
 			{
 				inEditMode = true;
+				cachedBeginEdit = true;
 			}
 			if (cachedBeginEdit)
 			{
