@@ -106,10 +106,14 @@ namespace Devart.Data.PostgreSql
 			}
 			else
 			{
-				// charDifference is not updated here, so any node after a rewritten LIMIT would
-				// keep stale positions.
-				select.Remove(this.StartIndex, this.EndIndex - this.StartIndex + 1);
-				select.Insert(this.StartIndex, ToString());
+				// The span is first moved by the earlier length change, then the own length change
+				// is added to charDifference for the nodes that follow.
+				ShiftPositions(charDifference);
+				int oldLength = this.EndIndex - this.StartIndex + 1;
+				string newText = ToString();
+				select.Remove(this.StartIndex, oldLength);
+				select.Insert(this.StartIndex, newText);
+				charDifference += newText.Length - oldLength;
 			}
 		}
 
@@ -188,7 +192,8 @@ namespace Devart.Data.PostgreSql
 			{
 				// The previous token tells whether this started with LIMIT or OFFSET; LIMIT ALL
 				// sets no count.
-				if (lexer.GetPreviousToken().Id == LimitId)
+				bool limitFirst = lexer.GetPreviousToken().Id == LimitId;
+				if (limitFirst)
 				{
 					if (token.ToString().ToUpper() != "ALL")
 					{
@@ -201,13 +206,15 @@ namespace Devart.Data.PostgreSql
 					if (!ParseLimitFetchOffset(lexer, ref token, offsetExpressionNode))
 						return null;
 				}
+				int lastEndPos = token.EndPosition;
 				token = lexer.GetNextToken();
-				if ((token.Type == PgSqlTokenType.Keyword) && (token.Id == OffsetId))
+				if ((token.Type == PgSqlTokenType.Keyword) && (token.Id == (limitFirst ? OffsetId : LimitId)))
 				{
 					token = lexer.GetNextToken();
-					if (IdentifierOrParameter(token))
+					if (IdentifierOrParameter(token) || (!limitFirst && (token.ToString().ToUpper() == "ALL")))
 					{
-						if (!ParseLimitFetchOffset(lexer, ref token, offsetExpressionNode))
+						if ((token.ToString().ToUpper() != "ALL") &&
+							!ParseLimitFetchOffset(lexer, ref token, limitFirst ? offsetExpressionNode : countExpressionNode))
 							return null;
 						// An end position is only stored after the second part or a recognised
 						// following token; otherwise parsing returns null.
@@ -221,7 +228,7 @@ namespace Devart.Data.PostgreSql
 				else if ((token.Type == PgSqlTokenType.Eof) || ((token.Type == PgSqlTokenType.Identifier) && (
 									(token.Id == 3003) || (token.Id == 3015) || (token.Id == 3016))))
 				{
-					endOffsetPos = token.EndPosition - 1;
+					endOffsetPos = lastEndPos - 1;
 				}
 				else
 				{
