@@ -246,6 +246,11 @@ namespace Devart.Data.PostgreSql
 				sb.Remove(sb.Length - 1, 1);
 			}
 
+			if ((Having != null) && (Having.Length != 0))
+			{
+				sb.Append(" HAVING " + Having);
+			}
+
 			if (OrderBy.Count > 0)
 			{
 				sb.Append(" ORDER BY ");
@@ -359,6 +364,7 @@ namespace Devart.Data.PostgreSql
 		public override void Clear()
 		{
 			base.Clear();
+			limit = null;
 		}
 
 		#region Overriden props Common Library
