@@ -23,7 +23,7 @@ internal abstract class TlsExtension
             int extensionNum = (array[offset] << 8) + array[++offset];
             int num = array[++offset] << 8;
             int extensionLength = num + array[++offset];
-            if (extensionLength < 1)
+            if (extensionLength < 1 && extensionNum == 65281)
                 throw new ProviderException(ErrorCode.ProtocolError,
                     string.Format("Invalid '{0}' extension.", extensionNum));
 
@@ -35,7 +35,7 @@ internal abstract class TlsExtension
             }
             else
             {
-                offset += extensionLength;
+                offset += extensionLength + 1;
             }
         }
         return res;
