@@ -93,7 +93,7 @@ internal class ListenerSubscription
 		}
 		if (this.Channel == null && other.Channel == null)
 		{
-			return this.AlertHandler.Equals(other.AlertHandler);
+			return object.Equals(this.AlertHandler, other.AlertHandler);
 		}
 		StringComparison stringComparison = StringComparison.InvariantCulture;
 		if (this.AlertHandler == null && other.AlertHandler == null)
