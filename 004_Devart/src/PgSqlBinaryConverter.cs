@@ -267,7 +267,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
         timeStamp.daylightSavingTimeDelta = (delta.Hours * 60 /*0x3C*/ + delta.Minutes) * 60;
       }
       else
-        timeStamp = timeStamp.AddSeconds(PgSqlLocalization.GetUtcOffset(DateTime.Now).TotalSeconds);
+        timeStamp = timeStamp.AddSeconds(PgSqlLocalization.GetUtcOffset(timeStamp.Value).TotalSeconds);
       timeStamp.WithTimeZone = true;
     }
     return timeStamp;
@@ -880,13 +880,19 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       for (; index < (int) digitCount; ++index)
       {
         digit = BitConverter.ToUInt16(digits, index * 2);
-        // Each group is prepended as written, so a group below 1000 inside the number loses its
-        // leading zeros in this path.
-        text = digit.ToString() + text;
+        // Each group is prepended as four digits, so a group below 1000 inside the number keeps
+        // its leading zeros in this path.
+        text = digit.ToString("D4", (IFormatProvider) CultureInfo.InvariantCulture) + text;
       }
-      // Trailing zeros are trimmed before the point is placed by scale, so the point position
-      // depends on scale counting only the digits that remain.
-      text = text.TrimEnd('0');
+      // The text is cut or zero-padded so that it holds exactly scale digits after the point,
+      // whose position is given by weight.
+      int integerLength = (int) weight + 4;
+      if (integerLength < 0)
+      {
+        text = new string('0', -integerLength) + text;
+        integerLength = 0;
+      }
+      text = text.Length > integerLength + (int) scale ? text.Substring(0, integerLength + (int) scale) : text.PadRight(integerLength + (int) scale, '0');
       if ((int) scale >= text.Length)
         text = "0." + text;
       else
@@ -1105,7 +1111,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
     if (length != 12)
       return new DateTimeOffset(value);
     int zoneSeconds = IPAddress.HostToNetworkOrder(BitConverter.ToInt32(buffer, 8 + offset));
-    return new DateTimeOffset(value, new TimeSpan(0, 0, -1 * zoneSeconds));
+    return new DateTimeOffset(DateTime.SpecifyKind(value, DateTimeKind.Unspecified), new TimeSpan(0, 0, -1 * zoneSeconds));
   }
 
   protected override double ReadDoubleValue(byte[] buffer, int offset, int length)
@@ -1130,8 +1136,8 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
 
   protected override uint ReadUInt32(byte[] buffer, int offset, int length)
   {
-    // This reads in machine byte order, with no big-endian swap.
-    return BitConverter.ToUInt32(buffer, offset);
+    // This reads big-endian, like the other multi-byte readers.
+    return BitConverter.ToUInt32(PgSqlUtils.GetReversedBytes(buffer, offset, 4, true), 0);
   }
 
   protected override int ReadInt32Value(byte[] buffer, int offset, int length) => PgSqlBinaryConverter.ReadBigEndianInt32(buffer, offset);
