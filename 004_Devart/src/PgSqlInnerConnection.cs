@@ -676,7 +676,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
 
     public string SearchPath
     {
-        get { return Options.Database; }
+        get { return Options.Schema; }
     }
 
     public bool IsRedshift
