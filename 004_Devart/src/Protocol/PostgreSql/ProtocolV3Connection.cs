@@ -221,7 +221,8 @@ namespace Protocol.PostgreSql {
                     {
                         if (!request.EbYUMj0eBQ())
                         {
-                            DeallocateStatement(request);
+                            WriteCloseStatement(GetStatementName(statementName));
+                            Sync(true);
                         }
                     }
                     catch
