@@ -696,7 +696,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		int num = this.ReadMessageLength();
 		if (this.CurrentCommand() == null)
 		{
-			this.GetTransport().ReadBytes(num);
+			this.GetTransport().ReadBytes(num - 4);
 			return;
 		}
 		this.CurrentCommand().SetFieldCount((int)this.GetTransport().ReadInt16());
@@ -939,7 +939,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		int num = this.ReadMessageLength();
 		if (this.CurrentCommand() == null)
 		{
-			this.GetTransport().ReadBytes(num);
+			this.GetTransport().ReadBytes(num - 4);
 			return;
 		}
 		this.CurrentCommand().SetParameterCount((int)this.GetTransport().ReadInt16());
