@@ -232,6 +232,9 @@ internal class SslProvider : SecureProviderBase
       return true;
     }
 
+    if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0)
+      return false;
+
     if (_caCerts == null || _caCerts.Length == 0)
       return false;
 
