@@ -811,7 +811,7 @@ namespace Tokenizing
 				if (!sharpLineCommentStarted)
 				{
 					s = this.GetToken();
-					if ((options & CustomLexerOptions.BracketQuotedEscaping) != 0)
+					if (s != null && (options & CustomLexerOptions.BracketQuotedEscaping) != 0)
 						s = s.Replace(new string(quotedIdentifierChar, 2), quotedIdentifierChar.ToString());
 				}
 				else
@@ -909,9 +909,9 @@ namespace Tokenizing
 					}
 
 				string variable = this.GetToken();
-				if ((options & CustomLexerOptions.UpperCaseKeywords) != 0)
+				if (variable != null && (options & CustomLexerOptions.UpperCaseKeywords) != 0)
 					variable = variable.ToUpper(cultureInfo);
-				else if ((options & CustomLexerOptions.LowerCaseKeywords) != 0)
+				else if (variable != null && (options & CustomLexerOptions.LowerCaseKeywords) != 0)
 					variable = variable.ToLower(cultureInfo);
 
 				return new TokenInfo(TokenKind.Identifier, variable, 0, start, errorCharNumber,
@@ -1099,7 +1099,7 @@ namespace Tokenizing
 		}
 
 		/// <summary>
-		/// Treats \r\n as one line break. The \n is consumed and chr becomes the char after it, so
+		/// Treats \r\n as one line break. The \n is consumed and chr becomes the \n, so
 		/// callers do not count a second line.
 		/// </summary>
 		private bool CheckEol(ref char chr)
@@ -1109,10 +1109,13 @@ namespace Tokenizing
 
 			if (chr == '\r')
 			{
+				StringBuilder saved = currentValueText;
 				if (LookAhead0() == '\n')
 				{
+					if (saved != null)
+						saved.Append(chr);
 					SkipChars(1);
-					chr = LookAhead0();
+					chr = '\n';
 				}
 				return true;
 			}
