@@ -123,6 +123,7 @@ internal sealed class TripleDesCipher : TripleDesAlgorithm
 	public override void GenerateKey()
 	{
 		this.KeyValue = ConstantTimeComparer.a(KeyLength);
+		this.Key = this.KeyValue;
 	}
 
 	public override byte[] Key
@@ -228,9 +229,9 @@ internal sealed class TripleDesCipher : TripleDesAlgorithm
 		{
 			throw new CryptographicException("Specified key is not a valid size for this algorithm.");
 		}
-		// A 16-byte key always returns false. A 24-byte key is reported only when its second and
-		// third 8-byte parts are equal.
-		return key.Length == KeyLength && AreRangesEqual(key, 8, 16, 8);
+		// A key is reported when its first and second 8-byte parts are equal, or, for a 24-byte
+		// key, when its second and third 8-byte parts are equal.
+		return AreRangesEqual(key, 0, 8, 8) || (key.Length == KeyLength && AreRangesEqual(key, 8, 16, 8));
 	}
 
 	static TripleDesCipher()
