@@ -61,9 +61,11 @@ namespace WeakListeners
 		{
 			for (int i = 0; i < this.entries.Count; i++)
 			{
-				// Entries are structs, so TryNotify runs on a copy; the kind and reference it
-				// clears are not written back into the list.
-				this.entries[i].TryNotify(notification, kind, args, this);
+				// Entries are structs, so TryNotify runs on a copy; the copy is written back so
+				// the kind and reference it clears reach the list.
+				WeakReferenceList.WeakListEntry entry = this.entries[i];
+				entry.TryNotify(notification, kind, args, this);
+				this.entries[i] = entry;
 			}
 		}
 
