@@ -25,9 +25,10 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     public PgSqlSchema(IIocContainer container, string name, string owner, string principalName, IDataConnectionSupport connectionSupport, IServerInformation serverInformation)
       : base(container, name, owner, string.Empty, connectionSupport, serverInformation)
     {
-      // The system check is an exact, case-sensitive match against SystemSchemas, so
-      // "information_schema" in lower case is not treated as a system schema.
-      IsSystem = Array.IndexOf<string>(SystemSchemas, name) >= 0;
+      // The system check is an exact match against SystemSchemas (PostgreSQL names are case
+      // sensitive); any schema whose name starts with the reserved "pg_" prefix is also a system
+      // schema.
+      IsSystem = Array.IndexOf<string>(SystemSchemas, name) >= 0 || (name != null && name.StartsWith("pg_", StringComparison.Ordinal));
     }
 
     /// <summary>
