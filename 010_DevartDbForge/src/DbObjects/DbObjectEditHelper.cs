@@ -1033,6 +1033,7 @@ namespace Devart.DbForge.DbObjects
             }
 
             SqlExecutor = null;
+            error = null;
             bool cancelled = false;
 
             previewForm = new ObjectRefactorPreviewForm(Container.ResolveDbLanguage(), allowChangeScriptAction, visualizeForUpdate);
@@ -1271,10 +1272,10 @@ namespace Devart.DbForge.DbObjects
 
             if (previewForm != null)
             {
-                previewForm.Phase = (error == null) ? RefactorPhase.Completed : RefactorPhase.Failed;
+                previewForm.Phase = (error == null && e.Error == null) ? RefactorPhase.Completed : RefactorPhase.Failed;
                 previewForm.Close();
             }
-            if (error == null)
+            if (error == null && e.Error == null)
             {
                 var manager = connection.DbObjectManager;
 
