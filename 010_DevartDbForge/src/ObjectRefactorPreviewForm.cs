@@ -331,9 +331,9 @@ namespace Devart.DbForge
 		{
 			base.AfterSelect(node);
 			TreeListNode formTag = node;
-			// Walks down the first children until a tagged node is found. Every untagged node is
-			// assumed to have at least one child.
-			while (formTag.Tag == null)
+			// Walks down the first children until a node tagged with an entry or item is found.
+			// Every untagged or object node is assumed to have at least one child.
+			while (formTag.Tag == null || formTag.Tag is IDbObject)
 			{
 				formTag = formTag.Nodes[0];
 			}
