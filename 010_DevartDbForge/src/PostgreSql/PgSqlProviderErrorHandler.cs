@@ -17,7 +17,7 @@ namespace Devart.DbForge.PostgreSql
 			var pgSqlException = ex as PgSqlException;
 			if (pgSqlException != null && pgSqlException.Error != null && !string.IsNullOrEmpty(pgSqlException.Error.Message) && !string.IsNullOrEmpty(pgSqlException.Error.DetailMessage))
 			{
-				return string.Format("{0}{1}{2}", pgSqlException.Error, Environment.NewLine, pgSqlException.Error.DetailMessage);
+				return string.Format("{0}{1}{2}", pgSqlException.Error.Message, Environment.NewLine, pgSqlException.Error.DetailMessage);
 			}
 			return base.GetCustomMessage(ex);
         }
