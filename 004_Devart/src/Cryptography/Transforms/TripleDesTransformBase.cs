@@ -22,6 +22,8 @@ namespace Cryptography.Transforms
         public virtual byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount)
         {
             var output = new byte[inputCount];
+            if (inputCount == 0)
+                return output;
             TransformBlock(inputBuffer, inputOffset, inputCount, output, 0);
             return output;
         }
