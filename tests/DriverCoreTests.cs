@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
   /// <summary>
-  /// The driver against the test server: connect, execute and read, transactions (issue 5).
+  /// The driver against the test server: connect, execute and read, transactions.
   /// </summary>
   public class DriverCoreTests
   {

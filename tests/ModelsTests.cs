@@ -21,7 +21,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Describes a schema the fixture creates (M1), binds it (M2) and runs the sync DDL on the server (M3).
+    /// Describes a schema the fixture creates, binds it and runs the sync DDL on the server.
     /// </summary>
     public class ModelsFixture : IDisposable
     {

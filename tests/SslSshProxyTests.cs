@@ -8,7 +8,7 @@ using static Tests.TestServer;
 namespace Tests
 {
     /// <summary>
-    /// SSL, SSH tunnel and HTTP proxy (issues 10, 11). The servers come from .ci/services-ssl-ssh-proxy.sh,
+    /// SSL, SSH tunnel and HTTP proxy. The servers come from .ci/services-ssl-ssh-proxy.sh,
     /// whose env variables (SSLTEST_*, SSHTEST_*, PROXYTEST_*) are read here; PGTEST_* is the plain server.
     /// </summary>
     public class SslSshProxyTests

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-  // The screens of the data comparison (issue 18). They need a display: run under xvfb-run.
+  // The screens of the data comparison. They need a display: run under xvfb-run.
   [Collection("Shell")]
   public class UiTests
   {
@@ -253,7 +253,7 @@ namespace Tests
     }
 
     // The result grids show every compared column, each value in the text of the cell editor the
-    // PostgreSQL table adapter picks for the column (issue 26).
+    // PostgreSQL table adapter picks for the column.
     [Fact]
     public void ResultGridsShowEveryColumnThroughTheProviderEditors()
     {
