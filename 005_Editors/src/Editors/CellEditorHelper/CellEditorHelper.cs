@@ -13,7 +13,7 @@ using DevExpress.XtraEditors.Mask;
 using DevExpress.XtraEditors.Registrator;
 using DevExpress.XtraEditors.ViewInfo;
 
-namespace PZsFgYxFdpvLEFtaJd
+namespace Editors.CellEditorHelper
 {
     /// <summary>
     /// Repository item for PostgreSQL timestamp cells: formats values with the display format and

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace vwS1hI6mPuRyrJTxSI5
+namespace Devart.Common
 {
 	/// <summary>
 	/// Read-only descriptor whose value is the component itself, so a binding can show each row
