@@ -24,7 +24,7 @@ namespace SchemaSerialization
             : base ()
         {
             // Set before any Read or Write so the base part is tagged with this schema version.
-            xUsHQeewqw(pmaEgJy3sCXaw9KoeEo.SchemaVersion.Version5);
+            SetSchemaVersion(pmaEgJy3sCXaw9KoeEo.SchemaVersion.Version5);
             // Starts empty so Read can append columns and Write can emit a count of zero.
             _columns = new List<CyGs8dylXyDfadb1aqR.ColumnInfo>();
         }
@@ -39,7 +39,7 @@ namespace SchemaSerialization
             writer.WriteInt(GetMajorVersion());
             writer.WriteInt(GetMinorVersion());
             writer.WriteInt(GetFlags());
-            writer.wq4UtiRGAR6(GetTableName());
+            writer.WriteString(GetTableName());
 
             // The count is written ahead of the columns so Read knows how many four-string groups
             // follow.
@@ -48,10 +48,10 @@ namespace SchemaSerialization
             foreach (CyGs8dylXyDfadb1aqR.ColumnInfo column in GetColumns())
             {
                 // Four strings per column; this order must match the four reads in Read.
-                writer.wq4UtiRGAR6(column.Name);
-                writer.wq4UtiRGAR6(column.DataType);
-                writer.wq4UtiRGAR6(column.QBuoBXkJgQ());
-                writer.wq4UtiRGAR6(column.eTTo1Q2xL8());
+                writer.WriteString(column.Name);
+                writer.WriteString(column.DataType);
+                writer.WriteString(column.QBuoBXkJgQ());
+                writer.WriteString(column.eTTo1Q2xL8());
             }
 
             writer.WriteInt(GetGeneration());
@@ -65,27 +65,27 @@ namespace SchemaSerialization
         {
             base.Read(reader);
 
-            SetMajorVersion(reader.NfZUtqX8faT());
-            SetMinorVersion(reader.NfZUtqX8faT());
-            SetFlags(reader.NfZUtqX8faT());
-            SetTableName(reader.VLPUtR2I3DB());
+            SetMajorVersion(reader.ReadInt());
+            SetMinorVersion(reader.ReadInt());
+            SetFlags(reader.ReadInt());
+            SetTableName(reader.ReadString());
 
             // A zero or negative count reads no columns and goes straight on to the generation.
-            Int32 columnCount = reader.NfZUtqX8faT();
+            Int32 columnCount = reader.ReadInt();
             for (Int32 startIndex = 0; startIndex < columnCount; ++startIndex)
             {
                 CyGs8dylXyDfadb1aqR.ColumnInfo column;
                 column = new CyGs8dylXyDfadb1aqR.ColumnInfo();
-                column.Name = reader.VLPUtR2I3DB();
-                column.DataType = reader.VLPUtR2I3DB();
-                column.pqsoylj0fW(reader.VLPUtR2I3DB());
-                column.RXroG6iyjQ(reader.VLPUtR2I3DB());
+                column.Name = reader.ReadString();
+                column.DataType = reader.ReadString();
+                column.pqsoylj0fW(reader.ReadString());
+                column.RXroG6iyjQ(reader.ReadString());
 
                 GetColumns().Add(column);
             }
 
             // Generation is the last field, after all columns, mirroring Write.
-            SetGeneration(reader.NfZUtqX8faT());
+            SetGeneration(reader.ReadInt());
         }
         #endregion
 

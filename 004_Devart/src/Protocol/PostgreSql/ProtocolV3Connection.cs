@@ -27,14 +27,14 @@ namespace Protocol.PostgreSql {
         {
             // The state is set before any bytes are written. Replies read inside Sync are then
             // matched to this request.
-            dew6iYt1fu(ProtocolState.Preparing, request);
+            ChangeState(ProtocolState.Preparing, request);
             string statementName;
             try
             {
-                statementName = GetStatementName(request.Nu5KxcrLfG());
+                statementName = GetStatementName(request.GetStatementName());
                 // Parse and Describe(statement) go out together in one Sync, so the server's
                 // parameter and row descriptions arrive before the statement is used.
-                WriteParseAndDescribe(statementName, request.vVsUD4I3Xh());
+                WriteParseAndDescribe(statementName, request.GetCommandText());
                 Sync(true);
             }
             catch (Exception)
@@ -51,7 +51,7 @@ namespace Protocol.PostgreSql {
                 }
                 throw;
             }
-            dew6iYt1fu(ProtocolState.Prepared, null);
+            ChangeState(ProtocolState.Prepared, null);
         }
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -59,9 +59,9 @@ namespace Protocol.PostgreSql {
         {
             try
             {
-                // Closing is skipped when EbR60umspE() is true. Any failure is ignored so closing
+                // Closing is skipped when UsesLegacyProtocol() is true. Any failure is ignored so closing
                 // never throws.
-                if (!EbR60umspE())
+                if (!UsesLegacyProtocol())
                 {
                     DeallocateStatement(request);
                 }
@@ -74,8 +74,8 @@ namespace Protocol.PostgreSql {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void ExecuteFetch(ExecuteRequest request)
         {
-            dew6iYt1fu(ProtocolState.Executing, request);
-            int fetchSize = request.FIMUQcgbJk();
+            ChangeState(ProtocolState.Executing, request);
+            int fetchSize = request.GetFetchSize();
             // A fetch size of 0 would mean "all rows" in Execute. Here it is replaced by a batch
             // of 100.
             if (fetchSize == 0)
@@ -83,7 +83,7 @@ namespace Protocol.PostgreSql {
                 fetchSize = 100;
             }
 
-            string portalName = GetPortalName(request.Nu5KxcrLfG());
+            string portalName = GetPortalName(request.GetStatementName());
 
             // Flush is used instead of Sync so the unnamed portal stays open and later calls can
             // fetch the next batch. A Sync would end the implicit transaction and close the
@@ -92,10 +92,10 @@ namespace Protocol.PostgreSql {
             SendFlush();
             // Any state other than Suspended or Executing means the portal is exhausted or
             // finished. Only then is the cycle ended, with Sync or by deallocating the statement.
-            if ((FlG6Nmq3UY() != ProtocolState.Suspended) && (FlG6Nmq3UY() != ProtocolState.Executing))
+            if ((State() != ProtocolState.Suspended) && (State() != ProtocolState.Executing))
             {
-                uaW6wJUcl5().voxKDVM7B2(false);
-                if (request.wHbUcIsKUK())
+                CurrentRequest().SetHasMoreRows(false);
+                if (request.GetAutoUnprepare())
                 {
                     DeallocateStatement(request);
                     return;
@@ -105,14 +105,14 @@ namespace Protocol.PostgreSql {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public override void mVFUeamTRmd(ExecuteRequest request)
+        public override void BindAndExecute(ExecuteRequest request)
         {
-            dew6iYt1fu(ProtocolState.Executing, request);
-            int fetchSize = request.FIMUQcgbJk();
-            byte[][] portals = request.xAKUi8qShr();
-            // The 100-row default applies only when sSFUaFGVhL() is false. Otherwise a size of 0
+            ChangeState(ProtocolState.Executing, request);
+            int fetchSize = request.GetFetchSize();
+            byte[][] portals = request.GetParameterValues();
+            // The 100-row default applies only when GetFetchAll() is false. Otherwise a size of 0
             // is sent as is, asking for every row.
-            if (!request.sSFUaFGVhL() && (fetchSize == 0))
+            if (!request.GetFetchAll() && (fetchSize == 0))
             {
                 fetchSize = 100;
             }
@@ -122,9 +122,9 @@ namespace Protocol.PostgreSql {
             WriteExecute("", fetchSize);
             // In this mode the result is not fetched in batches, so the exchange is closed right
             // away. Deallocating the statement also sends a Sync.
-            if (request.sSFUaFGVhL())
+            if (request.GetFetchAll())
             {
-                if (request.wHbUcIsKUK())
+                if (request.GetAutoUnprepare())
                 {
                     DeallocateStatement(request);
                     return;
@@ -133,10 +133,10 @@ namespace Protocol.PostgreSql {
                 return;
             }
             SendFlush();
-            VEC6aYnk1u(request);
+            SetCurrentRequest(request);
             // The statement is released only after a completed run that returned no rows, and only
             // when the request asks for it.
-            if ((request.xS6Um3LsoP() && (request.PkuKHhWDQI() == 0)) && request.wHbUcIsKUK())
+            if ((request.GetIsCompleted() && (request.GetRowCount() == 0)) && request.GetAutoUnprepare())
             {
                 DeallocateStatement(request);
             }
@@ -176,7 +176,7 @@ namespace Protocol.PostgreSql {
                 // give up the connection.
                 if (Owner != null)
                 {
-                    Owner.vmg9c7JFH2();
+                    Owner.CloseInternals();
                 }
             }
         }
@@ -187,10 +187,10 @@ namespace Protocol.PostgreSql {
             // Sync ends the extended-query cycle. The server answers with ReadyForQuery, which the
             // complete=true path waits for.
             WriteSyncMessage();
-            g6W6eZrh64();
+            Flush();
             if (complete)
             {
-                EyX6PvuLOT(false);
+                WaitForReady(false);
             }
         }
 
@@ -200,7 +200,7 @@ namespace Protocol.PostgreSql {
             base.ClearPendingStatements(request);
             // The request's own statement is released first. Then the shared list is cleared under
             // its lock so other threads never see it half emptied.
-            if (!EbR60umspE())
+            if (!UsesLegacyProtocol())
             {
                 try
                 {
@@ -211,15 +211,15 @@ namespace Protocol.PostgreSql {
                 }
             }
             ArrayList pendingStatements;
-            pendingStatements = eLrTyH621D;
+            pendingStatements = statementsToClose;
             System.Threading.Monitor.Enter(pendingStatements);
             try
             {
-                foreach (string statementName in eLrTyH621D)
+                foreach (string statementName in statementsToClose)
                 {
                     try
                     {
-                        if (!request.EbYUMj0eBQ())
+                        if (!request.GetKeepPrepared())
                         {
                             WriteCloseStatement(GetStatementName(statementName));
                             Sync(true);
@@ -229,11 +229,11 @@ namespace Protocol.PostgreSql {
                     {
                     }
                 }
-                eLrTyH621D.Clear();
+                statementsToClose.Clear();
             }
             finally { System.Threading.Monitor.Exit(pendingStatements); }
             // Runs after the lock is released, so this call does not run while the list is held.
-            VEC6aYnk1u(null);
+            SetCurrentRequest(null);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -249,17 +249,17 @@ namespace Protocol.PostgreSql {
             // FunctionCall: one format code of 1 makes every argument binary. The last int16 asks
             // for a binary result.
             BeginMessage('F');
-            jlm6njHCLK().euW7D9aPfj(functionId);
-            jlm6njHCLK().i8b7IeFIXN(1);
-            jlm6njHCLK().i8b7IeFIXN(1);
-            jlm6njHCLK().i8b7IeFIXN((short)arguments.Length);
+            GetTransport().WriteInt32(functionId);
+            GetTransport().WriteInt16(1);
+            GetTransport().WriteInt16(1);
+            GetTransport().WriteInt16((short)arguments.Length);
             int length;
             for (int i = 0; i < arguments.Length; i++)
             {
                 // A null argument is sent as length -1, the protocol's NULL.
                 if (arguments[i] == null)
                 {
-                    jlm6njHCLK().euW7D9aPfj(-1);
+                    GetTransport().WriteInt32(-1);
                     continue;
                 }
                 int offset = 0;
@@ -274,29 +274,29 @@ namespace Protocol.PostgreSql {
                 {
                     length = lengths[i];
                 }
-                jlm6njHCLK().euW7D9aPfj(length);
-                jlm6njHCLK().eJR7lV84j3(arguments[i], offset, length);
+                GetTransport().WriteInt32(length);
+                GetTransport().WriteBytes(arguments[i], offset, length);
             }
-            jlm6njHCLK().i8b7IeFIXN(1);
+            GetTransport().WriteInt16(1);
             EndMessage();
             SendFlush();
             // The first Int32 read here is skipped. The next is the result length, and that many
             // bytes are copied into result at resultOffset.
-            jlm6njHCLK().eYc77pqcJN();
-            int resultLength = jlm6njHCLK().eYc77pqcJN();
-            jlm6njHCLK().plB7PaMHfn(result, resultOffset, resultLength);
+            GetTransport().ReadInt32();
+            int resultLength = GetTransport().ReadInt32();
+            GetTransport().ReadBytes(result, resultOffset, resultLength);
             // Reads on to ReadyForQuery before returning. The connection is then free for the next
             // request.
-            EyX6PvuLOT(true);
+            WaitForReady(true);
             return resultLength;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void SendPassword(string password) {
             BeginMessage('p');
-            jlm6njHCLK().Ggm7oo2ZgC(password);
+            GetTransport().WriteString(password);
             EndMessage();
-            g6W6eZrh64();
+            Flush();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -304,12 +304,12 @@ namespace Protocol.PostgreSql {
             byte[] salt = new byte[2];
             // Crypt authentication carries a two-character salt, which is read straight from the
             // request.
-            salt[0] = (byte)jlm6njHCLK().X7i7T8Agfk();
-            salt[1] = (byte)jlm6njHCLK().X7i7T8Agfk();
+            salt[0] = (byte)GetTransport().ReadChar();
+            salt[1] = (byte)GetTransport().ReadChar();
             BeginMessage('p');
-            jlm6njHCLK().Ggm7oo2ZgC(CredentialHelper.YDkvMKKgdK(System.Text.Encoding.ASCII.GetString(salt, 0, 2), password));
+            GetTransport().WriteString(CredentialHelper.Crypt(System.Text.Encoding.ASCII.GetString(salt, 0, 2), password));
             EndMessage();
-            g6W6eZrh64();
+            Flush();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -317,22 +317,22 @@ namespace Protocol.PostgreSql {
             // MD5 authentication carries a 4-byte salt. This message is written raw, because the
             // encrypted bytes already include their own type and length framing.
             byte[] salt = new byte[4];
-            salt[0] = (byte)jlm6njHCLK().X7i7T8Agfk();
-            salt[1] = (byte)jlm6njHCLK().X7i7T8Agfk();
-            salt[2] = (byte)jlm6njHCLK().X7i7T8Agfk();
-            salt[3] = (byte)jlm6njHCLK().X7i7T8Agfk();
-            byte[] encryptedPassword = geT6p87lED(user, password, salt);
-            jlm6njHCLK().eni7gdWcUM('p');
-            jlm6njHCLK().hqb78dT5eW(encryptedPassword);
-            g6W6eZrh64();
+            salt[0] = (byte)GetTransport().ReadChar();
+            salt[1] = (byte)GetTransport().ReadChar();
+            salt[2] = (byte)GetTransport().ReadChar();
+            salt[3] = (byte)GetTransport().ReadChar();
+            byte[] encryptedPassword = ComputeMd5Password(user, password, salt);
+            GetTransport().WriteChar('p');
+            GetTransport().WriteBytes(encryptedPassword);
+            Flush();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void SendAuthData(byte[] data) {
             BeginMessage('p');
-            jlm6njHCLK().hqb78dT5eW(data);
+            GetTransport().WriteBytes(data);
             EndMessage();
-            g6W6eZrh64();
+            Flush();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -344,20 +344,20 @@ namespace Protocol.PostgreSql {
             // later.
             byte[] clientFirstBare = System.Text.Encoding.ASCII.GetBytes("n=,r=" + Guid.NewGuid().ToString().Replace("-", "").Substring(1, 24));
             BeginMessage('p');
-            jlm6njHCLK().hqb78dT5eW(System.Text.Encoding.ASCII.GetBytes(mechanism));
-            jlm6njHCLK().hqb78dT5eW(new byte[4]);
+            GetTransport().WriteBytes(System.Text.Encoding.ASCII.GetBytes(mechanism));
+            GetTransport().WriteBytes(new byte[4]);
             // " n,," is the GS2 header for no channel binding. It goes before the
             // client-first-bare part, so the server sees the full client-first message.
-            jlm6njHCLK().hqb78dT5eW(System.Text.Encoding.ASCII.GetBytes(" n,,"));
-            jlm6njHCLK().hqb78dT5eW(clientFirstBare);
+            GetTransport().WriteBytes(System.Text.Encoding.ASCII.GetBytes(" n,,"));
+            GetTransport().WriteBytes(clientFirstBare);
             EndMessage();
-            g6W6eZrh64();
+            Flush();
             char messageType;
             // Zero bytes before the next message type are skipped. An 'E' here means the server
             // rejected the SASL start, and it becomes a PgSqlException with the server's fields.
             do
             {
-                messageType = jlm6njHCLK().X7i7T8Agfk();
+                messageType = GetTransport().ReadChar();
                 if (messageType == 'E')
                 {
                     throw new PgSqlException(CreateError(messageType));
@@ -369,32 +369,32 @@ namespace Protocol.PostgreSql {
             int length = ReadInt32();
             // Code 11 is SASLContinue. Any other code means the server did not follow the SCRAM
             // exchange.
-            if (jlm6njHCLK().eYc77pqcJN() != 11)
+            if (GetTransport().ReadInt32() != 11)
             {
-                throw new PgSqlException(ErrorMessages.u8HsGcfheSC("Unexpected_Auth_Method"));
+                throw new PgSqlException(ErrorMessages.GetString("Unexpected_Auth_Method"));
             }
-            byte[] serverFirst = jlm6njHCLK().NEO7HPp7IE(length - 8);
-            string serverFirstText = jlm6njHCLK().Encoding.GetString(serverFirst);
+            byte[] serverFirst = GetTransport().ReadBytes(length - 8);
+            string serverFirstText = GetTransport().Encoding.GetString(serverFirst);
             // The server-first message must have at least r=, s= and i= parts, in that order.
             // Substring(2) strips each two-character "x=" prefix. An empty nonce, salt or
             // iteration count is rejected.
             if (serverFirstText.Split(',').Length < 3)
             {
-                throw new PgSqlException(ErrorMessages.u8HsGcfheSC("Unexpected_Server_Response"));
+                throw new PgSqlException(ErrorMessages.GetString("Unexpected_Server_Response"));
             }
             string serverNonce = serverFirstText.Split(',')[0].Substring(2);
             string salt = serverFirstText.Split(',')[1].Substring(2);
             string iterations = serverFirstText.Split(',')[2].Substring(2);
             if (((System.String.IsNullOrEmpty(serverNonce) || System.String.IsNullOrEmpty(salt)) || System.String.IsNullOrEmpty(iterations)))
             {
-                throw new PgSqlException(ErrorMessages.u8HsGcfheSC("Unexpected_Server_Response"));
+                throw new PgSqlException(ErrorMessages.GetString("Unexpected_Server_Response"));
             }
-            byte[] nonceBytes = jlm6njHCLK().Encoding.GetBytes(serverNonce);
+            byte[] nonceBytes = GetTransport().Encoding.GetBytes(serverNonce);
             byte[] saltedPassword;
             // Runs PBKDF2-HMAC-SHA256 with the base64-decoded salt and the server's iteration
             // count. A count that is not an integer makes Int32.Parse throw before anything more
             // is sent.
-            saltedPassword = DeriveKey(32, jlm6njHCLK().Encoding.GetBytes(password), Convert.FromBase64String(salt), Int32.Parse(iterations));
+            saltedPassword = DeriveKey(32, GetTransport().Encoding.GetBytes(password), Convert.FromBase64String(salt), Int32.Parse(iterations));
             byte[] clientKey;
             using (System.Security.Cryptography.HMACSHA256 clientKeyHmac = new System.Security.Cryptography.HMACSHA256(saltedPassword))
             {
@@ -431,15 +431,15 @@ namespace Protocol.PostgreSql {
             BeginMessage('p');
             // The client-final message repeats the channel-binding value and the server's full
             // nonce, then adds the base64 proof after ",p=".
-            jlm6njHCLK().hqb78dT5eW(System.Text.Encoding.ASCII.GetBytes("c=biws,r="));
-            jlm6njHCLK().hqb78dT5eW(nonceBytes);
-            jlm6njHCLK().hqb78dT5eW(System.Text.Encoding.ASCII.GetBytes(",p="));
-            jlm6njHCLK().hqb78dT5eW(jlm6njHCLK().Encoding.GetBytes(Convert.ToBase64String(clientKey)));
+            GetTransport().WriteBytes(System.Text.Encoding.ASCII.GetBytes("c=biws,r="));
+            GetTransport().WriteBytes(nonceBytes);
+            GetTransport().WriteBytes(System.Text.Encoding.ASCII.GetBytes(",p="));
+            GetTransport().WriteBytes(GetTransport().Encoding.GetBytes(Convert.ToBase64String(clientKey)));
             EndMessage();
-            g6W6eZrh64();
+            Flush();
             do
             {
-                messageType = jlm6njHCLK().X7i7T8Agfk();
+                messageType = GetTransport().ReadChar();
                 if (messageType == 'E')
                 {
                     throw new PgSqlException(CreateError(messageType));
@@ -450,11 +450,11 @@ namespace Protocol.PostgreSql {
             // Code 12 is SASLFinal. Its payload must be "v=" followed by the base64
             // ServerSignature. If it does not match, the server did not prove it knows the salted
             // password, and the login fails.
-            if (jlm6njHCLK().eYc77pqcJN() != 12)
+            if (GetTransport().ReadInt32() != 12)
             {
-                throw new PgSqlException(ErrorMessages.u8HsGcfheSC("Unexpected_Auth_Method"));
+                throw new PgSqlException(ErrorMessages.GetString("Unexpected_Auth_Method"));
             }
-            byte[] serverFinal = jlm6njHCLK().NEO7HPp7IE(length - 8);
+            byte[] serverFinal = GetTransport().ReadBytes(length - 8);
             byte[] serverKey;
             // ServerKey comes from the same salted password as ClientKey, so the server's
             // signature can be checked here without another round trip.
@@ -467,7 +467,7 @@ namespace Protocol.PostgreSql {
             {
                 serverSignature = serverSignatureHmac.ComputeHash(authMessage);
             }
-            if (jlm6njHCLK().Encoding.GetString(serverFinal) != ("v=" + Convert.ToBase64String(serverSignature)))
+            if (GetTransport().Encoding.GetString(serverFinal) != ("v=" + Convert.ToBase64String(serverSignature)))
             {
                 throw new PgSqlException("Authentication failed.");
             }
@@ -551,52 +551,52 @@ namespace Protocol.PostgreSql {
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void BeginMessage(char messageType) {
-            jlm6njHCLK().eni7gdWcUM(messageType);
-            jlm6njHCLK().gG47wL8Bv0();
+            GetTransport().WriteChar(messageType);
+            GetTransport().BeginMessage();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void EndMessage() {
-            jlm6njHCLK().yWA7aSx6sE();
+            GetTransport().EndMessage();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        protected override void JxOUepaeTi5(string database, string user) {
-            jlm6njHCLK().gG47wL8Bv0();
+        protected override void SendStartupMessage(string database, string user) {
+            GetTransport().BeginMessage();
             // 196608 is 3 << 16, protocol major version 3, minor version 0.
-            jlm6njHCLK().euW7D9aPfj(196608);
-            jlm6njHCLK().Ggm7oo2ZgC("user");
-            jlm6njHCLK().Ggm7oo2ZgC(user);
-            jlm6njHCLK().Ggm7oo2ZgC("database");
-            jlm6njHCLK().Ggm7oo2ZgC(database);
+            GetTransport().WriteInt32(196608);
+            GetTransport().WriteString("user");
+            GetTransport().WriteString(user);
+            GetTransport().WriteString("database");
+            GetTransport().WriteString(database);
             // A zero byte ends the list of name/value parameters.
-            jlm6njHCLK().eni7gdWcUM('\0');
-            jlm6njHCLK().yWA7aSx6sE();
-            g6W6eZrh64();
+            GetTransport().WriteChar('\0');
+            GetTransport().EndMessage();
+            Flush();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override bool HandleMessageType(char messageType, bool handleData, bool raiseErrors) {
             switch (messageType)
             {
-                // Once a command completes outside the sSFUaFGVhL mode, the request is marked
+                // Once a command completes outside the GetFetchAll mode, the request is marked
                 // Completed and false stops further reading for this call.
                 case 'C':
                     bool result = base.HandleMessageType(messageType, handleData, raiseErrors);
-                    if (EbR60umspE())
+                    if (UsesLegacyProtocol())
                     {
                         return result;
                     }
-                    if ((uaW6wJUcl5() != null) && (!((uaW6wJUcl5().sSFUaFGVhL()))))
+                    if ((CurrentRequest() != null) && (!((CurrentRequest().GetFetchAll()))))
                     {
-                        dew6iYt1fu(ProtocolState.Completed, uaW6wJUcl5());
+                        ChangeState(ProtocolState.Completed, CurrentRequest());
                         return false;
                     }
                     return result;
                 // PortalSuspended: the row limit was reached and more rows are left. Returning
                 // false pauses reading until the next Execute.
                 case 's':
-                    if (EbR60umspE())
+                    if (UsesLegacyProtocol())
                     {
                         return base.HandleMessageType(messageType, handleData, raiseErrors);
                     }
@@ -608,14 +608,14 @@ namespace Protocol.PostgreSql {
                 case 'S':
                     // These messages start with a length that the base handler does not expect, so
                     // it is read here first.
-                    jlm6njHCLK().eYc77pqcJN();
+                    GetTransport().ReadInt32();
                     return base.HandleMessageType(messageType, handleData, raiseErrors);
 
                 case 'Z':
                     // ReadyForQuery has a length and a one-byte transaction status, and both are
                     // consumed here.
-                    jlm6njHCLK().eYc77pqcJN();
-                    jlm6njHCLK().X7i7T8Agfk();
+                    GetTransport().ReadInt32();
+                    GetTransport().ReadChar();
                     return base.HandleMessageType(messageType, handleData, raiseErrors);
 
                 case 't':
@@ -629,15 +629,15 @@ namespace Protocol.PostgreSql {
                 // BindComplete, CloseComplete and ParseComplete carry only a length, so reading it
                 // is enough.
                 case '2':
-                    jlm6njHCLK().eYc77pqcJN();
+                    GetTransport().ReadInt32();
                     return true;
 
                 case '3':
-                    jlm6njHCLK().eYc77pqcJN();
+                    GetTransport().ReadInt32();
                     return true;
 
                 case '1':
-                    jlm6njHCLK().eYc77pqcJN();
+                    GetTransport().ReadInt32();
                     return true;
 
                 default:
@@ -647,16 +647,16 @@ namespace Protocol.PostgreSql {
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override int ReadInt32() {
-            return jlm6njHCLK().eYc77pqcJN();
+            return GetTransport().ReadInt32();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void ReadNotification() {
             ReadInt32();
-            int severity = jlm6njHCLK().eYc77pqcJN();
-            string message = jlm6njHCLK().leL7KoUrjH();
-            string text = jlm6njHCLK().leL7KoUrjH();
-            Owner.ndm1q8LXCO(severity, message, text);
+            int severity = GetTransport().ReadInt32();
+            string message = GetTransport().ReadString();
+            string text = GetTransport().ReadString();
+            Owner.RaiseNotification(severity, message, text);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -664,34 +664,34 @@ namespace Protocol.PostgreSql {
             // The length minus 6 (4 for the length, 2 for the column count) leaves the bytes of
             // the column values.
             int num = ReadInt32() - 6;
-            jlm6njHCLK().AZx76qSROV();
-            // When x0WURZwxdu() is true, only the field count is recorded and the row is not
+            GetTransport().ReadInt16();
+            // When GetSkipRows() is true, only the field count is recorded and the row is not
             // stored.
-            if (uaW6wJUcl5().x0WURZwxdu())
+            if (CurrentRequest().GetSkipRows())
             {
-                ua7T1L86VK = uaW6wJUcl5().FieldCount;
+                packetsLeft = CurrentRequest().FieldCount;
                 return false;
             }
-            if (uaW6wJUcl5().oNSUrXlmeD())
+            if (CurrentRequest().GetRawMode())
             {
-                byte[] rowData = jlm6njHCLK().NEO7HPp7IE(num);
-                uaW6wJUcl5().fjjUXPI0x4(rowData, uaW6wJUcl5().FieldCount, uaW6wJUcl5().BhDK1ZWpm7());
+                byte[] rowData = GetTransport().ReadBytes(num);
+                CurrentRequest().AddRawRow(rowData, CurrentRequest().FieldCount, CurrentRequest().GetRows());
             }
             else
             {
-                for (int i = 0; i < uaW6wJUcl5().FieldCount; i++)
+                for (int i = 0; i < CurrentRequest().FieldCount; i++)
                 {
-                    int val = jlm6njHCLK().eYc77pqcJN();
+                    int val = GetTransport().ReadInt32();
                     byte[] array = null;
                     // Length -1 marks a SQL NULL, which is stored as a null entry so column
                     // positions still line up.
                     if (val == -1)
                     {
-                        uaW6wJUcl5().BhDK1ZWpm7().Add(array);
+                        CurrentRequest().GetRows().Add(array);
                         continue;
                     }
-                    array = jlm6njHCLK().NEO7HPp7IE(val);
-                    uaW6wJUcl5().BhDK1ZWpm7().Add(array);
+                    array = GetTransport().ReadBytes(val);
+                    CurrentRequest().GetRows().Add(array);
                 }
             }
             return true;
@@ -702,61 +702,61 @@ namespace Protocol.PostgreSql {
             int a = ReadInt32();
             // Without a current request the description is skipped by its length, which keeps the
             // stream aligned.
-            if (uaW6wJUcl5() == null)
+            if (CurrentRequest() == null)
             {
-                jlm6njHCLK().NEO7HPp7IE(a);
+                GetTransport().ReadBytes(a);
                 return;
             }
-            uaW6wJUcl5().FieldCount = jlm6njHCLK().AZx76qSROV();
-            uaW6wJUcl5().yVuUoYByPj(new FieldDescriptor[uaW6wJUcl5().FieldCount]);
+            CurrentRequest().FieldCount = GetTransport().ReadInt16();
+            CurrentRequest().SetFields(new FieldDescriptor[CurrentRequest().FieldCount]);
             // One bit per field, rounded up to whole bytes. For example, 10 fields take 2 bytes.
-            uaW6wJUcl5().sTcK6KZKAS(new byte[(uaW6wJUcl5().FieldCount + 7) / 8]);
-            uaW6wJUcl5().Y7iKGHVgCI(new System.Collections.ArrayList());
+            CurrentRequest().SetNullMask(new byte[(CurrentRequest().FieldCount + 7) / 8]);
+            CurrentRequest().SetRows(new System.Collections.ArrayList());
             int unnamedColumnIndex = 0;
-            for (int i = 0; i < uaW6wJUcl5().FieldCount; i++)
+            for (int i = 0; i < CurrentRequest().FieldCount; i++)
             {
                 FieldDescriptor descriptor = new FieldDescriptor();
-                descriptor.DWLTGwPKm1 = jlm6njHCLK().leL7KoUrjH();
+                descriptor.Name = GetTransport().ReadString();
                 // Unnamed expressions all arrive as "?column?". They are numbered ?column0?,
                 // ?column1? and so on so the names stay unique.
-                if (descriptor.DWLTGwPKm1 == "?column?")
+                if (descriptor.Name == "?column?")
                 {
-                    descriptor.DWLTGwPKm1 = string.Format("?column{0}?", unnamedColumnIndex++);
+                    descriptor.Name = string.Format("?column{0}?", unnamedColumnIndex++);
                 }
-                descriptor.xTxTAgQlpb = jlm6njHCLK().eYc77pqcJN();
-                descriptor.FOvT7dSdKZ = jlm6njHCLK().AZx76qSROV();
-                descriptor.Br8TTv5eGE = jlm6njHCLK().eYc77pqcJN();
-                descriptor.K1fTUoTKhe = jlm6njHCLK().AZx76qSROV();
-                descriptor.UGgTKrJh8L = jlm6njHCLK().eYc77pqcJN();
-                descriptor.Aj2TEadhQQ = jlm6njHCLK().AZx76qSROV();
+                descriptor.TableOid = GetTransport().ReadInt32();
+                descriptor.ColumnNumber = GetTransport().ReadInt16();
+                descriptor.TypeOid = GetTransport().ReadInt32();
+                descriptor.TypeSize = GetTransport().ReadInt16();
+                descriptor.TypeModifier = GetTransport().ReadInt32();
+                descriptor.FormatCode = GetTransport().ReadInt16();
                 // Types matching either owner-supplied id are forced to type code 17 before the
                 // general mapping runs.
-                if (Owner != null && (Owner.vrWGGog2DX() == descriptor.Br8TTv5eGE || Owner.kE8G7Cm7sv() == descriptor.Br8TTv5eGE))
+                if (Owner != null && (Owner.GetGeometryOid() == descriptor.TypeOid || Owner.GetGeographyOid() == descriptor.TypeOid))
                 {
-                    descriptor.G1TT6odwlX = 17;
+                    descriptor.DbType = 17;
                 }
                 else
                 {
-                    descriptor.G1TT6odwlX = (int)TypeMapper.fYbT8FK7CC(descriptor.Br8TTv5eGE, true);
+                    descriptor.DbType = (int)TypeMapper.GetDbType(descriptor.TypeOid, true);
                 }
                 // The requested result format is replaced: 0 (text) when TypeMapper says the type
                 // needs text, otherwise 1 (binary).
-                if (!EbR60umspE() && !Owner.M3oGPAhtkS())
+                if (!UsesLegacyProtocol() && !Owner.GetUseServerFormats())
                 {
-                    descriptor.Aj2TEadhQQ = (short)(TypeMapper.mdJT3OyXO9(descriptor.G1TT6odwlX) ? 0 : 1);
+                    descriptor.FormatCode = (short)(TypeMapper.IsTextType(descriptor.DbType) ? 0 : 1);
                 }
-                uaW6wJUcl5().PvZUHaHHWW()[i] = descriptor;
+                CurrentRequest().GetFields()[i] = descriptor;
             }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void SendQuery(ExecuteRequest request)
         {
-            dew6iYt1fu(ProtocolState.Executing, request);
+            ChangeState(ProtocolState.Executing, request);
             BeginMessage('Q');
-            jlm6njHCLK().Ggm7oo2ZgC(request.vVsUD4I3Xh());
+            GetTransport().WriteString(request.GetCommandText());
             EndMessage();
-            g6W6eZrh64();
+            Flush();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -770,7 +770,7 @@ namespace Protocol.PostgreSql {
             // colon.
             if (ReadInt32() == 1178686529)
             {
-                string[] array = ("FATA" + jlm6njHCLK().leL7KoUrjH()).Split(new char[]
+                string[] array = ("FATA" + GetTransport().ReadString()).Split(new char[]
 				{
 					':'
 				}, 2);
@@ -807,12 +807,12 @@ namespace Protocol.PostgreSql {
             // dropped.
             while (true)
             {
-                messageType = jlm6njHCLK().X7i7T8Agfk();
+                messageType = GetTransport().ReadChar();
                 if (messageType == '\0')
                 {
                     break;
                 }
-                string value = jlm6njHCLK().leL7KoUrjH();
+                string value = GetTransport().ReadString();
                 switch (messageType)
                 {
                     case 'S':
@@ -870,27 +870,27 @@ namespace Protocol.PostgreSql {
                         break;
                 }
             }
-            // When the request's qBYKUva5d2 flag is set, server positions are moved back by 15 to
+            // When the request's GetAdjustErrorPosition flag is set, server positions are moved back by 15 to
             // point into the caller's command text. Positions below 15 are left unchanged so they
             // never go negative.
-            if (uaW6wJUcl5() != null && uaW6wJUcl5().qBYKUva5d2() && position >= 15)
+            if (CurrentRequest() != null && CurrentRequest().GetAdjustErrorPosition() && position >= 15)
             {
                 position -= 15;
             }
-            return new PgSqlError(severity, sqlstate, text, detail, hint, position, where, file, line, routine, internalPosition, internalQuery, schemaName, tableName, columnName, dataTypeName, constraintName, (uaW6wJUcl5() != null) ? uaW6wJUcl5().vVsUD4I3Xh() : string.Empty);
+            return new PgSqlError(severity, sqlstate, text, detail, hint, position, where, file, line, routine, internalPosition, internalQuery, schemaName, tableName, columnName, dataTypeName, constraintName, (CurrentRequest() != null) ? CurrentRequest().GetCommandText() : string.Empty);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override int ReadBackendPid() {
-            return jlm6njHCLK().eYc77pqcJN();
+            return GetTransport().ReadInt32();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SendFlush()
         {
             WriteFlushMessage();
-            g6W6eZrh64();
-            EyX6PvuLOT(false);
+            Flush();
+            WaitForReady(false);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -898,11 +898,11 @@ namespace Protocol.PostgreSql {
         {
             // Does nothing when the request has no statement name. The name is cleared after the
             // close so the statement is never closed twice.
-            if (!string.IsNullOrEmpty(request.Nu5KxcrLfG()))
+            if (!string.IsNullOrEmpty(request.GetStatementName()))
             {
-                WriteCloseStatement(GetStatementName(request.Nu5KxcrLfG()));
+                WriteCloseStatement(GetStatementName(request.GetStatementName()));
                 Sync(true);
-                request.VFIKskt8cA(string.Empty);
+                request.SetStatementName(string.Empty);
             }
         }
 
@@ -914,7 +914,7 @@ namespace Protocol.PostgreSql {
             {
                 for (int i = 0; i < descriptors.Length; i++)
                 {
-                    if (descriptors[i].Aj2TEadhQQ == 0)
+                    if (descriptors[i].FormatCode == 0)
                     {
                         allBinary = false;
                         break;
@@ -926,18 +926,18 @@ namespace Protocol.PostgreSql {
             // covers an empty or null list too.
             if (allBinary)
             {
-                jlm6njHCLK().i8b7IeFIXN(1);
-                jlm6njHCLK().i8b7IeFIXN(1);
+                GetTransport().WriteInt16(1);
+                GetTransport().WriteInt16(1);
                 return;
             }
             if (descriptors == null)
             {
                 throw new PgSqlException("Error: SendFormatCodes");
             }
-            jlm6njHCLK().i8b7IeFIXN((short)descriptors.Length);
+            GetTransport().WriteInt16((short)descriptors.Length);
             for (int i = 0; i < descriptors.Length; i++)
             {
-                jlm6njHCLK().i8b7IeFIXN(descriptors[i].Aj2TEadhQQ);
+                GetTransport().WriteInt16(descriptors[i].FormatCode);
             }
         }
 
@@ -947,12 +947,12 @@ namespace Protocol.PostgreSql {
             // The CopyInResponse body is read and thrown away so the next message starts at the
             // right byte.
             ReadInt32();
-            jlm6njHCLK().X7i7T8Agfk();
-            int num = jlm6njHCLK().AZx76qSROV();
+            GetTransport().ReadChar();
+            int num = GetTransport().ReadInt16();
             short[] array = new short[num];
             for (int i = 0; i < num; i++)
             {
-                array[i] = jlm6njHCLK().AZx76qSROV();
+                array[i] = GetTransport().ReadInt16();
             }
         }
 
@@ -960,30 +960,30 @@ namespace Protocol.PostgreSql {
         private void ReadParameterDescription()
         {
             int num = ReadInt32();
-            if (uaW6wJUcl5() == null)
+            if (CurrentRequest() == null)
             {
-                jlm6njHCLK().NEO7HPp7IE(num);
+                GetTransport().ReadBytes(num);
                 return;
             }
             // Parameter types are kept per request and used by WriteBind to choose each
             // parameter's format code.
-            uaW6wJUcl5().QwgK5iqTsA(jlm6njHCLK().AZx76qSROV());
-            uaW6wJUcl5().G70Ky9JFgB(new FieldDescriptor[uaW6wJUcl5().oHZKObvnBw()]);
-            for (int i = 0; i < uaW6wJUcl5().oHZKObvnBw(); i++)
+            CurrentRequest().SetParameterCount(GetTransport().ReadInt16());
+            CurrentRequest().SetParameterFields(new FieldDescriptor[CurrentRequest().GetParameterCount()]);
+            for (int i = 0; i < CurrentRequest().GetParameterCount(); i++)
             {
-                uaW6wJUcl5().fsgKB3ecwd()[i] = new FieldDescriptor();
-                int num2 = jlm6njHCLK().eYc77pqcJN();
-                if (Owner != null && (Owner.vrWGGog2DX() == num2 || Owner.kE8G7Cm7sv() == num2))
+                CurrentRequest().GetParameterFields()[i] = new FieldDescriptor();
+                int num2 = GetTransport().ReadInt32();
+                if (Owner != null && (Owner.GetGeometryOid() == num2 || Owner.GetGeographyOid() == num2))
                 {
-                    uaW6wJUcl5().fsgKB3ecwd()[i].G1TT6odwlX = 17;
+                    CurrentRequest().GetParameterFields()[i].DbType = 17;
                 }
                 else
                 {
-                    uaW6wJUcl5().fsgKB3ecwd()[i].G1TT6odwlX = (int)TypeMapper.fYbT8FK7CC(num2, true);
+                    CurrentRequest().GetParameterFields()[i].DbType = (int)TypeMapper.GetDbType(num2, true);
                 }
-                if (!EbR60umspE())
+                if (!UsesLegacyProtocol())
                 {
-                    uaW6wJUcl5().fsgKB3ecwd()[i].Aj2TEadhQQ = (short)(TypeMapper.mdJT3OyXO9(uaW6wJUcl5().fsgKB3ecwd()[i].G1TT6odwlX) ? 0 : 1);
+                    CurrentRequest().GetParameterFields()[i].FormatCode = (short)(TypeMapper.IsTextType(CurrentRequest().GetParameterFields()[i].DbType) ? 0 : 1);
                 }
             }
         }
@@ -999,37 +999,37 @@ namespace Protocol.PostgreSql {
         private void WriteFlushMessage()
         {
             // Flush and Sync have no body, so their length is always 4.
-            jlm6njHCLK().eni7gdWcUM('H');
-            jlm6njHCLK().euW7D9aPfj(4);
+            GetTransport().WriteChar('H');
+            GetTransport().WriteInt32(4);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void WriteSyncMessage()
         {
-            jlm6njHCLK().eni7gdWcUM('S');
-            jlm6njHCLK().euW7D9aPfj(4);
+            GetTransport().WriteChar('S');
+            GetTransport().WriteInt32(4);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void WriteCloseStatement(string statementName) {
             BeginMessage('C');
-            jlm6njHCLK().eni7gdWcUM('S');
-            jlm6njHCLK().Ggm7oo2ZgC(statementName);
+            GetTransport().WriteChar('S');
+            GetTransport().WriteString(statementName);
             EndMessage();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void WriteParseAndDescribe(string statementName, string commandText) {
             BeginMessage('P');
-            jlm6njHCLK().Ggm7oo2ZgC(statementName);
-            jlm6njHCLK().Ggm7oo2ZgC(commandText);
+            GetTransport().WriteString(statementName);
+            GetTransport().WriteString(commandText);
             // Zero parameter types leaves the server to infer every parameter type. Describe then
             // reports them.
-            jlm6njHCLK().i8b7IeFIXN(0);
+            GetTransport().WriteInt16(0);
             EndMessage();
             BeginMessage('D');
-            jlm6njHCLK().eni7gdWcUM('S');
-            jlm6njHCLK().Ggm7oo2ZgC(statementName);
+            GetTransport().WriteChar('S');
+            GetTransport().WriteString(statementName);
             EndMessage();
         }
 
@@ -1038,34 +1038,34 @@ namespace Protocol.PostgreSql {
         {
             int num = (portals != null) ? portals.Length : 0;
             BeginMessage('B');
-            jlm6njHCLK().Ggm7oo2ZgC(GetPortalName(request.Nu5KxcrLfG()));
-            jlm6njHCLK().Ggm7oo2ZgC(GetStatementName(request.Nu5KxcrLfG()));
+            GetTransport().WriteString(GetPortalName(request.GetStatementName()));
+            GetTransport().WriteString(GetStatementName(request.GetStatementName()));
             // Parameter format codes come before the values, and result format codes follow them,
             // as Bind requires.
-            WriteFormatCodes(uaW6wJUcl5().fsgKB3ecwd());
-            jlm6njHCLK().i8b7IeFIXN((short)num);
+            WriteFormatCodes(CurrentRequest().GetParameterFields());
+            GetTransport().WriteInt16((short)num);
             for (int i = 0; i < num; i++)
             {
                 byte[] array = portals[i];
                 if (array != null)
                 {
-                    jlm6njHCLK().euW7D9aPfj(array.Length);
-                    jlm6njHCLK().hqb78dT5eW(array);
+                    GetTransport().WriteInt32(array.Length);
+                    GetTransport().WriteBytes(array);
                     continue;
                 }
                 // A null parameter value is sent as length -1, the protocol's NULL.
-                jlm6njHCLK().euW7D9aPfj(-1);
+                GetTransport().WriteInt32(-1);
             }
-            WriteFormatCodes(uaW6wJUcl5().PvZUHaHHWW());
+            WriteFormatCodes(CurrentRequest().GetFields());
             EndMessage();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void WriteExecute(string portalName, int maxRows) {
             BeginMessage('E');
-            jlm6njHCLK().Ggm7oo2ZgC(portalName);
+            GetTransport().WriteString(portalName);
             // maxRows 0 means no limit. A positive value suspends the portal after that many rows.
-            jlm6njHCLK().euW7D9aPfj(maxRows);
+            GetTransport().WriteInt32(maxRows);
             EndMessage();
         }
     }
