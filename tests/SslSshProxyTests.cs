@@ -46,9 +46,9 @@ namespace Tests
             message[0] = (byte)(length >> 24); message[1] = (byte)(length >> 16); message[2] = (byte)(length >> 8); message[3] = (byte)length;
             message[5] = 3;
             Buffer.BlockCopy(body, 0, message, 8, body.Length);
-            vio.Write2(message, 0, message.Length);
+            vio.Write(message, 0, message.Length);
             byte[] answer = new byte[1];
-            vio.Read2(answer, 0, 1);
+            vio.Read(answer, 0, 1);
             return (char)answer[0];
         }
 

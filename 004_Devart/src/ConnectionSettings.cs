@@ -2,91 +2,91 @@ using Devart.Security;
 
 internal class ConnectionSettings
 {
-    private ProxyConfig owner;
-    private ConnectionKind kind;
-    private string name;
-    private int port;
+    private ProxyConfig keyboardInteractivePrompt;
+    private ConnectionKind hostKeyConfirmation;
     private string host;
-    private string user;
-    private CipherAlgorithm[] entries;
-    private string certificatePath;
-    private string keyPath;
-    private AuthenticationMode secret;
-    private StorageType certStorage;
+    private int port;
+    private string userName;
     private string password;
-    private bool enabled;
+    private CipherAlgorithm[] ciphers;
+    private string certificatePath;
+    private string passphrase;
+    private AuthenticationMode authenticationMode;
+    private StorageType certStorage;
+    private string privateKeyPath;
+    private bool compression;
     private StorageType keyStorage;
-    private int timeout;
+    private int keepAliveInterval;
     private string hostKey;
     private bool strictHostKeyChecking;
 
     public ConnectionSettings(
-        ProxyConfig aOwner,
-        ConnectionKind aKind,
-        string aName,
-        int aPort,
+        ProxyConfig aKeyboardInteractivePrompt,
+        ConnectionKind aHostKeyConfirmation,
         string aHost,
-        string aUser,
-        CipherAlgorithm[] aEntries,
-        string aCertificatePath,
-        string aKeyPath,
-        AuthenticationMode aSecret,
-        StorageType aCertStorage,
+        int aPort,
+        string aUserName,
         string aPassword,
-        bool aEnabled,
+        CipherAlgorithm[] aCiphers,
+        string aCertificatePath,
+        string aPassphrase,
+        AuthenticationMode aAuthenticationMode,
+        StorageType aCertStorage,
+        string aPrivateKeyPath,
+        bool aCompression,
         StorageType aKeyStorage,
-        int aTimeout,
+        int aKeepAliveInterval,
         string aHostKey,
         bool aStrictHostKeyChecking)
     {
-        owner = aOwner;
-        kind = aKind;
-        name = aName;
-        port = aPort;
+        keyboardInteractivePrompt = aKeyboardInteractivePrompt;
+        hostKeyConfirmation = aHostKeyConfirmation;
         host = aHost;
-        user = aUser;
-        entries = aEntries;
-        certificatePath = aCertificatePath;
-        keyPath = aKeyPath;
-        secret = aSecret;
-        certStorage = aCertStorage;
+        port = aPort;
+        userName = aUserName;
         password = aPassword;
-        enabled = aEnabled;
+        ciphers = aCiphers;
+        certificatePath = aCertificatePath;
+        passphrase = aPassphrase;
+        authenticationMode = aAuthenticationMode;
+        certStorage = aCertStorage;
+        privateKeyPath = aPrivateKeyPath;
+        compression = aCompression;
         keyStorage = aKeyStorage;
-        timeout = aTimeout;
+        keepAliveInterval = aKeepAliveInterval;
         hostKey = aHostKey;
         strictHostKeyChecking = aStrictHostKeyChecking;
     }
 
-    public ConnectionKind GetKind() { return kind; }
+    public ConnectionKind GetHostKeyConfirmation() { return hostKeyConfirmation; }
 
-    public ProxyConfig GetOwner() { return owner; }
-
-    public string GetName() { return name; }
-
-    public int GetPort() { return port; }
+    public ProxyConfig GetKeyboardInteractivePrompt() { return keyboardInteractivePrompt; }
 
     public string GetHost() { return host; }
 
-    public string GetUser() { return user; }
+    public int GetPort() { return port; }
 
-    public CipherAlgorithm[] GetEntries() { return entries; }
-
-    public string GetCertificatePath() { return certificatePath; }
-
-    public string GetKeyPath() { return keyPath; }
-
-    public AuthenticationMode GetSecret() { return secret; }
-
-    public StorageType GetCertStorage() { return certStorage; }
+    public string GetUserName() { return userName; }
 
     public string GetPassword() { return password; }
 
-    public bool IsEnabled() { return enabled; }
+    public CipherAlgorithm[] GetCiphers() { return ciphers; }
+
+    public string GetCertificatePath() { return certificatePath; }
+
+    public string GetPassphrase() { return passphrase; }
+
+    public AuthenticationMode GetAuthenticationMode() { return authenticationMode; }
+
+    public StorageType GetCertStorage() { return certStorage; }
+
+    public string GetPrivateKeyPath() { return privateKeyPath; }
+
+    public bool IsCompressionEnabled() { return compression; }
 
     public StorageType GetKeyStorage() { return keyStorage; }
 
-    public int GetTimeout() { return timeout; }
+    public int GetKeepAliveInterval() { return keepAliveInterval; }
 
     public string GetHostKey() { return hostKey; }
 

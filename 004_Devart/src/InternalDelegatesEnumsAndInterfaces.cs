@@ -578,11 +578,11 @@ internal interface ISigner
 }
 internal interface IKeyEncodable
 {
-    void Verify(byte[] data, byte[] signature);
+    void Verify(byte[] signature, byte[] data);
 }
 internal interface IKeyWriter
 {
-    void WriteMessage(BigNumber value);
+    void WriteMpInt(BigNumber value);
     void WriteBlob(byte[] value);
 }
 internal enum ByteOrderMark

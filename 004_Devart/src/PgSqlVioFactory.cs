@@ -13,23 +13,23 @@ internal static class PgSqlVioFactory
 
 	/// <param name="timeout">connection timeout in seconds, 0 for none</param>
 	/// <param name="deferConnect">TcpVio's deferred connect (host names resolved by TcpClient.Connect)</param>
-	public static Vio Open(string host, int port, int timeout, SslOptions ssl, SshOptions ssh, ProxyConfig prompt, ConnectionKind hostKey, ProxyOptions proxy, int keepAlive, bool deferConnect)
+	public static Vio Open(string host, int port, int timeout, SslOptions ssl, SshOptions ssh, ProxyConfig prompt, ConnectionKind hostKeyConfirmation, ProxyOptions proxy, int keepAlive, bool deferConnect)
 	{
 		int timeoutMs = timeout > 0 ? timeout * 1000 : 0;
 		if (ssh != null)
 		{
 			SshMySqlConnection tunnel = new SshMySqlConnection(host, port);
 			if (ssh.Host != string.Empty)
-				tunnel.SetLocalHost(ssh.Host);
-			tunnel.SetMode(ssh.Port);
+				tunnel.SetSshHost(ssh.Host);
+			tunnel.SetSshPort(ssh.Port);
 			tunnel.SetSshUser(ssh.User);
 			tunnel.SetSshPassword(ssh.Password);
 			tunnel.SetCiphers(ssh.CipherList);
 			tunnel.SetPrivateKeyUrl(ssh.PrivateKey);
 			tunnel.SetKeyPassphrase(ssh.Passphrase);
 			tunnel.SetAuthentication(ssh.GetAuthMethod());
-			tunnel.SetProxy(prompt);
-			tunnel.SetTunnel(hostKey);
+			tunnel.SetKeyboardInteractivePrompt(prompt);
+			tunnel.SetHostKeyConfirmation(hostKeyConfirmation);
 			tunnel.SetHostKey(ssh.HostKey);
 			tunnel.SetStrictHostKeyChecking(ssh.StrictHostKeyChecking);
 			tunnel.SetKeepAliveInterval(keepAlive);
@@ -47,9 +47,9 @@ internal static class PgSqlVioFactory
 			return tcp;
 
 		byte[] request = { 0, 0, 0, 8, unchecked((byte)(SslRequestCode >> 24)), unchecked((byte)(SslRequestCode >> 16)), unchecked((byte)(SslRequestCode >> 8)), unchecked((byte)SslRequestCode) };
-		tcp.Write2(request, 0, request.Length);
+		tcp.Write(request, 0, request.Length);
 		byte[] answer = new byte[1];
-		tcp.Read2(answer, 0, 1);
+		tcp.Read(answer, 0, 1);
 		if (answer[0] != 'S')
 		{
 			if (ssl.SslMode == SslMode.Require)
@@ -66,7 +66,7 @@ internal static class PgSqlVioFactory
 			provider.LoadCaCertificate(ssl.CACert);
 			provider.LoadClientCertificate(ssl.Cert, ssl.Key);
 			provider.SetTlsVersion(ssl.TlsProtocol);
-			provider.SetTargetHost(ssl.CipherList);
+			provider.SetCipherList(ssl.CipherList);
 			provider.Open();
 			provider.SetSecured(true);
 		}

@@ -58,9 +58,9 @@ internal class RsaPrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 
 	public byte[] SignPkcs1Sha1(byte[] data) {
 		byte[] hash = new System.Security.Cryptography.SHA1CryptoServiceProvider().ComputeHash(data);
-		byte[] digestInfo = new byte[hash.Length + Pkcs1Constants.a.Length];
-		System.Array.Copy(Pkcs1Constants.a, 0, digestInfo, 0, Pkcs1Constants.a.Length);
-		System.Array.Copy(hash, 0, digestInfo, Pkcs1Constants.a.Length, hash.Length);
+		byte[] digestInfo = new byte[hash.Length + Pkcs1Constants.Sha1DigestInfoPrefix.Length];
+		System.Array.Copy(Pkcs1Constants.Sha1DigestInfoPrefix, 0, digestInfo, 0, Pkcs1Constants.Sha1DigestInfoPrefix.Length);
+		System.Array.Copy(hash, 0, digestInfo, Pkcs1Constants.Sha1DigestInfoPrefix.Length, hash.Length);
 		BigNumber padded = new BigNumber(digestInfo);
 		int blockLength = (this.publicKey.exponent.f() + 7) / 8;
 		padded = Pkcs1Padding.PadFixed(padded, blockLength);

@@ -39,19 +39,19 @@ internal class RsaPublicKey : PublicKeyBase, IKeyEncodable {
 
 	public void VerifyPkcs1(byte[] signature, byte[] hash) {
 		byte[] decoded = Pkcs1Padding.Unpad(this.ApplyPublicKey(signature), 1).k();
-		if (decoded.Length != Pkcs1Constants.a.Length + hash.Length) {
+		if (decoded.Length != Pkcs1Constants.Sha1DigestInfoPrefix.Length + hash.Length) {
 			throw new SignatureException("result is too short");
 		}
 		byte[] expected = new byte[decoded.Length];
-		Buffer.BlockCopy(Pkcs1Constants.a, 0, expected, 0, Pkcs1Constants.a.Length);
-		Buffer.BlockCopy(hash, 0, expected, Pkcs1Constants.a.Length, hash.Length);
-		if (ConstantTimeComparer.a(expected, decoded) != 0) {
+		Buffer.BlockCopy(Pkcs1Constants.Sha1DigestInfoPrefix, 0, expected, 0, Pkcs1Constants.Sha1DigestInfoPrefix.Length);
+		Buffer.BlockCopy(hash, 0, expected, Pkcs1Constants.Sha1DigestInfoPrefix.Length, hash.Length);
+		if (ConstantTimeComparer.Compare(expected, decoded) != 0) {
 			throw new SignatureException("failed to verify");
 		}
 	}
 
 	public override void WriteTo(IKeyWriter writer) {
-		writer.WriteMessage(this.modulus);
-		writer.WriteMessage(this.exponent);
+		writer.WriteMpInt(this.modulus);
+		writer.WriteMpInt(this.exponent);
 	}
 }

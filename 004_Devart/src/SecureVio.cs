@@ -361,7 +361,7 @@ internal class SecureVio : SecureProviderBase
 	}
 
 	//------------------------------------------------------------------------------
-	public override void SetTargetHost(string protectionLevel)
+	public override void SetCipherList(string protectionLevel)
 	{
 		config.Set(CipherSuite.Medium | ProcessProtectionLevel(protectionLevel));
 	}

@@ -6,7 +6,7 @@ internal abstract class BufferReader
 {
     protected byte[] Bytes;
     protected int Cursor;
-    public abstract BigNumber ReadMessage();
+    public abstract BigNumber ReadMpInt();
     public BufferReader(byte[] input)
     {
         Bytes = input;
@@ -102,7 +102,7 @@ internal abstract class ByteBufferWriter : IKeyWriter
     private int m_length;
     private int m_capacity;
 
-    public abstract void WriteMessage(BigNumber bigNumber);
+    public abstract void WriteMpInt(BigNumber bigNumber);
 
     public ByteBufferWriter()
     {
@@ -210,7 +210,7 @@ internal abstract class MemoryStreamWriter : IKeyWriter
 {
     protected System.IO.MemoryStream Stream;
 
-    public abstract void WriteMessage(BigNumber bigNumber);
+    public abstract void WriteMpInt(BigNumber bigNumber);
 
     public MemoryStreamWriter()
     {
@@ -287,7 +287,7 @@ internal class Asn1Reader : BufferReader
         : base(input)
     { }
 
-    public BigNumber ReadMpInt()
+    public BigNumber ReadBitLengthMpInt()
     {
         int numBits = (ReadInt() + 7) / 8;
         return new BigNumber(ReadBytes(numBits));
@@ -338,7 +338,7 @@ internal class Asn1Reader : BufferReader
         return new BigNumber(ReadBytes(length));
     }
 
-    public override BigNumber ReadMessage()
+    public override BigNumber ReadMpInt()
     {
         return new BigNumber(ReadBlob());
     }
@@ -351,7 +351,7 @@ internal class Asn1Reader : BufferReader
 
 internal class MpIntBufferWriter : ByteBufferWriter
 {
-    public override void WriteMessage(BigNumber bigNumber)
+    public override void WriteMpInt(BigNumber bigNumber)
     {
         byte[] bytes = bigNumber.GetBytes();
         int length = bytes.Length;
@@ -365,7 +365,7 @@ internal class MpIntBufferWriter : ByteBufferWriter
         Write(bytes);
     }
 
-    public void WriteBuffer(BigNumber bigNumber)
+    public void WriteBitLengthMpInt(BigNumber bigNumber)
     {
         WriteInt(bigNumber.NumBits);
         Write(bigNumber.GetBytes());

@@ -21,7 +21,7 @@ internal abstract class AsyncOperation
         Completion.Set();
     }
 
-    public virtual void Cancel()
+    public virtual void Succeed()
     {
         Outcome = OperationState.Success;
         Completion.Set();
@@ -117,7 +117,7 @@ internal class VersionExchange : AsyncOperation, IProtocolHandler, IVersionReade
                         "The protocol version of server is not compatible with Ssh2");
             }
             stream.Shrink();
-            Cancel();
+            Succeed();
         }
         catch (System.Exception exc)
         {

@@ -140,7 +140,7 @@ internal class PacketBuffer
     }
 
     /// <summary>Makes room for count more bytes after Count.</summary>
-    public void KeepBytes(int count)
+    public void MakeRoom(int count)
     {
         Shrink();
         if (Buffer.Length - Count < count)
@@ -354,13 +354,13 @@ internal class HmacAdapter : Hmac
 internal static class Pkcs1Constants
 {
     /// <summary>DER DigestInfo prefix of a SHA-1 hash (RFC 8017, 9.2).</summary>
-    public static readonly byte[] a = { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2b, 0x0e, 0x03, 0x02, 0x1a, 0x05, 0x00, 0x04, 0x14 };
+    public static readonly byte[] Sha1DigestInfoPrefix = { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2b, 0x0e, 0x03, 0x02, 0x1a, 0x05, 0x00, 0x04, 0x14 };
 }
 
 internal static class ConstantTimeComparer
 {
     /// <summary>Compares in constant time; 0 means equal.</summary>
-    public static int a(byte[] x, byte[] y)
+    public static int Compare(byte[] x, byte[] y)
     {
         if (x.Length != y.Length)
             return 1;
@@ -376,7 +376,7 @@ internal static class ConstantTimeComparer
 /// </summary>
 internal static class SshClientFactory
 {
-    public static SshClient a(ConnectionSettings settings)
+    public static SshClient Connect(ConnectionSettings settings)
     {
         SshClient client = new SshClient(settings);
         try
@@ -399,7 +399,7 @@ internal static class SshClientFactory
 internal class SshClient
 {
     /// <summary>Default SSH port.</summary>
-    public static int g = 22;
+    public static int DefaultPort = 22;
 
     private const int LocalWindow = 0x200000;
     private const int LocalMaxPacket = 0x8000;
@@ -427,16 +427,14 @@ internal class SshClient
     {
         this.settings = settings;
         session = new SessionSettings();
-        // ConnectionSettings is filled positionally by SshMySqlConnection: GetName() holds the SSH host,
-        // GetHost() the user, GetUser() the password, GetKeyPath() the passphrase and GetPassword() the key path.
-        session.Host = settings.GetName();
-        session.Port = settings.GetPort() != 0 ? settings.GetPort() : g;
-        session.UserName = settings.GetHost();
-        session.Password = settings.GetUser();
-        session.KeyFile = settings.GetPassword();
+        session.Host = settings.GetHost();
+        session.Port = settings.GetPort() != 0 ? settings.GetPort() : DefaultPort;
+        session.UserName = settings.GetUserName();
+        session.Password = settings.GetPassword();
+        session.KeyFile = settings.GetPrivateKeyPath();
         session.KeyStorage = settings.GetKeyStorage();
-        if (settings.GetEntries() != null && settings.GetEntries().Length > 0)
-            session.Ciphers = settings.GetEntries();
+        if (settings.GetCiphers() != null && settings.GetCiphers().Length > 0)
+            session.Ciphers = settings.GetCiphers();
     }
 
     internal void Connect()
@@ -447,8 +445,8 @@ internal class SshClient
         else
             socket.Connect(session.Host, session.Port);
         socket.NoDelay = true;
-        if (settings.GetTimeout() > 0)
-            SocketOptions.SetKeepAlive(socket, settings.GetTimeout());
+        if (settings.GetKeepAliveInterval() > 0)
+            SocketOptions.SetKeepAlive(socket, settings.GetKeepAliveInterval());
 
         ExchangeVersions();
         ExchangeKeys(null);
@@ -485,7 +483,7 @@ internal class SshClient
     }
 
     /// <summary>Opens a direct-tcpip channel to host:port as seen from the SSH server.</summary>
-    public SshTransport h(string host, int port)
+    public SshTransport OpenDirectTcpIp(string host, int port)
     {
         SshChannel channel;
         lock (channels)
@@ -524,7 +522,7 @@ internal class SshClient
             PacketBuffer line = new PacketBuffer();
             while (line.Count == 0 || line.Buffer[line.Count - 1] != '\n')
             {
-                line.KeepBytes(1);
+                line.MakeRoom(1);
                 line.Buffer[line.Count++] = ReadByteRaw();
                 if (line.Count > 8192)
                     throw new CipherNotSupportedException(PgSqlResources.GetString("NotSSHServer"));
@@ -653,8 +651,8 @@ internal class SshClient
             SendPacket(w.ToArray());
             r = new Asn1Reader(ReceivePacket(PacketTypeSsh2.KexDhGexGroup));
             r.ReadByte();
-            prime = r.ReadMessage();
-            generator = r.ReadMessage();
+            prime = r.ReadMpInt();
+            generator = r.ReadMpInt();
         }
         else
         {
@@ -668,13 +666,13 @@ internal class SshClient
         BigNumber e = generator.r(x, prime);
         w = new MpIntBufferWriter();
         w.WriteType(method.IsGroupExchange ? PacketTypeSsh2.KexDhGexInit : PacketTypeSsh2.KexDhInit);
-        w.WriteMessage(e);
+        w.WriteMpInt(e);
         SendPacket(w.ToArray());
 
         r = new Asn1Reader(ReceivePacket(method.IsGroupExchange ? PacketTypeSsh2.KexDhGexReply : PacketTypeSsh2.KexDhReply));
         r.ReadByte();
         byte[] hostKey = r.ReadBlob();
-        BigNumber f = r.ReadMessage();
+        BigNumber f = r.ReadMpInt();
         byte[] signature = r.ReadBlob();
         BigNumber sharedSecret = f.r(x, prime);
 
@@ -684,12 +682,12 @@ internal class SshClient
             exchangeHash.WriteInt(minBits);
             exchangeHash.WriteInt(preferredBits);
             exchangeHash.WriteInt(maxBits);
-            exchangeHash.WriteMessage(prime);
-            exchangeHash.WriteMessage(generator);
+            exchangeHash.WriteMpInt(prime);
+            exchangeHash.WriteMpInt(generator);
         }
-        exchangeHash.WriteMessage(e);
-        exchangeHash.WriteMessage(f);
-        exchangeHash.WriteMessage(sharedSecret);
+        exchangeHash.WriteMpInt(e);
+        exchangeHash.WriteMpInt(f);
+        exchangeHash.WriteMpInt(sharedSecret);
         byte[] h;
         using (HashAlgorithm hash = method.CreateHash())
             h = hash.ComputeHash(exchangeHash.ToArray());
@@ -705,7 +703,7 @@ internal class SshClient
         ReceivePacket(PacketTypeSsh2.NewKeys);
 
         MpIntBufferWriter secret = new MpIntBufferWriter();
-        secret.WriteMessage(sharedSecret);
+        secret.WriteMpInt(sharedSecret);
         byte[] k = secret.ToArray();
         CipherAlgorithm cs = CipherFactory.ParseAlgorithm(cipherCs);
         CipherAlgorithm sc = CipherFactory.ParseAlgorithm(cipherSc);
@@ -779,8 +777,8 @@ internal class SshClient
             }
             else
             {
-                BigNumber exponent = keyReader.ReadMessage();
-                BigNumber modulus = keyReader.ReadMessage();
+                BigNumber exponent = keyReader.ReadMpInt();
+                BigNumber modulus = keyReader.ReadMpInt();
                 // RsaPublicKey keeps e in its "modulus" field and n in its "exponent" field
                 RsaPublicKey key = new RsaPublicKey(exponent, modulus);
                 byte[] hash;
@@ -797,7 +795,7 @@ internal class SshClient
         if (serverHostKey != null)
         {
             // re-keying: the server must keep its host key
-            if (ConstantTimeComparer.a(serverHostKey, hostKey) != 0)
+            if (ConstantTimeComparer.Compare(serverHostKey, hostKey) != 0)
                 throw new CipherNotSupportedException("The SSH server's host key changed during the session.");
             return;
         }
@@ -820,7 +818,7 @@ internal class SshClient
             if (settings.IsStrictHostKeyChecking())
                 throw new CipherNotSupportedException(warning);
         }
-        ConnectionKind confirm = settings.GetKind();
+        ConnectionKind confirm = settings.GetHostKeyConfirmation();
         if (confirm != null)
         {
             SshHostKeyConfirmation confirmation = SshHostKeyConfirmation.Confirm;
@@ -842,7 +840,7 @@ internal class SshClient
         SendPacket(w.ToArray());
         ReceivePacket(PacketTypeSsh2.ServiceAccept);
 
-        AuthenticationMode mode = settings.GetSecret();
+        AuthenticationMode mode = settings.GetAuthenticationMode();
         w = new MpIntBufferWriter();
         w.WriteType(PacketTypeSsh2.UserAuthRequest);
         w.WriteString(session.UserName ?? "");
@@ -905,7 +903,7 @@ internal class SshClient
                     prompts[i] = ReadString(r);
                     r.ReadBool();
                 }
-                ProxyConfig prompt = settings.GetOwner();
+                ProxyConfig prompt = settings.GetKeyboardInteractivePrompt();
                 if (prompt != null && count > 0)
                     prompt(name, instruction, prompts, responses);
                 // prompts the callback left unanswered get the SSH password
@@ -947,7 +945,7 @@ internal class SshClient
         RSAParameters p;
         try
         {
-            p = RsaKeyLoading.RsaKeyReader.ParsePrivateKey(pem, settings.GetKeyPath());
+            p = RsaKeyLoading.RsaKeyReader.ParsePrivateKey(pem, settings.GetPassphrase());
         }
         catch (Exception ex)
         {
@@ -1017,7 +1015,7 @@ internal class SshClient
 
     private void Fill(int count)
     {
-        input.KeepBytes(count);
+        input.MakeRoom(count);
         while (input.Count - input.Position < count)
         {
             int read = socket.Receive(input.Buffer, input.Count, input.Buffer.Length - input.Count, SocketFlags.None);
@@ -1067,7 +1065,7 @@ internal class SshClient
                 byte[] mac = ComputeMac(decryptor, receiveSequence, packet, packet.Length);
                 byte[] received = new byte[macSize];
                 Buffer.BlockCopy(input.Buffer, input.Position + packet.Length, received, 0, macSize);
-                if (ConstantTimeComparer.a(mac, received) != 0)
+                if (ConstantTimeComparer.Compare(mac, received) != 0)
                     throw new CipherNotSupportedException("SSH packet MAC is invalid.");
             }
             pendingBlock = null;
@@ -1187,7 +1185,7 @@ internal class ChannelStream
 
     internal void Append(byte[] data)
     {
-        buffer.KeepBytes(data.Length);
+        buffer.MakeRoom(data.Length);
         Buffer.BlockCopy(data, 0, buffer.Buffer, buffer.Count, data.Length);
         buffer.Count += data.Length;
         packets++;

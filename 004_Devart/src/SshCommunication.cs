@@ -32,7 +32,7 @@ internal class SocketTransport : Transport
     bool stopRead;
     const int MaxBytesPerStream = 0x10000;
 
-    PacketBuffer sshStream;
+    PacketBuffer receiveBuffer;
 
     internal SocketTransport(System.Net.Sockets.Socket socket, IProtocolHandler handler)
         : base(handler)
@@ -40,7 +40,7 @@ internal class SocketTransport : Transport
         this.socket = socket;
         byteBuffer = new byte[MaxBytesPerStream];
         stopRead = false;
-        sshStream = new PacketBuffer();
+        receiveBuffer = new PacketBuffer();
     }
 
     internal override void Send(byte[] bytes, int start, int length)
@@ -78,8 +78,8 @@ internal class SocketTransport : Transport
             Handler.OnComplete();
             return;
         }
-        sshStream.KeepBytes(1024);
-        socket.BeginReceive(sshStream.Buffer, sshStream.Count, sshStream.Buffer.Length - sshStream.Count, SocketFlags.None, new AsyncCallback(Callback), null);
+        receiveBuffer.MakeRoom(1024);
+        socket.BeginReceive(receiveBuffer.Buffer, receiveBuffer.Count, receiveBuffer.Buffer.Length - receiveBuffer.Count, SocketFlags.None, new AsyncCallback(Callback), null);
     }
 
     private void Callback(System.IAsyncResult asyncResult)
@@ -92,21 +92,21 @@ internal class SocketTransport : Transport
         int packetLength = 0;
         try
         {
-            int readedbytes = socket.EndReceive(asyncResult);
-            if (readedbytes > 0)
+            int bytesRead = socket.EndReceive(asyncResult);
+            if (bytesRead > 0)
             {
-                sshStream.Count += readedbytes;
-                Handler.ProcessInput(sshStream, out packetLength);
+                receiveBuffer.Count += bytesRead;
+                Handler.ProcessInput(receiveBuffer, out packetLength);
                 while (packetLength > 0)
                 {
                     if (packetLength > 35840)
                         throw new System.Exception(string.Format("Invalide packet size: {0}", packetLength));
 
-                    sshStream.KeepBytes(packetLength);
-                    readedbytes = socket.Receive(sshStream.Buffer, sshStream.Count, packetLength, SocketFlags.None);
-                    sshStream.Count += readedbytes;
+                    receiveBuffer.MakeRoom(packetLength);
+                    bytesRead = socket.Receive(receiveBuffer.Buffer, receiveBuffer.Count, packetLength, SocketFlags.None);
+                    receiveBuffer.Count += bytesRead;
 
-                    Handler.ProcessInput(sshStream, out packetLength);
+                    Handler.ProcessInput(receiveBuffer, out packetLength);
                 } 
                 if (stopRead)
                 {
@@ -115,7 +115,7 @@ internal class SocketTransport : Transport
                 }
                 BeginReceive();
             }
-            else if (readedbytes < 0)
+            else if (bytesRead < 0)
             {
                 socket.BeginReceive(byteBuffer, 0, byteBuffer.Length, SocketFlags.None,
                     new AsyncCallback(Callback), null);
@@ -138,7 +138,7 @@ internal class SocketTransport : Transport
 
 internal class ChannelTransport : Transport, IChannelEvents
 {
-    private SshChannel inform;
+    private SshChannel channel;
     bool ready;
 
     internal ChannelTransport(IProtocolHandler handler)
@@ -149,31 +149,31 @@ internal class ChannelTransport : Transport, IChannelEvents
 
     internal SshChannel Channel
     {
-        get { return inform; }
-        set { inform = value; }
+        get { return channel; }
+        set { channel = value; }
     }
 
     internal override void Send(byte[] bytes, int start, int length)
     {
-        if (!ready || inform == null)
+        if (!ready || channel == null)
             throw new CipherNotSupportedException("Channel not ready.");
 
-        inform.Send(bytes, start, length);
+        channel.Send(bytes, start, length);
     }
 
     internal override void SendByte(byte singleByte)
     {
-        if (!ready || inform == null)
+        if (!ready || channel == null)
             throw new CipherNotSupportedException("Channel not ready.");
 
-        inform.Write(new byte[] { singleByte });
+        channel.Write(new byte[] { singleByte });
     }
 
     internal override bool HasData
     {
         get
         {
-            return inform.Stream.DataAvailable;
+            return channel.Stream.DataAvailable;
         }
     }
 
@@ -183,13 +183,13 @@ internal class ChannelTransport : Transport, IChannelEvents
 
     internal override void Close()
     {
-        if (!ready || inform == null)
+        if (!ready || channel == null)
             throw new CipherNotSupportedException("channel not ready");
 
-        inform.SendClose();
-        if (inform.Stream.SshPacketsOnStream <= 1)
+        channel.SendClose();
+        if (channel.Stream.SshPacketsOnStream <= 1)
         {
-            inform.Stream.Shrink();
+            channel.Stream.Shrink();
         }
     }
 

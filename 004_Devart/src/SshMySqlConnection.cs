@@ -8,8 +8,8 @@ internal class SshMySqlConnection : BufferedVio
 {
   private string _host;
   private int _port;
-  private string _localHost;
-  private int _mode;
+  private string _sshHost;
+  private int _sshPort;
   private string _privateKeyUrl;
   private string _sshUser;
   private string _sshPassword;
@@ -20,8 +20,8 @@ internal class SshMySqlConnection : BufferedVio
   private bool _compression;
   private SshTransport _transport;
   private int _timeout;
-  private ProxyConfig _proxy;
-  private ConnectionKind _tunnel;
+  private ProxyConfig _keyboardInteractivePrompt;
+  private ConnectionKind _hostKeyConfirmation;
   private int _keepAliveInterval;
   private string _hostKey;
   private bool _strictHostKeyChecking;
@@ -31,8 +31,8 @@ internal class SshMySqlConnection : BufferedVio
   {
     _host = aHost;
     _port = aPort;
-    _localHost = "localhost";
-    _mode = SshClient.g;
+    _sshHost = "localhost";
+    _sshPort = SshClient.DefaultPort;
     _authentication = AuthenticationMode.Password;
   }
 
@@ -53,7 +53,7 @@ internal class SshMySqlConnection : BufferedVio
 
   protected override void Connect()
   {
-    _mode = _mode != 0 ? _mode : SshClient.g;
+    _sshPort = _sshPort != 0 ? _sshPort : SshClient.DefaultPort;
     CipherAlgorithm[] ciphers = ParseCiphers(_ciphers);
 
     string certificatePath, keyPath;
@@ -62,12 +62,12 @@ internal class SshMySqlConnection : BufferedVio
     StorageType keyStorage;
     ParseKeyUrl(_privateKeyUrl, out keyStorage, out keyPath);
 
-    ConnectionSettings settings = new ConnectionSettings(_proxy, _tunnel, _localHost, _mode, _sshUser, _sshPassword, ciphers, certificatePath, _keyPassphrase, _authentication, certificateStorage, keyPath, _compression, keyStorage, _keepAliveInterval, _hostKey, _strictHostKeyChecking);
+    ConnectionSettings settings = new ConnectionSettings(_keyboardInteractivePrompt, _hostKeyConfirmation, _sshHost, _sshPort, _sshUser, _sshPassword, ciphers, certificatePath, _keyPassphrase, _authentication, certificateStorage, keyPath, _compression, keyStorage, _keepAliveInterval, _hostKey, _strictHostKeyChecking);
 
     timeoutDetails = "ConnectoToSSHServer";
-    SshClient client = SshClientFactory.a(settings);
+    SshClient client = SshClientFactory.Connect(settings);
     timeoutDetails = "ConnectoToMySqlServer";
-    _transport = client.h(_host, _port);
+    _transport = client.OpenDirectTcpIp(_host, _port);
     _transport.d(_timeout);
 
     int remaining = _timeout + 1;
@@ -236,24 +236,24 @@ internal class SshMySqlConnection : BufferedVio
 
   #region AutoGen properties
 
-  public string GetLocalHost()
+  public string GetSshHost()
   {
-    return _localHost;
+    return _sshHost;
   }
 
-  public void SetLocalHost(string value)
+  public void SetSshHost(string value)
   {
-    _localHost = value;
+    _sshHost = value;
   }
 
-  public int GetMode()
+  public int GetSshPort()
   {
-    return _mode;
+    return _sshPort;
   }
 
-  public void SetMode(int value)
+  public void SetSshPort(int value)
   {
-    _mode = value;
+    _sshPort = value;
   }
 
   public string GetSshUser()
@@ -301,24 +301,24 @@ internal class SshMySqlConnection : BufferedVio
     _authentication = value;
   }
 
-  public ProxyConfig GetProxy()
+  public ProxyConfig GetKeyboardInteractivePrompt()
   {
-    return _proxy;
+    return _keyboardInteractivePrompt;
   }
 
-  public void SetProxy(ProxyConfig value)
+  public void SetKeyboardInteractivePrompt(ProxyConfig value)
   {
-    _proxy = value;
+    _keyboardInteractivePrompt = value;
   }
 
-  public ConnectionKind GetTunnel()
+  public ConnectionKind GetHostKeyConfirmation()
   {
-    return _tunnel;
+    return _hostKeyConfirmation;
   }
 
-  public void SetTunnel(ConnectionKind value)
+  public void SetHostKeyConfirmation(ConnectionKind value)
   {
-    _tunnel = value;
+    _hostKeyConfirmation = value;
   }
 
   public string GetPrivateKeyUrl()

@@ -321,16 +321,16 @@ internal class SslProvider : SecureProviderBase
       RSAParameters rsaParameters = new RSAParameters();
 
       BigNumber modulus = new BigNumber(key.Modulus);
-      ptNLf0yWv3Q8m42O3kI.WordState sizes = RsaKeyLoading.RsaKeyReader.CreateWordState((uint)modulus.f());
+      RsaKeyLoading.WordState sizes = RsaKeyLoading.RsaKeyReader.CreateWordState((uint)modulus.f());
 
-      rsaParameters.Modulus = TakeLastBytes(key.Modulus, (int)sizes.u());
-      rsaParameters.Exponent = TakeLastBytes(key.Exponent, (int)sizes.t());
-      rsaParameters.D = TakeLastBytes(key.D, (int)sizes.aa());
-      rsaParameters.P = TakeLastBytes(key.P, (int)sizes.v());
-      rsaParameters.Q = TakeLastBytes(key.Q, (int)sizes.w());
-      rsaParameters.DP = TakeLastBytes(key.DP, (int)sizes.x());
-      rsaParameters.DQ = TakeLastBytes(key.DQ, (int)sizes.y());
-      rsaParameters.InverseQ = TakeLastBytes(key.InverseQ, (int)sizes.z());
+      rsaParameters.Modulus = TakeLastBytes(key.Modulus, (int)sizes.ModulusSize());
+      rsaParameters.Exponent = TakeLastBytes(key.Exponent, (int)sizes.ExponentSize());
+      rsaParameters.D = TakeLastBytes(key.D, (int)sizes.DSize());
+      rsaParameters.P = TakeLastBytes(key.P, (int)sizes.PSize());
+      rsaParameters.Q = TakeLastBytes(key.Q, (int)sizes.QSize());
+      rsaParameters.DP = TakeLastBytes(key.DP, (int)sizes.DPSize());
+      rsaParameters.DQ = TakeLastBytes(key.DQ, (int)sizes.DQSize());
+      rsaParameters.InverseQ = TakeLastBytes(key.InverseQ, (int)sizes.InverseQSize());
 
       return rsaParameters;
     }
@@ -478,7 +478,7 @@ internal abstract class SecureProviderBase : BufferedVio
     return base.IsConnected() && Owner.IsConnected();
   }
 
-  public virtual void SetTargetHost(string host)
+  public virtual void SetCipherList(string cipherList)
   {
   }
 

@@ -16,7 +16,7 @@ internal class TcpVio : ProxyVio
 	private int keepAliveTimeSec;
 	private TcpClient client;
 	private Stream stream;
-	private bool isBlocking;
+	private bool deferConnect;
 	private int readTimeout;
 
 	public TcpVio(string host, int port)
@@ -39,7 +39,7 @@ internal class TcpVio : ProxyVio
 	/// </summary>
 	public bool IsDeferConnect()
 	{
-		return isBlocking;
+		return deferConnect;
 	}
 
 	/// <summary>
@@ -47,7 +47,7 @@ internal class TcpVio : ProxyVio
 	/// </summary>
 	public void SetDeferConnect(bool value)
 	{
-		isBlocking = value;
+		deferConnect = value;
 	}
 
 	/// <summary>

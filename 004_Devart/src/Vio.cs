@@ -54,7 +54,7 @@ internal abstract class Vio
     /// <param name="buffer">array of bytes</param>
     /// <param name="offset">zero-based byte offset in buffer at which to begin reading</param>
     /// <param name="count">the maximum number of bytes to read</param>
-    public int Read2(byte[] buffer, int offset, int count)
+    public int Read(byte[] buffer, int offset, int count)
     {
         try
         {
@@ -75,7 +75,7 @@ internal abstract class Vio
     /// <param name="buffer">array of bytes</param>
     /// <param name="offset">zero-based byte offset in buffer at which to begin writing</param>
     /// <param name="count">the number of bytes to write</param>
-    public void Write2(byte[] buffer, int offset, int count)
+    public void Write(byte[] buffer, int offset, int count)
     {
         try
         {
@@ -113,11 +113,11 @@ internal abstract class Vio
     /// </summary>
     public virtual ErrorSink GetErrorHandler()
     {
-        if (logger == null)
+        if (errorHandler == null)
         {
-            logger = ErrorSink.Empty;
+            errorHandler = ErrorSink.Empty;
         }
-        return logger;
+        return errorHandler;
     }
 
     /// <summary>
@@ -125,7 +125,7 @@ internal abstract class Vio
     /// </summary>
     public virtual void SetErrorHandler(ErrorSink value)
     {
-        logger = value;
+        errorHandler = value;
     }
 
     /// <summary>
@@ -146,7 +146,7 @@ internal abstract class Vio
         userAgent = value;
     }
 
-    private ErrorSink logger = null;
+    private ErrorSink errorHandler = null;
     private bool isOpen = false;
     private string userAgent;
 

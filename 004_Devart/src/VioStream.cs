@@ -6,21 +6,21 @@ using System.IO;
 /// </summary>
 internal class VioStream : Stream
 {
-	private Vio viostream;
+	private Vio vio;
 
-	public VioStream(Vio stream)
+	public VioStream(Vio vio)
 	{
-		viostream = stream;
+		this.vio = vio;
 	}
 
 	public override int Read(byte[] buffer, int offset, int count)
 	{
-		return viostream.Read2(buffer, offset, count);
+		return vio.Read(buffer, offset, count);
 	}
 
 	public override void Write(byte[] buffer, int offset, int count)
 	{
-		viostream.Write2(buffer, offset, count);
+		vio.Write(buffer, offset, count);
 	}
 
 	public override long Seek(long offset, SeekOrigin origin)

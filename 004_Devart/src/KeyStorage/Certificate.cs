@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
-namespace F9HUOBypIXGEfPaH1HT
+namespace KeyStorage
 {
     /// <summary>
     /// A certificate kept by KeyStorage.CertificateStorage, loaded from PEM or DER bytes.

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Runtime.CompilerServices;
-using F9HUOBypIXGEfPaH1HT;
+using KeyStorage;
 
 namespace KeyStorage
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Lr2C2MyxQRpKeKNdEp5
+namespace RsaKeyLoading
 {
     /// <summary>
     /// Minimal DER reader of RsaKeyReader: element headers and contents at a shared cursor.
@@ -9,7 +9,7 @@ namespace Lr2C2MyxQRpKeKNdEp5
     {
         /// <summary>Reads the tag and length of the element at the cursor and returns the length;
         /// the cursor moves to the element's content.</summary>
-        public static long tOHDjsAbp7(byte[] der, ref long position)
+        public static long ReadHeader(byte[] der, ref long position)
         {
             if (position + 2 > der.Length)
                 throw new Exception("Invalid key.");
@@ -27,16 +27,16 @@ namespace Lr2C2MyxQRpKeKNdEp5
         }
 
         /// <summary>Skips the element at the cursor (the version INTEGER).</summary>
-        public static void QZRDS9uCrn(byte[] der, ref long position)
+        public static void SkipElement(byte[] der, ref long position)
         {
-            long length = tOHDjsAbp7(der, ref position);
+            long length = ReadHeader(der, ref position);
             position += length;
         }
 
         /// <summary>Returns the content of the element at the cursor and moves past it.</summary>
-        public static byte[] C7xD4j0JH4(byte[] der, ref long position)
+        public static byte[] ReadContent(byte[] der, ref long position)
         {
-            long length = tOHDjsAbp7(der, ref position);
+            long length = ReadHeader(der, ref position);
             if (length > der.Length - position)
                 throw new Exception("Invalid key.");
             byte[] content = new byte[length];
@@ -47,7 +47,7 @@ namespace Lr2C2MyxQRpKeKNdEp5
     }
 }
 
-namespace ptNLf0yWv3Q8m42O3kI
+namespace RsaKeyLoading
 {
     /// <summary>
     /// Byte sizes and offsets of the fields of a CryptoAPI RSA private key blob (RsaKeyReader.CreateWordState).
@@ -57,52 +57,52 @@ namespace ptNLf0yWv3Q8m42O3kI
         private uint exponentLength, modulusLength, pLength, qLength, dpLength, dqLength, inverseQLength, dLength;
         private uint total, publicTotal, headerEnd, modulusOffset, pOffset, qOffset, dpOffset, dqOffset, inverseQOffset, dOffset;
 
-        public void vH8eLbLoqX(uint v) { exponentLength = v; }
-        public void ktSeh3ErWc(uint v) { modulusLength = v; }
-        public void lM9ebQYRox(uint v) { pLength = v; }
-        public void WCOemcSSux(uint v) { qLength = v; }
-        public void xn5eq3B13M(uint v) { dpLength = v; }
-        public void ccXejx6jut(uint v) { dqLength = v; }
-        public void TP9ezPnQ7n(uint v) { inverseQLength = v; }
-        public void sgQIf3Ij6K(uint v) { dLength = v; }
-        public void Q2nIW0XkL8(uint v) { total = v; }
-        public void KP6IdfJmFY(uint v) { publicTotal = v; }
-        public void NoUIVVeLUP(uint v) { headerEnd = v; }
-        public void KS6IXytLTa(uint v) { modulusOffset = v; }
-        public void cPbIAleaMr(uint v) { pOffset = v; }
-        public void n54ITpxipT(uint v) { qOffset = v; }
-        public void G0HIEl5fEL(uint v) { dpOffset = v; }
-        public void a9oIHIVGY4(uint v) { dqOffset = v; }
-        public void dDbIDgwSJD(uint v) { inverseQOffset = v; }
-        public void XaPIgiIiGN(uint v) { dOffset = v; }
+        public void SetExponentLength(uint v) { exponentLength = v; }
+        public void SetModulusLength(uint v) { modulusLength = v; }
+        public void SetPLength(uint v) { pLength = v; }
+        public void SetQLength(uint v) { qLength = v; }
+        public void SetDPLength(uint v) { dpLength = v; }
+        public void SetDQLength(uint v) { dqLength = v; }
+        public void SetInverseQLength(uint v) { inverseQLength = v; }
+        public void SetDLength(uint v) { dLength = v; }
+        public void SetTotal(uint v) { total = v; }
+        public void SetPublicTotal(uint v) { publicTotal = v; }
+        public void SetHeaderEnd(uint v) { headerEnd = v; }
+        public void SetModulusOffset(uint v) { modulusOffset = v; }
+        public void SetPOffset(uint v) { pOffset = v; }
+        public void SetQOffset(uint v) { qOffset = v; }
+        public void SetDPOffset(uint v) { dpOffset = v; }
+        public void SetDQOffset(uint v) { dqOffset = v; }
+        public void SetInverseQOffset(uint v) { inverseQOffset = v; }
+        public void SetDOffset(uint v) { dOffset = v; }
 
-        public uint t3HenUSrUd() { return modulusLength; }
-        public uint qqVeFJJD3A() { return pLength; }
-        public uint Rk8eYuoiSP() { return qLength; }
-        public uint c28IK8UEXq() { return dpLength; }
-        public uint PVye43EWk0() { return dqLength; }
-        public uint MFWerMOaG7() { return inverseQLength; }
-        public uint TLXIseFCFZ() { return dLength; }
-        public uint WlZIyA5u8a() { return modulusOffset; }
-        public uint cmuIGV80Rx() { return pOffset; }
-        public uint WPAI6A4Ypd() { return qOffset; }
-        public uint FFDeRQXBOo() { return dpOffset; }
-        public uint BdMIPQuobe() { return dqOffset; }
-        public uint e7iIZPeMTE() { return inverseQOffset; }
+        public uint GetModulusLength() { return modulusLength; }
+        public uint GetPLength() { return pLength; }
+        public uint GetQLength() { return qLength; }
+        public uint GetDPLength() { return dpLength; }
+        public uint GetDQLength() { return dqLength; }
+        public uint GetInverseQLength() { return inverseQLength; }
+        public uint GetDLength() { return dLength; }
+        public uint GetModulusOffset() { return modulusOffset; }
+        public uint GetPOffset() { return pOffset; }
+        public uint GetQOffset() { return qOffset; }
+        public uint GetDPOffset() { return dpOffset; }
+        public uint GetDQOffset() { return dqOffset; }
+        public uint GetInverseQOffset() { return inverseQOffset; }
 
         // the field sizes as Tcp.cs reads them
-        public uint t() { return exponentLength; }
-        public uint u() { return modulusLength; }
-        public uint v() { return pLength; }
-        public uint w() { return qLength; }
-        public uint x() { return dpLength; }
-        public uint y() { return dqLength; }
-        public uint z() { return inverseQLength; }
-        public uint aa() { return dLength; }
+        public uint ExponentSize() { return exponentLength; }
+        public uint ModulusSize() { return modulusLength; }
+        public uint PSize() { return pLength; }
+        public uint QSize() { return qLength; }
+        public uint DPSize() { return dpLength; }
+        public uint DQSize() { return dqLength; }
+        public uint InverseQSize() { return inverseQLength; }
+        public uint DSize() { return dLength; }
     }
 }
 
-namespace c7jenSyqiNjnxy6SBq7
+namespace RsaKeyLoading
 {
     /// <summary>
     /// Byte sizes and offsets of the fields of a CryptoAPI DSA key blob (RsaKeyReader.CreateBlockState).
@@ -112,36 +112,36 @@ namespace c7jenSyqiNjnxy6SBq7
         private uint pLength, qLength, gLength, xLength, yLength, counterLength, seedLength, privateTotal, publicTotal;
         private uint pOffset, qOffset, gOffset, xOffset, privateCounterOffset, publicCounterOffset, privateSeedOffset, publicSeedOffset;
 
-        public void z92ItFy46y(uint v) { pLength = v; }
-        public void vJEISIlcQA(uint v) { qLength = v; }
-        public void of4I9uSVli(uint v) { gLength = v; }
-        public void UEqgxYrZ9K(uint v) { xLength = v; }
-        public void zr4gOeRHya(uint v) { yLength = v; }
-        public void GBmgBKAtLx(uint v) { counterLength = v; }
-        public void wTxg1GKKsO(uint v) { seedLength = v; }
-        public void UAUg34qMj2(uint v) { privateTotal = v; }
-        public void VfugNMw09P(uint v) { publicTotal = v; }
-        public void NkVg7oSmrI(uint v) { pOffset = v; }
-        public void MEPgU5QU7a(uint v) { qOffset = v; }
-        public void y2MgvW02oC(uint v) { gOffset = v; }
-        public void OEJgodpxci(uint v) { xOffset = v; }
-        public void I8XgeA6QsW(uint v) { privateCounterOffset = v; }
-        public void SH0g8d2Oqc(uint v) { publicCounterOffset = v; }
-        public void KoigpyVndi(uint v) { privateSeedOffset = v; }
-        public void nExgCMPX6A(uint v) { publicSeedOffset = v; }
+        public void SetPLength(uint v) { pLength = v; }
+        public void SetQLength(uint v) { qLength = v; }
+        public void SetGLength(uint v) { gLength = v; }
+        public void SetXLength(uint v) { xLength = v; }
+        public void SetYLength(uint v) { yLength = v; }
+        public void SetCounterLength(uint v) { counterLength = v; }
+        public void SetSeedLength(uint v) { seedLength = v; }
+        public void SetPrivateTotal(uint v) { privateTotal = v; }
+        public void SetPublicTotal(uint v) { publicTotal = v; }
+        public void SetPOffset(uint v) { pOffset = v; }
+        public void SetQOffset(uint v) { qOffset = v; }
+        public void SetGOffset(uint v) { gOffset = v; }
+        public void SetXOffset(uint v) { xOffset = v; }
+        public void SetPrivateCounterOffset(uint v) { privateCounterOffset = v; }
+        public void SetPublicCounterOffset(uint v) { publicCounterOffset = v; }
+        public void SetPrivateSeedOffset(uint v) { privateSeedOffset = v; }
+        public void SetPublicSeedOffset(uint v) { publicSeedOffset = v; }
 
-        public uint WsQImhqxlj() { return pLength; }
-        public uint oGGIqyX0ep() { return qLength; }
-        public uint UHDIjg71AZ() { return gLength; }
-        public uint VKkIzTaj9C() { return xLength; }
-        public uint mKmgfCNSmY() { return yLength; }
-        public uint PZpgVWBSpq() { return counterLength; }
-        public uint rtggXI611W() { return seedLength; }
-        public uint T9pgAWW42Z() { return pOffset; }
-        public uint zlcgTrMCsN() { return qOffset; }
-        public uint NtlgEsspuZ() { return gOffset; }
-        public uint RUagHBfUdx() { return xOffset; }
-        public uint EBygDOP3ro() { return privateCounterOffset; }
-        public uint wH8ggUtohI() { return publicCounterOffset; }
+        public uint GetPLength() { return pLength; }
+        public uint GetQLength() { return qLength; }
+        public uint GetGLength() { return gLength; }
+        public uint GetXLength() { return xLength; }
+        public uint GetYLength() { return yLength; }
+        public uint GetCounterLength() { return counterLength; }
+        public uint GetSeedLength() { return seedLength; }
+        public uint GetPOffset() { return pOffset; }
+        public uint GetQOffset() { return qOffset; }
+        public uint GetGOffset() { return gOffset; }
+        public uint GetXOffset() { return xOffset; }
+        public uint GetPrivateCounterOffset() { return privateCounterOffset; }
+        public uint GetPublicCounterOffset() { return publicCounterOffset; }
     }
 }

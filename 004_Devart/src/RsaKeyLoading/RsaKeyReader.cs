@@ -49,7 +49,7 @@ namespace RsaKeyLoading
             string pemType = "";
             byte[] derKey = null;
             DecodePem(bytes, ref pemType, ref derKey, passphrase);
-            long size = 0;
+            long position = 0;
 
             // The wrapped form has an outer sequence, a version and an algorithm element before
             // the inner key; these are stepped over with the shared cursor.
@@ -57,11 +57,11 @@ namespace RsaKeyLoading
             {
                 // The declared length must fit in the bytes left after the header, else the key is
                 // rejected.
-                if (Lr2C2MyxQRpKeKNdEp5.DerReader.tOHDjsAbp7(derKey, ref size) > derKey.Length - size)
+                if (RsaKeyLoading.DerReader.ReadHeader(derKey, ref position) > derKey.Length - position)
                     throw new Exception("Invalid key.");
 
-                Lr2C2MyxQRpKeKNdEp5.DerReader.QZRDS9uCrn(derKey, ref size);
-                byte[] sequence = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+                RsaKeyLoading.DerReader.SkipElement(derKey, ref position);
+                byte[] sequence = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
                 if (sequence.Length != RsaEncryptionOid.Length)
                     throw new Exception("Invalid key: Sequence OID is not rsaEncryption.");
 
@@ -73,25 +73,25 @@ namespace RsaKeyLoading
 
                 // Moves the cursor past the header of the element holding the inner key so the
                 // next read starts at its sequence.
-                Lr2C2MyxQRpKeKNdEp5.DerReader.tOHDjsAbp7(derKey, ref size);
+                RsaKeyLoading.DerReader.ReadHeader(derKey, ref position);
             }
 
-            if (Lr2C2MyxQRpKeKNdEp5.DerReader.tOHDjsAbp7(derKey, ref size) > derKey.Length - size)
+            if (RsaKeyLoading.DerReader.ReadHeader(derKey, ref position) > derKey.Length - position)
                 throw new Exception("Invalid key.");
 
             RSAParameters rsaKey = new RSAParameters();
 
             // The eight integers are read in the fixed order of the RSA private key structure; the
             // order cannot change.
-            Lr2C2MyxQRpKeKNdEp5.DerReader.QZRDS9uCrn(derKey, ref size);
-            rsaKey.Modulus = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
-            rsaKey.Exponent = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
-            rsaKey.D = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
-            rsaKey.P = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
-            rsaKey.Q = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
-            rsaKey.DP = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
-            rsaKey.DQ = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
-            rsaKey.InverseQ = Lr2C2MyxQRpKeKNdEp5.DerReader.C7xD4j0JH4(derKey, ref size);
+            RsaKeyLoading.DerReader.SkipElement(derKey, ref position);
+            rsaKey.Modulus = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
+            rsaKey.Exponent = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
+            rsaKey.D = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
+            rsaKey.P = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
+            rsaKey.Q = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
+            rsaKey.DP = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
+            rsaKey.DQ = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
+            rsaKey.InverseQ = RsaKeyLoading.DerReader.ReadContent(derKey, ref position);
 
             return rsaKey;
         }
@@ -356,85 +356,85 @@ namespace RsaKeyLoading
             return bytes;
         }
 
-        public static ptNLf0yWv3Q8m42O3kI.WordState CreateWordState(uint mask)
+        public static RsaKeyLoading.WordState CreateWordState(uint modulusBits)
         {
-            ptNLf0yWv3Q8m42O3kI.WordState des = default(ptNLf0yWv3Q8m42O3kI.WordState);
+            RsaKeyLoading.WordState layout = default(RsaKeyLoading.WordState);
 
             // Fixed sizes added into the running totals below; every later value depends on the
             // setters above having run first.
             uint n = 8;
             uint p = 12;
             uint i = 0;
-            des.vH8eLbLoqX(4);
-            des.ktSeh3ErWc(mask >> 3);
-            des.lM9ebQYRox(mask >> 4);
-            des.WCOemcSSux(mask >> 4);
-            des.xn5eq3B13M(mask >> 4);
-            des.ccXejx6jut(mask >> 4);
-            des.TP9ezPnQ7n(mask >> 4);
-            des.sgQIf3Ij6K(mask >> 3);
+            layout.SetExponentLength(4);
+            layout.SetModulusLength(modulusBits >> 3);
+            layout.SetPLength(modulusBits >> 4);
+            layout.SetQLength(modulusBits >> 4);
+            layout.SetDPLength(modulusBits >> 4);
+            layout.SetDQLength(modulusBits >> 4);
+            layout.SetInverseQLength(modulusBits >> 4);
+            layout.SetDLength(modulusBits >> 3);
             // Total is the sum of the fixed parts and every field length set above.
-            des.Q2nIW0XkL8(n + p + des.t3HenUSrUd() + des.qqVeFJJD3A() + des.Rk8eYuoiSP() + des.c28IK8UEXq() + des.PVye43EWk0() + des.MFWerMOaG7() + des.TLXIseFCFZ());
-            des.KP6IdfJmFY(n + p + des.t3HenUSrUd());
+            layout.SetTotal(n + p + layout.GetModulusLength() + layout.GetPLength() + layout.GetQLength() + layout.GetDPLength() + layout.GetDQLength() + layout.GetInverseQLength() + layout.GetDLength());
+            layout.SetPublicTotal(n + p + layout.GetModulusLength());
             i = n;
-            des.NoUIVVeLUP(i + 8);
-            des.KS6IXytLTa(i + p);
-            des.cPbIAleaMr(des.WlZIyA5u8a() + des.t3HenUSrUd());
-            des.n54ITpxipT(des.cmuIGV80Rx() + des.qqVeFJJD3A());
-            des.G0HIEl5fEL(des.WPAI6A4Ypd() + des.Rk8eYuoiSP());
-            des.a9oIHIVGY4(des.c28IK8UEXq() + des.FFDeRQXBOo());
-            des.dDbIDgwSJD(des.BdMIPQuobe() + des.PVye43EWk0());
-            des.XaPIgiIiGN(des.e7iIZPeMTE() + des.MFWerMOaG7());
-            return des;
+            layout.SetHeaderEnd(i + 8);
+            layout.SetModulusOffset(i + p);
+            layout.SetPOffset(layout.GetModulusOffset() + layout.GetModulusLength());
+            layout.SetQOffset(layout.GetPOffset() + layout.GetPLength());
+            layout.SetDPOffset(layout.GetQOffset() + layout.GetQLength());
+            layout.SetDQOffset(layout.GetDPLength() + layout.GetDPOffset());
+            layout.SetInverseQOffset(layout.GetDQOffset() + layout.GetDQLength());
+            layout.SetDOffset(layout.GetInverseQOffset() + layout.GetInverseQLength());
+            return layout;
         }
 
-        public static c7jenSyqiNjnxy6SBq7.BlockState CreateBlockState(uint mask)
+        public static RsaKeyLoading.BlockState CreateBlockState(uint primeBits)
         {
 
-            c7jenSyqiNjnxy6SBq7.BlockState des = default(c7jenSyqiNjnxy6SBq7.BlockState);
+            RsaKeyLoading.BlockState layout = default(RsaKeyLoading.BlockState);
             // Here both fixed parts are 8, so each total begins at 16 before the field lengths are
             // applied.
             uint n = 8;
             uint p = 8;
 
-            des.z92ItFy46y(mask >> 3);
-            des.vJEISIlcQA(20);
+            layout.SetPLength(primeBits >> 3);
+            layout.SetQLength(20);
 
-            des.of4I9uSVli(mask >> 3);
-            des.UEqgxYrZ9K(20);
+            layout.SetGLength(primeBits >> 3);
+            layout.SetXLength(20);
 
-            des.zr4gOeRHya(mask >> 3);
-            des.GBmgBKAtLx(4);
-            des.wTxg1GKKsO(20);
+            layout.SetYLength(primeBits >> 3);
+            layout.SetCounterLength(4);
+            layout.SetSeedLength(20);
 
-            des.UAUg34qMj2(
+            layout.SetPrivateTotal(
                 n + p +
-                    des.WsQImhqxlj() +
-                    des.oGGIqyX0ep() +
-                    des.UHDIjg71AZ() +
-                    des.VKkIzTaj9C() +
-                    des.PZpgVWBSpq() +
-                    des.rtggXI611W());
-            des.VfugNMw09P(
+                    layout.GetPLength() +
+                    layout.GetQLength() +
+                    layout.GetGLength() +
+                    layout.GetXLength() +
+                    layout.GetCounterLength() +
+                    layout.GetSeedLength());
+            layout.SetPublicTotal(
                 n + p +
-                    des.WsQImhqxlj() +
-                    des.oGGIqyX0ep() +
-                    des.UHDIjg71AZ() +
-                    des.mKmgfCNSmY() +
-                    des.PZpgVWBSpq() +
-                    des.rtggXI611W());
+                    layout.GetPLength() +
+                    layout.GetQLength() +
+                    layout.GetGLength() +
+                    layout.GetYLength() +
+                    layout.GetCounterLength() +
+                    layout.GetSeedLength());
 
             uint i = n;
-            des.NkVg7oSmrI(i + p);
-            des.MEPgU5QU7a(des.T9pgAWW42Z() + des.WsQImhqxlj());
-            des.y2MgvW02oC(des.zlcgTrMCsN() + des.oGGIqyX0ep());
-            des.OEJgodpxci(des.NtlgEsspuZ() + des.UHDIjg71AZ());
-            des.I8XgeA6QsW(des.RUagHBfUdx() + des.VKkIzTaj9C());
-            des.SH0g8d2Oqc(des.RUagHBfUdx() + des.mKmgfCNSmY());
-            des.KoigpyVndi(des.EBygDOP3ro() + des.PZpgVWBSpq());
-            des.nExgCMPX6A(des.wH8ggUtohI() + des.PZpgVWBSpq());
+            layout.SetPOffset(i + p);
+            layout.SetQOffset(layout.GetPOffset() + layout.GetPLength());
+            layout.SetGOffset(layout.GetQOffset() + layout.GetQLength());
+            layout.SetXOffset(layout.GetGOffset() + layout.GetGLength());
+            layout.SetPrivateCounterOffset(layout.GetXOffset() + layout.GetXLength());
+            layout.SetPublicCounterOffset(layout.GetXOffset() + layout.GetYLength());
+            layout.SetPrivateSeedOffset(layout.GetPrivateCounterOffset() + layout.GetCounterLength());
+            layout.SetPublicSeedOffset(layout.GetPublicCounterOffset() + layout.GetCounterLength());
 
-            return des;
+            return layout;
         }
 
 
