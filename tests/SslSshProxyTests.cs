@@ -282,7 +282,7 @@ namespace Tests
         public void Ed25519SignsAndVerifiesRfc8032Vector()
         {
             // RFC 8032, 7.1, test 2
-            byte[] secret = ByteUtilities.a("4ccd089b28ff96da9db6c346ec114e0f5b8a319f35aba624da8cf6ed4fb8a6fb");
+            byte[] secret = ByteUtilities.FromHex("4ccd089b28ff96da9db6c346ec114e0f5b8a319f35aba624da8cf6ed4fb8a6fb");
             byte[] message = { 0x72 };
             Ed25519PrivateKey key = new Ed25519PrivateKey(secret);
             Assert.Equal("3d4017c3e843895a92b70aa74d1b7ebc9c982ccf2ec4968cc0cd55f12af4660c", ToHex(((Ed25519PublicKey)key.PublicKey()).PublicKeyBytes()));

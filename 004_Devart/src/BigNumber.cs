@@ -37,23 +37,23 @@ internal class BigNumber
 	}
 
 	// operators: != == < >= % / * - + << |
-	public static bool m(BigNumber a, BigNumber b) { return a.value != b.value; }
-	public static bool n(BigNumber a, BigNumber b) { return a.value == b.value; }
-	public static bool k(BigNumber a, BigNumber b) { return a.value < b.value; }
-	public static bool l(BigNumber a, BigNumber b) { return a.value >= b.value; }
-	public static BigNumber g(BigNumber a, BigNumber b) { return new BigNumber(a.value % b.value); }
-	public static BigNumber h(BigNumber a, BigNumber b) { return new BigNumber(a.value / b.value); }
-	public static BigNumber o(BigNumber a, BigNumber b) { return new BigNumber(a.value * b.value); }
-	public static BigNumber p(BigNumber a, BigNumber b) { return new BigNumber(a.value - b.value); }
-	public static BigNumber q(BigNumber a, BigNumber b) { return new BigNumber(a.value + b.value); }
-	public static BigNumber c(BigNumber a, int shift) { return new BigNumber(a.value << shift); }
-	public static BigNumber e(BigNumber a, BigNumber b) { return new BigNumber(a.value | b.value); }
+	public static bool NotEquals(BigNumber a, BigNumber b) { return a.value != b.value; }
+	public static bool AreEqual(BigNumber a, BigNumber b) { return a.value == b.value; }
+	public static bool LessThan(BigNumber a, BigNumber b) { return a.value < b.value; }
+	public static bool GreaterOrEqual(BigNumber a, BigNumber b) { return a.value >= b.value; }
+	public static BigNumber Mod(BigNumber a, BigNumber b) { return new BigNumber(a.value % b.value); }
+	public static BigNumber Divide(BigNumber a, BigNumber b) { return new BigNumber(a.value / b.value); }
+	public static BigNumber Multiply(BigNumber a, BigNumber b) { return new BigNumber(a.value * b.value); }
+	public static BigNumber Subtract(BigNumber a, BigNumber b) { return new BigNumber(a.value - b.value); }
+	public static BigNumber Add(BigNumber a, BigNumber b) { return new BigNumber(a.value + b.value); }
+	public static BigNumber ShiftLeft(BigNumber a, int shift) { return new BigNumber(a.value << shift); }
+	public static BigNumber Or(BigNumber a, BigNumber b) { return new BigNumber(a.value | b.value); }
 
 	/// <summary>The number with the given value.</summary>
-	public static BigNumber b(int v) { return new BigNumber((long)v); }
+	public static BigNumber FromInt32(int v) { return new BigNumber((long)v); }
 
 	/// <summary>A random probable prime of the given bit length.</summary>
-	public static BigNumber b(int bits, int certainty, Random random)
+	public static BigNumber GenerateProbablePrime(int bits, int certainty, Random random)
 	{
 		byte[] bytes = new byte[(bits + 7) / 8];
 		while (true)
@@ -62,13 +62,13 @@ internal class BigNumber
 			BigInteger candidate = FromUnsigned(bytes) & ((BigInteger.One << bits) - 1);
 			candidate |= (BigInteger.One << (bits - 1)) | BigInteger.One;
 			BigNumber result = new BigNumber(candidate);
-			if (result.h(certainty))
+			if (result.IsProbablePrime(certainty))
 				return result;
 		}
 	}
 
 	/// <summary>this ^ exponent mod modulus.</summary>
-	public BigNumber r(BigNumber exponent, BigNumber modulus)
+	public BigNumber ModPow(BigNumber exponent, BigNumber modulus)
 	{
 		BigInteger v = value % modulus.value;
 		if (v.Sign < 0)
@@ -77,7 +77,7 @@ internal class BigNumber
 	}
 
 	/// <summary>Unsigned big-endian bytes of the magnitude, without leading zeros.</summary>
-	public byte[] k()
+	public byte[] ToByteArray()
 	{
 		byte[] le = BigInteger.Abs(value).ToByteArray();
 		int len = le.Length;
@@ -91,11 +91,11 @@ internal class BigNumber
 
 	public byte[] GetBytes()
 	{
-		return k();
+		return ToByteArray();
 	}
 
 	/// <summary>Inverse of this modulo m.</summary>
-	public BigNumber k(BigNumber m)
+	public BigNumber ModInverse(BigNumber m)
 	{
 		BigInteger a = value % m.value, mod = m.value, x0 = 0, x1 = 1;
 		if (a.Sign < 0)
@@ -118,18 +118,18 @@ internal class BigNumber
 	}
 
 	/// <summary>Greatest common divisor.</summary>
-	public BigNumber j(BigNumber x)
+	public BigNumber Gcd(BigNumber x)
 	{
 		return new BigNumber(BigInteger.GreatestCommonDivisor(value, x.value));
 	}
 
-	public long j()
+	public long ToInt64()
 	{
 		return (long)value;
 	}
 
 	/// <summary>Bit length of the magnitude.</summary>
-	public int f()
+	public int BitLength()
 	{
 		BigInteger v = BigInteger.Abs(value);
 		int bits = 0;
@@ -143,17 +143,17 @@ internal class BigNumber
 
 	public int NumBits
 	{
-		get { return f(); }
+		get { return BitLength(); }
 	}
 
 	/// <summary>Whether the number is negative.</summary>
-	public bool b()
+	public bool IsNegative()
 	{
 		return value.Sign < 0;
 	}
 
 	/// <summary>Miller-Rabin probable prime test with about certainty/2 rounds.</summary>
-	public bool h(int certainty)
+	public bool IsProbablePrime(int certainty)
 	{
 		BigInteger n = BigInteger.Abs(value);
 		if (n < 2)

@@ -21,7 +21,7 @@ internal abstract class BufferedVio : Vio
 	/// </summary>
 	public bool IsBuffered()
 	{
-		return useTimeoutThread;
+		return buffered;
 	}
 
 	/// <summary>
@@ -29,9 +29,9 @@ internal abstract class BufferedVio : Vio
 	/// </summary>
 	public void SetBuffered(bool value)
 	{
-		useTimeoutThread = value;
+		buffered = value;
 	}
-	private bool useTimeoutThread = true;
+	private bool buffered = true;
 
 	/// <summary>
 	/// Gets the read timeout.
@@ -62,7 +62,7 @@ internal abstract class BufferedVio : Vio
 	{
 		if (GetTimeout() > 0)
 		{
-			ExecWithTimeout(GetTimeout());
+			ConnectWithTimeout(GetTimeout());
 		}
 		else
 		{
@@ -84,46 +84,46 @@ internal abstract class BufferedVio : Vio
 		if (!IsBuffered())
 			return ReadRaw(buf, offset, count);
 
-		int count_parm = count;
+		int requestedCount = count;
 		int readCount = 0;
-		int tmp;
+		int chunk;
 
 		if (bufferLeft < bufferRight)
 		{
-			tmp = Math.Min(bufferRight - bufferLeft, count);
-			Buffer.BlockCopy(buffer, bufferLeft, buf, offset, tmp);
-			bufferLeft += tmp;
-			count -= tmp;
-			offset += tmp;
+			chunk = Math.Min(bufferRight - bufferLeft, count);
+			Buffer.BlockCopy(buffer, bufferLeft, buf, offset, chunk);
+			bufferLeft += chunk;
+			count -= chunk;
+			offset += chunk;
 
 			if (bufferLeft == bufferRight)
 			{
 				bufferLeft = bufferRight = 0;
 			}
-			readCount += tmp;
+			readCount += chunk;
 		}
 
 		//workaround for getting rid of overhead for too small reading
 		if (count > 0 && count < SMALL_READ_LENGTH)
 		{
-			tmp = 0;
-			tmp = ReadRaw(buffer, 0, OVERHEAD);
+			chunk = 0;
+			chunk = ReadRaw(buffer, 0, OVERHEAD);
 
-			if (tmp > 0)
+			if (chunk > 0)
 			{
-				bufferRight = tmp;
+				bufferRight = chunk;
 
-				tmp = Math.Min(bufferRight, count);
-				Buffer.BlockCopy(buffer, 0, buf, offset, tmp);
-				bufferLeft = tmp;
-				count -= tmp;
-				offset += tmp;
+				chunk = Math.Min(bufferRight, count);
+				Buffer.BlockCopy(buffer, 0, buf, offset, chunk);
+				bufferLeft = chunk;
+				count -= chunk;
+				offset += chunk;
 
 				if (bufferLeft == bufferRight)
 				{
 					bufferLeft = bufferRight = 0;
 				}
-				readCount += tmp;
+				readCount += chunk;
 			}
 		}
 
@@ -132,17 +132,17 @@ internal abstract class BufferedVio : Vio
 		int shiftTime = 10;
 		while (count > 0 && idleTime > 0)
 		{
-			tmp = 0;
-			tmp = ReadRaw(buf, offset, Math.Min(MAX_PACKET_LENGTH, count));
-			readCount += tmp;
-			offset += tmp;
-			count -= tmp;
+			chunk = 0;
+			chunk = ReadRaw(buf, offset, Math.Min(MAX_PACKET_LENGTH, count));
+			readCount += chunk;
+			offset += chunk;
+			count -= chunk;
 
-			if (tmp == 0) idleTime -= 1; // empty reads > 0
-			if (idleTime > 0 && count > 0 && tmp == 0)
+			if (chunk == 0) idleTime -= 1; // empty reads > 0
+			if (idleTime > 0 && count > 0 && chunk == 0)
 				Thread.Sleep(shiftTime);  // wait a little before retry
 		}
-		if (readCount != count_parm)
+		if (readCount != requestedCount)
 		{
 			throw new VioReadCountException();
 		}
@@ -152,16 +152,16 @@ internal abstract class BufferedVio : Vio
 	/// <summary>
 	/// Calls Connect method with Timeout specified.
 	/// </summary>
-	private void ExecWithTimeout(int timeout)
+	private void ConnectWithTimeout(int timeout)
 	{
 		int initialTimeout = timeout;
 		bool infinite = timeout == -1;
 		this.exception = null;
 		timeoutDetails = string.Empty;
 
-		Thread internalExec = new Thread(new ThreadStart(ExecMethod));
-		internalExec.Name = "Devart_Vio";
-		internalExec.Start();
+		Thread connectThread = new Thread(new ThreadStart(ConnectOnThread));
+		connectThread.Name = "Devart_Vio";
+		connectThread.Start();
 
 		int delta = 5;
 		if (infinite)
@@ -179,7 +179,7 @@ internal abstract class BufferedVio : Vio
 				if (delta < 100)
 					delta += 5;
 			}
-			if (!internalExec.IsAlive)
+			if (!connectThread.IsAlive)
 			{
 				timeout = 0;
 				break;
@@ -191,7 +191,7 @@ internal abstract class BufferedVio : Vio
 		if (time > 0)
 			Thread.Sleep(time);
 
-		if (!internalExec.IsAlive)
+		if (!connectThread.IsAlive)
 		{
 			if (exception != null)
 			{
@@ -200,7 +200,7 @@ internal abstract class BufferedVio : Vio
 		}
 		else
 		{
-			internalExec.Abort();
+			connectThread.Abort();
 
 			Close();
 			throw new VioTimeoutException("Server did not respond within the specified timeout interval", this.timeoutDetails);
@@ -211,7 +211,7 @@ internal abstract class BufferedVio : Vio
 	protected string timeoutDetails;
 
 	// Internal method wrapper
-	private void ExecMethod()
+	private void ConnectOnThread()
 	{
 		try
 		{

@@ -13,17 +13,17 @@ internal class Command : IDisposable
   #region Private Fields
 
   private ArrayList _rowsAl;
-  private int _recordLen;
+  private int _columnCount;
   private int _currentOffset;
   private FieldDescriptor[] _rowDescription;
   private FieldDescriptor[] _binaryRowDescription;
   private byte[] _row;
   private int _fetchSize;
-  private long _processed;
-  private bool _isPrepStatement;
+  private long _lastResultSize;
+  private bool _simpleQuery;
   private bool _hexEncoding;
   private int _currentIndex;
-  private string _portal;
+  private string _statementName;
   private byte[][] _rows;
   private string[] _portals;
   private string _commandText;
@@ -42,7 +42,7 @@ internal class Command : IDisposable
   private bool _suspended;
   private bool _readOnlyMode;
   private int _position = -1;
-  private bool _immediateRead = true;
+  private bool _fetchAll = true;
   private ArrayList _fieldsList = new ArrayList();
   private ArrayList _pagedFieldsList = new ArrayList();
   private ArrayList _rowsList = new ArrayList();
@@ -60,17 +60,17 @@ internal class Command : IDisposable
   {
   }
 
-  public Command(PgSqlProtocol protocol, string commandText, bool fetchFirst) : this(protocol, commandText, fetchFirst, false)
+  public Command(PgSqlProtocol protocol, string commandText, bool fetchAll) : this(protocol, commandText, fetchAll, false)
   {
   }
 
-  public Command(PgSqlProtocol protocol, string commandText, bool fetchFirst, bool isPrepStatement)
+  public Command(PgSqlProtocol protocol, string commandText, bool fetchAll, bool simpleQuery)
   {
     if (protocol == null)
       throw new ArgumentNullException("protocol");
     _protocol = protocol;
-    _immediateRead = fetchFirst;
-    _isPrepStatement = isPrepStatement;
+    _fetchAll = fetchAll;
+    _simpleQuery = simpleQuery;
     GetProtocol().SetCurrentCommand(this);
     _commandText = commandText;
   }
@@ -180,27 +180,27 @@ internal class Command : IDisposable
   {
     if (HasBinaryChunkPairs())
     {
-      if (_recordLen != 0 && _rowsAl != null)
+      if (_columnCount != 0 && _rowsAl != null)
         return _rowsAl.Count / 2;
       return 0;
     }
 
-    if (_recordLen != 0 && _rowsAl != null)
-      return _rowsAl.Count / _recordLen;
+    if (_columnCount != 0 && _rowsAl != null)
+      return _rowsAl.Count / _columnCount;
     return 0;
   }
 
   public int GetColumnCount()
   {
-    return _recordLen;
+    return _columnCount;
   }
 
   public void SetColumnCount(int value)
   {
     // The four history lists must grow together, because MoveNextChunk indexes them all by
     // _currentIndex.
-    _recordLen = value;
-    _columnCounts.Add(_recordLen);
+    _columnCount = value;
+    _columnCounts.Add(_columnCount);
   }
 
   public FieldDescriptor[] GetFields()
@@ -231,12 +231,12 @@ internal class Command : IDisposable
 
   public long GetLastResultSize()
   {
-    return _processed;
+    return _lastResultSize;
   }
 
   public void SetLastResultSize(long value)
   {
-    _processed = value;
+    _lastResultSize = value;
   }
 
   public byte[][] GetRawRows()
@@ -256,12 +256,12 @@ internal class Command : IDisposable
 
   public bool IsAutoFetch()
   {
-    return _immediateRead;
+    return _fetchAll;
   }
 
   public void SetAutoFetch(bool value)
   {
-    _immediateRead = value;
+    _fetchAll = value;
   }
 
   public int GetBatchSize()
@@ -274,14 +274,14 @@ internal class Command : IDisposable
     _fetchSize = value;
   }
 
-  public bool IsForceExtendedProtocol()
+  public bool IsForceSimpleQuery()
   {
-    return _isPrepStatement;
+    return _simpleQuery;
   }
 
-  public void SetForceExtendedProtocol(bool value)
+  public void SetForceSimpleQuery(bool value)
   {
-    _isPrepStatement = value;
+    _simpleQuery = value;
   }
 
   public bool IsCancelable()
@@ -304,9 +304,9 @@ internal class Command : IDisposable
     _connected = value;
   }
 
-  public bool UsesExtendedProtocol()
+  public bool UsesSimpleQuery()
   {
-    return _isPrepStatement || GetProtocol().GetProtocolVersion() == ProtocolVersion.Ver20;
+    return _simpleQuery || GetProtocol().GetProtocolVersion() == ProtocolVersion.Ver20;
   }
 
   public bool HasNoRows()
@@ -353,12 +353,12 @@ internal class Command : IDisposable
 
   internal string GetCursorName()
   {
-    return _portal;
+    return _statementName;
   }
 
   internal void SetCursorName(string value)
   {
-    _portal = value;
+    _statementName = value;
   }
 
   internal int GetResultOffset()
@@ -427,9 +427,9 @@ internal class Command : IDisposable
     // Makes the next ReleaseResources call do nothing but clear this flag.
     _skipDispose = true;
     if (_portals == null)
-      InitPortals();
+      ResetRows();
 
-    if (UsesExtendedProtocol())
+    if (UsesSimpleQuery())
     {
       if (_portals == null)
         ClearFields();
@@ -437,10 +437,10 @@ internal class Command : IDisposable
     }
     else
     {
-      GetProtocol().AbortQuery(GetThis());
+      GetProtocol().BindAndExecute(GetThis());
     }
 
-    OldVersionSupportSpace();
+    SelectFirstResult();
     if (_sequential)
       _recordBuf = new ProtocolBuffer(_bufferSize, GetProtocol().GetEncoding());
     if (IsCursorMode())
@@ -451,25 +451,25 @@ internal class Command : IDisposable
     }
   }
 
-  public void AssignCursorName()
+  public void Prepare()
   {
     // Example: a hash sum of 1234 and a tick count of 5000 give "12345000".
-    _portal = string.Concat(Math.Abs(GetCommandText().GetHashCode()) + GetHashCode(), Environment.TickCount.ToString());
-    GetProtocol().BeginQuery(GetThis());
+    _statementName = string.Concat(Math.Abs(GetCommandText().GetHashCode()) + GetHashCode(), Environment.TickCount.ToString());
+    GetProtocol().PrepareStatement(GetThis());
   }
 
   public void Release()
   {
-    if (!UsesExtendedProtocol() && !IsConnected())
+    if (!UsesSimpleQuery() && !IsConnected())
     {
-      GetProtocol().EndQuery(GetThis());
+      GetProtocol().ReleaseStatement(GetThis());
       SetConnected(true);
     }
   }
 
   /// <summary>
   /// In the pair layout, entry row*2 is that offset/length array and entry row*2+1 is the data.
-  /// Otherwise each value is its own array at row*_recordLen+column, and a null entry comes back as
+  /// Otherwise each value is its own array at row*_columnCount+column, and a null entry comes back as
   /// null with length 0.
   /// </summary>
   public byte[] GetChunk(int row, int column, out int offset, out int length)
@@ -481,19 +481,19 @@ internal class Command : IDisposable
 
     if (HasBinaryChunkPairs())
     {
-      int pos = row * 2;
+      int entry = row * 2;
 
-      int[] i = (int[])_rowsAl[pos];
+      int[] i = (int[])_rowsAl[entry];
 
-      byte[] b = (byte[])_rowsAl[pos + 1];
+      byte[] b = (byte[])_rowsAl[entry + 1];
 
       offset = i[column];
-      length = i[column + _recordLen];
+      length = i[column + _columnCount];
 
       return b;
     }
 
-    byte[] value = (byte[])_rowsAl[row * _recordLen + column];
+    byte[] value = (byte[])_rowsAl[row * _columnCount + column];
 
     if (value == null)
     {
@@ -505,23 +505,23 @@ internal class Command : IDisposable
   }
 
   /// <summary>
-  /// Applies only to the simple path without auto-fetch. Otherwise it returns false.
+  /// Applies only to the extended-protocol path without auto-fetch. Otherwise it returns false.
   /// </summary>
   public bool LoadRows()
   {
-    if (UsesExtendedProtocol() || IsAutoFetch())
+    if (UsesSimpleQuery() || IsAutoFetch())
       return false;
 
     if (_portals == null)
-      InitPortals();
+      ResetRows();
     else
       GetChunks().Clear();
 
     if (HasPendingFetch())
     {
       _fetchPending = false;
-      GetProtocol().CompleteQuery(GetThis());
-      OldVersionSupportSpace();
+      GetProtocol().FetchNextBatch(GetThis());
+      SelectFirstResult();
     }
 
     if (IsCursorMode())
@@ -572,7 +572,7 @@ internal class Command : IDisposable
   {
     if (_portals != null)
     {
-      if (!SetPageNum(_currentIndex + 1))
+      if (!FetchCursorResult(_currentIndex + 1))
         return false;
     }
     else
@@ -585,7 +585,7 @@ internal class Command : IDisposable
 
     _rowDescription = (FieldDescriptor[])_fieldsList[_currentIndex];
     _rowsAl = (ArrayList)_rowsList[_currentIndex];
-    _recordLen = (int)_columnCounts[_currentIndex];
+    _columnCount = (int)_columnCounts[_currentIndex];
     // Paged fields may have fewer entries than the other lists, so a missing entry leaves null.
     if (_pagedFieldsList.Count > _currentIndex)
       _binaryRowDescription = (FieldDescriptor[])_pagedFieldsList[_currentIndex];
@@ -603,25 +603,25 @@ internal class Command : IDisposable
     return _rowsAl[index] == null;
   }
 
-  public bool IsValueNull(int idx, int index)
+  public bool IsValueNull(int row, int index)
   {
     if (HasBinaryChunkPairs())
     {
-      int pos = idx * 2;
+      int entry = row * 2;
 
-      int[] i = (int[])_rowsAl[pos];
+      int[] i = (int[])_rowsAl[entry];
 
-      return i[index + _recordLen] < 0;
+      return i[index + _columnCount] < 0;
     }
 
-    return _rowsAl[(idx * _recordLen + index)] == null;
+    return _rowsAl[(row * _columnCount + index)] == null;
   }
 
   /// <summary>
   /// Runs once, only when a single result set holds nothing but cursor-typed columns. Each name is
   /// stored row-major at i*columns+j.
   /// </summary>
-  public bool CacheTextRows()
+  public bool CacheCursorNames()
   {
     if (!HasOnlyRefCursors() || _portals != null)
       return false;
@@ -692,7 +692,7 @@ internal class Command : IDisposable
 
   public int ConsumeRowCount()
   {
-    int res = GetProtocol().ReadNextPacket();
+    int res = GetProtocol().ReadNextColumnLength();
     // Callers never see -2. The record buffer is emptied so the next row starts clean.
     if (res == -2)
       res = -1;
@@ -707,13 +707,13 @@ internal class Command : IDisposable
   }
 
   /// <summary>
-  /// On the extended path the text-form bytes are decoded as hex or escape form. The loop ends when
+  /// On the simple-query path the text-form bytes are decoded as hex or escape form. The loop ends when
   /// count bytes are produced or the stream reports nothing left.
   /// </summary>
   public int ReadBytes(byte[] buffer, int index, int count)
   {
     int sink;
-    if (!UsesExtendedProtocol())
+    if (!UsesSimpleQuery())
       return GetProtocol().ReadBytes(buffer, index, count, out sink);
 
     int total = 0;
@@ -725,7 +725,7 @@ internal class Command : IDisposable
     while (next)
     {
       _recordBuf.ReserveSpace(5);
-      len = _recordBuf.Length;
+      len = _recordBuf.End;
       read = GetProtocol().ReadBytes(_recordBuf.GetBuffer(), len, _recordBuf.Capacity - len, out sink);
       _recordBuf.SetRange(_recordBuf.Offset, len + read);
       if (IsHexEncoding())
@@ -758,7 +758,7 @@ internal class Command : IDisposable
       {
         bufSize = _recordBuf.Offset;
         _recordBuf.ReserveSpace(5);
-        len = _recordBuf.Length;
+        len = _recordBuf.End;
         int sink;
         read = GetProtocol().ReadBytes(_recordBuf.GetBuffer(), len, _recordBuf.Capacity - len, out sink);
         _recordBuf.SetRange(0, len + read);
@@ -789,9 +789,9 @@ internal class Command : IDisposable
   /// byte, so n=10 skips 20. Without a record buffer, two more are skipped and left out of the
   /// result, so 22 are skipped and 10 are returned.
   /// </summary>
-  public int ReadBinaryRange(int n, out int bytesSkipped)
+  public int SkipBinary(int n, out int bytesSkipped)
   {
-    if (!UsesExtendedProtocol())
+    if (!UsesSimpleQuery())
     {
       bytesSkipped = GetProtocol().SkipBytes(n);
       return bytesSkipped;
@@ -820,17 +820,17 @@ internal class Command : IDisposable
     while (next)
     {
       _recordBuf.ReserveSpace(5);
-      len = _recordBuf.Length;
+      len = _recordBuf.End;
       read = GetProtocol().ReadBytes(_recordBuf.GetBuffer(), len, _recordBuf.Capacity - len, out sink);
       _recordBuf.SetRange(0, len + read);
       total += PgSqlUtils.EscapedBinaryStringToBytes(_recordBuf, null, 0, n - total);
-      bytesSkipped += (_recordBuf.Length - _recordBuf.Start);
+      bytesSkipped += (_recordBuf.End - _recordBuf.Start);
       next = total < n && sink > 0;
     }
     return total;
   }
 
-  public int ReadString(int n)
+  public int SkipText(int n)
   {
     // UTF-8 characters vary in byte width, so they are skipped through the character reader.
     if (GetProtocol().GetEncoding() != Encoding.UTF8)
@@ -847,10 +847,10 @@ internal class Command : IDisposable
   {
     if (GetProtocol().State() == MessageType.Ready)
     {
-      GetProtocol().DrainPackets();
-      int cnt = GetFieldHistoryCount();
+      GetProtocol().SkipRemainingColumns();
+      int resultCountBefore = GetFieldHistoryCount();
       GetProtocol().Sync(false);
-      if (GetFieldHistoryCount() > cnt)
+      if (GetFieldHistoryCount() > resultCountBefore)
         return false;
       return GetProtocol().State() == MessageType.Ready;
     }
@@ -878,7 +878,7 @@ internal class Command : IDisposable
     return false;
   }
 
-  private bool SetPageNum(int index)
+  private bool FetchCursorResult(int index)
   {
     if (_portals.Length - 1 < index)
       return false;
@@ -887,8 +887,8 @@ internal class Command : IDisposable
     if (cursor != null)
     {
       _commandText = string.Format("FETCH ALL FROM \"{0}\";", cursor.Replace("\"", "\"\""));
-      if (!UsesExtendedProtocol())
-        AssignCursorName();
+      if (!UsesSimpleQuery())
+        Prepare();
       Open();
     }
     else
@@ -915,28 +915,28 @@ internal class Command : IDisposable
   /// </summary>
   internal void SplitBinaryRows(byte[] buffer, int len, ArrayList columns)
   {
-    int[] lns = new int[len * 2];
-    byte[] fbuf = new byte[buffer.Length - (len * 4)];
-    int fbufPosition = 0;
+    int[] offsetsAndLengths = new int[len * 2];
+    byte[] data = new byte[buffer.Length - (len * 4)];
+    int readPosition = 0;
 
-    int offs = 0;
+    int dataOffset = 0;
     for (int i = 0; i < len; i++)
     {
-      var l = PgSqlBinaryConverter.ReadBigEndianInt32(buffer, fbufPosition);
-      lns[i + len] = l;
+      var length = PgSqlBinaryConverter.ReadBigEndianInt32(buffer, readPosition);
+      offsetsAndLengths[i + len] = length;
 
-      fbufPosition += 4;
-      if (l > 0)
+      readPosition += 4;
+      if (length > 0)
       {
-        System.Buffer.BlockCopy(buffer, fbufPosition, fbuf, offs, l);
-        lns[i] = offs;
-        fbufPosition += l;
-        offs += l;
+        System.Buffer.BlockCopy(buffer, readPosition, data, dataOffset, length);
+        offsetsAndLengths[i] = dataOffset;
+        readPosition += length;
+        dataOffset += length;
       }
     }
 
-    columns.Add(lns);
-    columns.Add(fbuf);
+    columns.Add(offsetsAndLengths);
+    columns.Add(data);
   }
 
   #endregion
@@ -946,7 +946,7 @@ internal class Command : IDisposable
   /// <summary>
   /// With several result sets recorded, points the current view back at the first one.
   /// </summary>
-  private void OldVersionSupportSpace()
+  private void SelectFirstResult()
   {
     if (_fieldsList.Count > 1)
     {
@@ -962,14 +962,14 @@ internal class Command : IDisposable
     }
     if (_columnCounts.Count > 1)
     {
-      _recordLen = (int)_columnCounts[0];
+      _columnCount = (int)_columnCounts[0];
     }
   }
 
   /// <summary>
   /// Field and column-count history are kept here.
   /// </summary>
-  private void InitPortals()
+  private void ResetRows()
   {
     if (_rowsAl != null)
       _rowsAl.Clear();
@@ -990,7 +990,7 @@ internal class Command : IDisposable
     _row = null;
     _rows = null;
     _commandText = null;
-    _recordLen = 0;
+    _columnCount = 0;
     _currentOffset = 0;
     _position = -1;
     _currentIndex = 0;
@@ -1024,7 +1024,7 @@ internal class Command : IDisposable
   private long _lastInsertedOid;
 
   public void Execute() { _active = true; Open(); }
-  public void FastExecute() { AssignCursorName(); }
+  public void FastExecute() { Prepare(); }
   public bool Fetch() { return LoadRows(); }
   public bool NextResult() { return MoveNextChunk(); }
   public bool IsActive() { return _active; }
@@ -1042,8 +1042,8 @@ internal class Command : IDisposable
   public int GetResultIndex() { return GetCurrentIndex(); }
   public string GetPlan() { return GetCommandText(); }
   public void SetSql(string value) { SetCommandText(value); }
-  public bool IsDelayedPrepareState() { return UsesExtendedProtocol(); }
-  public void SetUnpreparedExecute(bool value) { SetForceExtendedProtocol(value); }
+  public bool IsDelayedPrepareState() { return UsesSimpleQuery(); }
+  public void SetUnpreparedExecute(bool value) { SetForceSimpleQuery(value); }
   public bool UsesLegacyProtocol() { return GetProtocol().GetProtocolVersion() == ProtocolVersion.Ver20; }
 
   public bool GetRawMode() { return _rawMode; }
@@ -1104,11 +1104,11 @@ internal class Command : IDisposable
   public void SetPendingRow(bool value) { _pendingRow = value; }
 
   /// <summary>Drops the rest of the current row and reads on to the next row (true) or the end.</summary>
-  public bool HasPendingRow()
+  public bool MoveToNextRow()
   {
     if (!_sequential || !_pendingRow)
       return false;
-    GetProtocol().DrainPackets();
+    GetProtocol().SkipRemainingColumns();
     _pendingRow = false;
     GetProtocol().Sync(false);
     return _pendingRow;
@@ -1116,7 +1116,7 @@ internal class Command : IDisposable
 
   private void FinishStream()
   {
-    while (HasPendingRow())
+    while (MoveToNextRow())
     {
     }
   }
@@ -1124,7 +1124,7 @@ internal class Command : IDisposable
   /// <summary>The length of the next column of the row: -1 for NULL.</summary>
   public int ReadColumnLength()
   {
-    int length = GetProtocol().ReadNextPacket();
+    int length = GetProtocol().ReadNextColumnLength();
     return length == -2 ? -1 : length;
   }
 
@@ -1142,11 +1142,11 @@ internal class Command : IDisposable
   public void SkipColumns(int count)
   {
     for (int i = 0; i < count; i++)
-      GetProtocol().ReadNextPacket();
+      GetProtocol().ReadNextColumnLength();
   }
 
-  public int SkipBytes(int count, out int skipped) { return ReadBinaryRange(count, out skipped); }
-  public int SkipChars(int count) { return ReadString(count); }
+  public int SkipBytes(int count, out int skipped) { return SkipBinary(count, out skipped); }
+  public int SkipChars(int count) { return SkipText(count); }
 
   #endregion
 }

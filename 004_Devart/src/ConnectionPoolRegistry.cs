@@ -26,13 +26,13 @@ internal class ConnectionPoolRegistry : ConnectionPool
 
 	protected override ConnectionOptionsInfo CreateConnectionInfo(ConnectionStringOptionsBase connectionOptions)
 	{
-		PgSqlConnectionOptions obj = (PgSqlConnectionOptions)connectionOptions;
+		PgSqlConnectionOptions options = (PgSqlConnectionOptions)connectionOptions;
 		// When pooling is off there is no pool info: null is returned. Otherwise the sizes,
 		// timeout and lifetime come from the options, and the three flags are the same for every
 		// pool.
-		if (obj.Pooling)
+		if (options.Pooling)
 		{
-			return new ConnectionOptionsInfo(false, obj.MinPoolSize, obj.MaxPoolSize, obj.ConnectionTimeout, obj.ConnectionLifetime, false, true);
+			return new ConnectionOptionsInfo(false, options.MinPoolSize, options.MaxPoolSize, options.ConnectionTimeout, options.ConnectionLifetime, false, true);
 		}
 		return null;
 	}

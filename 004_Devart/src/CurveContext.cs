@@ -2,34 +2,34 @@ using System;
 
 internal class CurveContext {
 	private readonly CurveDomain curve;
-	private readonly CurvePoint generator;
-	private readonly CurvePoint doubledGenerator;
-	private readonly CurvePoint identity;
+	private readonly CurvePoint edwardsD;
+	private readonly CurvePoint doubledEdwardsD;
+	private readonly CurvePoint sqrtMinusOne;
 	private readonly PointTable identityP2;
 	private readonly PointTable identityP3;
 	private readonly PointTable identityPrecomputed;
-	public CurveContext(CurveDomain domain, byte[] generatorBytes, CurvePoint identityPoint) {
+	public CurveContext(CurveDomain domain, byte[] edwardsDBytes, CurvePoint sqrtMinusOneElement) {
 		this.curve = domain;
-		this.generator = domain.h(generatorBytes);
-		this.doubledGenerator = this.generator.wo(this.generator);
-		this.identity = identityPoint;
-		CurvePoint zero = domain.a;
-		CurvePoint one = domain.b;
-		this.identityP2 = PointTable.b(this, zero, one, one);
-		this.identityP3 = PointTable.c(this, zero, one, one, zero);
-		this.identityPrecomputed = PointTable.a(this, one, one, zero);
+		this.edwardsD = domain.Decode(edwardsDBytes);
+		this.doubledEdwardsD = this.edwardsD.Add(this.edwardsD);
+		this.sqrtMinusOne = sqrtMinusOneElement;
+		CurvePoint zero = domain.Zero;
+		CurvePoint one = domain.One;
+		this.identityP2 = PointTable.FromProjective(this, zero, one, one);
+		this.identityP3 = PointTable.FromExtended(this, zero, one, one, zero);
+		this.identityPrecomputed = PointTable.FromPrecomputed(this, one, one, zero);
 	}
 	public CurveDomain Curve() {
 		return this.curve;
 	}
-	public CurvePoint Generator() {
-		return this.generator;
+	public CurvePoint EdwardsD() {
+		return this.edwardsD;
 	}
-	public CurvePoint DoubledGenerator() {
-		return this.doubledGenerator;
+	public CurvePoint DoubledEdwardsD() {
+		return this.doubledEdwardsD;
 	}
-	public CurvePoint Identity() {
-		return this.identity;
+	public CurvePoint SqrtMinusOne() {
+		return this.sqrtMinusOne;
 	}
 	public PointTable GetForm(PointTable.Representation form) {
 		PointTable result;
@@ -52,25 +52,25 @@ internal class CurveContext {
 	public PointTable DecodePoint(byte[] data, bool precompute) {
 		PointTable point = new PointTable(this, data, false);
 		if (precompute) {
-			point.a(true);
+			point.Precompute(true);
 		}
 		return point;
 	}
-	public PointTable DecodePrecomputedPoint(byte[] data, bool precompute) {
+	public PointTable DecodeNegatedPoint(byte[] data, bool precompute) {
 		PointTable point = new PointTable(this, data, true);
 		if (precompute) {
-			point.a(true);
+			point.Precompute(true);
 		}
 		return point;
 	}
 	public override int GetHashCode() {
-		return this.curve.GetHashCode() ^ this.generator.GetHashCode() ^ this.identity.GetHashCode();
+		return this.curve.GetHashCode() ^ this.edwardsD.GetHashCode() ^ this.sqrtMinusOne.GetHashCode();
 	}
 	public bool EqualsContext(object obj) {
 		if (obj == this) {
 			return true;
 		}
 		CurveContext other = obj as CurveContext;
-		return other != null && this.curve.Equals(other.Curve()) && this.generator.Equals(other.Generator()) && this.identity.Equals(other.Identity());
+		return other != null && this.curve.Equals(other.Curve()) && this.edwardsD.Equals(other.EdwardsD()) && this.sqrtMinusOne.Equals(other.SqrtMinusOne());
 	}
 }

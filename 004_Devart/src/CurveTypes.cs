@@ -9,7 +9,7 @@ internal static class CurveFactory
 {
 	private static readonly Dictionary<string, CurveProvider> curves = new Dictionary<string, CurveProvider>();
 
-	public static CurveProvider a(string name)
+	public static CurveProvider GetCurve(string name)
 	{
 		lock (curves)
 		{
@@ -40,22 +40,22 @@ internal class CurveProvider
 		CurveDomain field = new CurveDomain(new LittleEndianEncoding());
 		// d = -121665/121666 and sqrt(-1), little-endian
 		context = new CurveContext(field,
-			ByteUtilities.a("a3785913ca4deb75abd841414d0a700098e879777940c78c73fe6f2bee6c0352"),
-			field.h(ByteUtilities.a("b0a00e4a271beec478e42fad0618432fa7d7fb3d99004d2b0bdfc14f8024832b")));
-		basePoint = new PointTable(context, ByteUtilities.a("5866666666666666666666666666666666666666666666666666666666666666"), false);
+			ByteUtilities.FromHex("a3785913ca4deb75abd841414d0a700098e879777940c78c73fe6f2bee6c0352"),
+			field.Decode(ByteUtilities.FromHex("b0a00e4a271beec478e42fad0618432fa7d7fb3d99004d2b0bdfc14f8024832b")));
+		basePoint = new PointTable(context, ByteUtilities.FromHex("5866666666666666666666666666666666666666666666666666666666666666"), false);
 	}
 
-	public CurveContext b()
+	public CurveContext GetContext()
 	{
 		return context;
 	}
 
-	public ScalarReducer d()
+	public ScalarReducer GetScalars()
 	{
 		return scalars;
 	}
 
-	public PointTable e()
+	public PointTable GetBasePoint()
 	{
 		return basePoint;
 	}
@@ -69,19 +69,19 @@ internal class CurveDomain
 	internal static readonly BigInteger P = BigInteger.Pow(2, 255) - 19;
 
 	internal readonly EncodingBase Encoding;
-	public readonly CurvePoint a;
-	public readonly CurvePoint b;
+	public readonly CurvePoint Zero;
+	public readonly CurvePoint One;
 
 	public CurveDomain(EncodingBase encoding)
 	{
 		Encoding = encoding;
 		encoding.Initialize(this);
-		a = new CurvePoint(this, BigInteger.Zero);
-		b = new CurvePoint(this, BigInteger.One);
+		Zero = new CurvePoint(this, BigInteger.Zero);
+		One = new CurvePoint(this, BigInteger.One);
 	}
 
 	/// <summary>Decodes a field element.</summary>
-	public CurvePoint h(byte[] bytes)
+	public CurvePoint Decode(byte[] bytes)
 	{
 		return Encoding.Decode(bytes);
 	}
@@ -130,7 +130,7 @@ internal class CurvePoint
 	}
 
 	/// <summary>Sum.</summary>
-	public CurvePoint wo(CurvePoint other)
+	public CurvePoint Add(CurvePoint other)
 	{
 		return new CurvePoint(domain, Value + other.Value);
 	}
@@ -208,12 +208,12 @@ internal class PointTable
 	public PointTable(CurveContext context, byte[] data, bool negate)
 	{
 		CurveDomain field = context.Curve();
-		CurvePoint py = field.h(data);
+		CurvePoint py = field.Decode(data);
 		bool xNegative = (data[31] & 0x80) != 0;
-		CurvePoint one = field.b;
+		CurvePoint one = field.One;
 		CurvePoint yy = py.Mul(py);
 		CurvePoint u = yy.Sub(one);
-		CurvePoint v = context.Generator().Mul(yy).wo(one);
+		CurvePoint v = context.EdwardsD().Mul(yy).Add(one);
 		CurvePoint v3 = v.Mul(v).Mul(v);
 		CurvePoint px = u.Mul(v3).Mul(u.Mul(v3).Mul(v3).Mul(v).Pow((CurveDomain.P - 5) / 8));
 		CurvePoint check = v.Mul(px).Mul(px);
@@ -221,7 +221,7 @@ internal class PointTable
 		{
 			if (!check.Equals(u.Negate()))
 				throw new ArgumentException("Invalid point.");
-			px = px.Mul(context.Identity());
+			px = px.Mul(context.SqrtMinusOne());
 		}
 		if (px.Value.IsZero && xNegative)
 			throw new ArgumentException("Invalid point.");
@@ -238,39 +238,39 @@ internal class PointTable
 	}
 
 	/// <summary>A projective point (X:Y:Z).</summary>
-	public static PointTable b(CurveContext context, CurvePoint x, CurvePoint y, CurvePoint z)
+	public static PointTable FromProjective(CurveContext context, CurvePoint x, CurvePoint y, CurvePoint z)
 	{
 		CurvePoint zInv = z.Invert();
 		return new PointTable(context, Representation.P2, x, y, z, x.Mul(y).Mul(zInv));
 	}
 
 	/// <summary>An extended point (X:Y:Z:T).</summary>
-	public static PointTable c(CurveContext context, CurvePoint x, CurvePoint y, CurvePoint z, CurvePoint t)
+	public static PointTable FromExtended(CurveContext context, CurvePoint x, CurvePoint y, CurvePoint z, CurvePoint t)
 	{
 		return new PointTable(context, Representation.P3, x, y, z, t);
 	}
 
 	/// <summary>A point given as (y+x, y-x, 2dxy).</summary>
-	public static PointTable a(CurveContext context, CurvePoint yPlusX, CurvePoint yMinusX, CurvePoint xy2d)
+	public static PointTable FromPrecomputed(CurveContext context, CurvePoint yPlusX, CurvePoint yMinusX, CurvePoint xy2d)
 	{
 		CurvePoint half = new CurvePoint(context.Curve(), (CurveDomain.P + 1) / 2);
 		CurvePoint px = yPlusX.Sub(yMinusX).Mul(half);
-		CurvePoint py = yPlusX.wo(yMinusX).Mul(half);
-		return new PointTable(context, Representation.PRECOMP, px, py, context.Curve().b, px.Mul(py));
+		CurvePoint py = yPlusX.Add(yMinusX).Mul(half);
+		return new PointTable(context, Representation.PRECOMP, px, py, context.Curve().One, px.Mul(py));
 	}
 
 	/// <summary>Prepares the point for scalar multiplication; multiples are computed as needed.</summary>
-	public void a(bool precompute)
+	public void Precompute(bool precompute)
 	{
 	}
 
 	private PointTable Add(PointTable q)
 	{
 		CurvePoint a = y.Sub(x).Mul(q.y.Sub(q.x));
-		CurvePoint b = y.wo(x).Mul(q.y.wo(q.x));
-		CurvePoint c = t.Mul(context.DoubledGenerator()).Mul(q.t);
-		CurvePoint d = z.wo(z).Mul(q.z);
-		CurvePoint e = b.Sub(a), f = d.Sub(c), g = d.wo(c), h = b.wo(a);
+		CurvePoint b = y.Add(x).Mul(q.y.Add(q.x));
+		CurvePoint c = t.Mul(context.DoubledEdwardsD()).Mul(q.t);
+		CurvePoint d = z.Add(z).Mul(q.z);
+		CurvePoint e = b.Sub(a), f = d.Sub(c), g = d.Add(c), h = b.Add(a);
 		return new PointTable(context, Representation.P3, e.Mul(f), g.Mul(h), f.Mul(g), e.Mul(h));
 	}
 
@@ -287,19 +287,19 @@ internal class PointTable
 	}
 
 	/// <summary>[k]this, k a 32-byte little-endian scalar.</summary>
-	public PointTable c(byte[] k)
+	public PointTable ScalarMultiply(byte[] k)
 	{
 		return Multiply(k);
 	}
 
 	/// <summary>[h]point + [s]this.</summary>
-	public PointTable a(PointTable point, byte[] h, byte[] s)
+	public PointTable MultiplyAndAdd(PointTable point, byte[] h, byte[] s)
 	{
 		return point.Multiply(h).Add(Multiply(s));
 	}
 
 	/// <summary>The 32-byte encoding: y with the sign of x in the top bit.</summary>
-	public byte[] g()
+	public byte[] Encode()
 	{
 		CurvePoint zInv = z.Invert();
 		CurvePoint ax = x.Mul(zInv);
@@ -333,19 +333,19 @@ internal class ScalarReducer
 	}
 
 	/// <summary>A 64-byte little-endian number mod L.</summary>
-	public byte[] a(byte[] h)
+	public byte[] Reduce(byte[] h)
 	{
 		return Write(Read(h, h.Length) % L);
 	}
 
 	/// <summary>(a * b + c) mod L of the first 32 bytes of each.</summary>
-	public byte[] a(byte[] a, byte[] b, byte[] c)
+	public byte[] MultiplyAdd(byte[] a, byte[] b, byte[] c)
 	{
 		return Write((Read(a, 32) * Read(b, 32) + Read(c, 32)) % L);
 	}
 
 	/// <summary>X25519: the scalar k times the Montgomery u-coordinate u.</summary>
-	public byte[] a(byte[] k, byte[] u)
+	public byte[] X25519(byte[] k, byte[] u)
 	{
 		BigInteger p = CurveDomain.P;
 		byte[] clamped = (byte[])k.Clone();
@@ -385,7 +385,7 @@ internal class ScalarReducer
 internal static class ByteUtilities
 {
 	/// <summary>Bytes of a hex string, in order.</summary>
-	public static byte[] a(string hex)
+	public static byte[] FromHex(string hex)
 	{
 		byte[] result = new byte[hex.Length / 2];
 		for (int i = 0; i < result.Length; i++)
@@ -394,7 +394,7 @@ internal static class ByteUtilities
 	}
 
 	/// <summary>Compares in constant time; 1 means equal.</summary>
-	public static int a(byte[] x, byte[] y)
+	public static int ConstantTimeEquals(byte[] x, byte[] y)
 	{
 		if (x.Length != y.Length)
 			return 0;

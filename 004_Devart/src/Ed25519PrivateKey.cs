@@ -7,7 +7,7 @@ internal class Ed25519PrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 	private Ed25519PublicKey publicKey;
 	private byte[] privateKey;
 
-	private CurveProvider curve = CurveFactory.a("Ed25519");
+	private CurveProvider curve = CurveFactory.GetCurve("Ed25519");
 
 	public Ed25519PrivateKey(byte[] privateKeyBytes, byte[] publicKeyBytes, bool hashSeed = true) {
 		if (privateKeyBytes == null || privateKeyBytes.Length != 32) {
@@ -48,7 +48,7 @@ internal class Ed25519PrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 
 	public byte[] Sign(byte[] message) {
 		using (SHA512 sha = SHA512.Create()) {
-			ScalarReducer reducer = this.curve.d();
+			ScalarReducer reducer = this.curve.GetScalars();
 			byte[] hash = sha.ComputeHash(this.privateKey);
 			hash[0] &= 248;
 			hash[31] &= 63;
@@ -58,13 +58,13 @@ internal class Ed25519PrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 			Buffer.BlockCopy(message, 0, buffer, 64, messageLength);
 			Buffer.BlockCopy(hash, 32, buffer, 32, 32);
 			byte[] nonce = sha.ComputeHash(buffer, 32, buffer.Length - 32);
-			nonce = reducer.a(nonce);
-			byte[] encodedR = this.curve.e().c(nonce).g();
+			nonce = reducer.Reduce(nonce);
+			byte[] encodedR = this.curve.GetBasePoint().ScalarMultiply(nonce).Encode();
 			Buffer.BlockCopy(encodedR, 0, buffer, 0, encodedR.Length);
 			Buffer.BlockCopy(this.publicKey.PublicKeyBytes(), 0, buffer, 32, 32);
 			byte[] challenge = sha.ComputeHash(buffer);
-			challenge = reducer.a(challenge);
-			byte[] s = reducer.a(challenge, hash, nonce);
+			challenge = reducer.Reduce(challenge);
+			byte[] s = reducer.MultiplyAdd(challenge, hash, nonce);
 			byte[] signature = new byte[64];
 			Buffer.BlockCopy(buffer, 0, signature, 0, 32);
 			Buffer.BlockCopy(s, 0, signature, 32, 32);
@@ -84,16 +84,16 @@ internal class Ed25519PrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 				hash[0] &= 248;
 				hash[31] &= 63;
 				hash[31] |= 64;
-				result = this.curve.e().c(hash).g();
+				result = this.curve.GetBasePoint().ScalarMultiply(hash).Encode();
 			}
 		} else {
-			result = this.curve.d().a(privateKeyBytes, EncodedConstants.Nine);
+			result = this.curve.GetScalars().X25519(privateKeyBytes, EncodedConstants.Nine);
 		}
 		return result;
 	}
 
 	private bool IsMatchingPublicKey(byte[] publicKeyBytes, byte[] privateKeyBytes, bool hashSeed) {
 		byte[] derived = this.DerivePublicKey(privateKeyBytes, hashSeed);
-		return publicKeyBytes.Length == derived.Length && ByteUtilities.a(derived, publicKeyBytes) == 1;
+		return publicKeyBytes.Length == derived.Length && ByteUtilities.ConstantTimeEquals(derived, publicKeyBytes) == 1;
 	}
 }

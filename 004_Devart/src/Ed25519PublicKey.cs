@@ -5,7 +5,7 @@ using Devart.Cryptography.PKI;
 internal class Ed25519PublicKey : PublicKeyBase, IKeyEncodable {
 	private byte[] keyBytes;
 
-	private CurveProvider curve = CurveFactory.a("Ed25519");
+	private CurveProvider curve = CurveFactory.GetCurve("Ed25519");
 
 	public Ed25519PublicKey(byte[] publicKeyBytes) {
 		if (publicKeyBytes.Length != 32) {
@@ -34,7 +34,7 @@ internal class Ed25519PublicKey : PublicKeyBase, IKeyEncodable {
 			} else {
 				PointTable point;
 				try {
-					point = this.curve.b().DecodePrecomputedPoint(this.keyBytes, true);
+					point = this.curve.GetContext().DecodeNegatedPoint(this.keyBytes, true);
 				} catch (System.Exception ex) {
 					throw new SignatureException("Failed to verify: " + ex.Message);
 				}
@@ -50,9 +50,9 @@ internal class Ed25519PublicKey : PublicKeyBase, IKeyEncodable {
 				using (System.Security.Cryptography.SHA512 sha = System.Security.Cryptography.SHA512.Create()) {
 					challenge = sha.ComputeHash(buffer);
 				}
-				challenge = this.curve.d().a(challenge);
-				byte[] computedR = this.curve.e().a(point, challenge, s).g();
-				if (ByteUtilities.a(encodedR, computedR) != 1) {
+				challenge = this.curve.GetScalars().Reduce(challenge);
+				byte[] computedR = this.curve.GetBasePoint().MultiplyAndAdd(point, challenge, s).Encode();
+				if (ByteUtilities.ConstantTimeEquals(encodedR, computedR) != 1) {
 					throw new SignatureException("Failed to verify");
 				}
 			}
@@ -63,7 +63,7 @@ internal class Ed25519PublicKey : PublicKeyBase, IKeyEncodable {
 		writer.WriteBlob(this.keyBytes);
 	}
 
-	public byte[] ReduceWithKey(byte[] scalar) {
-		return this.curve.d().a(scalar, this.keyBytes);
+	public byte[] ComputeSharedSecret(byte[] scalar) {
+		return this.curve.GetScalars().X25519(scalar, this.keyBytes);
 	}
 }

@@ -89,7 +89,7 @@ internal class NotificationListener
 		}
 		if (this.connection.ProtocolVersion == ProtocolVersion.Ver30)
 		{
-			this.protocol.ProcessResponse(false);
+			this.protocol.RequestSync(false);
 		}
 		// With no subscriptions left the thread is aborted and the connection closed; a later
 		// Listen would then use a closed connection.
@@ -120,7 +120,7 @@ internal class NotificationListener
 		// A running pump holds the lock while it waits; as in UnlistenChannel, a Sync wakes it.
 		if (this.thread != null && this.connection.ProtocolVersion == ProtocolVersion.Ver30)
 		{
-			this.protocol.ProcessResponse(false);
+			this.protocol.RequestSync(false);
 		}
 		Monitor.Enter(this.protocol);
 		try
@@ -145,7 +145,7 @@ internal class NotificationListener
 		// it inside WaitForReady.
 		if (this.connection.ProtocolVersion == ProtocolVersion.Ver30)
 		{
-			this.protocol.ProcessResponse(false);
+			this.protocol.RequestSync(false);
 		}
 		Monitor.Enter(this.protocol);
 		try
@@ -183,7 +183,7 @@ internal class NotificationListener
 		this.readyEvent.Reset();
 		if (this.thread != null && this.connection.ProtocolVersion == ProtocolVersion.Ver30)
 		{
-			this.protocol.ProcessResponse(false);
+			this.protocol.RequestSync(false);
 		}
 		Monitor.Enter(this.protocol);
 		try
@@ -223,7 +223,7 @@ internal class NotificationListener
 			{
 				if (this.connection.ProtocolVersion == ProtocolVersion.Ver20)
 				{
-					this.protocol.ProcessResponse(true);
+					this.protocol.RequestSync(true);
 				}
 				else
 				{

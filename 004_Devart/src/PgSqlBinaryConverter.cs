@@ -113,9 +113,9 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       case (PgSqlType) 26:
         return Convert.ToByte(this.ReadInt32Value(buffer, offset, length));
       case PgSqlType.SmallInt:
-        return Convert.ToByte(this.ReadInt16Text(buffer, offset, length));
+        return Convert.ToByte(this.ReadInt16Value(buffer, offset, length));
       case PgSqlType.BigInt:
-        return Convert.ToByte(this.ReadInt64Text(buffer, offset, length));
+        return Convert.ToByte(this.ReadInt64Value(buffer, offset, length));
       default:
         return base.ReadByteValue(buffer, offset, length);
     }
@@ -387,7 +387,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
     // inet layout: family byte, mask bits, is-cidr byte, address length, then the address bytes (4
     // for IPv4, 16 for IPv6).
     byte maskBits = buffer[offset + 1];
-    this.ReadBooleanText(buffer, offset + 2, 1);
+    this.ReadBooleanValue(buffer, offset + 2, 1);
     byte addressLength = buffer[offset + 3];
     byte[] address = new byte[(int) addressLength];
     Buffer.BlockCopy((Array) buffer, offset + 4, (Array) address, 0, (int) addressLength);
@@ -502,15 +502,15 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       if (((int) flags & 8) == 8 || ((int) flags & 16 /*0x10*/) == 16)
       {
         if (((int) flags & 8) == 8)
-          upper = this.ReadNumeric2(buffer, offset + 5, firstLength);
+          upper = this.ReadNumericValue(buffer, offset + 5, firstLength);
         else if (((int) flags & 16 /*0x10*/) == 16)
-          lower = this.ReadNumeric2(buffer, offset + 5, firstLength);
+          lower = this.ReadNumericValue(buffer, offset + 5, firstLength);
       }
       else
       {
         int secondLength = this.ReadInt32Value(buffer, offset + 5 + firstLength, 4);
-        lower = this.ReadNumeric2(buffer, offset + 5, firstLength);
-        upper = this.ReadNumeric2(buffer, offset + 5 + firstLength + 4, secondLength);
+        lower = this.ReadNumericValue(buffer, offset + 5, firstLength);
+        upper = this.ReadNumericValue(buffer, offset + 5 + firstLength + 4, secondLength);
       }
     }
     return new PgSqlNumericRange(lower, ((int) flags & 2) == 2, upper, ((int) flags & 4) == 4);
@@ -659,7 +659,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
     switch ((int) elementType)
     {
       case 21:
-        return (object) converter.ReadInt16Text(buffer, offset, length);
+        return (object) converter.ReadInt16Value(buffer, offset, length);
       case 23:
       case 26:
         return (object) converter.ReadInt32Value(buffer, offset, length);
@@ -672,11 +672,11 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       case 3802:
         return (object) converter.ReadText(buffer, offset, length);
       case 16:
-        return (object) converter.ReadBooleanText(buffer, offset, length);
+        return (object) converter.ReadBooleanValue(buffer, offset, length);
       case 17:
         return (object) converter.ReadByteArray(buffer, offset, length);
       case 20:
-        return (object) converter.ReadInt64Text(buffer, offset, length);
+        return (object) converter.ReadInt64Value(buffer, offset, length);
       case 600:
         return (object) converter.ParsePoint(buffer, offset, length);
       case 601:
@@ -720,7 +720,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
       case 1562:
         return (object) converter.ReadBitString(buffer, offset, length);
       case 1700:
-        return (object) converter.ReadNumeric2(buffer, offset, length);
+        return (object) converter.ReadNumericValue(buffer, offset, length);
       case 1790:
         return (object) new PgSqlCursor(converter.ReadText(buffer, offset, length), this.connection);
       case 2950:
@@ -746,7 +746,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
   {
     // Money is divided by 100 (1000 at scale 1). Servers below 08.03 send it as int32, and newer
     // ones send it as int64.
-    return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ServerVersionNormalized, "08.03") < 0 ? (decimal) this.ReadInt32Value(buffer, offset, length) / new decimal(1000, 0, 0, false, (byte) 1) : (decimal) this.ReadInt64Text(buffer, offset, length) / new decimal(1000, 0, 0, false, (byte) 1);
+    return this.connection.InnerConnection != null && !(this.connection.InnerConnection is PgSqlNativeConnection) && string.Compare(this.connection.InnerConnection.ServerVersionNormalized, "08.03") < 0 ? (decimal) this.ReadInt32Value(buffer, offset, length) / new decimal(1000, 0, 0, false, (byte) 1) : (decimal) this.ReadInt64Value(buffer, offset, length) / new decimal(1000, 0, 0, false, (byte) 1);
   }
 
   public override string ReadString(byte[] buffer, int offset, int length)
@@ -856,7 +856,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
   /// weight, sign, display scale), then base-10000 digit groups, most significant first. Zero
   /// groups means zero regardless of weight or sign.
   /// </summary>
-  protected override decimal ReadNumeric2(byte[] buffer, int offset, int length)
+  protected override decimal ReadNumericValue(byte[] buffer, int offset, int length)
   {
     short digitCount = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(buffer, offset));
     if (digitCount == (short) 0)
@@ -997,7 +997,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
     byte[] bytes = this.ReadByteArray(buffer, offset, length);
     // The first three UUID fields are read big-endian to match Guid's field constructor. The last
     // 8 bytes are kept in wire order.
-    return length < 16 /*0x10*/ ? Guid.Empty : new Guid(this.ReadInt32Value(bytes, 0, 4), this.ReadInt16Text(bytes, 4, 2), this.ReadInt16Text(bytes, 6, 2), bytes[8], bytes[9], bytes[10], bytes[11], bytes[12], bytes[13], bytes[14], bytes[15]);
+    return length < 16 /*0x10*/ ? Guid.Empty : new Guid(this.ReadInt32Value(bytes, 0, 4), this.ReadInt16Value(bytes, 4, 2), this.ReadInt16Value(bytes, 6, 2), bytes[8], bytes[9], bytes[10], bytes[11], bytes[12], bytes[13], bytes[14], bytes[15]);
   }
 
   protected override TimeSpan ParseTimeSpanValue(byte[] buffer, int offset, int length)
@@ -1129,7 +1129,7 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
     return BitConverter.ToUInt64(PgSqlUtils.GetReversedBytes(buffer, offset, 8, true), 0);
   }
 
-  protected override long ReadInt64Text(byte[] buffer, int offset, int length)
+  protected override long ReadInt64Value(byte[] buffer, int offset, int length)
   {
     return IPAddress.NetworkToHostOrder(BitConverter.ToInt64(buffer, offset));
   }
@@ -1147,12 +1147,12 @@ internal class PgSqlBinaryConverter : PgSqlValueReader
     return BitConverter.ToUInt16(PgSqlUtils.GetReversedBytes(buffer, offset, 2, true), 0);
   }
 
-  protected override short ReadInt16Text(byte[] buffer, int offset, int length)
+  protected override short ReadInt16Value(byte[] buffer, int offset, int length)
   {
     return IPAddress.NetworkToHostOrder(BitConverter.ToInt16(buffer, offset));
   }
 
-  protected override bool ReadBooleanText(byte[] buffer, int offset, int length)
+  protected override bool ReadBooleanValue(byte[] buffer, int offset, int length)
   {
     return BitConverter.ToBoolean(buffer, offset);
   }

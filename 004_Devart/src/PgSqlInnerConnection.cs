@@ -84,8 +84,8 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
 
             if (connection != null)
             {
-                protocol.SetGssOptions(new ProxyConfig(connection.OnAuthenticationPrompt));
-                protocol.SetSspiOptions(new ConnectionKind(connection.OnSshHostKeyConfirmation));
+                protocol.SetSshPromptCallback(new ProxyConfig(connection.OnAuthenticationPrompt));
+                protocol.SetSshHostKeyCallback(new ConnectionKind(connection.OnSshHostKeyConfirmation));
             }
 
             // The encoding has to be known before Connect, since it is passed into the handshake.
@@ -435,7 +435,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
 
     internal int CallFunction(int functionOid, byte[][] parameters, int[] offsets, int[] lengths, byte[] result, int resultOffset)
     {
-        return this.Protocol.ReadBatch(functionOid, parameters, offsets, lengths, result, resultOffset);
+        return this.Protocol.CallFunction(functionOid, parameters, offsets, lengths, result, resultOffset);
     }
 
     internal int CallFunctionPacked(params int[] args)
@@ -458,7 +458,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
         largeObjects = new LargeObjectFunctions(this);
     }
 
-    public void ResetProtocol()
+    public void CancelCommand()
     {
         if (this.Protocol == null)
             return;
@@ -555,18 +555,18 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
     {
     }
 
-    public void AddErrors(PgSqlErrorCollection errors)
+    public void RaiseInfoMessage(PgSqlErrorCollection errors)
     {
         PgSqlConnection connection = (PgSqlConnection)InternalConnection;
         if (connection != null)
             connection.OnInfoMessage(errors);
     }
 
-    public void AddError(int code, String Type, String Info)
+    public void RaiseNotification(int processId, String channel, String payload)
     {
         PgSqlConnection connection = (PgSqlConnection)InternalConnection;
         if (connection != null)
-            connection.OnNotification(code, Type, Info);
+            connection.OnNotification(processId, channel, payload);
     }
 
     internal bool HandleFatalError(Exception ex)
@@ -602,7 +602,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
     private bool IsRestricted()
     {
         // A null session counts as restricted.
-        return Session == null || Session.Restricted == true;
+        return Session == null || Session.Disconnected == true;
     }
 
     public PgSqlTransport Session
@@ -713,7 +713,7 @@ internal sealed class PgSqlInnerConnection : ConnectionBaseImpl
     internal bool GetUseServerFormats()
     {
         Command command = protocol == null ? null : protocol.CurrentCommand();
-        return command != null && command.UsesExtendedProtocol();
+        return command != null && command.UsesSimpleQuery();
     }
 
     public PgSqlConnectionOptions Options

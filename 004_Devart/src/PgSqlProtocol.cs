@@ -21,12 +21,12 @@ internal abstract class PgSqlProtocol
     private Devart.Data.PostgreSql.SslOptions sslOptions;
     private Devart.Data.PostgreSql.SshOptions sshOptions;
     private Devart.Common.ProxyOptions proxyOptions;
-    private ProxyConfig gssOptions;
-    private ConnectionKind sspiOptions;
+    private ProxyConfig sshPromptCallback;
+    private ConnectionKind sshHostKeyCallback;
     protected const int ChunkSize = 131072;
     protected const int MaxChunkSize = 196608;
-    private int bytesLeft;
-    protected int packetsLeft;
+    private int columnBytesLeft;
+    protected int columnsLeft;
 
     public PgSqlProtocol(PgSqlInnerConnection connection)
     {
@@ -101,11 +101,11 @@ internal abstract class PgSqlProtocol
         return transport;
     }
 
-    public abstract void BeginQuery(Command command);
-    public abstract void EndQuery(Command command);
-    public abstract void CompleteQuery(Command command);
-    public abstract void AbortQuery(Command command);
-    public abstract bool ProcessResponse(bool fetchRows, bool noFlush);
+    public abstract void PrepareStatement(Command command);
+    public abstract void ReleaseStatement(Command command);
+    public abstract void FetchNextBatch(Command command);
+    public abstract void BindAndExecute(Command command);
+    public abstract bool RequestSync(bool wait, bool noFlush);
 
     public Encoding GetEncoding()
     {
@@ -117,9 +117,9 @@ internal abstract class PgSqlProtocol
         }
     }
 
-    public bool ProcessResponse(bool fetchRows)
+    public bool RequestSync(bool wait)
     {
-        return ProcessResponse(fetchRows, false);
+        return RequestSync(wait, false);
     }
 
     public virtual void SendSyncOrAbort()
@@ -133,7 +133,7 @@ internal abstract class PgSqlProtocol
     /// failure as an SSL-mode authentication error. Errors that are not server errors are rethrown
     /// without any retry.
     /// </summary>
-    public void Connect(string host, int port, int timeout, string database, string user, string password, bool integratedSecurity, Devart.Data.PostgreSql.SslOptions sslOptions, Devart.Data.PostgreSql.SshOptions sshOptions, Devart.Common.ProxyOptions proxyOptions, int keepAlive, bool noDelay, Encoding encoding)
+    public void Connect(string host, int port, int timeout, string database, string user, string password, bool integratedSecurity, Devart.Data.PostgreSql.SslOptions sslOptions, Devart.Data.PostgreSql.SshOptions sshOptions, Devart.Common.ProxyOptions proxyOptions, int keepAlive, bool forceIPv4, Encoding encoding)
     {
         this.host = host;
         this.port = port;
@@ -142,15 +142,15 @@ internal abstract class PgSqlProtocol
         this.proxyOptions = proxyOptions;
         if (sshOptions != null)
         {
-            transport = new PgSqlTransport(host, port, timeout, null, sshOptions, GetGssOptions(), GetSspiOptions(), proxyOptions, keepAlive, noDelay);
+            transport = new PgSqlTransport(host, port, timeout, null, sshOptions, GetSshPromptCallback(), GetSshHostKeyCallback(), proxyOptions, keepAlive, forceIPv4);
         }
         else if (sslOptions.SslMode == Devart.Data.PostgreSql.SslMode.Require || sslOptions.SslMode == Devart.Data.PostgreSql.SslMode.Prefer)
         {
-            transport = new PgSqlTransport(host, port, timeout, sslOptions, null, null, null, proxyOptions, keepAlive, noDelay);
+            transport = new PgSqlTransport(host, port, timeout, sslOptions, null, null, null, proxyOptions, keepAlive, forceIPv4);
         }
         else
         {
-            transport = new PgSqlTransport(host, port, timeout, null, null, null, null, proxyOptions, keepAlive, noDelay);
+            transport = new PgSqlTransport(host, port, timeout, null, null, null, null, proxyOptions, keepAlive, forceIPv4);
         }
         SendStartupMessage(database, user);
         try
@@ -165,16 +165,16 @@ internal abstract class PgSqlProtocol
                 {
                     if (sshOptions != null)
                     {
-                        transport = new PgSqlTransport(host, port, timeout, null, sshOptions, GetGssOptions(), GetSspiOptions(), proxyOptions, keepAlive, noDelay);
+                        transport = new PgSqlTransport(host, port, timeout, null, sshOptions, GetSshPromptCallback(), GetSshHostKeyCallback(), proxyOptions, keepAlive, forceIPv4);
                     }
                     else if (sslOptions.SslMode == Devart.Data.PostgreSql.SslMode.Require || sslOptions.SslMode == Devart.Data.PostgreSql.SslMode.Prefer)
                     {
-                        transport = new PgSqlTransport(host, port, timeout, sslOptions, null, null, null, proxyOptions, keepAlive, noDelay);
+                        transport = new PgSqlTransport(host, port, timeout, sslOptions, null, null, null, proxyOptions, keepAlive, forceIPv4);
                     }
                     else
                     {
                         // This path alone passes the default encoding explicitly to the transport.
-                        transport = new PgSqlTransport(host, port, EncodingHelper.DefaultEncoding(), timeout, null, null, null, null, proxyOptions, keepAlive, noDelay);
+                        transport = new PgSqlTransport(host, port, EncodingHelper.DefaultEncoding(), timeout, null, null, null, null, proxyOptions, keepAlive, forceIPv4);
                     }
                     SendStartupMessage(database, user);
                     Authenticate(user, password, integratedSecurity);
@@ -192,7 +192,7 @@ internal abstract class PgSqlProtocol
                     {
                         case Devart.Data.PostgreSql.SslMode.Allow:
                             {
-                                transport = new PgSqlTransport(host, port, timeout, sslOptions, null, null, null, proxyOptions, keepAlive, noDelay);
+                                transport = new PgSqlTransport(host, port, timeout, sslOptions, null, null, null, proxyOptions, keepAlive, forceIPv4);
                                 try
                                 {
                                     SendStartupMessage(database, user);
@@ -207,7 +207,7 @@ internal abstract class PgSqlProtocol
                             break;
                         case Devart.Data.PostgreSql.SslMode.Prefer:
                             {
-                                transport = new PgSqlTransport(host, port, timeout, null, null, null, null, proxyOptions, keepAlive, noDelay);
+                                transport = new PgSqlTransport(host, port, timeout, null, null, null, null, proxyOptions, keepAlive, forceIPv4);
                                 SendStartupMessage(database, user);
                                 Authenticate(user, password, integratedSecurity);
                             }
@@ -273,7 +273,7 @@ internal abstract class PgSqlProtocol
                 throw new Devart.Data.PostgreSql.PgSqlException(PgSqlResources.GetString("Unexpected_Server_Response"));
             }
             {
-                int len = ReadMessageLength();
+                int length = ReadMessageLength();
                 authCode = GetTransport().ReadInt32();
                 switch (authCode)
                 {
@@ -291,13 +291,13 @@ internal abstract class PgSqlProtocol
 
                     case 4:
                         {
-                            SendMd5Password(password);
+                            SendCryptPassword(password);
                             break;
                         }
 
                     case 5:
                         {
-                            SendMd5Authentication(user, password);
+                            SendMd5Password(user, password);
                             break;
                         }
 
@@ -332,12 +332,12 @@ internal abstract class PgSqlProtocol
                         {
                             if (negotiator != null)
                             {
-                                int tokenSize = len - 8;
+                                int tokenSize = length - 8;
                                 byte[] token = GetTransport().ReadBytes(tokenSize);
-                                byte[] arr = negotiator.GetToken(token);
-                                if (arr.Length == 0)
+                                byte[] reply = negotiator.GetToken(token);
+                                if (reply.Length == 0)
                                     break;
-                                SendSaslResponse(arr);
+                                SendSaslResponse(reply);
                             }
                             else
                             {
@@ -351,14 +351,14 @@ internal abstract class PgSqlProtocol
                     // empty string.
                     case 10:
                         {
-                            string str = null;
-                            List<string> items = new List<string>();
-                            while ((str = GetTransport().ReadString()) != "")
+                            string mechanism = null;
+                            List<string> mechanisms = new List<string>();
+                            while ((mechanism = GetTransport().ReadString()) != "")
                             {
-                                items.Add(str);
+                                mechanisms.Add(mechanism);
                             }
 
-                            SelectSaslMechanism(items, user, password);
+                            SelectSaslMechanism(mechanisms, user, password);
                             break;
                         }
 
@@ -450,7 +450,7 @@ internal abstract class PgSqlProtocol
         {
             try
             {
-                Connection().AddErrors(pendingNotices);
+                Connection().RaiseInfoMessage(pendingNotices);
             }
             finally
             {
@@ -485,7 +485,7 @@ internal abstract class PgSqlProtocol
         ChangeState(MessageType.Idle, null);
     }
 
-    protected virtual void OnUnhandledMessage(char message)
+    protected virtual void BeginMessage(char message)
     {
     }
 
@@ -496,26 +496,26 @@ internal abstract class PgSqlProtocol
     /// </summary>
     public void Cancel()
     {
-        PgSqlTransport conn;
+        PgSqlTransport cancelTransport;
         if (sshOptions != null)
         {
-            conn = new PgSqlTransport(host, port, GetTimeout(), null, sshOptions, GetGssOptions(), GetSspiOptions(), proxyOptions, 0, false);
+            cancelTransport = new PgSqlTransport(host, port, GetTimeout(), null, sshOptions, GetSshPromptCallback(), GetSshHostKeyCallback(), proxyOptions, 0, false);
         }
         else
         {
-            conn = new PgSqlTransport(host, port, GetTimeout(), GetTransport().IsSsl() ? sslOptions : null, null, null, null, proxyOptions, 0, false);
+            cancelTransport = new PgSqlTransport(host, port, GetTimeout(), GetTransport().IsSsl() ? sslOptions : null, null, null, null, proxyOptions, 0, false);
         }
         try
         {
-            conn.WriteInt32(16);
-            conn.WriteInt32(80877102);
-            conn.WriteInt32(processId);
-            conn.WriteInt32(secretKey);
-            conn.Flush();
+            cancelTransport.WriteInt32(16);
+            cancelTransport.WriteInt32(80877102);
+            cancelTransport.WriteInt32(processId);
+            cancelTransport.WriteInt32(secretKey);
+            cancelTransport.Flush();
         }
         finally
         {
-            conn.Close();
+            cancelTransport.Close();
             if (currentCommand != null)
                 currentCommand.SetCancelled(true);
         }
@@ -528,7 +528,7 @@ internal abstract class PgSqlProtocol
     {
         try
         {
-            return ProcessResponse(wait, true) && (!wait || State() == MessageType.ReadyForQuery);
+            return RequestSync(wait, true) && (!wait || State() == MessageType.ReadyForQuery);
         }
         catch
         {
@@ -560,82 +560,82 @@ internal abstract class PgSqlProtocol
     }
 
     /// <summary>
-    /// Reads at most count bytes, and never more than remain in the current packet. It returns 0
-    /// when either of those is zero. remaining reports how many bytes of the packet are still
+    /// Reads at most count bytes, and never more than remain in the current column value. It returns 0
+    /// when either of those is zero. remaining reports how many bytes of the value are still
     /// unread.
     /// </summary>
     public int ReadBytes(byte[] buffer, int offset, int count, out int remaining)
     {
-        if (bytesLeft == 0 || count == 0)
+        if (columnBytesLeft == 0 || count == 0)
         {
-            remaining = bytesLeft;
+            remaining = columnBytesLeft;
             return 0;
         }
 
-        int len = Math.Min(count, bytesLeft);
+        int len = Math.Min(count, columnBytesLeft);
         GetTransport().Read(buffer, offset, len);
-        bytesLeft -= len;
-        remaining = bytesLeft;
+        columnBytesLeft -= len;
+        remaining = columnBytesLeft;
         return len;
     }
 
     public int SkipBytes(int count)
     {
-        if (bytesLeft == 0 || count == 0)
+        if (columnBytesLeft == 0 || count == 0)
         {
             return 0;
         }
 
-        int len = Math.Min(bytesLeft, count);
+        int len = Math.Min(columnBytesLeft, count);
         GetTransport().ReadBytes(len);
-        bytesLeft -= len;
+        columnBytesLeft -= len;
         return len;
     }
 
     /// <summary>
-    /// Moves to the next packet. Any unread bytes of the current packet are discarded first so the
-    /// stream stays aligned. Returns -2 once packetsLeft has reached zero; otherwise it returns the
-    /// new packet's byte count.
+    /// Moves to the next column value. Any unread bytes of the current value are discarded first so the
+    /// stream stays aligned. Returns -2 once columnsLeft has reached zero; otherwise it returns the
+    /// new value's byte count.
     /// </summary>
-    public int ReadNextPacket()
+    public int ReadNextColumnLength()
     {
-        if (bytesLeft > 0)
-            FlushPending();
-        if (packetsLeft == 0)
+        if (columnBytesLeft > 0)
+            SkipColumnRest();
+        if (columnsLeft == 0)
             return -2;
-        bytesLeft = ReadPacketHeader();
-        packetsLeft--;
-        return bytesLeft;
+        columnBytesLeft = ReadValueLength();
+        columnsLeft--;
+        return columnBytesLeft;
     }
 
-    public int FlushPending()
+    public int SkipColumnRest()
     {
-        if (bytesLeft > 0)
+        if (columnBytesLeft > 0)
         {
-            GetTransport().ReadBytes(bytesLeft);
-            bytesLeft = 0;
+            GetTransport().ReadBytes(columnBytesLeft);
+            columnBytesLeft = 0;
         }
 
-        return bytesLeft;
+        return columnBytesLeft;
     }
 
-    protected abstract int ReadPacketHeader();
+    protected abstract int ReadValueLength();
 
     /// <summary>
-    /// Reads and discards every remaining packet until ReadNextPacket signals -2.
+    /// Reads and discards every remaining column value until ReadNextColumnLength signals -2.
     /// </summary>
-    public void DrainPackets()
+    public void SkipRemainingColumns()
     {
         do
         {
         }
-        while (ReadNextPacket() != -2);
+        while (ReadNextColumnLength() != -2);
     }
 
-    internal abstract int ReadBatch(int count, byte[][] values, int[] offsets, int[] lengths, byte[] buffer, int bufferOffset);
+    internal abstract int CallFunction(int count, byte[][] arguments, int[] offsets, int[] lengths, byte[] buffer, int bufferOffset);
     protected abstract void SendCleartextPassword(string password);
-    protected abstract void SendMd5Password(string password);
-    protected abstract void SendMd5Authentication(string user, string password);
+    protected abstract void SendCryptPassword(string password);
+    protected abstract void SendMd5Password(string user, string password);
     protected abstract void SendSaslResponse(byte[] data);
     protected abstract void SendStartupMessage(string database, string user);
     protected abstract void SelectSaslMechanism(List<string> mechanisms, string user, string password);
@@ -644,7 +644,7 @@ internal abstract class PgSqlProtocol
     protected abstract void ReadRowDescription();
     protected abstract void SendCommand(Command command);
     protected abstract Devart.Data.PostgreSql.PgSqlError ReadError(char message);
-    protected virtual void OnBeforeRead()
+    protected virtual void EndMessage()
     {
     }
 
@@ -657,27 +657,27 @@ internal abstract class PgSqlProtocol
     protected byte[] ComputeMd5Password(string user, string password, byte[] salt)
     {
         System.Security.Cryptography.HashAlgorithm md5 = HashProvider.CreateMd5();
-        var md = new byte[GetTransport().GetEncoding().GetByteCount(user) + GetTransport().GetEncoding().GetByteCount(password)];
-        GetTransport().GetEncoding().GetBytes(password, 0, password.Length, md, 0);
-        GetTransport().GetEncoding().GetBytes(user, 0, user.Length, md, GetTransport().GetEncoding().GetByteCount(password));
-        var expect = md5.ComputeHash(md);
-        var sb = new System.Text.StringBuilder();
-        for (int i = 0; i < expect.Length; i++)
+        var passwordAndUser = new byte[GetTransport().GetEncoding().GetByteCount(user) + GetTransport().GetEncoding().GetByteCount(password)];
+        GetTransport().GetEncoding().GetBytes(password, 0, password.Length, passwordAndUser, 0);
+        GetTransport().GetEncoding().GetBytes(user, 0, user.Length, passwordAndUser, GetTransport().GetEncoding().GetByteCount(password));
+        var hash = md5.ComputeHash(passwordAndUser);
+        var hex = new System.Text.StringBuilder();
+        for (int i = 0; i < hash.Length; i++)
         {
-            sb.Append(expect[i].ToString("x2"));
+            hex.Append(hash[i].ToString("x2"));
         }
 
-        var spr = new byte[GetTransport().GetEncoding().GetByteCount(sb.ToString()) + salt.Length];
-        GetTransport().GetEncoding().GetBytes(sb.ToString(), 0, sb.Length, spr, 0);
-        Buffer.BlockCopy(salt, 0, spr, GetTransport().GetEncoding().GetByteCount(sb.ToString()), salt.Length);
-        expect = md5.ComputeHash(spr);
-        sb = new System.Text.StringBuilder();
-        for (int i = 0; i < expect.Length; i++)
+        var hexAndSalt = new byte[GetTransport().GetEncoding().GetByteCount(hex.ToString()) + salt.Length];
+        GetTransport().GetEncoding().GetBytes(hex.ToString(), 0, hex.Length, hexAndSalt, 0);
+        Buffer.BlockCopy(salt, 0, hexAndSalt, GetTransport().GetEncoding().GetByteCount(hex.ToString()), salt.Length);
+        hash = md5.ComputeHash(hexAndSalt);
+        hex = new System.Text.StringBuilder();
+        for (int i = 0; i < hash.Length; i++)
         {
-            sb.Append(expect[i].ToString("x2"));
+            hex.Append(hash[i].ToString("x2"));
         }
 
-        var s = "md5" + sb.ToString();
+        var s = "md5" + hex.ToString();
         // Length covers the 4-byte length field, the text and the trailing zero. With "md5" plus
         // 32 hex digits in a single-byte encoding, that is 35 + 4 + 1 = 40. The terminator byte
         // stays zero because nothing writes into it.
@@ -718,7 +718,7 @@ internal abstract class PgSqlProtocol
                     // A notice is raised at once unless the owner is in the middle of reading. In
                     // that case it is queued and raised after ReadUntilReady finishes.
                     if (Connection() != null && !Connection().GetOwner().IsReading())
-                        Connection().AddErrors(new Devart.Data.PostgreSql.PgSqlErrorCollection() { err });
+                        Connection().RaiseInfoMessage(new Devart.Data.PostgreSql.PgSqlErrorCollection() { err });
                     else
                         pendingNotices.Add(err);
                     return true;
@@ -857,23 +857,23 @@ internal abstract class PgSqlProtocol
         }
     }
 
-    public ProxyConfig GetGssOptions()
+    public ProxyConfig GetSshPromptCallback()
     {
-        return gssOptions;
+        return sshPromptCallback;
     }
 
-    public void SetGssOptions(ProxyConfig value)
+    public void SetSshPromptCallback(ProxyConfig value)
     {
-        gssOptions = value;
+        sshPromptCallback = value;
     }
 
-    public ConnectionKind GetSspiOptions()
+    public ConnectionKind GetSshHostKeyCallback()
     {
-        return sspiOptions;
+        return sshHostKeyCallback;
     }
 
-    public void SetSspiOptions(ConnectionKind value)
+    public void SetSshHostKeyCallback(ConnectionKind value)
     {
-        sspiOptions = value;
+        sshHostKeyCallback = value;
     }
 }

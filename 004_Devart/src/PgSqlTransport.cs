@@ -21,16 +21,16 @@ internal class PgSqlTransport
     private bool ssl;
     private readonly byte[] scratch = new byte[8];
 
-    public PgSqlTransport(string host, int port, int timeout, SslOptions sslOptions, SshOptions sshOptions, ProxyConfig promptCallback, ConnectionKind hostKeyCallback, ProxyOptions proxyOptions, int keepAlive, bool noDelay)
-        : this(host, port, EncodingHelper.DefaultEncoding(), timeout, sslOptions, sshOptions, promptCallback, hostKeyCallback, proxyOptions, keepAlive, noDelay)
+    public PgSqlTransport(string host, int port, int timeout, SslOptions sslOptions, SshOptions sshOptions, ProxyConfig promptCallback, ConnectionKind hostKeyCallback, ProxyOptions proxyOptions, int keepAlive, bool forceIPv4)
+        : this(host, port, EncodingHelper.DefaultEncoding(), timeout, sslOptions, sshOptions, promptCallback, hostKeyCallback, proxyOptions, keepAlive, forceIPv4)
     {
     }
 
-    public PgSqlTransport(string host, int port, Encoding encoding, int timeout, SslOptions sslOptions, SshOptions sshOptions, ProxyConfig promptCallback, ConnectionKind hostKeyCallback, ProxyOptions proxyOptions, int keepAlive, bool noDelay)
+    public PgSqlTransport(string host, int port, Encoding encoding, int timeout, SslOptions sslOptions, SshOptions sshOptions, ProxyConfig promptCallback, ConnectionKind hostKeyCallback, ProxyOptions proxyOptions, int keepAlive, bool forceIPv4)
     {
         this.encoding = encoding;
         // SSH tunnel, or TCP (through the proxy) secured with SSL when the options ask for it
-        vio = PgSqlVioFactory.Open(host, port, timeout, sslOptions, sshOptions, promptCallback, hostKeyCallback, proxyOptions, keepAlive, noDelay);
+        vio = PgSqlVioFactory.Open(host, port, timeout, sslOptions, sshOptions, promptCallback, hostKeyCallback, proxyOptions, keepAlive, forceIPv4);
         ssl = vio is SecureProviderBase;
         // Reads block without a limit once connected; commands set their own timeout.
         vio.SetTimeout(0);
@@ -42,7 +42,7 @@ internal class PgSqlTransport
         return ssl;
     }
 
-    public bool Restricted
+    public bool Disconnected
     {
         get { return vio == null || !vio.IsConnected(); }
     }

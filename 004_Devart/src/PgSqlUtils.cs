@@ -444,7 +444,7 @@ internal static class PgSqlUtils
     {
         byte[] data = source.GetBuffer();
         int pos = source.Start;
-        int end = source.Length;
+        int end = source.End;
         if (end - pos >= 2 && data[pos] == '\\' && data[pos + 1] == 'x')
             pos += 2;
         int produced = 0;
@@ -467,7 +467,7 @@ internal static class PgSqlUtils
     {
         byte[] data = source.GetBuffer();
         int pos = source.Start;
-        int end = source.Length;
+        int end = source.End;
         int produced = 0;
         while (produced < count && pos < end)
         {

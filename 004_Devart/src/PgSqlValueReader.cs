@@ -300,7 +300,7 @@ internal class PgSqlValueReader : ValueReaderBase
             case PgSqlType.Money:
                 return ReadMoney(bytes, index, length);
             case PgSqlType.Numeric:
-                return ReadNumeric2(bytes, index, length);
+                return ReadNumericValue(bytes, index, length);
             default:
                 return base.ReadNumeric(bytes, index, length);
         }
@@ -360,7 +360,7 @@ internal class PgSqlValueReader : ValueReaderBase
         {
             case PgSqlType.BigInt:
                 // The cast to int drops high bits without a check, so values outside Int32 wrap.
-                return (int)ReadInt64Text(bytes, index, length);
+                return (int)ReadInt64Value(bytes, index, length);
             case PgSqlType.Double:
                 return (int)ReadDouble(bytes, index, length);
             case PgSqlType.Numeric:
@@ -1100,9 +1100,9 @@ internal class PgSqlValueReader : ValueReaderBase
             case PgSqlType.Int:
                 return Convert.ToDecimal(ReadInt32Value(bytes, index, length));
             case PgSqlType.BigInt:
-                return Convert.ToDecimal(ReadInt64Text(bytes, index, length));
+                return Convert.ToDecimal(ReadInt64Value(bytes, index, length));
             case PgSqlType.SmallInt:
-                return Convert.ToDecimal(ReadInt16Text(bytes, index, length));
+                return Convert.ToDecimal(ReadInt16Value(bytes, index, length));
             case PgSqlType.Real:
                 return Convert.ToDecimal(ReadSingleValue(bytes, index, length));
             case PgSqlType.Double:
@@ -1594,7 +1594,7 @@ internal static bool ParseBoolean(String value)
     }
 }
 
-protected override bool ReadBooleanText(Byte[] data, Int32 index, Int32 length)
+protected override bool ReadBooleanValue(Byte[] data, Int32 index, Int32 length)
 {
     return ParseBoolean(ReadText(data, index, length));
 }
@@ -1651,7 +1651,7 @@ protected override UInt64 ReadUInt64(Byte[] data, Int32 index, Int32 length)
     return UInt64.Parse(ReadText(data, index, length));
 }
 
-protected override Int64 ReadInt64Text(Byte[] data, Int32 index, Int32 length)
+protected override Int64 ReadInt64Value(Byte[] data, Int32 index, Int32 length)
 {
     return Int64.Parse(ReadText(data, index, length));
 }
@@ -1671,7 +1671,7 @@ protected override UInt16 ReadUInt16(Byte[] data, Int32 index, Int32 length)
     return UInt16.Parse(ReadText(data, index, length));
 }
 
-protected override Int16 ReadInt16Text(Byte[] data, Int32 index, Int32 length)
+protected override Int16 ReadInt16Value(Byte[] data, Int32 index, Int32 length)
 {
     return Int16.Parse(ReadText(data, index, length));
 }

@@ -2,7 +2,7 @@ using System;
 
 internal class Pkcs1Padding {
 	public static BigNumber PadRandom(BigNumber data, int blockLength, Random random) {
-		int dataLength = (data.f() + 7) / 8;
+		int dataLength = (data.BitLength() + 7) / 8;
 		byte[] padding = new byte[blockLength - dataLength - 3];
 		for (int i = 0; i < padding.Length; i++) {
 			byte[] value = new byte[1];
@@ -13,23 +13,23 @@ internal class Pkcs1Padding {
 			padding[i] = value[0];
 		}
 		BigNumber paddingNumber = new BigNumber(padding);
-		paddingNumber = BigNumber.c(paddingNumber, (dataLength + 1) * 8);
-		return BigNumber.e(BigNumber.e(BigNumber.c(new BigNumber(2L), (blockLength - 2) * 8), paddingNumber), data);
+		paddingNumber = BigNumber.ShiftLeft(paddingNumber, (dataLength + 1) * 8);
+		return BigNumber.Or(BigNumber.Or(BigNumber.ShiftLeft(new BigNumber(2L), (blockLength - 2) * 8), paddingNumber), data);
 	}
 
 	public static BigNumber PadFixed(BigNumber data, int blockLength) {
-		int dataLength = (data.f() + 7) / 8;
+		int dataLength = (data.BitLength() + 7) / 8;
 		byte[] padding = new byte[blockLength - dataLength - 3];
 		for (int i = 0; i < padding.Length; i++) {
 			padding[i] = byte.MaxValue;
 		}
 		BigNumber paddingNumber = new BigNumber(padding);
-		paddingNumber = BigNumber.c(paddingNumber, (dataLength + 1) * 8);
-		return BigNumber.e(BigNumber.e(BigNumber.c(new BigNumber(1L), (blockLength - 2) * 8), paddingNumber), data);
+		paddingNumber = BigNumber.ShiftLeft(paddingNumber, (dataLength + 1) * 8);
+		return BigNumber.Or(BigNumber.Or(BigNumber.ShiftLeft(new BigNumber(1L), (blockLength - 2) * 8), paddingNumber), data);
 	}
 
 	public static BigNumber Unpad(BigNumber data, int blockType) {
-		byte[] bytes = data.k();
+		byte[] bytes = data.ToByteArray();
 		if (bytes[0] != blockType) {
 			throw new System.Exception(string.Format("Invalid PKCS1 padding {0}", blockType));
 		}

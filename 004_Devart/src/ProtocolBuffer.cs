@@ -2,14 +2,14 @@ using System;
 using System.Text;
 
 /// <summary>
-/// A growable byte window used while a column is streamed: [Start, Length) holds the bytes read,
+/// A growable byte window used while a column is streamed: [Start, End) holds the bytes read,
 /// Position walks through them when they are decoded as characters.
 /// </summary>
 internal class ProtocolBuffer
 {
     private byte[] buffer;
     private int start;
-    private int length;
+    private int end;
     private int position;
     private Decoder decoder;
 
@@ -22,8 +22,8 @@ internal class ProtocolBuffer
     public int Capacity { get { return buffer.Length; } }
     public int Start { get { return start; } }
     public int Offset { get { return start; } }
-    public int Length { get { return length; } }
-    public int Count { get { return length - start; } }
+    public int End { get { return end; } }
+    public int Count { get { return end - start; } }
     public int Position { get { return position; } }
 
     public byte[] GetBuffer()
@@ -33,7 +33,7 @@ internal class ProtocolBuffer
 
     public void Clear()
     {
-        start = length = position = 0;
+        start = end = position = 0;
     }
 
     public void Reset()
@@ -41,10 +41,10 @@ internal class ProtocolBuffer
         position = start;
     }
 
-    public void SetRange(int start, int length)
+    public void SetRange(int start, int end)
     {
         this.start = start;
-        this.length = length;
+        this.end = end;
         if (position < start)
             position = start;
     }
@@ -54,7 +54,7 @@ internal class ProtocolBuffer
     /// </summary>
     public void ReserveSpace(int count)
     {
-        int unread = length - start;
+        int unread = end - start;
         if (start > 0)
         {
             Buffer.BlockCopy(buffer, start, buffer, 0, unread);
@@ -62,10 +62,10 @@ internal class ProtocolBuffer
             if (position < 0)
                 position = 0;
             start = 0;
-            length = unread;
+            end = unread;
         }
-        if (buffer.Length - length < count)
-            Array.Resize(ref buffer, length + Math.Max(count, buffer.Length));
+        if (buffer.Length - end < count)
+            Array.Resize(ref buffer, end + Math.Max(count, buffer.Length));
     }
 
     /// <summary>
@@ -81,9 +81,9 @@ internal class ProtocolBuffer
     public int ReadChars(char[] chars, int index, int count)
     {
         int read = 0;
-        while (read < count && position < length)
+        while (read < count && position < end)
         {
-            int bytes = Math.Min(length - position, 1);
+            int bytes = Math.Min(end - position, 1);
             char[] one = new char[2];
             int n = decoder.GetChars(buffer, position, bytes, one, 0, false);
             position += bytes;

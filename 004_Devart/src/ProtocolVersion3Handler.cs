@@ -22,7 +22,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		return ProtocolVersion.Ver30;
 	}
 
-	public override void BeginQuery(Command command)
+	public override void PrepareStatement(Command command)
 	{
 		this.ChangeState(MessageType.Preparing, command);
 		try
@@ -47,7 +47,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		this.ChangeState(MessageType.Prepared, null);
 	}
 
-	public override void EndQuery(Command command)
+	public override void ReleaseStatement(Command command)
 	{
 		try
 		{
@@ -61,7 +61,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		}
 	}
 
-	public override void CompleteQuery(Command command)
+	public override void FetchNextBatch(Command command)
 	{
 		this.ChangeState(MessageType.Executing, command);
 		int fetchSize = command.GetFetchSize();
@@ -90,7 +90,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		}
 	}
 
-	public override void AbortQuery(Command command)
+	public override void BindAndExecute(Command command)
 	{
 		this.ChangeState(MessageType.Executing, command);
 		int fetchSize = command.GetFetchSize();
@@ -124,7 +124,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		}
 	}
 
-	public override bool ProcessResponse(bool wait, bool throwOnError)
+	public override bool RequestSync(bool wait, bool throwOnError)
 	{
 		try
 		{
@@ -212,9 +212,9 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 	/// Function call ('F'): argument formats and result format are all 1 (binary); a null argument
 	/// is sent with length -1. offsets and lengths, when given, pick a slice of each argument.
 	/// </summary>
-	internal override int ReadBatch(int functionOid, byte[][] arguments, int[] offsets, int[] lengths, byte[] buffer, int offset)
+	internal override int CallFunction(int functionOid, byte[][] arguments, int[] offsets, int[] lengths, byte[] buffer, int offset)
 	{
-		this.OnUnhandledMessage('F');
+		this.BeginMessage('F');
 		this.GetTransport().WriteInt32(functionOid);
 		this.GetTransport().WriteInt16((short)1);
 		this.GetTransport().WriteInt16((short)1);
@@ -227,38 +227,38 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			}
 			else
 			{
-				int num = 0;
-				int num2 = arguments[i].Length;
+				int argumentOffset = 0;
+				int argumentLength = arguments[i].Length;
 				if (offsets != null)
 				{
-					num = offsets[i];
+					argumentOffset = offsets[i];
 				}
 				if (lengths != null)
 				{
-					num2 = lengths[i];
+					argumentLength = lengths[i];
 				}
-				this.GetTransport().WriteInt32(num2);
-				this.GetTransport().WriteBytes(arguments[i], num, num2);
+				this.GetTransport().WriteInt32(argumentLength);
+				this.GetTransport().WriteBytes(arguments[i], argumentOffset, argumentLength);
 			}
 		}
 		this.GetTransport().WriteInt16((short)1);
-		this.OnBeforeRead();
+		this.EndMessage();
 		this.FlushAndWait();
 		// Result message length is skipped; the next Int32 is the result byte count read into
 		// buffer at offset.
 		this.GetTransport().ReadInt32();
-		int num3 = this.GetTransport().ReadInt32();
-		if (num3 > 0)
-			this.GetTransport().ReadBytes(buffer, offset, num3);
+		int resultLength = this.GetTransport().ReadInt32();
+		if (resultLength > 0)
+			this.GetTransport().ReadBytes(buffer, offset, resultLength);
 		this.Sync(true);
-		return num3;
+		return resultLength;
 	}
 
 	protected override void SendCleartextPassword(string password)
 	{
-		this.OnUnhandledMessage('p');
+		this.BeginMessage('p');
 		this.GetTransport().WriteString(password);
-		this.OnBeforeRead();
+		this.EndMessage();
 		this.Flush();
 	}
 
@@ -266,14 +266,14 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 	/// Two salt characters follow the request code; the reply is the crypt() of the password with
 	/// that salt.
 	/// </summary>
-	protected override void SendMd5Password(string password)
+	protected override void SendCryptPassword(string password)
 	{
-		byte[] array = new byte[2];
-		array[0] = (byte)this.GetTransport().ReadChar();
-		array[1] = (byte)this.GetTransport().ReadChar();
-		this.OnUnhandledMessage('p');
-		this.GetTransport().WriteString(CryptHelper.Crypt(Encoding.ASCII.GetString(array, 0, 2), password));
-		this.OnBeforeRead();
+		byte[] salt = new byte[2];
+		salt[0] = (byte)this.GetTransport().ReadChar();
+		salt[1] = (byte)this.GetTransport().ReadChar();
+		this.BeginMessage('p');
+		this.GetTransport().WriteString(CryptHelper.Crypt(Encoding.ASCII.GetString(salt, 0, 2), password));
+		this.EndMessage();
 		this.Flush();
 	}
 
@@ -281,14 +281,14 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 	/// Four salt bytes follow the request code; the hashed reply is written straight after 'p' with
 	/// no BeginMessage, so ComputeMd5Password's output has to carry its own length.
 	/// </summary>
-	protected override void SendMd5Authentication(string user, string password)
+	protected override void SendMd5Password(string user, string password)
 	{
-		byte[] array = new byte[4];
-		array[0] = (byte)this.GetTransport().ReadChar();
-		array[1] = (byte)this.GetTransport().ReadChar();
-		array[2] = (byte)this.GetTransport().ReadChar();
-		array[3] = (byte)this.GetTransport().ReadChar();
-		byte[] value = this.ComputeMd5Password(user, password, array);
+		byte[] salt = new byte[4];
+		salt[0] = (byte)this.GetTransport().ReadChar();
+		salt[1] = (byte)this.GetTransport().ReadChar();
+		salt[2] = (byte)this.GetTransport().ReadChar();
+		salt[3] = (byte)this.GetTransport().ReadChar();
+		byte[] value = this.ComputeMd5Password(user, password, salt);
 		this.GetTransport().WriteChar('p');
 		this.GetTransport().WriteBytes(value);
 		this.Flush();
@@ -296,17 +296,17 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 
 	protected override void SendSaslResponse(byte[] data)
 	{
-		this.OnUnhandledMessage('p');
+		this.BeginMessage('p');
 		this.GetTransport().WriteBytes(data);
-		this.OnBeforeRead();
+		this.EndMessage();
 		this.Flush();
 	}
 
 	protected override void SelectSaslMechanism(List<string> mechanisms, string user, string password)
 	{
-		bool flag = mechanisms.Contains("SCRAM-SHA-256");
-		bool flag2 = mechanisms.Contains("SCRAM-SHA-256-PLUS");
-		if (!flag)
+		bool offersScramSha256 = mechanisms.Contains("SCRAM-SHA-256");
+		bool offersScramSha256Plus = mechanisms.Contains("SCRAM-SHA-256-PLUS");
+		if (!offersScramSha256)
 		{
 			throw new PgSqlException("Not supported mechanisms: " + string.Join(", ", mechanisms.ToArray()));
 		}
@@ -314,14 +314,14 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		// Client-first-bare with an empty user name; the "n,," header sent before it declares no
 		// channel binding, which is why "c=biws" (base64 of "n,,") is used later.
 		byte[] bytes = Encoding.ASCII.GetBytes("n=,r=" + CreateClientNonce());
-		this.OnUnhandledMessage('p');
+		this.BeginMessage('p');
 		this.GetTransport().WriteBytes(Encoding.ASCII.GetBytes(text));
 		// Four zero bytes follow the mechanism name here as written; the first acts as the string
 		// terminator.
 		this.GetTransport().WriteBytes(new byte[4]);
 		this.GetTransport().WriteBytes(Encoding.ASCII.GetBytes(" n,,"));
 		this.GetTransport().WriteBytes(bytes);
-		this.OnBeforeRead();
+		this.EndMessage();
 		this.Flush();
 		char code;
 		// Zero bytes before the next message type are skipped; an 'E' reply is turned into an
@@ -335,7 +335,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			}
 		}
 		while (code == '\0');
-		int num = this.ReadMessageLength();
+		int length = this.ReadMessageLength();
 		// Authentication request code 11 marks the SASL continue step; anything else means the
 		// server left the exchange.
 		if (this.GetTransport().ReadInt32() != 11)
@@ -343,75 +343,75 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			throw new PgSqlException(PgSqlResources.GetString("Unexpected_Auth_Method"));
 		}
 		// The length field counts itself and the 4-byte auth code, hence minus 8 for the payload.
-		byte[] array = this.GetTransport().ReadBytes(num - 8);
-		string text2 = this.GetTransport().GetEncoding().GetString(array);
+		byte[] serverFirst = this.GetTransport().ReadBytes(length - 8);
+		string serverFirstText = this.GetTransport().GetEncoding().GetString(serverFirst);
 		// The server-first message must hold at least nonce, salt and iteration fields (r=, s=,
 		// i=); each prefix is two characters, removed by Substring(2).
-		if (text2.Split(new char[]
+		if (serverFirstText.Split(new char[]
 		{
 			','
 		}).Length < 3)
 		{
 			throw new PgSqlException(PgSqlResources.GetString("Unexpected_Server_Response"));
 		}
-		string value = text2.Split(new char[]
+		string value = serverFirstText.Split(new char[]
 		{
 			','
 		})[0].Substring(2);
-		string value2 = text2.Split(new char[]
+		string salt = serverFirstText.Split(new char[]
 		{
 			','
 		})[1].Substring(2);
-		string iterations = text2.Split(new char[]
+		string iterations = serverFirstText.Split(new char[]
 		{
 			','
 		})[2].Substring(2);
-		if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(value2) || string.IsNullOrEmpty(iterations))
+		if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(salt) || string.IsNullOrEmpty(iterations))
 		{
 			throw new PgSqlException(PgSqlResources.GetString("Unexpected_Server_Response"));
 		}
-		byte[] bytes2 = this.GetTransport().GetEncoding().GetBytes(value);
+		byte[] serverNonceBytes = this.GetTransport().GetEncoding().GetBytes(value);
 		// Salted password per SCRAM-SHA-256: PBKDF2 with HMAC-SHA-256 over the password, using the
 		// base64-decoded salt and the iteration count from the server's first message, giving a
 		// 32-byte key.
-		byte[] array2 = this.DeriveKey(32, this.GetTransport().GetEncoding().GetBytes(password), Convert.FromBase64String(value2), int.Parse(iterations));
-		byte[] array3;
-		using (HMACSHA256 hmacsha = new HMACSHA256(array2))
+		byte[] saltedPassword = this.DeriveKey(32, this.GetTransport().GetEncoding().GetBytes(password), Convert.FromBase64String(salt), int.Parse(iterations));
+		byte[] clientKey;
+		using (HMACSHA256 hmacsha = new HMACSHA256(saltedPassword))
 		{
-			array3 = hmacsha.ComputeHash(Encoding.ASCII.GetBytes("Client Key"));
+			clientKey = hmacsha.ComputeHash(Encoding.ASCII.GetBytes("Client Key"));
 		}
-		byte[] array4;
+		byte[] storedKey;
 		using (SHA256 sha = SHA256.Create())
 		{
-			array4 = sha.ComputeHash(array3);
+			storedKey = sha.ComputeHash(clientKey);
 		}
-		byte[] array5 = Encoding.ASCII.GetBytes(",c=biws,r=");
+		byte[] clientFinalPrefix = Encoding.ASCII.GetBytes(",c=biws,r=");
 		// Auth message is client-first-bare + "," + server-first + ",c=biws,r=" + nonce; both the
 		// client proof and the expected server signature are computed over these exact bytes, so
 		// the order and the comma separator must match what was sent.
-		byte[] array6 = new byte[bytes.Length + 1 + array.Length + array5.Length + bytes2.Length];
-		bytes.CopyTo(array6, 0);
-		array6[bytes.Length] = 44;
-		array.CopyTo(array6, bytes.Length + 1);
-		array5.CopyTo(array6, bytes.Length + 1 + array.Length);
-		bytes2.CopyTo(array6, bytes.Length + 1 + array.Length + array5.Length);
-		byte[] array7;
-		using (HMACSHA256 hmacsha2 = new HMACSHA256(array4))
+		byte[] authMessage = new byte[bytes.Length + 1 + serverFirst.Length + clientFinalPrefix.Length + serverNonceBytes.Length];
+		bytes.CopyTo(authMessage, 0);
+		authMessage[bytes.Length] = 44;
+		serverFirst.CopyTo(authMessage, bytes.Length + 1);
+		clientFinalPrefix.CopyTo(authMessage, bytes.Length + 1 + serverFirst.Length);
+		serverNonceBytes.CopyTo(authMessage, bytes.Length + 1 + serverFirst.Length + clientFinalPrefix.Length);
+		byte[] clientSignature;
+		using (HMACSHA256 hmacsha2 = new HMACSHA256(storedKey))
 		{
-			array7 = hmacsha2.ComputeHash(array6);
+			clientSignature = hmacsha2.ComputeHash(authMessage);
 		}
 		// Client proof = ClientKey XOR HMAC(StoredKey, AuthMessage); 32 is the SHA-256 output
 		// length, so every byte of the key is covered.
 		for (int i = 0; i < 32; i++)
 		{
-			array3[i] ^= array7[i];
+			clientKey[i] ^= clientSignature[i];
 		}
-		this.OnUnhandledMessage('p');
+		this.BeginMessage('p');
 		this.GetTransport().WriteBytes(Encoding.ASCII.GetBytes("c=biws,r="));
-		this.GetTransport().WriteBytes(bytes2);
+		this.GetTransport().WriteBytes(serverNonceBytes);
 		this.GetTransport().WriteBytes(Encoding.ASCII.GetBytes(",p="));
-		this.GetTransport().WriteBytes(this.GetTransport().GetEncoding().GetBytes(Convert.ToBase64String(array3)));
-		this.OnBeforeRead();
+		this.GetTransport().WriteBytes(this.GetTransport().GetEncoding().GetBytes(Convert.ToBase64String(clientKey)));
+		this.EndMessage();
 		this.Flush();
 		do
 		{
@@ -422,27 +422,27 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			}
 		}
 		while (code == '\0');
-		num = this.ReadMessageLength();
+		length = this.ReadMessageLength();
 		// Code 12 marks the final SASL step carrying the server signature.
 		if (this.GetTransport().ReadInt32() != 12)
 		{
 			throw new PgSqlException(PgSqlResources.GetString("Unexpected_Auth_Method"));
 		}
-		byte[] serverFinal = this.GetTransport().ReadBytes(num - 8);
+		byte[] serverFinal = this.GetTransport().ReadBytes(length - 8);
 		byte[] buffer;
-		using (HMACSHA256 hmacsha3 = new HMACSHA256(array2))
+		using (HMACSHA256 hmacsha3 = new HMACSHA256(saltedPassword))
 		{
 			buffer = hmacsha3.ComputeHash(Encoding.ASCII.GetBytes("Server Key"));
 		}
-		byte[] array8;
+		byte[] serverSignature;
 		using (HMACSHA256 hmacsha4 = new HMACSHA256(buffer))
 		{
-			array8 = hmacsha4.ComputeHash(array6);
+			serverSignature = hmacsha4.ComputeHash(authMessage);
 		}
 		// The server must prove it knows the password: its final message has to equal "v=" plus
 		// base64 of HMAC(ServerKey, AuthMessage), otherwise sign-in is rejected even though the
 		// server accepted the proof.
-		if (this.GetTransport().GetEncoding().GetString(serverFinal) != "v=" + Convert.ToBase64String(array8))
+		if (this.GetTransport().GetEncoding().GetString(serverFinal) != "v=" + Convert.ToBase64String(serverSignature))
 		{
 			throw new PgSqlException("Authentication failed.");
 		}
@@ -477,74 +477,74 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		byte[] result;
 		using (HMACSHA256 hmacsha = new HMACSHA256(password))
 		{
-			int num = hmacsha.HashSize / 8;
+			int hashLength = hmacsha.HashSize / 8;
 			if ((hmacsha.HashSize & 7) != 0)
 			{
-				num++;
+				hashLength++;
 			}
-			int num2 = keyLength / num;
+			int blockCount = keyLength / hashLength;
 			// Key length is limited to (2^32 - 1) blocks, the block counter being a 32-bit value.
-			if ((long)keyLength > 4294967295L * (long)num || keyLength < 0)
+			if ((long)keyLength > 4294967295L * (long)hashLength || keyLength < 0)
 			{
 				throw new ArgumentOutOfRangeException("dklen");
 			}
-			if (keyLength % num != 0)
+			if (keyLength % hashLength != 0)
 			{
-				num2++;
+				blockCount++;
 			}
-			byte[] array = new byte[salt.Length + 4];
-			Buffer.BlockCopy(salt, 0, array, 0, salt.Length);
+			byte[] saltAndIndex = new byte[salt.Length + 4];
+			Buffer.BlockCopy(salt, 0, saltAndIndex, 0, salt.Length);
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
-				for (int i = 0; i < num2; i++)
+				for (int i = 0; i < blockCount; i++)
 				{
-					array[salt.Length] = (byte)((i + 1 >> 24) & 255);
-					array[salt.Length + 1] = (byte)((i + 1 >> 16) & 255);
-					array[salt.Length + 2] = (byte)((i + 1 >> 8) & 255);
-					array[salt.Length + 3] = (byte)(i + 1 & 255);
-					byte[] array2 = hmacsha.ComputeHash(array);
-					Array.Clear(array, salt.Length, 4);
-					byte[] array3 = array2;
+					saltAndIndex[salt.Length] = (byte)((i + 1 >> 24) & 255);
+					saltAndIndex[salt.Length + 1] = (byte)((i + 1 >> 16) & 255);
+					saltAndIndex[salt.Length + 2] = (byte)((i + 1 >> 8) & 255);
+					saltAndIndex[salt.Length + 3] = (byte)(i + 1 & 255);
+					byte[] iteratedHash = hmacsha.ComputeHash(saltAndIndex);
+					Array.Clear(saltAndIndex, salt.Length, 4);
+					byte[] block = iteratedHash;
 					// iterations of 1 or less leaves only the first HMAC; a zero or negative count
 					// is not rejected.
 					for (int j = 1; j < iterations; j++)
 					{
-						array2 = hmacsha.ComputeHash(array2);
-						for (int k = 0; k < array3.Length; k++)
+						iteratedHash = hmacsha.ComputeHash(iteratedHash);
+						for (int k = 0; k < block.Length; k++)
 						{
-							array3[k] ^= array2[k];
+							block[k] ^= iteratedHash[k];
 						}
 					}
-					memoryStream.Write(array3, 0, array3.Length);
-					Array.Clear(array2, 0, array2.Length);
-					Array.Clear(array3, 0, array3.Length);
+					memoryStream.Write(block, 0, block.Length);
+					Array.Clear(iteratedHash, 0, iteratedHash.Length);
+					Array.Clear(block, 0, block.Length);
 				}
-				byte[] array4 = new byte[keyLength];
+				byte[] key = new byte[keyLength];
 				// Intermediate output is overwritten with zeros once the key is copied out, so
 				// derived material does not linger in the stream buffer.
 				memoryStream.Position = 0L;
-				memoryStream.Read(array4, 0, keyLength);
+				memoryStream.Read(key, 0, keyLength);
 				memoryStream.Position = 0L;
-				long num3 = 0L;
-				while (num3 < memoryStream.Length)
+				long position = 0L;
+				while (position < memoryStream.Length)
 				{
 					memoryStream.WriteByte(0);
-					num3 += 1L;
+					position += 1L;
 				}
-				Array.Clear(array, 0, array.Length);
-				result = array4;
+				Array.Clear(saltAndIndex, 0, saltAndIndex.Length);
+				result = key;
 			}
 		}
 		return result;
 	}
 
-	protected override void OnUnhandledMessage(char type)
+	protected override void BeginMessage(char type)
 	{
 		this.GetTransport().WriteChar(type);
 		this.GetTransport().BeginMessage();
 	}
 
-	protected override void OnBeforeRead()
+	protected override void EndMessage()
 	{
 		this.GetTransport().EndMessage();
 	}
@@ -591,7 +591,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			// EmptyQueryResponse stands for CommandComplete: reading goes on to ReadyForQuery,
 			// except while a portal is fetched batch by batch without Sync.
 			this.GetTransport().ReadInt32();
-			return this.CurrentCommand() == null || this.CurrentCommand().GetFetchAll() || this.CurrentCommand().UsesExtendedProtocol();
+			return this.CurrentCommand() == null || this.CurrentCommand().GetFetchAll() || this.CurrentCommand().UsesSimpleQuery();
 		case 'K':
 		case 'S':
 			// These messages carry a 4-byte length that is read here before the base handler
@@ -639,7 +639,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		int processId = this.GetTransport().ReadInt32();
 		string channel = this.GetTransport().ReadString();
 		string payload = this.GetTransport().ReadString();
-		this.Connection().AddError(processId, channel, payload);
+		this.Connection().RaiseNotification(processId, channel, payload);
 	}
 
 	protected override bool ReadDataRow(bool readAll)
@@ -650,40 +650,40 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		}
 		// The length counts itself (4) and the column count (2); the rest is the raw row body used
 		// in raw mode.
-		int num = this.ReadMessageLength() - 6;
+		int rowLength = this.ReadMessageLength() - 6;
 		this.GetTransport().ReadInt16();
 		if (this.CurrentCommand() != null && this.CurrentCommand().GetSkipRows())
 		{
-			this.packetsLeft = this.CurrentCommand().GetFieldCount();
+			this.columnsLeft = this.CurrentCommand().GetFieldCount();
 			this.CurrentCommand().SetPendingRow(true);
 			return false;
 		}
 		if (this.CurrentCommand() != null && this.CurrentCommand().GetRawMode())
 		{
-			byte[] array = this.GetTransport().ReadBytes(num);
-			this.CurrentCommand().AddRawRow(array, this.CurrentCommand().GetFieldCount(), this.CurrentCommand().GetRows());
+			byte[] row = this.GetTransport().ReadBytes(rowLength);
+			this.CurrentCommand().AddRawRow(row, this.CurrentCommand().GetFieldCount(), this.CurrentCommand().GetRows());
 		}
 		else if (this.CurrentCommand() != null)
 		{
 			for (int i = 0; i < this.CurrentCommand().GetFieldCount(); i++)
 			{
-				int num2 = this.GetTransport().ReadInt32();
-				byte[] array2 = null;
+				int valueLength = this.GetTransport().ReadInt32();
+				byte[] value = null;
 				// A length of -1 is SQL NULL and is stored as a null entry, so each row always
 				// adds exactly GetFieldCount() entries.
-				if (num2 == -1)
+				if (valueLength == -1)
 				{
 					if (this.CurrentCommand() != null && this.CurrentCommand().GetRows() != null)
 					{
-						this.CurrentCommand().GetRows().Add(array2);
+						this.CurrentCommand().GetRows().Add(value);
 					}
 				}
 				else
 				{
-					array2 = this.GetTransport().ReadBytes(num2);
+					value = this.GetTransport().ReadBytes(valueLength);
 					if (this.CurrentCommand() != null && this.CurrentCommand().GetRows() != null)
 					{
-						this.CurrentCommand().GetRows().Add(array2);
+						this.CurrentCommand().GetRows().Add(value);
 					}
 				}
 			}
@@ -693,10 +693,10 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 
 	protected override void ReadRowDescription()
 	{
-		int num = this.ReadMessageLength();
+		int length = this.ReadMessageLength();
 		if (this.CurrentCommand() == null)
 		{
-			this.GetTransport().ReadBytes(num - 4);
+			this.GetTransport().ReadBytes(length - 4);
 			return;
 		}
 		this.CurrentCommand().SetFieldCount((int)this.GetTransport().ReadInt16());
@@ -704,7 +704,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		// One bit per column, rounded up: 9 columns need 2 bytes.
 		this.CurrentCommand().SetNullMask(new byte[(this.CurrentCommand().GetFieldCount() + 7) / 8]);
 		this.CurrentCommand().SetRows(new ArrayList());
-		int num2 = 0;
+		int unnamedColumnCount = 0;
 		for (int i = 0; i < this.CurrentCommand().GetFieldCount(); i++)
 		{
 			FieldDescriptor field = new FieldDescriptor();
@@ -713,8 +713,8 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			// distinct, e.g. ?column0?, ?column1?.
 			if (field.Name == "?column?")
 			{
-				field.Name = string.Format("?column{0}?", num2);
-				num2++;
+				field.Name = string.Format("?column{0}?", unnamedColumnCount);
+				unnamedColumnCount++;
 			}
 			field.TableOid = this.GetTransport().ReadInt32();
 			field.ColumnNumber = this.GetTransport().ReadInt16();
@@ -741,9 +741,9 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 	protected override void SendCommand(Command command)
 	{
 		this.ChangeState(MessageType.Executing, command);
-		this.OnUnhandledMessage('Q');
+		this.BeginMessage('Q');
 		this.GetTransport().WriteString(command.GetCommandText());
-		this.OnBeforeRead();
+		this.EndMessage();
 		this.Flush();
 	}
 
@@ -756,18 +756,18 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		// of the line.
 		if (this.ReadMessageLength() == 1178686529)
 		{
-			string[] array = ("FATA" + this.GetTransport().ReadString()).Split(new char[]
+			string[] parts = ("FATA" + this.GetTransport().ReadString()).Split(new char[]
 			{
 				':'
 			}, 2);
-			if (array.Length == 2)
+			if (parts.Length == 2)
 			{
-				severity = array[0].Trim();
-				message = array[1].Trim();
+				severity = parts[0].Trim();
+				message = parts[1].Trim();
 			}
 			else
 			{
-				message = array[0].Trim();
+				message = parts[0].Trim();
 			}
 			return new PgSqlError(severity, message);
 		}
@@ -861,7 +861,7 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		return new PgSqlError(severity, code, message, detail, hint, position, where, file, line, routine, internalPosition, internalQuery, schemaName, tableName, columnName, dataTypeName, constraintName, (this.CurrentCommand() != null) ? this.CurrentCommand().GetCommandText() : string.Empty);
 	}
 
-	protected override int ReadPacketHeader()
+	protected override int ReadValueLength()
 	{
 		return this.GetTransport().ReadInt32();
 	}
@@ -893,19 +893,19 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 	/// </summary>
 	private void SendFormatCodes(FieldDescriptor[] fields)
 	{
-		bool flag = true;
+		bool allBinary = true;
 		if (fields != null)
 		{
 			for (int i = 0; i < fields.Length; i++)
 			{
 				if (fields[i].FormatCode == 0)
 				{
-					flag = false;
+					allBinary = false;
 					break;
 				}
 			}
 		}
-		if (flag)
+		if (allBinary)
 		{
 			this.GetTransport().WriteInt16((short)1);
 			this.GetTransport().WriteInt16((short)1);
@@ -926,20 +926,20 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 	{
 		this.ReadMessageLength();
 		this.GetTransport().ReadChar();
-		int num = this.GetTransport().ReadInt16();
-		short[] array = new short[num];
-		for (int i = 0; i < num; i++)
+		int columnCount = this.GetTransport().ReadInt16();
+		short[] formatCodes = new short[columnCount];
+		for (int i = 0; i < columnCount; i++)
 		{
-			array[i] = this.GetTransport().ReadInt16();
+			formatCodes[i] = this.GetTransport().ReadInt16();
 		}
 	}
 
 	private void ReadParameterDescription()
 	{
-		int num = this.ReadMessageLength();
+		int length = this.ReadMessageLength();
 		if (this.CurrentCommand() == null)
 		{
-			this.GetTransport().ReadBytes(num - 4);
+			this.GetTransport().ReadBytes(length - 4);
 			return;
 		}
 		this.CurrentCommand().SetParameterCount((int)this.GetTransport().ReadInt16());
@@ -947,15 +947,15 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 		for (int i = 0; i < this.CurrentCommand().GetParameterCount(); i++)
 		{
 			this.CurrentCommand().GetParameterFields()[i] = new FieldDescriptor();
-			int num2 = this.GetTransport().ReadInt32();
-			this.CurrentCommand().GetParameterFields()[i].TypeOid = num2;
-			if (this.Connection() != null && (this.Connection().GeometryOid == num2 || this.Connection().GeographyOid == num2))
+			int typeOid = this.GetTransport().ReadInt32();
+			this.CurrentCommand().GetParameterFields()[i].TypeOid = typeOid;
+			if (this.Connection() != null && (this.Connection().GeometryOid == typeOid || this.Connection().GeographyOid == typeOid))
 			{
 				this.CurrentCommand().GetParameterFields()[i].DbType = 17;
 			}
 			else
 			{
-				this.CurrentCommand().GetParameterFields()[i].DbType = (int)TypeMapper.GetDbType(num2, true);
+				this.CurrentCommand().GetParameterFields()[i].DbType = (int)TypeMapper.GetDbType(typeOid, true);
 			}
 			if (!this.UsesLegacyProtocol())
 			{
@@ -984,40 +984,40 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 
 	private void SendCloseStatement(string statementName)
 	{
-		this.OnUnhandledMessage('C');
+		this.BeginMessage('C');
 		this.GetTransport().WriteChar('S');
 		this.GetTransport().WriteString(statementName);
-		this.OnBeforeRead();
+		this.EndMessage();
 	}
 
 	private void SendParseAndDescribe(string statementName, string commandText)
 	{
-		this.OnUnhandledMessage('P');
+		this.BeginMessage('P');
 		this.GetTransport().WriteString(statementName);
 		this.GetTransport().WriteString(commandText);
 		this.GetTransport().WriteInt16((short)0);
-		this.OnBeforeRead();
-		this.OnUnhandledMessage('D');
+		this.EndMessage();
+		this.BeginMessage('D');
 		this.GetTransport().WriteChar('S');
 		this.GetTransport().WriteString(statementName);
-		this.OnBeforeRead();
+		this.EndMessage();
 	}
 
 	private void SendBind(Command command, byte[][] values)
 	{
-		int num = (values == null) ? 0 : values.Length;
-		this.OnUnhandledMessage('B');
+		int valueCount = (values == null) ? 0 : values.Length;
+		this.BeginMessage('B');
 		this.GetTransport().WriteString(this.GetPortalName(command.GetStatementName()));
 		this.GetTransport().WriteString(this.GetPreparedStatementName(command.GetStatementName()));
 		this.SendFormatCodes(this.CurrentCommand().GetParameterFields());
-		this.GetTransport().WriteInt16((short)num);
-		for (int i = 0; i < num; i++)
+		this.GetTransport().WriteInt16((short)valueCount);
+		for (int i = 0; i < valueCount; i++)
 		{
-			byte[] array = values[i];
-			if (array != null)
+			byte[] value = values[i];
+			if (value != null)
 			{
-				this.GetTransport().WriteInt32(array.Length);
-				this.GetTransport().WriteBytes(array);
+				this.GetTransport().WriteInt32(value.Length);
+				this.GetTransport().WriteBytes(value);
 			}
 			else
 			{
@@ -1025,14 +1025,14 @@ internal class ProtocolVersion3Handler : PgSqlProtocol
 			}
 		}
 		this.SendFormatCodes(this.CurrentCommand().GetFields());
-		this.OnBeforeRead();
+		this.EndMessage();
 	}
 
 	private void SendExecute(string portalName, int maxRows)
 	{
-		this.OnUnhandledMessage('E');
+		this.BeginMessage('E');
 		this.GetTransport().WriteString(portalName);
 		this.GetTransport().WriteInt32(maxRows);
-		this.OnBeforeRead();
+		this.EndMessage();
 	}
 }

@@ -13,8 +13,8 @@ internal class RsaPrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 
 	private BigNumber primeQ;
 
-	public RsaPrivateKey(BigNumber modulus, BigNumber privateExponent, BigNumber exponent, BigNumber inverseQ, BigNumber primeP, BigNumber primeQ) {
-		this.publicKey = new RsaPublicKey(modulus, exponent);
+	public RsaPrivateKey(BigNumber publicExponent, BigNumber privateExponent, BigNumber modulus, BigNumber inverseQ, BigNumber primeP, BigNumber primeQ) {
+		this.publicKey = new RsaPublicKey(publicExponent, modulus);
 		this.privateExponent = privateExponent;
 		this.inverseQ = inverseQ;
 		this.primeP = primeP;
@@ -49,7 +49,7 @@ internal class RsaPrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 	public byte[] Sign(byte[] data) {
 		BigNumber exponentP = CrtExponent(this.privateExponent, this.primeP);
 		BigNumber exponentQ = CrtExponent(this.privateExponent, this.primeQ);
-		return this.CrtModPow(new BigNumber(data), exponentP, exponentQ).k();
+		return this.CrtModPow(new BigNumber(data), exponentP, exponentQ).ToByteArray();
 	}
 
 	public void Verify(byte[] signature, byte[] data) {
@@ -62,23 +62,23 @@ internal class RsaPrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 		System.Array.Copy(Pkcs1Constants.Sha1DigestInfoPrefix, 0, digestInfo, 0, Pkcs1Constants.Sha1DigestInfoPrefix.Length);
 		System.Array.Copy(hash, 0, digestInfo, Pkcs1Constants.Sha1DigestInfoPrefix.Length, hash.Length);
 		BigNumber padded = new BigNumber(digestInfo);
-		int blockLength = (this.publicKey.exponent.f() + 7) / 8;
+		int blockLength = (this.publicKey.modulus.BitLength() + 7) / 8;
 		padded = Pkcs1Padding.PadFixed(padded, blockLength);
-		return this.Sign(padded.k());
+		return this.Sign(padded.ToByteArray());
 	}
 
 	private BigNumber CrtModPow(BigNumber input, BigNumber exponentP, BigNumber exponentQ) {
-		BigNumber resultP = BigNumber.g(input, this.primeP).r(exponentP, this.primeP);
-		BigNumber resultQ = BigNumber.g(input, this.primeQ).r(exponentQ, this.primeQ);
-		if (BigNumber.n(resultP, resultQ)) {
+		BigNumber resultP = BigNumber.Mod(input, this.primeP).ModPow(exponentP, this.primeP);
+		BigNumber resultQ = BigNumber.Mod(input, this.primeQ).ModPow(exponentQ, this.primeQ);
+		if (BigNumber.AreEqual(resultP, resultQ)) {
 			return resultP;
 		}
-		BigNumber h = BigNumber.g(BigNumber.p(resultQ, resultP), this.primeQ);
-		if (h.b()) {
-			h = BigNumber.q(h, this.primeQ);
+		BigNumber h = BigNumber.Mod(BigNumber.Subtract(resultQ, resultP), this.primeQ);
+		if (h.IsNegative()) {
+			h = BigNumber.Add(h, this.primeQ);
 		}
-		h = BigNumber.g(BigNumber.o(h, this.inverseQ), this.primeQ);
-		return BigNumber.q(BigNumber.o(h, this.primeP), resultP);
+		h = BigNumber.Mod(BigNumber.Multiply(h, this.inverseQ), this.primeQ);
+		return BigNumber.Add(BigNumber.Multiply(h, this.primeP), resultP);
 	}
 
 	[SpecialName]
@@ -87,22 +87,22 @@ internal class RsaPrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 	}
 
 	private static BigNumber CrtExponent(BigNumber exponent, BigNumber prime) {
-		BigNumber primeMinusOne = BigNumber.p(prime, new BigNumber(1L));
-		return BigNumber.g(exponent, primeMinusOne);
+		BigNumber primeMinusOne = BigNumber.Subtract(prime, new BigNumber(1L));
+		return BigNumber.Mod(exponent, primeMinusOne);
 	}
 
 	public System.Security.Cryptography.RSAParameters ToRsaParameters() {
 		System.Security.Cryptography.RSAParameters result = default(System.Security.Cryptography.RSAParameters);
-		result.D = this.privateExponent.k();
-		result.Exponent = this.publicKey.Modulus().k();
-		result.Modulus = this.publicKey.Exponent().k();
-		result.P = this.primeP.k();
-		result.Q = this.primeQ.k();
+		result.D = this.privateExponent.ToByteArray();
+		result.Exponent = this.publicKey.PublicExponent().ToByteArray();
+		result.Modulus = this.publicKey.Modulus().ToByteArray();
+		result.P = this.primeP.ToByteArray();
+		result.Q = this.primeQ.ToByteArray();
 		BigNumber exponentP = CrtExponent(this.privateExponent, this.primeP);
 		BigNumber exponentQ = CrtExponent(this.privateExponent, this.primeQ);
-		result.DP = exponentP.k();
-		result.DQ = exponentQ.k();
-		result.InverseQ = this.inverseQ.k();
+		result.DP = exponentP.ToByteArray();
+		result.DQ = exponentQ.ToByteArray();
+		result.InverseQ = this.inverseQ.ToByteArray();
 		return result;
 	}
 
@@ -120,31 +120,31 @@ internal class RsaPrivateKey : PrivateKeyBase, ISigner, IKeyEncodable {
 		BigNumber modulus = null;
 		bool done = false;
 		while (!done) {
-			p = BigNumber.b(bits / 2, 64, random);
-			q = BigNumber.b(bits - bits / 2, 64, random);
-			if (!BigNumber.n(p, BigNumber.b(0))) {
-				if (BigNumber.k(q, p)) {
+			p = BigNumber.GenerateProbablePrime(bits / 2, 64, random);
+			q = BigNumber.GenerateProbablePrime(bits - bits / 2, 64, random);
+			if (!BigNumber.AreEqual(p, BigNumber.FromInt32(0))) {
+				if (BigNumber.LessThan(q, p)) {
 					temp = q;
 					q = p;
 					p = temp;
 				}
-				temp = p.j(q);
-				if (!BigNumber.m(temp, one)) {
-					BigNumber pMinusOne = BigNumber.p(p, one);
-					qMinusOne = BigNumber.p(q, one);
-					phi = BigNumber.o(pMinusOne, qMinusOne);
-					gcdOfPhi = pMinusOne.j(qMinusOne);
-					BigNumber.h(phi, gcdOfPhi);
-					publicExponent = BigNumber.c(one, 5);
-					publicExponent = BigNumber.p(publicExponent, one);
+				temp = p.Gcd(q);
+				if (!BigNumber.NotEquals(temp, one)) {
+					BigNumber pMinusOne = BigNumber.Subtract(p, one);
+					qMinusOne = BigNumber.Subtract(q, one);
+					phi = BigNumber.Multiply(pMinusOne, qMinusOne);
+					gcdOfPhi = pMinusOne.Gcd(qMinusOne);
+					BigNumber.Divide(phi, gcdOfPhi);
+					publicExponent = BigNumber.ShiftLeft(one, 5);
+					publicExponent = BigNumber.Subtract(publicExponent, one);
 					do {
-						publicExponent = BigNumber.q(publicExponent, BigNumber.q(one, one));
-						temp = publicExponent.j(phi);
+						publicExponent = BigNumber.Add(publicExponent, BigNumber.Add(one, one));
+						temp = publicExponent.Gcd(phi);
 					}
-					while (BigNumber.m(temp, one));
-					privateExponent = publicExponent.k(phi);
-					modulus = BigNumber.o(p, q);
-					coefficient = p.k(q);
+					while (BigNumber.NotEquals(temp, one));
+					privateExponent = publicExponent.ModInverse(phi);
+					modulus = BigNumber.Multiply(p, q);
+					coefficient = p.ModInverse(q);
 					done = true;
 				}
 			}

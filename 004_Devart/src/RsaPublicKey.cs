@@ -3,13 +3,13 @@ using System.Runtime.CompilerServices;
 using Devart.Cryptography.PKI;
 
 internal class RsaPublicKey : PublicKeyBase, IKeyEncodable {
+	internal BigNumber publicExponent;
+
 	internal BigNumber modulus;
 
-	internal BigNumber exponent;
-
-	public RsaPublicKey(BigNumber modulus, BigNumber exponent) {
+	public RsaPublicKey(BigNumber publicExponent, BigNumber modulus) {
+		this.publicExponent = publicExponent;
 		this.modulus = modulus;
-		this.exponent = exponent;
 	}
 
 	[SpecialName]
@@ -18,27 +18,27 @@ internal class RsaPublicKey : PublicKeyBase, IKeyEncodable {
 	}
 
 	[SpecialName]
+	public BigNumber PublicExponent() {
+		return this.publicExponent;
+	}
+
+	[SpecialName]
 	public BigNumber Modulus() {
 		return this.modulus;
 	}
 
-	[SpecialName]
-	public BigNumber Exponent() {
-		return this.exponent;
-	}
-
 	public void Verify(byte[] signature, byte[] data) {
-		if (BigNumber.m(this.ApplyPublicKey(signature), new BigNumber(data))) {
+		if (BigNumber.NotEquals(this.ApplyPublicKey(signature), new BigNumber(data))) {
 			throw new SignatureException("Failed to verify");
 		}
 	}
 
 	private BigNumber ApplyPublicKey(byte[] signature) {
-		return new BigNumber(signature).r(this.modulus, this.exponent);
+		return new BigNumber(signature).ModPow(this.publicExponent, this.modulus);
 	}
 
 	public void VerifyPkcs1(byte[] signature, byte[] hash) {
-		byte[] decoded = Pkcs1Padding.Unpad(this.ApplyPublicKey(signature), 1).k();
+		byte[] decoded = Pkcs1Padding.Unpad(this.ApplyPublicKey(signature), 1).ToByteArray();
 		if (decoded.Length != Pkcs1Constants.Sha1DigestInfoPrefix.Length + hash.Length) {
 			throw new SignatureException("result is too short");
 		}
@@ -51,7 +51,7 @@ internal class RsaPublicKey : PublicKeyBase, IKeyEncodable {
 	}
 
 	public override void WriteTo(IKeyWriter writer) {
+		writer.WriteMpInt(this.publicExponent);
 		writer.WriteMpInt(this.modulus);
-		writer.WriteMpInt(this.exponent);
 	}
 }

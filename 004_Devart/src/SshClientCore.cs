@@ -663,7 +663,7 @@ internal class SshClient
         byte[] xBytes = new byte[64];
         random.GetBytes(xBytes);
         BigNumber x = new BigNumber(xBytes);
-        BigNumber e = generator.r(x, prime);
+        BigNumber e = generator.ModPow(x, prime);
         w = new MpIntBufferWriter();
         w.WriteType(method.IsGroupExchange ? PacketTypeSsh2.KexDhGexInit : PacketTypeSsh2.KexDhInit);
         w.WriteMpInt(e);
@@ -674,7 +674,7 @@ internal class SshClient
         byte[] hostKey = r.ReadBlob();
         BigNumber f = r.ReadMpInt();
         byte[] signature = r.ReadBlob();
-        BigNumber sharedSecret = f.r(x, prime);
+        BigNumber sharedSecret = f.ModPow(x, prime);
 
         exchangeHash.WriteBlob(hostKey);
         if (method.IsGroupExchange)
@@ -779,7 +779,6 @@ internal class SshClient
             {
                 BigNumber exponent = keyReader.ReadMpInt();
                 BigNumber modulus = keyReader.ReadMpInt();
-                // RsaPublicKey keeps e in its "modulus" field and n in its "exponent" field
                 RsaPublicKey key = new RsaPublicKey(exponent, modulus);
                 byte[] hash;
                 using (SHA1 sha1 = SHA1.Create())

@@ -321,7 +321,7 @@ internal class SslProvider : SecureProviderBase
       RSAParameters rsaParameters = new RSAParameters();
 
       BigNumber modulus = new BigNumber(key.Modulus);
-      RsaKeyLoading.WordState sizes = RsaKeyLoading.RsaKeyReader.CreateWordState((uint)modulus.f());
+      RsaKeyLoading.WordState sizes = RsaKeyLoading.RsaKeyReader.CreateWordState((uint)modulus.BitLength());
 
       rsaParameters.Modulus = TakeLastBytes(key.Modulus, (int)sizes.ModulusSize());
       rsaParameters.Exponent = TakeLastBytes(key.Exponent, (int)sizes.ExponentSize());

@@ -82,7 +82,7 @@ internal abstract class ValueReaderBase
 
     protected abstract string ReadText(byte[] bytes, int offset, int length);
     protected virtual string ReadRawText(byte[] bytes, int offset, int length) { return ReadText(bytes, offset, length); }
-    protected abstract bool ReadBooleanText(byte[] data, int index, int length);
+    protected abstract bool ReadBooleanValue(byte[] data, int index, int length);
     protected abstract Guid ReadGuid(byte[] data, int index, int length);
     protected abstract byte[] ReadByteArray(byte[] data, int index, int length);
     protected abstract byte ReadByte(byte[] data, int index, int length);
@@ -90,15 +90,15 @@ internal abstract class ValueReaderBase
     protected abstract double ReadDoubleValue(byte[] data, int index, int length);
     protected abstract float ReadSingleValue(byte[] data, int index, int length);
     protected abstract ulong ReadUInt64(byte[] data, int index, int length);
-    protected abstract long ReadInt64Text(byte[] data, int index, int length);
+    protected abstract long ReadInt64Value(byte[] data, int index, int length);
     protected abstract uint ReadUInt32(byte[] data, int index, int length);
     protected abstract int ReadInt32Value(byte[] data, int index, int length);
     protected abstract ushort ReadUInt16(byte[] data, int index, int length);
-    protected abstract short ReadInt16Text(byte[] data, int index, int length);
+    protected abstract short ReadInt16Value(byte[] data, int index, int length);
     protected abstract DateTime ParseTimeStampValue(byte[] data, int index, int length);
     protected abstract TimeSpan ParseTimeSpanValue(byte[] data, int index, int length);
 
-    protected virtual decimal ReadNumeric2(byte[] data, int index, int length)
+    protected virtual decimal ReadNumericValue(byte[] data, int index, int length)
     {
         return decimal.Parse(ReadText(data, index, length), NumberStyles.Float, CultureInfo.InvariantCulture);
     }
@@ -114,11 +114,11 @@ internal abstract class ValueReaderBase
             return DBNull.Value;
         switch (dbType)
         {
-            case DbType.Boolean: return ReadBooleanText(bytes, index, length);
+            case DbType.Boolean: return ReadBooleanValue(bytes, index, length);
             case DbType.Byte: return ReadByte(bytes, index, length);
-            case DbType.Int16: return ReadInt16Text(bytes, index, length);
+            case DbType.Int16: return ReadInt16Value(bytes, index, length);
             case DbType.Int32: return ReadInt32Value(bytes, index, length);
-            case DbType.Int64: return ReadInt64Text(bytes, index, length);
+            case DbType.Int64: return ReadInt64Value(bytes, index, length);
             case DbType.UInt16: return ReadUInt16(bytes, index, length);
             case DbType.UInt32: return ReadUInt32(bytes, index, length);
             case DbType.UInt64: return ReadUInt64(bytes, index, length);
@@ -126,7 +126,7 @@ internal abstract class ValueReaderBase
             case DbType.Double: return ReadDoubleValue(bytes, index, length);
             case DbType.Decimal:
             case DbType.Currency:
-            case DbType.VarNumeric: return ReadNumeric2(bytes, index, length);
+            case DbType.VarNumeric: return ReadNumericValue(bytes, index, length);
             case DbType.Date:
             case DbType.DateTime:
             case DbType.DateTime2:
@@ -141,7 +141,7 @@ internal abstract class ValueReaderBase
     public virtual bool ReadBoolean(byte[] bytes, int index, int length)
     {
         if (dbType == DbType.Boolean)
-            return ReadBooleanText(bytes, index, length);
+            return ReadBooleanValue(bytes, index, length);
         return Convert.ToBoolean(ReadValue(bytes, index, length), CultureInfo.InvariantCulture);
     }
 
@@ -155,7 +155,7 @@ internal abstract class ValueReaderBase
     public virtual short ReadInt16(byte[] bytes, int index, int length)
     {
         if (dbType == DbType.Int16)
-            return ReadInt16Text(bytes, index, length);
+            return ReadInt16Value(bytes, index, length);
         return Convert.ToInt16(ReadValue(bytes, index, length), CultureInfo.InvariantCulture);
     }
 
@@ -169,7 +169,7 @@ internal abstract class ValueReaderBase
     public virtual long ReadInt64(byte[] bytes, int index, int length)
     {
         if (dbType == DbType.Int64)
-            return ReadInt64Text(bytes, index, length);
+            return ReadInt64Value(bytes, index, length);
         return Convert.ToInt64(ReadValue(bytes, index, length), CultureInfo.InvariantCulture);
     }
 
@@ -203,7 +203,7 @@ internal abstract class ValueReaderBase
     public virtual decimal ReadNumeric(byte[] bytes, int index, int length)
     {
         if (dbType == DbType.Decimal || dbType == DbType.VarNumeric || dbType == DbType.Currency)
-            return ReadNumeric2(bytes, index, length);
+            return ReadNumericValue(bytes, index, length);
         return Convert.ToDecimal(ReadValue(bytes, index, length), CultureInfo.InvariantCulture);
     }
 

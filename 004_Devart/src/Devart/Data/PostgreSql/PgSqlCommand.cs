@@ -1367,7 +1367,7 @@ SELECT c.oid, t.typname as return_type {2}, 0 as priority
       if (FConnection != null && FConnection.State != ConnectionState.Closed) {
         PgSqlInnerConnection IntConn = FConnection.GetInnerConnection();
         if (IntConn != null)
-          IntConn.ResetProtocol();
+          IntConn.CancelCommand();
       }
     }
 

@@ -358,7 +358,7 @@ namespace Devart.Data.PostgreSql
 					resultSetIndex++;
 					result = true;
 				}
-				else if (IsSeqAccessMode && (firstRead || resultSet.HasPendingRow()))
+				else if (IsSeqAccessMode && (firstRead || resultSet.MoveToNextRow()))
 				{
 					result = true;
 				}
