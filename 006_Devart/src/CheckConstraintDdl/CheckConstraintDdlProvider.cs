@@ -20,10 +20,10 @@ namespace CheckConstraintDdl
 
 			switch (action.Type)
 			{
-				case 1:
+				case ActionType.Create:
 					return ScriptModelCreateAs(checkConstraint, options, serverInfo);
 
-				case 2:
+				case ActionType.Drop:
 					return ScriptModelDrop(checkConstraint, options, serverInfo);					
 
 				default:

@@ -19,10 +19,10 @@ namespace ForeignKeyDdl
 
 			switch (action.Type)
 			{
-				case 1:
+				case ActionType.Create:
 					return ScriptModelCreateAs(foreignKey, options, serverInfo);
 
-				case 2:
+				case ActionType.Drop:
 					return ScriptModelDrop(foreignKey, options, serverInfo);
 
 				default:

@@ -20,10 +20,10 @@ namespace IndexDdl
 
 			switch (action.Type)
 			{
-				case 1:
+				case ActionType.Create:
 					return ScriptModelCreateAs(index, options, serverInfo);
 
-				case 2:
+				case ActionType.Drop:
 					return ScriptModelDrop(index, options, serverInfo);
 
 				default:

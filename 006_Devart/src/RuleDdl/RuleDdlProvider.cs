@@ -19,10 +19,10 @@ namespace RuleDdl
 
 			switch (action.Type)
 			{
-				case 1:
+				case ActionType.Create:
 					return ScriptModelCreateAs(rule, options, serverInfo);
 
-				case 2:
+				case ActionType.Drop:
 					return ScriptModelDrop(rule, options, serverInfo);
 
 				default:

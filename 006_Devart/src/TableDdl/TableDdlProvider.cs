@@ -20,10 +20,10 @@ namespace TableDdl
 
 			switch (action.Type)
 			{
-				case 103:
+				case ActionType.EnableTableTriggers:
 					return ScriptModelEnable(pgSqlTable);
 
-				case 102:
+				case ActionType.DisableTableTriggers:
 					return ScriptModelDisable(pgSqlTable);
 
 				default:

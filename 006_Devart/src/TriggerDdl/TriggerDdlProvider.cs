@@ -20,16 +20,16 @@ namespace TriggerDdl
 
 			switch (action.Type)
 			{
-				case 1:
+				case ActionType.Create:
 					return ScriptModelCreateAs(trigger, options, serverInfo);
 
-				case 2:
+				case ActionType.Drop:
 					return ScriptModelDrop(trigger, options, serverInfo);
 
-                case 101:
+                case ActionType.EnableTrigger:
 					return ScriptModelEnable(trigger, options, serverInfo);
 
-                case 100:
+                case ActionType.DisableTrigger:
 					return ScriptModelDisable(trigger, options, serverInfo);					
 
 				default:

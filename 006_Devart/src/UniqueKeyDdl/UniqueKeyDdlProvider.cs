@@ -16,10 +16,10 @@ namespace UniqueKeyDdl
 
 			switch (action.Type)
 			{
-				case 1:
+				case ActionType.Create:
 					return ScriptModelCreateAs(uniqueKey, options, serverInfo);
 
-				case 2:
+				case ActionType.Drop:
 					return ScriptModelDrop(uniqueKey, options, serverInfo);
 
 				default:

@@ -88,20 +88,20 @@ namespace SourceHelpers {
 		/// ignored.
 		/// </summary>
 		private bool IsBlockCommentOrWhitespace(int type, CompareOptions options) {
-			return options.IgnoreComments && type == 9	|| 
-				   options.IgnoreWhiteSpace && type == 11;
+			return options.IgnoreComments && type == TokenInfo.Comment	|| 
+				   options.IgnoreWhiteSpace && type == TokenInfo.WhiteSpace;
 		}
 			
 		private static bool CompareTokens(SqlToken first, SqlToken second, CompareOptions options)
 		{
 			// Tokens of types 13, 16 and string types compare by text with double quotes removed,
 			// so "a" equals a.
-			if (first.Type == 13 && second.Type == 16 ||
-				first.Type == 16 && second.Type == 13 ||
-				first.Type == 13 && (TokenInfo.IsString(second.Type)) ||
-				(TokenInfo.IsString(first.Type)) && second.Type == 13 ||
-				first.Type == 16 && (TokenInfo.IsString(second.Type)) ||
-				(TokenInfo.IsString(first.Type)) && second.Type == 16)
+			if (first.Type == TokenInfo.Identifier && second.Type == TokenInfo.QuotedIdentifier ||
+				first.Type == TokenInfo.QuotedIdentifier && second.Type == TokenInfo.Identifier ||
+				first.Type == TokenInfo.Identifier && (TokenInfo.IsString(second.Type)) ||
+				(TokenInfo.IsString(first.Type)) && second.Type == TokenInfo.Identifier ||
+				first.Type == TokenInfo.QuotedIdentifier && (TokenInfo.IsString(second.Type)) ||
+				(TokenInfo.IsString(first.Type)) && second.Type == TokenInfo.QuotedIdentifier)
 			{
 				string f = first.Text.Replace("\"", ""), s = second.Text.Replace("\"", "");
 				return string.Equals(f, s, options.StringComparison);

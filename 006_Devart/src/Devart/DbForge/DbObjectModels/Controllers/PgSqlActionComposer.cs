@@ -41,7 +41,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers
 			IList<IScriptAction> result = new List<IScriptAction>();
 			IActionProvider provider = GetActionProvider(model.Type);
 			if (provider == null)
-				result.Add(new ModelScriptAction(1, model));
+				result.Add(new ModelScriptAction(ActionType.Create, model));
 			else
 				return provider.GenerateCreateActions(model, options, serverInfo);
 			return result;
@@ -55,7 +55,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers
 			IList<IScriptAction> result = new List<IScriptAction>();
 			IActionProvider provider = GetActionProvider(model.Type);
 			if (provider == null)
-				result.Add(new ModelScriptAction(2, model));
+				result.Add(new ModelScriptAction(ActionType.Drop, model));
 			else
 				return provider.GenerateDropActions(model, options, serverInfo);
 			return result;

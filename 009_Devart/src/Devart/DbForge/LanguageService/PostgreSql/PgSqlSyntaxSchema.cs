@@ -27,68 +27,68 @@ namespace Devart.DbForge.LanguageService.PostgreSql {
         /// Token ids below index the PgSqlTokens tables and must stay in step with them.
         /// </summary>
         public override int BeginToken {
-            get { return 126; }
+            get { return PgSqlTokens.Begin; }
         }
         public override int CaseToken {
-            get { return 160; }
+            get { return PgSqlTokens.Case; }
         }
 
         public override int CommaToken {
-            get { return 56; }
+            get { return PgSqlTokens.Comma; }
         }
 
         public override int FromToken {
-            get { return 400; }
+            get { return PgSqlTokens.From; }
         }
 
         public override int LeftParenthesisToken {
-            get { return 52; }
+            get { return PgSqlTokens.LeftParenthesis; }
         }
 
         public override int RightParenthesisToken {
-            get { return 53; }
+            get { return PgSqlTokens.RightParenthesis; }
         }
 
         public override int UsingToken {
-            get { return 1052; }
+            get { return PgSqlTokens.Using; }
         }
 
         public override bool IsCompoundStatement(int token) {
-            return token == 126;
+            return token == PgSqlTokens.Begin;
         }
 
         public override bool IsCreateStatement(int token) {
-            return token == 240;
+            return token == PgSqlTokens.Create;
         }
 
         public override bool IsDDLStatement(int token) {
             // DDL covers the CREATE token 240 plus two other statement tokens.
-            return token == 240 || token == 84 || token == 328;
+            return token == PgSqlTokens.Create || token == PgSqlTokens.Alter || token == PgSqlTokens.Drop;
         }
 
         public override bool IsDMLStatement(int token) {
-            return token == 477 ||
-                   token == 1043;
+            return token == PgSqlTokens.Insert ||
+                   token == PgSqlTokens.Update;
         }
 
         public override bool IsOpenParenthesis(int token) {
-            return token == 52;
+            return token == PgSqlTokens.LeftParenthesis;
         }
 
         public override bool IsCloseParenthesis(int token) {
-            return token == 53;
+            return token == PgSqlTokens.RightParenthesis;
         }
 
         public override bool IsComma(int token) {
-            return token == 56;
+            return token == PgSqlTokens.Comma;
         }
 
         public override bool IsDot(int token) {
-            return token == 58;
+            return token == PgSqlTokens.Dot;
         }
 
         public override bool IsSelectStatement(int token) {
-            return token == 870;
+            return token == PgSqlTokens.Select;
         }
 
         /// <summary>
@@ -96,10 +96,10 @@ namespace Devart.DbForge.LanguageService.PostgreSql {
         /// </summary>
         public override bool IsDmlStatement(int token) {
             switch (token) {
-                case 870:
-                case 477:
-                case 1043:
-                case 291:
+                case PgSqlTokens.Select:
+                case PgSqlTokens.Insert:
+                case PgSqlTokens.Update:
+                case PgSqlTokens.Delete:
                     return true;
                 default:
                     return false;
@@ -108,10 +108,10 @@ namespace Devart.DbForge.LanguageService.PostgreSql {
 
         public override bool IsSourceObject(int type) {
             switch (type) {
-                case 403:
-                case 783:
-                case 994:
-                case 1112:
+                case PgSqlTokens.Function:
+                case PgSqlTokens.Procedure:
+                case PgSqlTokens.Trigger:
+                case PgSqlTokens.View:
                     return true;
                 default:
                     return false;
