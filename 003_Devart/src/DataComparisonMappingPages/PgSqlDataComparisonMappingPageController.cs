@@ -16,8 +16,8 @@ namespace DataComparisonMappingPages
 		/// </summary>
 		private bool schemaMappingChanged;
 
-		public PgSqlDataComparisonMappingPageController(IIocContainer e)
-			: base(e)
+		public PgSqlDataComparisonMappingPageController(IIocContainer container)
+			: base(container)
 		{
 		}
 
@@ -33,7 +33,7 @@ namespace DataComparisonMappingPages
 
 				if (comparison != null)
 				{
-					UnsubscribeFromMappingEvents(comparison, false);
+					SetMappingEventSubscription(comparison, false);
 				}
 			}
 
@@ -41,8 +41,7 @@ namespace DataComparisonMappingPages
 		}
 
 		/// <summary>
-		/// Subscribes after base initialization; despite its name, UnsubscribeFromMappingEvents
-		/// with true subscribes.
+		/// Subscribes to the schema mapping events after base initialization.
 		/// </summary>
 		public override void Initialize(Devart.DbForge.Wizards.DbForgeWizard wizard, DatabaseComparisonMappingPage page, DataComparison comparison, IMessageService messageService)
 		{
@@ -53,7 +52,7 @@ namespace DataComparisonMappingPages
 
 			if (myComparison != null)
 			{
-				UnsubscribeFromMappingEvents(myComparison, true);
+				SetMappingEventSubscription(myComparison, true);
 			}
 		}
 
@@ -67,12 +66,12 @@ namespace DataComparisonMappingPages
 
 			try
 			{
-				UnsubscribeFromMappingEvents(myComparison, false);
+				SetMappingEventSubscription(myComparison, false);
 				base.StartMapping(restoreMapping, resetMapType);
 			}
 			finally
 			{
-				UnsubscribeFromMappingEvents(myComparison, true);
+				SetMappingEventSubscription(myComparison, true);
 			}
 		}
 
@@ -89,7 +88,7 @@ namespace DataComparisonMappingPages
 		/// <summary>
 		/// The flag selects the direction: true adds the handlers, false removes them.
 		/// </summary>
-		private void UnsubscribeFromMappingEvents(PgSqlDataComparison comparison, bool subscribe)
+		private void SetMappingEventSubscription(PgSqlDataComparison comparison, bool subscribe)
 		{
 			if (subscribe)
 			{

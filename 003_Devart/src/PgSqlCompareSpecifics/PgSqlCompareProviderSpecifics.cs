@@ -54,21 +54,20 @@ namespace PgSqlCompareSpecifics
 			if (comparison == null)
 				throw new ArgumentNullException("comparison");
 
-			// Source and target are deliberately swapped here, so the title shows the source
-			// first.
-			IMetadataProvider targetMetadataProvider = comparison.SourceProvider;
-			IMetadataProvider sourceMetadataProvider = comparison.TargetProvider;
+			// The title shows the source first, then the target.
+			IMetadataProvider sourceProvider = comparison.SourceProvider;
+			IMetadataProvider targetProvider = comparison.TargetProvider;
 			StringBuilder builder = new StringBuilder(128);
 			bool different = false;
 
 			// GetServerName can return null for a null provider, and Split would then throw.
-			string[] targetServerNames = GetServerName(targetMetadataProvider).Split('\\');
-			string[] sourceServerNames = GetServerName(sourceMetadataProvider).Split('\\');
-			string targetServerName = targetServerNames[targetServerNames.Length - 1];
-			string sourceServerName = sourceServerNames[sourceServerNames.Length - 1];
+			string[] sourceNameParts = GetServerName(sourceProvider).Split('\\');
+			string[] targetNameParts = GetServerName(targetProvider).Split('\\');
+			string shownSourceName = sourceNameParts[sourceNameParts.Length - 1];
+			string shownTargetName = targetNameParts[targetNameParts.Length - 1];
 
 			// when server names are different, show only different part of the name after backslash
-			if (targetServerNames.Length != sourceServerNames.Length)
+			if (sourceNameParts.Length != targetNameParts.Length)
 			{
 				different = true;
 			}
@@ -76,12 +75,12 @@ namespace PgSqlCompareSpecifics
 			{
 				// When several segments differ, the last differing pair wins. For example, "a\x"
 				// compared with "b\x" gives "(a vs b)".
-				for (int i = 0; i < targetServerNames.Length; i++)
+				for (int i = 0; i < sourceNameParts.Length; i++)
 				{
-					if (!string.Equals(targetServerNames[i], sourceServerNames[i], StringComparison.Ordinal))
+					if (!string.Equals(sourceNameParts[i], targetNameParts[i], StringComparison.Ordinal))
 					{
-						targetServerName = targetServerNames[i];
-						sourceServerName = sourceServerNames[i];
+						shownSourceName = sourceNameParts[i];
+						shownTargetName = targetNameParts[i];
 						different = true;
 					}
 				}
@@ -90,9 +89,9 @@ namespace PgSqlCompareSpecifics
 			builder.Append(" (");
 
 			if (different)
-				builder.Append(string.Format("{0} vs {1}", targetServerName, sourceServerName));
+				builder.Append(string.Format("{0} vs {1}", shownSourceName, shownTargetName));
 			else
-				builder.Append(targetServerName);
+				builder.Append(shownSourceName);
 
 			builder.Append(')');
 			return builder.ToString();

@@ -123,7 +123,7 @@ namespace PgSqlDataPlanStrategies
 		#region GetRuleObjectsCount
 		private int GetRuleObjectsCount(ICollection<IDbTable> tables, out List<KeyValuePair<IDbTable, int>> objectsCount)
 		{
-			List<KeyValuePair<IDbTable, int>> temp = new List<KeyValuePair<IDbTable, int>>();
+			List<KeyValuePair<IDbTable, int>> counts = new List<KeyValuePair<IDbTable, int>>();
 			int total = 0;
 
 			foreach (IDbTable table in tables)
@@ -137,11 +137,11 @@ namespace PgSqlDataPlanStrategies
 				if (count > 0)
 				{
 					total += count;
-					temp.Add(new KeyValuePair<IDbTable, int>(table, count));
+					counts.Add(new KeyValuePair<IDbTable, int>(table, count));
 				}
 			}
 
-			objectsCount = temp;
+			objectsCount = counts;
 			return total;
 		}
 		#endregion

@@ -26,24 +26,24 @@ namespace PostgreSqlDataComparisonHelpers
 
 		public override string GenerateSelect(DataComparisonObject comparisonObject, bool isSource, IOptionGroup options, out bool[] identifierColumns)
 		{
-			var gen = (PgSqlDmlGenerator)DmlGenerator;
+			var generator = (PgSqlDmlGenerator)DmlGenerator;
 
 			// UseFromOnly is shared generator state, so it is saved here and restored once the
 			// base select is built.
-			bool old_value = gen.UseFromOnly;
-			IDbTable tbl = isSource ? comparisonObject.Source : comparisonObject.Target;
+			bool oldUseFromOnly = generator.UseFromOnly;
+			IDbTable table = isSource ? comparisonObject.Source : comparisonObject.Target;
 
 			// Redshift and custom queries select without FROM ONLY; ordinary tables select with
 			// it.
-			if ((bool)tbl.ServerInformation.GetProperty("IsAmazonRedshift"))
-				gen.UseFromOnly = false;
-			else if (tbl.ObjectType == "CustomQuery")
-				gen.UseFromOnly = false;			
+			if ((bool)table.ServerInformation.GetProperty("IsAmazonRedshift"))
+				generator.UseFromOnly = false;
+			else if (table.ObjectType == "CustomQuery")
+				generator.UseFromOnly = false;			
 			else
-				gen.UseFromOnly = true;
+				generator.UseFromOnly = true;
 
 			string ret = base.GenerateSelect(comparisonObject, isSource, options, out identifierColumns);
-			gen.UseFromOnly = old_value;
+			generator.UseFromOnly = oldUseFromOnly;
 
 			return ret;
 		}
@@ -56,24 +56,24 @@ namespace PostgreSqlDataComparisonHelpers
 		{
 			List<DmlColumnInfo> list = base.CreateDmlColumns(isSource, comparisonObject, options, out identifierColumns);
 			IServerInformation srvInfo = isSource ? comparisonObject.Source.ServerInformation : comparisonObject.Target.ServerInformation;
-			// i walks the DML list, j walks CompareColumns and k walks identifierColumns; the
-			// decrements cancel the shared increment so each index moves only when its own
-			// collection has an entry for this column.
-			int i = 0;
-			int j = 0;
-			int k = 0;
+			// dmlIndex walks the DML list, compareIndex walks CompareColumns and identifierIndex walks
+			// identifierColumns; the decrements cancel the shared increment so each index moves only
+			// when its own collection has an entry for this column.
+			int dmlIndex = 0;
+			int compareIndex = 0;
+			int identifierIndex = 0;
 
-			while (i < list.Count)
+			while (dmlIndex < list.Count)
 			{
-				DmlColumnInfo c = list[i];
+				DmlColumnInfo c = list[dmlIndex];
 					
 				if (!c.IsSelectable)
 				{
-					j--;
-					k--;
+					compareIndex--;
+					identifierIndex--;
 				}
-				else if (identifierColumns[k])
-					j--;
+				else if (identifierColumns[identifierIndex])
+					compareIndex--;
 				else
 				{
 					if (!c.IsArray() && this.dataTypeHelper.GetCategories(c.ColumnType) != null)
@@ -84,9 +84,9 @@ namespace PostgreSqlDataComparisonHelpers
 
 					// Only the source side can report a type mismatch, so the cast to the target
 					// type is applied to source columns alone.
-					if (isBlobTypeComparison(isSource, comparisonObject.CompareColumns[j]))
+					if (NeedsCastToTargetType(isSource, comparisonObject.CompareColumns[compareIndex]))
 					{
-						IDbColumnType dt = comparisonObject.CompareColumns[j].Target.DataType;
+						IDbColumnType dt = comparisonObject.CompareColumns[compareIndex].Target.DataType;
 						IEnumerable<string> categories = this.dataTypeHelper.GetCategories(dt.Name);
 
 						// A bytea source compared with a character target is first encoded as
@@ -97,9 +97,9 @@ namespace PostgreSqlDataComparisonHelpers
 						cast2columnType(c, dt, categories, options, comparisonObject.Target.ServerInformation);
 					}
 				}
-				i++;
-				j++;
-				k++;
+				dmlIndex++;
+				compareIndex++;
+				identifierIndex++;
 			}
 
 			return list;
@@ -113,26 +113,26 @@ namespace PostgreSqlDataComparisonHelpers
 		{
 			IDbColumn c = isSource ? comparisonObject.Source : comparisonObject.Target;
 			Devart.DbForge.DbObjects.PostgreSql.PgSqlColumnType dt = (Devart.DbForge.DbObjects.PostgreSql.PgSqlColumnType)c.DataType;
-			int res = list.Count;
+			int countBefore = list.Count;
 
 			if (dt.IsBlob)
 			{
 				// Without a type mismatch a large binary column is always compared by its length.
-				bool cnd = true;
-				if (isBlobTypeComparison(isSource, comparisonObject))
+				bool addLengthColumn = true;
+				if (NeedsCastToTargetType(isSource, comparisonObject))
 				{
 					IEnumerable<string> categories = this.dataTypeHelper.GetCategories(col.ConvertType);
 
 					// With a mismatch the length column is kept when the converted type is a float
 					// type, or when the source side is also a large binary type.
 					if (categories != null)
-						cnd = categories.Contains("FloatCategory");
+						addLengthColumn = categories.Contains("FloatCategory");
 
-					if (!cnd && isBlobTypeComparison(!isSource, comparisonObject))
-						cnd = comparisonObject.Source.DataType.IsBlob;
+					if (!addLengthColumn && NeedsCastToTargetType(!isSource, comparisonObject))
+						addLengthColumn = comparisonObject.Source.DataType.IsBlob;
 				}
 
-				if (cnd)
+				if (addLengthColumn)
 					list.Add(new DmlColumnInfo()
 					{
 						IsSelectable = true,
@@ -152,7 +152,7 @@ namespace PostgreSqlDataComparisonHelpers
 				});
 			}
 
-			return list.Count - res;
+			return list.Count - countBefore;
 		}
 
 		/// <summary>
@@ -184,7 +184,7 @@ namespace PostgreSqlDataComparisonHelpers
 		/// True only for the source side when the source and target column types differ; by model
 		/// when both have one, otherwise by the column types themselves.
 		/// </summary>
-		private static bool isBlobTypeComparison(bool isSource, ColumnComparisonObject comparisonObject)
+		private static bool NeedsCastToTargetType(bool isSource, ColumnComparisonObject comparisonObject)
 		{
 			if (isSource)
 			{

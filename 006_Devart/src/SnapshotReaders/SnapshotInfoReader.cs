@@ -31,10 +31,10 @@ namespace SnapshotReaders
 			Guid categoryId = Guid.Empty;
 			try
 			{
-				string conditionId = xmlReader.ReadElementString("CategoryId");
-				if (!string.IsNullOrEmpty(conditionId))
+				string categoryIdText = xmlReader.ReadElementString("CategoryId");
+				if (!string.IsNullOrEmpty(categoryIdText))
 				{
-					categoryId = new Guid(conditionId);
+					categoryId = new Guid(categoryIdText);
 				}
 			}
 			catch { categoryId = Guid.Empty; }

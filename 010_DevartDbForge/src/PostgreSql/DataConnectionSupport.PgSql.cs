@@ -433,7 +433,7 @@ namespace Devart.DbForge.PostgreSql
 		/// then is each sub-collection expanded and searched. A null dbName returns the first
 		/// database found.
 		/// </summary>
-		PgSqlDatabase FindDatabaseInternal(IList list, string dbName, IDbCommandExtension asyncCommand)
+		PgSqlDatabase FindDatabaseInternal(IList list, string dbName, IDbCommandExtension command)
 		{
 			List<IDbObjectCollection> levelCollections = new List<IDbObjectCollection>();
 			for (int i = 0; i < list.Count; i++)
@@ -457,8 +457,8 @@ namespace Devart.DbForge.PostgreSql
 			foreach (IDbObjectCollection collection in levelCollections)
 			{
 				ArrayList allCollections = new ArrayList();
-				collection.CreateChildren(allCollections, asyncCommand, false, this.SchemaType, null);
-				PgSqlDatabase db = FindDatabaseInternal(allCollections, dbName, asyncCommand);
+				collection.CreateChildren(allCollections, command, false, this.SchemaType, null);
+				PgSqlDatabase db = FindDatabaseInternal(allCollections, dbName, command);
 				if (db != null)
 					return db;
 			}
@@ -468,21 +468,21 @@ namespace Devart.DbForge.PostgreSql
 
 		public override bool LoginEquivalentTo(string connectionString)
 		{
-			var tempBuiler1 = new PgSqlConnectionStringBuilder(connectionString);
+			var otherBuilder = new PgSqlConnectionStringBuilder(connectionString);
 			// An empty host is treated as (local) on both sides, so an omitted host and an
 			// explicit (local) compare equal. User ID is compared case-sensitively; host and
 			// database are compared ignoring case.
-			if (string.IsNullOrEmpty(tempBuiler1.Host))
-				tempBuiler1.Host = PgSqlDataConnectionSupport.LocalServerName;
+			if (string.IsNullOrEmpty(otherBuilder.Host))
+				otherBuilder.Host = PgSqlDataConnectionSupport.LocalServerName;
 
-			var tempBuilder2 = new PgSqlConnectionStringBuilder(this.ConnectionString);
-			if (string.IsNullOrEmpty(tempBuilder2.Host))
-				tempBuilder2.Host = PgSqlDataConnectionSupport.LocalServerName;
+			var ownBuilder = new PgSqlConnectionStringBuilder(this.ConnectionString);
+			if (string.IsNullOrEmpty(ownBuilder.Host))
+				ownBuilder.Host = PgSqlDataConnectionSupport.LocalServerName;
 
-			return Devart.Common.Utils.Compare(tempBuilder2.UserId, tempBuiler1.UserId, false)
-				&& Devart.Common.Utils.Compare(tempBuilder2.Host, tempBuiler1.Host, true)
-				&& Devart.Common.Utils.Compare(tempBuilder2.Port.ToString(), tempBuiler1.Port.ToString(), false)
-				&& Devart.Common.Utils.Compare(tempBuilder2.Database, tempBuiler1.Database, true);
+			return Devart.Common.Utils.Compare(ownBuilder.UserId, otherBuilder.UserId, false)
+				&& Devart.Common.Utils.Compare(ownBuilder.Host, otherBuilder.Host, true)
+				&& Devart.Common.Utils.Compare(ownBuilder.Port.ToString(), otherBuilder.Port.ToString(), false)
+				&& Devart.Common.Utils.Compare(ownBuilder.Database, otherBuilder.Database, true);
 		}
 
 		public override object Clone()
@@ -520,19 +520,19 @@ namespace Devart.DbForge.PostgreSql
 
 		protected override void DoInsertChild(int index, object child)
 		{
-			DbObject dbb = child as DbObject;
-			if (dbb == null)
+			DbObject dbObject = child as DbObject;
+			if (dbObject == null)
 				throw new ArgumentNullException("child");
 
 			// An index past the end, or an empty collection, appends the database instead of
 			// inserting it.
 			if (mDatabases.Count == 0 || index > mDatabases.Count)
 			{
-				mDatabases.Add(dbb);
+				mDatabases.Add(dbObject);
 				return;
 			}
 
-			mDatabases.Insert(index, dbb);
+			mDatabases.Insert(index, dbObject);
 		}
 
 		protected override void OnIDbConnectionUnlocking(IDbConnection connection, bool restoreDatabase)
@@ -644,11 +644,11 @@ namespace Devart.DbForge.PostgreSql
 							: (PgSqlDatabase)Activator.CreateInstance(typeof(PgSqlDatabase), this.Container, tmpDatabase.Name, this, this.ServerInformation);
 						// A database that is still Fictive was just created by the cache lookup,
 						// so it is marked Actual. An existing entry is marked Refreshing instead.
-						bool IsNew = database.ObjectState == DbObjectState.Fictive;
+						bool isNew = database.ObjectState == DbObjectState.Fictive;
 						database.InitializeFromReader(reader);
 						if (useCache)
 						{
-							if (IsNew)
+							if (isNew)
 								manager.SetObjectCacheState(database, CacheItemState.Actual);
 							else
 								manager.SetObjectCacheState(database, CacheItemState.Refreshing);
@@ -714,8 +714,8 @@ namespace Devart.DbForge.PostgreSql
 
 			// This flag is always false, so the two-part branch below never runs. Any name with
 			// two or more blocks takes the lookup path after it.
-			bool UseDefaultDatabase = false;
-			if ((blocks.Length == 2) && UseDefaultDatabase)
+			bool useDefaultDatabase = false;
+			if ((blocks.Length == 2) && useDefaultDatabase)
 			{
 				return new string[]
 				{
@@ -725,7 +725,7 @@ namespace Devart.DbForge.PostgreSql
 				};
 			}
 
-			if ((blocks.Length > 2) || (blocks.Length > 1 && !UseDefaultDatabase))
+			if ((blocks.Length > 2) || (blocks.Length > 1 && !useDefaultDatabase))
 			{
 				db = (PgSqlDatabase)FindDatabase(blocks[0], null);
 				if (db == null)

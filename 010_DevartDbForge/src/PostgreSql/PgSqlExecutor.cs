@@ -40,7 +40,7 @@ namespace Devart.DbForge.PostgreSql
 
       foreach (ISqlStatement stmt in this.Script.Statements)
       {
-        if (StatementCollectingParametres(stmt.Text))
+        if (CanCollectParameters(stmt.Text))
         {
           command.CommandText = stmt.Text;
           base.CollectParameters(command, previousParams);
@@ -80,7 +80,7 @@ namespace Devart.DbForge.PostgreSql
       if (statementInfo.SqlStatement.StatementType != SqlStatementType.Insert &&
         statementInfo.SqlStatement.StatementType != SqlStatementType.Update &&
         statementInfo.SqlStatement.StatementType != SqlStatementType.Delete &&
-        StatementCollectingParametres(command.CommandText))
+        CanCollectParameters(command.CommandText))
       {
         command.CreateParameters();
         foreach (IDbDataParameter parameter in parameters)
@@ -146,12 +146,12 @@ namespace Devart.DbForge.PostgreSql
         StatementText = script.ScriptText,
         SqlStatement = script.Statements[0]
       };
-      FineErrorPosition(script.ScriptText, errorMessage, ref errorLine, ref errorPosition, ref errorWidth);
+      FindErrorPosition(script.ScriptText, errorMessage, ref errorLine, ref errorPosition, ref errorWidth);
 
       ErrorLineCorrection(ref errorLine, ref errorPosition, stmtInfo, isDbException );
     }
 
-    static private void FineErrorPosition(string scriptText, string errorMessage, ref int errorLine, ref int errorPosition, ref int errorWidth)
+    static private void FindErrorPosition(string scriptText, string errorMessage, ref int errorLine, ref int errorPosition, ref int errorWidth)
     {
       //find substring delimited with  ' or "
       string subString = string.Empty;
@@ -207,14 +207,14 @@ namespace Devart.DbForge.PostgreSql
       lexer.Text = scriptText;
       // The plain text search starts at the first token, which skips leading whitespace and
       // comments.
-      int start1 = lexer.GetNextToken().StartPosition;
+      int searchStart = lexer.GetNextToken().StartPosition;
       errorWidth = 0;
       if (!String.IsNullOrEmpty(subString))
       {
         int pos;
         int startPosSubstr = -1;
         count = 0;
-        for (pos = start1; pos < scriptText.Length - 1; pos++)
+        for (pos = searchStart; pos < scriptText.Length - 1; pos++)
         {          
           pos = scriptText.IndexOf(subString, pos, StringComparison.Ordinal);
           if (pos < 0)
@@ -246,14 +246,14 @@ namespace Devart.DbForge.PostgreSql
           }          
         }
         if (startPosSubstr >= 0)
-          start1 = startPosSubstr;
+          searchStart = startPosSubstr;
 
-        if (start1 >= 0)
+        if (searchStart >= 0)
         {
           int line = 0;
           int column = 0;
           //find start text line 
-          for (int i = 0; i < start1; i++)
+          for (int i = 0; i < searchStart; i++)
           {
             if (scriptText[i] == '\n')
             {
@@ -295,42 +295,42 @@ namespace Devart.DbForge.PostgreSql
     /// </summary>
     static private string GetTextFromLine(string text, int line)
     {
-      int i = -1;
+      int lineStart = -1;
       // The loop runs line - 1 times, so line 0 and line 1 both return the first line.
       for (int j = 1; j < line; j++)
       {
-        i = text.IndexOf('\n', i + 1);
+        lineStart = text.IndexOf('\n', lineStart + 1);
       }
-      if (i < text.Length - 1)
-        i++;
+      if (lineStart < text.Length - 1)
+        lineStart++;
       // The returned text includes the closing newline when one exists.
-      int end = i < text.Length ? text.IndexOf('\n', i) : text.Length - 1;
+      int end = lineStart < text.Length ? text.IndexOf('\n', lineStart) : text.Length - 1;
       if (end < 0) end = text.Length - 1;
-      return text.Substring(i, end - i + 1);        
+      return text.Substring(lineStart, end - lineStart + 1);        
     }
 
     // if command contains any statements with parameters
-    private bool StatementCollectingParametres(string text)
+    private bool CanCollectParameters(string text)
     {
       Lexer lexer = GetLexer(text);
-      Token t = lexer.GetNextToken();
+      Token token = lexer.GetNextToken();
       bool collect = true;
-      while (t.Type != TokenType.EOF)
+      while (token.Type != TokenType.EOF)
       {
         // Any occurrence of either token id anywhere in the text, not only at the start, turns
         // collection off for the whole statement.
-        if (t.Id == 250)
+        if (token.Id == 250)
         {
           collect = false;
           break;
         }
 
-        if (t.Id == 398)
+        if (token.Id == 398)
         {
           collect = false;
           break;
         }
-        t = lexer.GetNextToken();
+        token = lexer.GetNextToken();
       }
       return collect;
     }

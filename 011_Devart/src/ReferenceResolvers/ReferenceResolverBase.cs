@@ -34,11 +34,11 @@ namespace ReferenceResolvers
       {
         for (var i = 0; i < columns.Count; i++)
         {
-          var cModel = (PgSqlColumnModel)columns[i];
-          if (cModel.Position == number)
+          var columnModel = (PgSqlColumnModel)columns[i];
+          if (columnModel.Position == number)
           {
-            reference.Object = cModel;
-            reference.Name = cModel.Name;
+            reference.Object = columnModel;
+            reference.Name = columnModel.Name;
             return true;
           }
         }

@@ -117,10 +117,10 @@ namespace Compare.CommandLine
         {
             if ((comparisonType == ComparisonType.Data & ServiceManager.Features.IsAvailable("DataComparer")))
             {
-                DataSynchronization syncronization = (DataSynchronization)synchronization;
-                DataComparison cmp = (DataComparison)comparison;
-                syncronization.TargetEnabledTriggers = cmp.TargetEnabledDdlTriggers;
-                syncronization.TargetDdlTriggersCount = cmp.TargetDdlTriggersCount;
+                DataSynchronization dataSynchronization = (DataSynchronization)synchronization;
+                DataComparison dataComparison = (DataComparison)comparison;
+                dataSynchronization.TargetEnabledTriggers = dataComparison.TargetEnabledDdlTriggers;
+                dataSynchronization.TargetDdlTriggersCount = dataComparison.TargetDdlTriggersCount;
             }
 
             base.StartSynchronize(synchronization, comparison);

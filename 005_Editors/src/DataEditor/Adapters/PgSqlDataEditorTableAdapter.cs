@@ -121,33 +121,33 @@ namespace DataEditor.Adapters
             DataTable schemaTable = table.GetInfo().Schema;
             for (int i = 0; i < table.Columns.Count; i++)
             {
-                Type caType = table.Columns[i].DataType;
-                if (caType == typeof(BitArray))
+                Type columnType = table.Columns[i].DataType;
+                if (columnType == typeof(BitArray))
                 {
                     var editor = CreateRepositoryEditor(RepositoryEditorType.BinaryString, null);
                     table.Columns[i].ExtendedProperties["Editor"] = editor;
                 }
-                else if (caType == typeof(PgSqlBlob))
+                else if (columnType == typeof(PgSqlBlob))
                 {
                     var editor = CreateRepositoryEditor(RepositoryEditorType.Clob, null);
                     table.Columns[i].ExtendedProperties["Editor"] = editor;
                 }
-                else if (caType == typeof(PgSqlRow))
+                else if (columnType == typeof(PgSqlRow))
                 {
                     var editor = CreateRepositoryEditor(RepositoryEditorType.Clob, null);
                     table.Columns[i].ExtendedProperties["Editor"] = editor;
                 }
-                else if (caType == typeof(string))
+                else if (columnType == typeof(string))
                 {
                     var editor = CreateRepositoryEditor(RepositoryEditorType.Clob, null);
                     table.Columns[i].ExtendedProperties["Editor"] = editor;
                 }
-                else if (caType == typeof(PgSqlText))
+                else if (columnType == typeof(PgSqlText))
                 {
                     var editor = CreateRepositoryEditor(RepositoryEditorType.Clob, null);
                     table.Columns[i].ExtendedProperties["Editor"] = editor;
                 }
-                else if (caType == typeof(PgSqlTimeStamp) || caType == typeof(DateTime))
+                else if (columnType == typeof(PgSqlTimeStamp) || columnType == typeof(DateTime))
                 {
                     // The provider type is read from schemaTable row i, so schema rows are assumed
                     // to follow column order. DateTime alone cannot tell a date from a timestamp.
@@ -167,7 +167,7 @@ namespace DataEditor.Adapters
                         table.Columns[i].ExtendedProperties["Editor"] = editor;
                     }                    
                 }
-                else if (IsGeometryColumn(caType))
+                else if (IsGeometryColumn(columnType))
                 {
                     table.Columns[i].ExtendedProperties["Editor"] = CreateRepositoryEditor(RepositoryEditorType.Geometry, null);
                 }

@@ -91,10 +91,10 @@ namespace Editors.DateTimeRepository
                 return ((PgSqlTimeStamp)value).Value.ToString(format);
             }
 
-            IFormattable formantable = value as IFormattable;
-            if (formantable != null)
+            IFormattable formattable = value as IFormattable;
+            if (formattable != null)
             {
-                return formantable.ToString(format, CultureInfo.CurrentCulture);
+                return formattable.ToString(format, CultureInfo.CurrentCulture);
             }
 
             return string.Empty;

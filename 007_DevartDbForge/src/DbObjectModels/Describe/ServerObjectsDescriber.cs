@@ -140,7 +140,7 @@ namespace Devart.DbForge.DbObjectModels.Describe
             int curQueryIndex = 0;
 
             IDataReader reader = null;
-            DescribeQueryExecutor exec = null;
+            DescribeQueryExecutor executor = null;
             // Only a connection this method opened itself is closed again at the end.
             bool needClose = !connectionSupport.IsOpen;
 
@@ -159,14 +159,14 @@ namespace Devart.DbForge.DbObjectModels.Describe
                 // progress and resets the cancel flag.
                 if (queries == null || queries.Count == 0)
                     return;
-                exec = CreateExecutor(queries, connectionSupport);
+                executor = CreateExecutor(queries, connectionSupport);
                 // Progress shows the query about to run, with the number of queries already
                 // completed.
                 OnProgressChanged(true, queries[curQueryIndex].Description, curQueryIndex, queries.Count);
 
                 this.CheckCanceled();
 
-                reader = exec.MoveFirst();
+                reader = executor.MoveFirst();
                 for (;;)
                 {
                     DescribeObjectsQuery query = queries[curQueryIndex];
@@ -209,7 +209,7 @@ namespace Devart.DbForge.DbObjectModels.Describe
 
                     this.CheckCanceled();
 
-                    reader = exec.MoveNext();
+                    reader = executor.MoveNext();
 
                     if (reader == null)
                         return;
@@ -231,8 +231,8 @@ namespace Devart.DbForge.DbObjectModels.Describe
             {
                 this.OnProgressChanged(false);
 
-                if (exec != null)
-                    exec.Dispose();
+                if (executor != null)
+                    executor.Dispose();
 
                 // The connection is closed only if this method opened it and no data connection is
                 // attached. The flag lets that close happen without being treated as an outside

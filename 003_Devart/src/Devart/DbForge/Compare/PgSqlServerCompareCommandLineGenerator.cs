@@ -11,7 +11,7 @@ namespace Devart.DbForge.Compare
 {
 	public class PgSqlServerCompareCommandLineGenerator : CompareCommandLineGenerator
 	{
-		public PgSqlServerCompareCommandLineGenerator(IIocContainer conatiner, CompareCommandLineParameters parameters) : base(conatiner, parameters) { }
+		public PgSqlServerCompareCommandLineGenerator(IIocContainer container, CompareCommandLineParameters parameters) : base(container, parameters) { }
 
 		/// <summary>
 		/// Always returns true, so every option is written to the generated command line regardless

@@ -1112,16 +1112,16 @@ namespace Devart.DbForge.PostgreSql
                 // Numeric checks
                 else if (IsNumericPrimitive(primFromType) && IsNumericPrimitive(primToType))
                 {
-                    // fromRight takes the target's scale and toRight takes the source's scale,
-                    // despite the names. A missing scale counts as 0.
-                    var fromRight = second.Scale ?? 0;
-                    var toRight = first.Scale ?? 0;
+                    // toScale is the target's (second) scale and fromScale the source's (first). A
+                    // missing scale counts as 0.
+                    var toScale = second.Scale ?? 0;
+                    var fromScale = first.Scale ?? 0;
                     // Both the integer digits (precision minus scale) and the scale must fit. For
                     // example, numeric(10,2) to numeric(12,3) gives 12-3=9 >= 10-2=8 and 3 >= 2,
                     // which clears A. numeric(10,2) to numeric(10,3) gives 7 < 8, which keeps A. A
                     // null precision on either side makes the test false.
-                    if (second.Precision - fromRight >= first.Precision - toRight &&
-                        fromRight >= toRight)
+                    if (second.Precision - toScale >= first.Precision - fromScale &&
+                        toScale >= fromScale)
                     {
                         flags &= ~ConversionFlags.A;
                     }
@@ -1275,15 +1275,15 @@ namespace Devart.DbForge.PostgreSql
                 // rounding warnings then no longer apply and are stripped.
                 if ((flags & ConversionFlags.A) == 0)
                 {
-                    var temp = warning & ~(ColumnWarningTypes.DifferOverflowRoundingDecInt | ColumnWarningTypes.DifferOverflowRoundingFloatInt
+                    var remainingWarning = warning & ~(ColumnWarningTypes.DifferOverflowRoundingDecInt | ColumnWarningTypes.DifferOverflowRoundingFloatInt
                         | ColumnWarningTypes.DifferSizes | ColumnWarningTypes.DifferOverflowMaskName
                         | ColumnWarningTypes.DifferOverflowRoundingDecimal | ColumnWarningTypes.DifferRoundingMask
                         | ColumnWarningTypes.DifferRoundingDateTimeMask | ColumnWarningTypes.DifferOverflowMaskMM);
 
                     // If stripping would leave no warning at all, the full table warning is kept.
                     // A remaining B conversion still shows at least one reason.
-                    if (temp != 0)
-                        warning = temp;
+                    if (remainingWarning != 0)
+                        warning = remainingWarning;
                 }
 
                 return warning;
@@ -1400,86 +1400,86 @@ namespace Devart.DbForge.PostgreSql
             if ((warningType & ColumnWarningTypes.IncompatibleDataType) != 0)
             {
                 // The resource strings take {0} as the source and {1} as the target, each in the
-                // form "name <type>" from GetWCDescription.
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_Incompatible, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                // form "name <type>" from GetColumnDescription.
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_Incompatible, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DataLossDecimal) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DataDependentDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DataDependentDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferOverflowMaskName) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferOverflowMaskMM) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentPrecisionScaleDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentPrecisionScaleDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferOverflowMaskPath) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentFormatGeometricDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentFormatGeometricDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferOverflowRoundingDecimal) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowRoundingDecimalDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowRoundingDecimalDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferOverflowRoundingDateTimesMask) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowRoundingDateDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowRoundingDateDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferRoundingDateTimeMask) > 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentRoundingDateTimeDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentRoundingDateTimeDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferOverflowRoundingDecInt) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowRoundingDecIntDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowRoundingDecIntDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferOverflowRoundingFloatInt) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowRoundingFloatIntDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentOverflowRoundingFloatIntDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferRoundingMask) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentRoundingDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentRoundingDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferSizes) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentSizesDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentSizesDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferParameters) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_IncompatibleNullabilityDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_IncompatibleNullabilityDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferCollations) != 0)
             {
-                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentCollationsDescription, GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                AddWarning(strWarning, string.Format(CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentCollationsDescription, GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             if ((warningType & ColumnWarningTypes.DifferEnums) != 0)
             {
                 AddWarning(strWarning, string.Format(
                     CultureInfo.CurrentCulture, PgSqlSR.Conversion_DifferentEnumsDescription,
-                    GetWCDescription(fromColumn), GetWCDescription(toColumn)));
+                    GetColumnDescription(fromColumn), GetColumnDescription(toColumn)));
             }
 
             return strWarning.ToString();
         }
 
-        static string GetWCDescription(IDbColumn column)
+        static string GetColumnDescription(IDbColumn column)
         {
             // This gives, for example, "price <numeric(10,2)>". The text of DataType comes from
             // its own ToString.

@@ -169,12 +169,11 @@ namespace Devart.DbForge.Compare.PostgreSql
             (IList<IDbObject> sourceList, ICollection<string> includeSchemaNames, IList<IDbObject> unmappedList)
         {
             var dictionary = new Dictionary<string, List<IDbObject>>();
-            // i holds the count and j is the index, so this walks the list once from start to end.
-            for (int i = sourceList.Count, j = 0; j < i; j++)
+            for (int count = sourceList.Count, index = 0; index < count; index++)
             {
                 // Assumes every item is a DbObject; any other IDbObject implementation would throw
                 // an InvalidCastException.
-                DbObject dbObject = (DbObject)sourceList[j];
+                DbObject dbObject = (DbObject)sourceList[index];
                 if (includeSchemaNames.Contains(dbObject.SchemaName))
                 {
                     if (!dictionary.ContainsKey(dbObject.SchemaName))
@@ -185,7 +184,7 @@ namespace Devart.DbForge.Compare.PostgreSql
                 }
                 else
                 {
-                    unmappedList.Add(sourceList[j]);
+                    unmappedList.Add(sourceList[index]);
                     OnObjectProcessed(1);
                 }
             }

@@ -13,7 +13,7 @@ namespace Devart.DbForge.Compare.PostgreSql
 	public class PgSqlDatabaseMetadataProvider : DatabaseMetadataProvider, ISchemaMetadataProvider
 	{
 		private bool _cancelGetSchemas;
-		private volatile bool _queryIsExecuting;
+		private volatile bool _connectionIsOpening;
 		private object _dataSource;
 
 		#region Constructors
@@ -62,9 +62,9 @@ namespace Devart.DbForge.Compare.PostgreSql
 			{
 				// The flag is true only while the connection is opening, which lets a cancel
 				// request report that opening was still in progress.
-				_queryIsExecuting = true;
+				_connectionIsOpening = true;
 				connectionSupport.Open();
-				_queryIsExecuting = false;
+				_connectionIsOpening = false;
 
 				string querySchemas = PgMetadataSql.GetQuerySchema(connectionSupport.ServerInformation);
 				QueryHelper.ExecuteReader(connectionSupport, string.Format(CultureInfo.InvariantCulture, querySchemas), delegate(IDataReader reader)
@@ -91,7 +91,7 @@ namespace Devart.DbForge.Compare.PostgreSql
 		{
 			// Returns false while a connection is opening. The cancel flag is still set and takes
 			// effect once rows are read.
-			bool result = !_queryIsExecuting;
+			bool result = !_connectionIsOpening;
 			_cancelGetSchemas = true;
 			return result;
 		}

@@ -139,12 +139,12 @@ namespace Devart.DbForge.Compare.PostgreSql
 				bool isView = model.Type == DbObjectType.View;
 				// Assumes every trigger in the model is a PgSqlTriggerModel, because the cast
 				// throws on any other type.
-				bool isEntireTableAction = isView || (enable && model.Triggers.Any(t => ((PgSqlTriggerModel)t).Enabled == false)) ||
+				bool isPerTriggerAction = isView || (enable && model.Triggers.Any(t => ((PgSqlTriggerModel)t).Enabled == false)) ||
 																				(!enable && model.Triggers.All(t => ((PgSqlTriggerModel)t).Enabled == false));
 
 				actions = new List<IScriptAction>();
 
-				if (isEntireTableAction)
+				if (isPerTriggerAction)
 				{
 					foreach (PgSqlTriggerModel trigger in model.Triggers)
 					{
@@ -169,9 +169,9 @@ namespace Devart.DbForge.Compare.PostgreSql
 																														 dbObject.ServerInformation));
 				}
 
-				foreach (IScriptAction dmlTrigger in actions)
+				foreach (IScriptAction triggerAction in actions)
 				{
-					sqlCollection.Add(_ddlProvider.GenerateDdl(dmlTrigger, options, dbObject.ServerInformation));
+					sqlCollection.Add(_ddlProvider.GenerateDdl(triggerAction, options, dbObject.ServerInformation));
 				}
 			}
 			return result;
@@ -256,8 +256,8 @@ namespace Devart.DbForge.Compare.PostgreSql
 				if (actions.Count > 0)
 					result[dbObject] = new List<string>();
 
-				foreach (IScriptAction dmlAction in actions)
-					result[dbObject].Add(_ddlProvider.GenerateDdl(dmlAction, options, dbObject.ServerInformation));
+				foreach (IScriptAction keyAction in actions)
+					result[dbObject].Add(_ddlProvider.GenerateDdl(keyAction, options, dbObject.ServerInformation));
 			}
 			return result;
 		}

@@ -99,9 +99,9 @@ namespace Devart.DbForge.Compare.PostgreSql
                 int end = Math.Min(length/2 + bitOffset, bitArray.Count);
 
                 var builder = new StringBuilder();
-                for (int j = bitOffset; j < end; j++)
+                for (int bitIndex = bitOffset; bitIndex < end; bitIndex++)
                 {
-                    builder.Append(Convert.ToInt32(bitArray[j]));
+                    builder.Append(Convert.ToInt32(bitArray[bitIndex]));
                 }
                 byte[] bytes = Encoding.Unicode.GetBytes(builder.ToString());
                 bytes.CopyTo(buffer, 0);

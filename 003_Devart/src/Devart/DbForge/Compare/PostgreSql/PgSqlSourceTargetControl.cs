@@ -42,31 +42,31 @@ namespace Devart.DbForge.Compare.PostgreSql
         protected override void OnConnectionPropertyChanged(object sender, NodeEventArgs e)
         {            
             // The handler reacts on the opposite side from the control that raised the event.
-            var control = sender == this.sourceControl ? this.targetControl : this.sourceControl;
-            var destinationControl = control.CurrentDestination;
-            var chooseControl = (DestinationChooseControl) sender;
-            var destination = chooseControl.CurrentDestination;
+            var otherControl = sender == this.sourceControl ? this.targetControl : this.sourceControl;
+            var otherDestination = otherControl.CurrentDestination;
+            var changedControl = (DestinationChooseControl) sender;
+            var changedDestination = changedControl.CurrentDestination;
 
-            if (destinationControl.Type != StorageTypes.Database || destination.Type != StorageTypes.Database)
+            if (otherDestination.Type != StorageTypes.Database || changedDestination.Type != StorageTypes.Database)
                 return;
 
             // Runs only when the changed connection is the one the other side already uses.
-            if (e.Node != destinationControl.GetProperty(DestinationProperty.Connection))
+            if (e.Node != otherDestination.GetProperty(DestinationProperty.Connection))
                 return;
 
-            string targetDatabaseName = null, sourceDatabaseName = null;
+            string otherDatabaseName = null, changedDatabaseName = null;
 
-            if (destinationControl.IsPropertySupported(DestinationProperty.Database))
-                targetDatabaseName = (string)destinationControl.GetProperty(DestinationProperty.Database);
-            if (destination.IsPropertySupported(DestinationProperty.Database))
-                sourceDatabaseName = (string)destination.GetProperty(DestinationProperty.Database);
+            if (otherDestination.IsPropertySupported(DestinationProperty.Database))
+                otherDatabaseName = (string)otherDestination.GetProperty(DestinationProperty.Database);
+            if (changedDestination.IsPropertySupported(DestinationProperty.Database))
+                changedDatabaseName = (string)changedDestination.GetProperty(DestinationProperty.Database);
 
             // When both sides now name the same database on the same connection, the other side is
             // reset to the connection's own default database.
-            if (!String.IsNullOrEmpty(targetDatabaseName) && !String.IsNullOrEmpty(sourceDatabaseName) && targetDatabaseName == sourceDatabaseName)
+            if (!String.IsNullOrEmpty(otherDatabaseName) && !String.IsNullOrEmpty(changedDatabaseName) && otherDatabaseName == changedDatabaseName)
             {
                 IDataConnection conn = (IDataConnection)e.Node;
-                destinationControl.SetProperty(DestinationProperty.Database, conn.ConnectionSupport.Database);
+                otherDestination.SetProperty(DestinationProperty.Database, conn.ConnectionSupport.Database);
             }
 
         }

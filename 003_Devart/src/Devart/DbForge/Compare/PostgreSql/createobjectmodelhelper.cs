@@ -563,22 +563,22 @@ namespace Devart.DbForge.Compare.PostgreSql {
         /// the end of the text is added too.
         /// </summary>
         private static IList<string> ExtractNumbers(string source) {
-            IList<string> list = new List<string>();
-            StringBuilder items = new StringBuilder();
+            IList<string> numbers = new List<string>();
+            StringBuilder digits = new StringBuilder();
 
             for (int i = 0; i < source.Length; i++) {
                 char ch = source[i];
                 if (Char.IsNumber(ch)) {
-                    items.Append(ch);
-                } else if (items.Length > 0) {
-                    list.Add(items.ToString());
-                    items.Length = 0;
+                    digits.Append(ch);
+                } else if (digits.Length > 0) {
+                    numbers.Add(digits.ToString());
+                    digits.Length = 0;
                 }
             }
-            if (items.Length > 0)
-                list.Add(items.ToString());
+            if (digits.Length > 0)
+                numbers.Add(digits.ToString());
 
-            return list;
+            return numbers;
         }
     }
 }

@@ -51,11 +51,11 @@ namespace Devart.DbForge.DbObjectModels.Controllers
 
                     // Computed or aliased result columns may have no base column name, so the
                     // visible column name is used instead.
-                    var columaBaseName = row.Field<string>(SchemaTableColumn.BaseColumnName);
-                    if (string.IsNullOrEmpty(columaBaseName))
-                        columaBaseName = row.Field<string>(SchemaTableColumn.ColumnName);
+                    var baseColumnName = row.Field<string>(SchemaTableColumn.BaseColumnName);
+                    if (string.IsNullOrEmpty(baseColumnName))
+                        baseColumnName = row.Field<string>(SchemaTableColumn.ColumnName);
 
-                    columnName.Parts.Add("Column", columaBaseName);
+                    columnName.Parts.Add("Column", baseColumnName);
                     var column = new PgSqlColumnModel(columnName, (query.Location))
                     {
                         Nullable = row.Field<bool>(SchemaTableColumn.AllowDBNull),

@@ -34,11 +34,11 @@ namespace Devart.DbForge.DbObjects.PostgreSql
 
     public override IDbObject ToDbObjectFromModel(IIocContainer container, IDbObject dbObject, IDbObjectModel model)
     {
-      DbObject obj1 = (DbObject) dbObject;
-      obj1.InitializeFromModel(model);
+      DbObject target = (DbObject) dbObject;
+      target.InitializeFromModel(model);
       // Records are created as tables but are not accepted here, so a record model throws at this
       // switch.
-      switch (obj1.ObjectType)
+      switch (target.ObjectType)
       {
         case "CustomQuery":
         case "Table":
@@ -48,11 +48,11 @@ namespace Devart.DbForge.DbObjects.PostgreSql
           PgDbObjectTransformer.TransformViewModelIntoView(container, dbObject, model);
           break;
         default:
-          throw new ArgumentException(string.Format("Unknown object type:{0}", (object) obj1.ObjectType));
+          throw new ArgumentException(string.Format("Unknown object type:{0}", (object) target.ObjectType));
       }
       // This is called only after every member has been rebuilt.
-      obj1.FinishModelDescribe();
-      return (IDbObject) obj1;
+      target.FinishModelDescribe();
+      return (IDbObject) target;
     }
 
     private IDbObject CreateDbObjectFromModel(IIocContainer container, IDbObjectModel model, IServerInformation serverInformation)
@@ -128,23 +128,23 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       Guard.ArgumentNotNull<IDbObjectModel>(model, nameof (model));
       PgSqlColumnType pgDataType = (PgSqlColumnType) dbDataType;
       pgDataType.InitializeFromModel(model);
-      PgSqlDataTypeModel gSqlDataTypeModel = (PgSqlDataTypeModel) model;
-      pgDataType.IsArray = gSqlDataTypeModel.IsArray;
+      PgSqlDataTypeModel dataTypeModel = (PgSqlDataTypeModel) model;
+      pgDataType.IsArray = dataTypeModel.IsArray;
       // System type names are lowercased. User types keep their own name as UserDefinedName.
-      if (gSqlDataTypeModel.IsSystemType)
-        pgDataType.Name = gSqlDataTypeModel.Name.ToLowerInvariant();
-      if (gSqlDataTypeModel.BaseType == null)
+      if (dataTypeModel.IsSystemType)
+        pgDataType.Name = dataTypeModel.Name.ToLowerInvariant();
+      if (dataTypeModel.BaseType == null)
       {
-        pgDataType.UserDefinedName = gSqlDataTypeModel.IsSystemType ? (string) null : gSqlDataTypeModel.Name;
+        pgDataType.UserDefinedName = dataTypeModel.IsSystemType ? (string) null : dataTypeModel.Name;
       }
       else
       {
-        pgDataType.UserDefinedName = gSqlDataTypeModel.Name;
+        pgDataType.UserDefinedName = dataTypeModel.Name;
         // A type with a base type takes the last part of the base type's full name. For example, a
         // domain over pg_catalog.int4 gets the name "int4" and keeps the domain's name as
         // UserDefinedName.
-        int count = gSqlDataTypeModel.BaseType.GetFullName().Count;
-        pgDataType.Name = gSqlDataTypeModel.BaseType.GetFullName()[count - 1].ToLowerInvariant();
+        int count = dataTypeModel.BaseType.GetFullName().Count;
+        pgDataType.Name = dataTypeModel.BaseType.GetFullName()[count - 1].ToLowerInvariant();
       }
     }
 
@@ -162,12 +162,12 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     private static void TransformIndexModelIntoIndex(IIocContainer container, PgSqlRelationalIndex dbIndex, IDbObjectModel model)
     {
       dbIndex.InitializeFromModel(model);
-      PgSqlIndexModel gSqlIndexModel = (PgSqlIndexModel) model;
+      PgSqlIndexModel indexModel = (PgSqlIndexModel) model;
       PgSqlTable ownerObject = (PgSqlTable) dbIndex.OwnerObject;
       // Index columns are looked up by name among the table's columns, which must already be
       // rebuilt. Columns that cannot be found are skipped without error.
       dbIndex.Columns.Clear();
-      foreach (IDbObjectReference column in ((IndexModel) gSqlIndexModel).Columns)
+      foreach (IDbObjectReference column in ((IndexModel) indexModel).Columns)
       {
         if (column.Object != null)
         {
@@ -179,7 +179,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
               string sortOrder;
               // A column with no entry in SortOrders stays ascending.
               SortDirection sortDirection = SortDirection.Ascending;
-              ((IndexModel) gSqlIndexModel).SortOrders.TryGetValue(dbColumn.Name, out sortDirection);
+              ((IndexModel) indexModel).SortOrders.TryGetValue(dbColumn.Name, out sortDirection);
               sortOrder = sortDirection != SortDirection.Descending ? "ASC" : "DESC";
               dbIndex.AddColumn((IDbColumn) dbColumn, (DbIndex.SortOrderType) Enum.Parse(typeof (DbIndex.SortOrderType), sortOrder, true));
             }
@@ -190,10 +190,10 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       }
       // An index that backs a unique or primary key takes its uniqueness from that constraint
       // instead of from the index model.
-      PgSqlUniqueKey constraint = PgDbObjectTransformer.FindIndexConstraintByRelatedModels((IEnumerable<IDbObjectModel>) gSqlIndexModel.RelatedKeys, (IDbObject) dbIndex);
+      PgSqlUniqueKey constraint = PgDbObjectTransformer.FindIndexConstraintByRelatedModels((IEnumerable<IDbObjectModel>) indexModel.RelatedKeys, (IDbObject) dbIndex);
       if (constraint == null)
       {
-        dbIndex.Unique = ((IndexModel) gSqlIndexModel).IsUnique;
+        dbIndex.Unique = ((IndexModel) indexModel).IsUnique;
       }
       else
       {
@@ -207,9 +207,9 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     /// falls back to a constraint with the same name as the index. Returns null when the match is
     /// not a unique key.
     /// </summary>
-    private static PgSqlUniqueKey FindIndexConstraintByRelatedModels(IEnumerable<IDbObjectModel> relatedModels, IDbObject dbObj)
+    private static PgSqlUniqueKey FindIndexConstraintByRelatedModels(IEnumerable<IDbObjectModel> relatedModels, IDbObject dbIndex)
     {
-      IDbTable ownerObject = dbObj.OwnerObject as IDbTable;
+      IDbTable ownerObject = dbIndex.OwnerObject as IDbTable;
       if (ownerObject == null || ownerObject.Constraints == null)
         return (PgSqlUniqueKey) null;
       DbObjectCollection constraints = ownerObject.Constraints as DbObjectCollection;
@@ -221,7 +221,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
             return dbConstraint as PgSqlUniqueKey;
         }
       }
-      int index = constraints.IndexOf(dbObj.Name);
+      int index = constraints.IndexOf(dbIndex.Name);
       return index <= -1 ? (PgSqlUniqueKey) null : constraints[index] as PgSqlUniqueKey;
     }
 
@@ -230,98 +230,98 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       IDbObject dbObject,
       IDbObjectModel dbObjectModel)
     {
-      PgSqlTable dbObj = (PgSqlTable) dbObject;
-      dbObj.IsSystem = dbObjectModel.IsSystem;
+      PgSqlTable table = (PgSqlTable) dbObject;
+      table.IsSystem = dbObjectModel.IsSystem;
       // The pending-creation state of the old primary key is kept before it is reset, then carried
       // over to the primary key rebuilt from the model.
-      bool flag = dbObj.PrimaryKey == null || dbObj.PrimaryKey.IsNotCreated;
-      dbObj.PrimaryKey = (DbUniqueKey) null;
+      bool primaryKeyNotCreated = table.PrimaryKey == null || table.PrimaryKey.IsNotCreated;
+      table.PrimaryKey = (DbUniqueKey) null;
       // The order matters. Columns come first, then constraints, then indexes, because keys and
       // indexes resolve their columns from the table.
-      dbObj.Columns.Clear();
-      foreach (IDbObjectModel dbObjectModel1 in dbObjectModel.Members.GetMembersOfType(DbObjectType.Column))
+      table.Columns.Clear();
+      foreach (IDbObjectModel columnModel in dbObjectModel.Members.GetMembersOfType(DbObjectType.Column))
       {
-        PgSqlColumn dbColumn = new PgSqlColumn(container, dbObjectModel1.Name, (DbObject) dbObj);
-        PgDbObjectTransformer.TransformColumnModelIntoColumn(container, dbColumn, dbObjectModel1);
-        dbObj.Columns.Add((IDbObject) dbColumn);
+        PgSqlColumn dbColumn = new PgSqlColumn(container, columnModel.Name, (DbObject) table);
+        PgDbObjectTransformer.TransformColumnModelIntoColumn(container, dbColumn, columnModel);
+        table.Columns.Add((IDbObject) dbColumn);
       }
       // Constraints are cleared once. Unique, check and foreign keys are all added to the same
       // collection afterwards.
-      dbObj.Constraints.Clear();
-      foreach (IDbObjectModel dbObjectModel2 in dbObjectModel.Members.GetMembersOfType(DbObjectType.UniqueKey))
+      table.Constraints.Clear();
+      foreach (IDbObjectModel keyModel in dbObjectModel.Members.GetMembersOfType(DbObjectType.UniqueKey))
       {
-        UniqueKeyModel uniqueKeyModel = (UniqueKeyModel) dbObjectModel2;
-        PgSqlUniqueKey dbConstraint = new PgSqlUniqueKey(container, dbObjectModel2.Name, uniqueKeyModel.IsPrimary, (DbObject) dbObj);
-        PgDbObjectTransformer.TransformUniqueKeyModelIntoUniqueKey(container, dbConstraint, dbObjectModel2);
-        dbObj.Constraints.Add((IDbObject) dbConstraint);
+        UniqueKeyModel uniqueKeyModel = (UniqueKeyModel) keyModel;
+        PgSqlUniqueKey dbConstraint = new PgSqlUniqueKey(container, keyModel.Name, uniqueKeyModel.IsPrimary, (DbObject) table);
+        PgDbObjectTransformer.TransformUniqueKeyModelIntoUniqueKey(container, dbConstraint, keyModel);
+        table.Constraints.Add((IDbObject) dbConstraint);
         if (dbConstraint.IsPrimary)
         {
-          dbObj.PrimaryKey = (DbUniqueKey) dbConstraint;
-          dbObj.PrimaryKey.IsNotCreated = flag;
+          table.PrimaryKey = (DbUniqueKey) dbConstraint;
+          table.PrimaryKey.IsNotCreated = primaryKeyNotCreated;
         }
       }
-      foreach (IDbObjectModel dbObjectModel3 in dbObjectModel.Members.GetMembersOfType(DbObjectType.CheckConstraint))
+      foreach (IDbObjectModel checkModel in dbObjectModel.Members.GetMembersOfType(DbObjectType.CheckConstraint))
       {
-        PgSqlCheckConstraint dbConstraint = new PgSqlCheckConstraint(container, dbObjectModel3.Name, (IDbTable) dbObj);
-        PgDbObjectTransformer.TransformCheckConstraintModelIntoCheck(container, dbConstraint, dbObjectModel3);
-        dbObj.Constraints.Add((IDbObject) dbConstraint);
+        PgSqlCheckConstraint dbConstraint = new PgSqlCheckConstraint(container, checkModel.Name, (IDbTable) table);
+        PgDbObjectTransformer.TransformCheckConstraintModelIntoCheck(container, dbConstraint, checkModel);
+        table.Constraints.Add((IDbObject) dbConstraint);
       }
-      foreach (IDbObjectModel dbObjectModel4 in dbObjectModel.Members.GetMembersOfType(DbObjectType.ForeignKey))
+      foreach (IDbObjectModel foreignKeyModel in dbObjectModel.Members.GetMembersOfType(DbObjectType.ForeignKey))
       {
-        PgSqlForeignKey dbConstraint = new PgSqlForeignKey(container, dbObjectModel4.Name, dbObj);
-        PgDbObjectTransformer.TransformForeignKeyModelIntoForeignKey(container, dbConstraint, dbObjectModel4);
-        dbObj.Constraints.Add((IDbObject) dbConstraint);
+        PgSqlForeignKey dbConstraint = new PgSqlForeignKey(container, foreignKeyModel.Name, table);
+        PgDbObjectTransformer.TransformForeignKeyModelIntoForeignKey(container, dbConstraint, foreignKeyModel);
+        table.Constraints.Add((IDbObject) dbConstraint);
       }
-      dbObj.Indexes.Clear();
+      table.Indexes.Clear();
       // Index members of any other model type are left out.
-      IList<IDbObjectModel> list = (IList<IDbObjectModel>) dbObjectModel.Members.GetMembersOfType(DbObjectType.Index).Where<IDbObjectModel>((Func<IDbObjectModel, bool>) (m => m is PgSqlIndexModel)).ToList<IDbObjectModel>();
-      foreach (IDbObjectModel dbObjectModel5 in (IEnumerable<IDbObjectModel>) list)
+      IList<IDbObjectModel> indexModels = (IList<IDbObjectModel>) dbObjectModel.Members.GetMembersOfType(DbObjectType.Index).Where<IDbObjectModel>((Func<IDbObjectModel, bool>) (m => m is PgSqlIndexModel)).ToList<IDbObjectModel>();
+      foreach (IDbObjectModel indexModel in (IEnumerable<IDbObjectModel>) indexModels)
       {
-        PgSqlRelationalIndex dbIndex = new PgSqlRelationalIndex(container, dbObjectModel5.Name, (DbObject) dbObj);
-        PgDbObjectTransformer.TransformIndexModelIntoIndex(container, dbIndex, dbObjectModel5);
-        dbObj.Indexes.Add((IDbObject) dbIndex);
+        PgSqlRelationalIndex dbIndex = new PgSqlRelationalIndex(container, indexModel.Name, (DbObject) table);
+        PgDbObjectTransformer.TransformIndexModelIntoIndex(container, dbIndex, indexModel);
+        table.Indexes.Add((IDbObject) dbIndex);
       }
-      dbObj.Triggers.Clear();
+      table.Triggers.Clear();
       if (dbObjectModel is ITableModel tableModel)
       {
         foreach (IDbObjectModel trigger in (IEnumerable<IDbObjectModel>) tableModel.Triggers)
         {
-          PgSqlTrigger dbTrigger = new PgSqlTrigger(container, trigger, (IDbObject) dbObj);
+          PgSqlTrigger dbTrigger = new PgSqlTrigger(container, trigger, (IDbObject) table);
           PgDbObjectTransformer.TransformTriggerModelIntoTrigger(container, dbTrigger, trigger);
           dbTrigger.ObjectId = PgDbObjectTransformer.Fnv1aHash(trigger.UID);
-          dbObj.Triggers.Add((IDbObject) dbTrigger);
+          table.Triggers.Add((IDbObject) dbTrigger);
         }
       }
       // Runs last so column uniqueness reflects the keys and indexes just rebuilt.
-      DbTable.UpdateColumnsUnique((IDbTable) dbObj);
+      DbTable.UpdateColumnsUnique((IDbTable) table);
     }
 
     private static void TransformTriggerModelIntoTrigger(IIocContainer container, PgSqlTrigger dbTrigger, IDbObjectModel model)
     {
       dbTrigger.InitializeFromModel(model);
-      PgSqlTriggerModel gSqlTriggerModel = (PgSqlTriggerModel) model;
+      PgSqlTriggerModel triggerModel = (PgSqlTriggerModel) model;
       // Every target that is not a table, views included, is stored as "v".
-      dbTrigger.TableObjectType = gSqlTriggerModel.Target.Type == DbObjectType.Table ? "t" : "v";
-      dbTrigger.Deferrable = gSqlTriggerModel.Deferrable;
-      dbTrigger.InitialyDeferred = gSqlTriggerModel.InitialyDeferred;
-      dbTrigger.IsConstraintTrigger = gSqlTriggerModel.IsConstraintTrigger;
-      dbTrigger.IsDisabled = gSqlTriggerModel.FireMode == TriggerFireMode.Disabled;
+      dbTrigger.TableObjectType = triggerModel.Target.Type == DbObjectType.Table ? "t" : "v";
+      dbTrigger.Deferrable = triggerModel.Deferrable;
+      dbTrigger.InitialyDeferred = triggerModel.InitialyDeferred;
+      dbTrigger.IsConstraintTrigger = triggerModel.IsConstraintTrigger;
+      dbTrigger.IsDisabled = triggerModel.FireMode == TriggerFireMode.Disabled;
     }
 
     private static void TransformUniqueKeyModelIntoUniqueKey(IIocContainer container, PgSqlUniqueKey dbConstraint, IDbObjectModel model)
     {
-      PgSqlUniqueKeyModel gSqlUniqueKeyModel = (PgSqlUniqueKeyModel) model;
+      PgSqlUniqueKeyModel uniqueKeyModel = (PgSqlUniqueKeyModel) model;
       string name = dbConstraint.Name;
       dbConstraint.InitializeFromModel(model);
       // Same name-keeping rule as for checks. The name is also restored when the result is
       // system-named but empty.
-      if (((UniqueKeyModel) gSqlUniqueKeyModel).IsSystemNamed || dbConstraint.IsSystemNamed && string.IsNullOrEmpty(dbConstraint.Name))
+      if (((UniqueKeyModel) uniqueKeyModel).IsSystemNamed || dbConstraint.IsSystemNamed && string.IsNullOrEmpty(dbConstraint.Name))
         dbConstraint.Name = name;
-      dbConstraint.IsSystemNamed = ((UniqueKeyModel) gSqlUniqueKeyModel).IsSystemNamed;
-      dbConstraint.IsPrimary = ((UniqueKeyModel) gSqlUniqueKeyModel).IsPrimary;
+      dbConstraint.IsSystemNamed = ((UniqueKeyModel) uniqueKeyModel).IsSystemNamed;
+      dbConstraint.IsPrimary = ((UniqueKeyModel) uniqueKeyModel).IsPrimary;
       PgSqlTable ownerObject = (PgSqlTable) dbConstraint.OwnerObject;
       dbConstraint.Columns.Clear();
-      foreach (IDbObjectReference column in ((UniqueKeyModel) gSqlUniqueKeyModel).Columns)
+      foreach (IDbObjectReference column in ((UniqueKeyModel) uniqueKeyModel).Columns)
       {
         if (column.Object != null)
         {
@@ -334,11 +334,11 @@ namespace Devart.DbForge.DbObjects.PostgreSql
 
     private static void TransformViewModelIntoView(IIocContainer container, IDbObject dbObject, IDbObjectModel dbObjectModel)
     {
-      PgSqlViewModel gSqlViewModel = (PgSqlViewModel) dbObjectModel;
+      PgSqlViewModel viewModel = (PgSqlViewModel) dbObjectModel;
       PgSqlView pgSqlView = (PgSqlView) dbObject;
       pgSqlView.IsGeneralDescribedLocal = true;
       pgSqlView.Columns.Clear();
-      foreach (IDbObjectModel column in ((ViewModel) gSqlViewModel).Columns)
+      foreach (IDbObjectModel column in ((ViewModel) viewModel).Columns)
       {
         PgSqlColumn dbColumn = new PgSqlColumn(container, column.Name, (DbObject) pgSqlView);
         PgDbObjectTransformer.TransformColumnModelIntoColumn(container, dbColumn, column);
@@ -348,7 +348,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       // with no type.
       if (pgSqlView.Columns.Count == 0)
       {
-        foreach (IDbObjectReference unresolvedReference in ((DbObjectModel) gSqlViewModel).UnresolvedReferences)
+        foreach (IDbObjectReference unresolvedReference in ((DbObjectModel) viewModel).UnresolvedReferences)
         {
           if (unresolvedReference.Type == DbObjectType.Column)
           {
@@ -361,24 +361,24 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       // body. The first table with that name wins.
       if (pgSqlView.Columns.Count == 0)
       {
-        List<IDbObjectReference> list1 = ((IEnumerable<IDbObjectReference>) ((DbObjectModel) gSqlViewModel).References).Where<IDbObjectReference>((Func<IDbObjectReference, bool>) (r => (r.Type & DbObjectType.Column) != DbObjectType.Unknown)).ToList<IDbObjectReference>();
-        IList<PgSqlTableModel> list2 = ((IEnumerable) ((IEnumerable<IDbObjectReference>) ((DbObjectModel) gSqlViewModel).References).Where<IDbObjectReference>((Func<IDbObjectReference, bool>) (r => r.Description == "BodyReference" && r.Object != null)).Select<IDbObjectReference, IDbObjectModel>((Func<IDbObjectReference, IDbObjectModel>) (r => r.Object))).OfType<PgSqlTableModel>().ToList<PgSqlTableModel>();
-        IList<IDbObjectModel> list3 = (IList<IDbObjectModel>) new List<IDbObjectModel>();
-        foreach (IDbObjectReference dbObjectReference in (IEnumerable<IDbObjectReference>) list1)
+        List<IDbObjectReference> columnReferences = ((IEnumerable<IDbObjectReference>) ((DbObjectModel) viewModel).References).Where<IDbObjectReference>((Func<IDbObjectReference, bool>) (r => (r.Type & DbObjectType.Column) != DbObjectType.Unknown)).ToList<IDbObjectReference>();
+        IList<PgSqlTableModel> bodyTables = ((IEnumerable) ((IEnumerable<IDbObjectReference>) ((DbObjectModel) viewModel).References).Where<IDbObjectReference>((Func<IDbObjectReference, bool>) (r => r.Description == "BodyReference" && r.Object != null)).Select<IDbObjectReference, IDbObjectModel>((Func<IDbObjectReference, IDbObjectModel>) (r => r.Object))).OfType<PgSqlTableModel>().ToList<PgSqlTableModel>();
+        IList<IDbObjectModel> usedColumnModels = (IList<IDbObjectModel>) new List<IDbObjectModel>();
+        foreach (IDbObjectReference dbObjectReference in (IEnumerable<IDbObjectReference>) columnReferences)
         {
           string columnName = dbObjectReference.Name;
           PgSqlColumn dbColumn = (PgSqlColumn) null;
           bool found = false;
-          foreach (PgSqlTableModel pgSqlTableModel in (IEnumerable<PgSqlTableModel>) list2)
+          foreach (PgSqlTableModel pgSqlTableModel in (IEnumerable<PgSqlTableModel>) bodyTables)
           {
             IDbObjectModel columnModel = (IDbObjectModel) ((TableModel) pgSqlTableModel).Columns.FirstOrDefault<IColumnModel>((Func<IColumnModel, bool>) (n => ((IDbObjectModel) n).Name == columnName));
             if (columnModel != null)
             {
               // A column model already used ends the table search. It is then treated as not
               // found, so a column with that name already present is not added twice.
-              if (list3.Contains(columnModel))
+              if (usedColumnModels.Contains(columnModel))
                 break;
-              list3.Add(columnModel);
+              usedColumnModels.Add(columnModel);
               dbColumn = new PgSqlColumn(container, columnModel.Name, (DbObject) pgSqlView);
               PgDbObjectTransformer.TransformColumnModelIntoColumn(container, dbColumn, columnModel);
               found = true;
@@ -396,8 +396,8 @@ namespace Devart.DbForge.DbObjects.PostgreSql
           pgSqlView.Columns.Add((IDbObject) dbColumn);
         }
       }
-      pgSqlView.CheckOption = ((ViewModel) gSqlViewModel).CheckOption;
-      pgSqlView.Sql = ((SourceObjectModel) gSqlViewModel).DefinitionText;
+      pgSqlView.CheckOption = ((ViewModel) viewModel).CheckOption;
+      pgSqlView.Sql = ((SourceObjectModel) viewModel).DefinitionText;
     }
   }
 }

@@ -100,12 +100,12 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     public static string GetSchemasSql(SchemaType schemaType, object[] criteria, IServerInformation serverInformation, string name)
     {
       bool isNameCriteria = IsNameCriteria(criteria);
-      ISchemaObjectNameConverter convert = ServiceManager.GetContainer(Constants.PgSqlProviderId).Resolve<ISchemaObjectNameConverter>();
+      ISchemaObjectNameConverter nameConverter = ServiceManager.GetContainer(Constants.PgSqlProviderId).Resolve<ISchemaObjectNameConverter>();
 
       string ownerCriteriaValue = null;
       // The name converter is passed only when the criteria are names, so that they are converted
       // into schema-name form.
-      string ownerCriteria = AnalyzeCriteria(criteria, out ownerCriteriaValue, isNameCriteria ? convert : null);
+      string ownerCriteria = AnalyzeCriteria(criteria, out ownerCriteriaValue, isNameCriteria ? nameConverter : null);
       
 
       string sql =
@@ -177,7 +177,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       } while (createParams.DataReader.Read());
     }
 
-    private void GetTablesAndViews(IList list, IDbCommandExtension command, bool force, SchemaType schemaType, IAsyncOperation asyncOperation)
+    private void CreateSchemas(IList list, IDbCommandExtension command, bool force, SchemaType schemaType, IAsyncOperation asyncOperation)
     {
       base.GetSchemaInfo(GetSchemasQuery(schemaType, null), command, asyncOperation, delegate(IDataReader reader)
       {

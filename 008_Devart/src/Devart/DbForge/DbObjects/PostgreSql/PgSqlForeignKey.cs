@@ -145,14 +145,14 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     {
       ReferencedColumns.Clear();
       IDataReader reader = createParams.DataReader;
-      IAsyncOperation asynсOperation = createParams.AsyncOperation;
+      IAsyncOperation asyncOperation = createParams.AsyncOperation;
       IList list = createParams.List;
       if (reader != null)
       {
         IDbTable table = (IDbTable)OwnerObject;
         do
         {
-          if (asynсOperation != null && asynсOperation.CancelRequested)
+          if (asyncOperation != null && asyncOperation.CancelRequested)
             throw new OperationCanceledException();
 
           string columnName = reader.GetString(reader.GetOrdinal("column_name"));

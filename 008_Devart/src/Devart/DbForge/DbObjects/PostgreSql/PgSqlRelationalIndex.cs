@@ -19,7 +19,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
 		private bool isPrimary;
 		private bool clustered;
 		private string filter = String.Empty;
-		private bool isSystemColumn;
+		private bool isSystemNamed;
 
 		public PgSqlRelationalIndex(IIocContainer container, string name, DbObject table)
 			: base(container, name, table) {
@@ -79,7 +79,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
       clustered = (bool)reader["is_clustered"];
       // A primary key is always treated as a unique constraint, whatever the column says.
       isUniqueConstraint = this.IsPrimary || (bool)reader["is_unique_constraint"];
-      isSystemColumn = (bool)reader["is_system_named"];
+      isSystemNamed = (bool)reader["is_system_named"];
       this.IsGeneralDescribed = true;
     }
 
@@ -100,14 +100,14 @@ namespace Devart.DbForge.DbObjects.PostgreSql
         #region CopyTo
         public override void CopyTo(DbObject o, bool copyOwner) {
 			base.CopyTo(o, copyOwner);
-            PgSqlRelationalIndex i = (PgSqlRelationalIndex)o;      
-			i.clustered = clustered;
-			i.filter = filter;            
-			i.isUniqueConstraint = isUniqueConstraint;
+            PgSqlRelationalIndex destination = (PgSqlRelationalIndex)o;      
+			destination.clustered = clustered;
+			destination.filter = filter;            
+			destination.isUniqueConstraint = isUniqueConstraint;
             // The copy reads IsSystemNamed, so an index with an empty name passes on a true flag
             // even when the field was false.
-            i.isSystemColumn = this.IsSystemNamed;
-            i.isPrimary = isPrimary;
+            destination.isSystemNamed = this.IsSystemNamed;
+            destination.isPrimary = isPrimary;
         }
         #endregion CopyTo
         #region GetHashCode
@@ -130,8 +130,8 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     /// </summary>
     public bool IsSystemNamed {
       // An unnamed index is always reported as system-named.
-      get { return isSystemColumn || String.IsNullOrEmpty(Name); }
-      set { isSystemColumn = value; }
+      get { return isSystemNamed || String.IsNullOrEmpty(Name); }
+      set { isSystemNamed = value; }
     }
   }
 }

@@ -41,12 +41,12 @@ namespace Devart.DbForge.DbObjects.PostgreSql {
 
     public PgSqlView(IIocContainer container, string viewName, string owner, string schema, IDataConnectionSupport connectionSupport, IServerInformation serverInformation)
         : base(container, viewName, owner, schema, connectionSupport, serverInformation) {
-      Columns.ColumnsChanged += new EventHandler(nativeProps_Changed);
+      Columns.ColumnsChanged += new EventHandler(Columns_ColumnsChanged);
     }
 
-    public PgSqlView(IIocContainer container, ViewModel tableModel, IDataConnectionSupport connectionSupport, IServerInformation serverInformation)
-        : base(container, tableModel.Name, string.Empty, string.Empty, connectionSupport, serverInformation) {
-      base.InitializeFromModel(tableModel);
+    public PgSqlView(IIocContainer container, ViewModel viewModel, IDataConnectionSupport connectionSupport, IServerInformation serverInformation)
+        : base(container, viewModel.Name, string.Empty, string.Empty, connectionSupport, serverInformation) {
+      base.InitializeFromModel(viewModel);
     }
 
     public PgSqlView(IIocContainer container, IDataReader reader, IDataConnectionSupport connectionSupport, bool isReaderComplex)
@@ -255,8 +255,8 @@ namespace Devart.DbForge.DbObjects.PostgreSql {
         ignoreCaseOffsets.CopyTo(targetView.ignoreCaseOffsets, 0);
       }
 
-      // Despite the name, only indexes are copied here; triggers are left to the base copy.
-      CopyIndexesAndTriggers(targetView);
+      // Only indexes are copied here; triggers are left to the base copy.
+      CopyIndexes(targetView);
     }
 
     public override string GetDdlText(IOptionGroup options, IServerInformation serverInformation) {
@@ -420,14 +420,14 @@ namespace Devart.DbForge.DbObjects.PostgreSql {
     }
     #endregion ReadIndexes
 
-    private void CopyTriggers(PgSqlView table) {
-      table.Triggers.Clear();
+    private void CopyTriggers(PgSqlView targetView) {
+      targetView.Triggers.Clear();
 
       foreach (DbTrigger trigger in (CollectionBase)Triggers) {
-        table.Triggers.Add(trigger.CloneTo(table));
+        targetView.Triggers.Add(trigger.CloneTo(targetView));
       }
 
-      table.Triggers.Filled = Triggers.Filled;
+      targetView.Triggers.Filled = Triggers.Filled;
     }
 
     #region CreateSchemaIndexes
@@ -446,16 +446,16 @@ namespace Devart.DbForge.DbObjects.PostgreSql {
     }
     #endregion CreateSchemaIndexes
 
-    private void CopyIndexesAndTriggers(PgSqlView table) {
-      table.Indexes.Clear();
+    private void CopyIndexes(PgSqlView targetView) {
+      targetView.Indexes.Clear();
       foreach (DbIndex index in (CollectionBase)Indexes) {
         // Each index is rebuilt under the target view so that its owner is the copy and not this
         // view.
-        DbIndex newIndex = new PgSqlRelationalIndex(Container, index.Name, table);
+        DbIndex newIndex = new PgSqlRelationalIndex(Container, index.Name, targetView);
         index.CopyTo(newIndex, true);
-        table.Indexes.Add(newIndex);
+        targetView.Indexes.Add(newIndex);
       }
-      table.Indexes.Filled = Indexes.Filled;
+      targetView.Indexes.Filled = Indexes.Filled;
     }
 
     private void LoadSchemaDefinition(IDataReader reader, IAsyncOperation asyncOperation) {
@@ -482,7 +482,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql {
         SetSourceText(sb.ToString());
     }
 
-    private void nativeProps_Changed(object sender, EventArgs e) {
+    private void Columns_ColumnsChanged(object sender, EventArgs e) {
       ClearDefinitionPart();
     }
 

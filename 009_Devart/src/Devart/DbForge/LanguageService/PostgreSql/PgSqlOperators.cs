@@ -36,22 +36,22 @@ namespace Devart.DbForge.LanguageService.PostgreSql
 			// Each ++opk starts a higher priority level and operators in a group share it: None 0,
 			// Or 1, And 2, Not/Exists 3, comparisons 4, between-like-in-is 5, assignments 6,
 			// additive and bitwise 7, multiplicative 8, ~ 9, collate 10, member access 11.
-			int opk = 0;
+			int priority = 0;
 
 			// Logical Operators
 			operatorConstants.Add(" ", "None");
-			operatorPriority.Add("None", opk);
+			operatorPriority.Add("None", priority);
 			operatorConstants.Add("or", "Or");
-			operatorPriority.Add("Or", ++opk);
+			operatorPriority.Add("Or", ++priority);
 			operatorConstants.Add("and", "And");
-			operatorPriority.Add("And", ++opk);
+			operatorPriority.Add("And", ++priority);
 			operatorConstants.Add("not", "Not");
 			
 			operatorConstants.Add("exists", "Exists");
 			operatorConstants.Add("not exists", "NotExists");
-			operatorPriority.Add("Not", ++opk);
-			operatorPriority.Add("Exists", opk);
-			operatorPriority.Add("NotExists", opk);
+			operatorPriority.Add("Not", ++priority);
+			operatorPriority.Add("Exists", priority);
+			operatorPriority.Add("NotExists", priority);
 
 			// Comparison Operators
 			operatorConstants.Add("=", "Equality");
@@ -63,14 +63,14 @@ namespace Devart.DbForge.LanguageService.PostgreSql
 			operatorConstants.Add("!<", "NotLesser");
 			operatorConstants.Add("<>", "NotEquality");
 			operatorConstants.Add("!=", "NotEquality");
-			operatorPriority.Add("Equality", ++opk);
-			operatorPriority.Add("GreaterOrEqual", opk);
-			operatorPriority.Add("Greater", opk);
-			operatorPriority.Add("NotGreater", opk);
-			operatorPriority.Add("LesserOrEqual", opk);
-			operatorPriority.Add("Lesser", opk);
-			operatorPriority.Add("NotLesser", opk);
-			operatorPriority.Add("NotEquality", opk);
+			operatorPriority.Add("Equality", ++priority);
+			operatorPriority.Add("GreaterOrEqual", priority);
+			operatorPriority.Add("Greater", priority);
+			operatorPriority.Add("NotGreater", priority);
+			operatorPriority.Add("LesserOrEqual", priority);
+			operatorPriority.Add("Lesser", priority);
+			operatorPriority.Add("NotLesser", priority);
+			operatorPriority.Add("NotEquality", priority);
 
 			operatorConstants.Add("between", "Between");
 			operatorConstants.Add("not between", "NotBetween");
@@ -84,17 +84,17 @@ namespace Devart.DbForge.LanguageService.PostgreSql
 			operatorConstants.Add("is not", "Is Not");
 			operatorConstants.Add("is null", "IsNull");
 			operatorConstants.Add("is not null", "IsNotNull");
-			operatorPriority.Add("Between", ++opk);
-			operatorPriority.Add("NotBetween", opk);
-			operatorPriority.Add("Like", opk);
-			operatorPriority.Add("NotLike", opk);
-			operatorPriority.Add("Escape", opk);
-			operatorPriority.Add("In", opk);
-			operatorPriority.Add("NotIn", opk);
-			operatorPriority.Add("Is", opk);
-			operatorPriority.Add("Is Not", opk);
-			operatorPriority.Add("IsNull", opk);
-			operatorPriority.Add("IsNotNull", opk);			
+			operatorPriority.Add("Between", ++priority);
+			operatorPriority.Add("NotBetween", priority);
+			operatorPriority.Add("Like", priority);
+			operatorPriority.Add("NotLike", priority);
+			operatorPriority.Add("Escape", priority);
+			operatorPriority.Add("In", priority);
+			operatorPriority.Add("NotIn", priority);
+			operatorPriority.Add("Is", priority);
+			operatorPriority.Add("Is Not", priority);
+			operatorPriority.Add("IsNull", priority);
+			operatorPriority.Add("IsNotNull", priority);			
 
 			// Assignment Operators
 			operatorConstants.Add("+=", "PlusAndAssign");
@@ -105,14 +105,14 @@ namespace Devart.DbForge.LanguageService.PostgreSql
 			operatorConstants.Add("*=", "MultiplyAndAssign");
 			operatorConstants.Add("/=", "DivisionAndAssign");
 			operatorConstants.Add("%=", "ModAndAssign");
-			operatorPriority.Add("PlusAndAssign", ++opk);
-			operatorPriority.Add("MinusAndAssign", opk);
-			operatorPriority.Add("BitwiseXorAndAssign", opk);
-			operatorPriority.Add("BitwiseAndAndAssign", opk);
-			operatorPriority.Add("BitwiseOrAndAssign", opk);
-			operatorPriority.Add("MultiplyAndAssign", opk);
-			operatorPriority.Add("DivisionAndAssign", opk);
-			operatorPriority.Add("ModAndAssign", opk);
+			operatorPriority.Add("PlusAndAssign", ++priority);
+			operatorPriority.Add("MinusAndAssign", priority);
+			operatorPriority.Add("BitwiseXorAndAssign", priority);
+			operatorPriority.Add("BitwiseAndAndAssign", priority);
+			operatorPriority.Add("BitwiseOrAndAssign", priority);
+			operatorPriority.Add("MultiplyAndAssign", priority);
+			operatorPriority.Add("DivisionAndAssign", priority);
+			operatorPriority.Add("ModAndAssign", priority);
 			
 			// Binary Operators
 			operatorConstants.Add("+", "Plus");
@@ -120,31 +120,31 @@ namespace Devart.DbForge.LanguageService.PostgreSql
 			operatorConstants.Add("^", "BitwiseXor");
 			operatorConstants.Add("&", "BitwiseAnd");
 			operatorConstants.Add("|", "BitwiseOr");
-			operatorPriority.Add("Plus", ++opk);
-			operatorPriority.Add("Minus", opk);
-			operatorPriority.Add("BitwiseXor", opk);
-			operatorPriority.Add("BitwiseAnd", opk);
-			operatorPriority.Add("BitwiseOr", opk);
+			operatorPriority.Add("Plus", ++priority);
+			operatorPriority.Add("Minus", priority);
+			operatorPriority.Add("BitwiseXor", priority);
+			operatorPriority.Add("BitwiseAnd", priority);
+			operatorPriority.Add("BitwiseOr", priority);
 
 			// Module Operators			
 			operatorConstants.Add("*", "Multiply");
 			operatorConstants.Add("/", "Division");
 			operatorConstants.Add("%", "Mod");
-			operatorPriority.Add("Multiply", ++opk);
-			operatorPriority.Add("Division", opk);
-			operatorPriority.Add("Mod", opk);
+			operatorPriority.Add("Multiply", ++priority);
+			operatorPriority.Add("Division", priority);
+			operatorPriority.Add("Mod", priority);
 
 			// Unary operators
 			operatorConstants.Add("~", "BitwiseInversion");
-			operatorPriority.Add("BitwiseInversion", ++opk);
+			operatorPriority.Add("BitwiseInversion", ++priority);
 
 			operatorConstants.Add("collate", "Collate");
-			operatorPriority.Add("Collate", ++opk);
+			operatorPriority.Add("Collate", ++priority);
 
 			// "." and "::" map to the same constant, so only one priority entry is needed.
 			operatorConstants.Add(".", "MemberAccess");
 			operatorConstants.Add("::", "MemberAccess");
-			operatorPriority.Add("MemberAccess", ++opk);
+			operatorPriority.Add("MemberAccess", ++priority);
 		}
 
 		private void InsertClauseOperatorAfter(string existing, string added)

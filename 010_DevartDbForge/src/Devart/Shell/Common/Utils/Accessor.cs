@@ -205,23 +205,23 @@ namespace Devart.Shell.Common.Utils {
                 case "UInt32":
                 case "UInt64":
                     // Zero of any of these types gives 1; any other value gives 0.
-                    int i = ((oldValue != null) && !Convert.ToDecimal(oldValue).Equals(0M)) ? 0 : 1;
-                    return Convert.ChangeType(i, type);
+                    int newInteger = ((oldValue != null) && !Convert.ToDecimal(oldValue).Equals(0M)) ? 0 : 1;
+                    return Convert.ChangeType(newInteger, type);
                 case "Char":
                     return (oldValue == null) || ((System.Char)oldValue == 'a') ? 'b' : 'a';
                 case "Decimal":
                     // For example, 0.0M becomes 0.1M, and any other value becomes 0.0M.
-                    System.Decimal d = ((oldValue == null) || ((System.Decimal)oldValue).Equals(0.0M)) ? 0.1M : 0.0M;
-                    return d;
+                    System.Decimal newDecimal = ((oldValue == null) || ((System.Decimal)oldValue).Equals(0.0M)) ? 0.1M : 0.0M;
+                    return newDecimal;
                 case "Double":
                 case "Single":
                     // The result has the member's own type (double or float).
-                    object d2 = (oldValue == null) || Convert.ToDouble(oldValue).Equals(0.0) ? 0.1 : 0.0;
-                    return Convert.ChangeType(d2, type);
+                    object newFloatingPoint = (oldValue == null) || Convert.ToDouble(oldValue).Equals(0.0) ? 0.1 : 0.0;
+                    return Convert.ChangeType(newFloatingPoint, type);
                 case "String":
                 case "Object":
-                    object str = (oldValue != null) && !"clone test".Equals(oldValue) ? "clone test" : "hello world";
-                    return str;
+                    object newText = (oldValue != null) && !"clone test".Equals(oldValue) ? "clone test" : "hello world";
+                    return newText;
                 case "DateTime":
                     // Gives a fixed value, so a member already holding it stays unchanged.
                     return new DateTime(2009, 8, 27);
@@ -287,24 +287,24 @@ namespace Devart.Shell.Common.Utils {
                         if (foundMethod.IsGenericMethod && types != null) {
                             method = foundMethod.MakeGenericMethod(types);
                         }
-                        ParameterInfo[] prms = method.GetParameters();
-                        int prmsLength = prms == null ? 0 : prms.Length;
-                        int paramsLength = parameters == null ? 0 : parameters.Length;
-                        if (prmsLength != paramsLength) {
+                        ParameterInfo[] methodParameters = method.GetParameters();
+                        int parameterCount = methodParameters == null ? 0 : methodParameters.Length;
+                        int argumentCount = parameters == null ? 0 : parameters.Length;
+                        if (parameterCount != argumentCount) {
                             continue;
                         }
                         bool match = true;
                         int i = 0;
-                        while (i < prmsLength) {
+                        while (i < parameterCount) {
                             // A null argument matches any parameter. The first method with the
                             // right arity whose arguments fit is called, so overloads can resolve
                             // by declaration order.
                             if (parameters[i] != null) {
-                                Type prmType = prms[i].ParameterType;
-                                Type paramType = parameters[i].GetType();
+                                Type parameterType = methodParameters[i].ParameterType;
+                                Type argumentType = parameters[i].GetType();
                                 // ByRef parameters match an argument of the element type, because
                                 // Invoke accepts the value in the same array slot.
-                                if (prmType != paramType && !prmType.IsAssignableFrom(paramType) && (!prmType.IsByRef || prmType.FullName.TrimEnd('&') != paramType.FullName)) {
+                                if (parameterType != argumentType && !parameterType.IsAssignableFrom(argumentType) && (!parameterType.IsByRef || parameterType.FullName.TrimEnd('&') != argumentType.FullName)) {
                                     match = false;
                                     break;
                                 }

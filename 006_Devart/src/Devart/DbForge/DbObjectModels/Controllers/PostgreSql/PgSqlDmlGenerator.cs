@@ -86,7 +86,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                     if (value is bool)
                         output.Write((bool) value ? "true" : "false");
                     else
-                        WriteTextSrtingWithQuotes(output, value.ToString(), true);
+                        WriteQuotedString(output, value.ToString(), true);
                     break;
 
                 case "real":
@@ -152,14 +152,14 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                     // EscapeString; it is omitted for Redshift.
                     if (dmlParams.ServerInformation != null && !(bool) dmlParams.ServerInformation.GetProperty("IsAmazonRedshift"))
                         output.Write("E");
-                    WriteTextSrtingWithQuotes(output, value, true);
+                    WriteQuotedString(output, value, true);
                 }
                 break;
                 case "cidr":
                 case "inet":
                 case "macaddr":
                 {
-                    WriteTextSrtingWithQuotes(output, value.ToString());
+                    WriteQuotedString(output, value.ToString());
                 }
                 break;
                 case "point":
@@ -169,7 +169,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                 case "path":
                 case "polygon":
                 case "circle":
-                    WriteTextSrtingWithQuotes(output, value.ToString(),true);
+                    WriteQuotedString(output, value.ToString(),true);
                     break;
 
                 case "money":
@@ -180,13 +180,13 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                 case "date":
                 case "timestamp without time zone":
                 case "timestamp with time zone":
-                    WriteTextSrtingWithQuotes(output, CreateStrFromPgSqlTimeStamp((PgSqlTimeStamp)value, dmlColumn.ConvertType));
+                    WriteQuotedString(output, CreateStrFromPgSqlTimeStamp((PgSqlTimeStamp)value, dmlColumn.ConvertType));
                     break;
                 case "time without time zone":
-                    WriteTextSrtingWithQuotes(output, ((PgSqlTime)value).ToString("HH24:MI:SS.US"));
+                    WriteQuotedString(output, ((PgSqlTime)value).ToString("HH24:MI:SS.US"));
                     break;
                 case "time with time zone":
-                    WriteTextSrtingWithQuotes(output, ((PgSqlTime)value).ToString("HH24:MI:SS.USTZ"));
+                    WriteQuotedString(output, ((PgSqlTime)value).ToString("HH24:MI:SS.USTZ"));
                     break;
 
                 case "interval":
@@ -203,10 +203,10 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                 case "interval hour to minute":
                 case "interval hour to second":
                 case "interval minute to second":
-                    WriteTextSrtingWithQuotes(output, value.ToString(), true);
+                    WriteQuotedString(output, value.ToString(), true);
                     break;
                 case "uuid":
-                    WriteTextSrtingWithQuotes(output, value.ToString());
+                    WriteQuotedString(output, value.ToString());
                     break;
                 case "int4range":
                 case "int8range":
@@ -214,11 +214,11 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                 case "tsrange":
                 case "tstzrange":
                 case "daterange":
-                    WriteTextSrtingWithQuotes(output, value.ToString());
+                    WriteQuotedString(output, value.ToString());
                     break;
                 case "tsquery":
                 case "tsvector":
-                    WriteTextSrtingWithQuotes(output, value, true);
+                    WriteQuotedString(output, value, true);
                     break;
 
                 case "geometry":
@@ -251,14 +251,14 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
 
                 default:
                     if (dmlColumn.IsComposite())
-                        WriteTextSrtingWithQuotes(output, value);
+                        WriteQuotedString(output, value);
                     else if (value is byte[]) 
                         WriteByteaBlob(output, GetStream(value));
                     else
                     {
                         if (dmlParams.ServerInformation != null && !(bool) dmlParams.ServerInformation.GetProperty("IsAmazonRedshift"))
                             output.Write("E");
-                        WriteTextSrtingWithQuotes(output, value.ToString(), true);
+                        WriteQuotedString(output, value.ToString(), true);
                     }
                     break;
 
@@ -311,7 +311,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
         {
             if (value is BitArray)
                 value = ToStringConverter.ConvertBitArrayToString((BitArray)value);
-            WriteTextSrtingWithQuotes(output, value, true);
+            WriteQuotedString(output, value, true);
         }
 
         private string GetIntervalString(TimeSpan value)
@@ -368,12 +368,12 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
         {
             // The last match is used because the date part also contains sign-and-two-digit
             // sequences, while the zone offset comes last.
-            var collection = Regex.Matches(pgSqlTimestamp.ToString(), @"[+-][0-9]{2}(:[0-9]{2}){0,2}");
-            if (collection.Count == 0)
+            var offsetMatches = Regex.Matches(pgSqlTimestamp.ToString(), @"[+-][0-9]{2}(:[0-9]{2}){0,2}");
+            if (offsetMatches.Count == 0)
                 return String.Empty;
 
             //postgre supports abbreviated timezone. This means we must use last regex for correct result (-02 for instance)
-            return collection[collection.Count - 1].Value;
+            return offsetMatches[offsetMatches.Count - 1].Value;
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                 else
                     return false;
 
-                WriteTextSrtingWithQuotes(output, strValue);
+                WriteQuotedString(output, strValue);
                 return true;
             }
 
@@ -411,14 +411,14 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                 else
                     return false;
 
-                WriteTextSrtingWithQuotes(output, strValue);
+                WriteQuotedString(output, strValue);
                 return true;
             }
 
             // A numeric NaN is read as its text.
             if ("NaN".Equals(value))
             {
-                WriteTextSrtingWithQuotes(output, "NaN");
+                WriteQuotedString(output, "NaN");
                 return true;
             }
 
@@ -456,15 +456,15 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                     // Redshift.
                     if(serverInformation == null || !(bool) serverInformation.GetProperty("IsAmazonRedshift"))
                         output.Write("E");
-                    WriteTextSrtingWithQuotes(output, value, true);
+                    WriteQuotedString(output, value, true);
                     break;
                 default:
-                    WriteTextSrtingWithQuotes(output, value, true);
+                    WriteQuotedString(output, value, true);
                     break;
             }
         }
 
-        private static void WriteTextSrtingWithQuotes(OutputProvider output, string str, bool needEscape = false)
+        private static void WriteQuotedString(OutputProvider output, string str, bool needEscape = false)
         {
             output.Write("'");
             if (needEscape)
@@ -491,8 +491,8 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
         {
             output.Write("'");
                         
-            int actLength = BufferSize;
-            byte[] buffer = new byte[actLength];
+            int chunkLength = BufferSize;
+            byte[] buffer = new byte[chunkLength];
 
             while (stream.Position < stream.Length)
             {
@@ -500,11 +500,11 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                 // from the previous chunk are decoded.
                 if ((stream.Position + BufferSize) > stream.Length)
                 {
-                    actLength = (int)(stream.Length - stream.Position);
-                    buffer = new byte[actLength];
+                    chunkLength = (int)(stream.Length - stream.Position);
+                    buffer = new byte[chunkLength];
                 }
 
-                stream.Read(buffer, 0, actLength);
+                stream.Read(buffer, 0, chunkLength);
                 // Each chunk is decoded separately, so a chunk boundary must fall between whole
                 // UTF-16 characters; with 4096-byte chunks this holds when the stream starts at an
                 // even offset.
@@ -519,15 +519,15 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
             output.Write("'");
         }
         
-        private static void WriteTextSrtingWithQuotes(OutputProvider output, object str, bool needEscape = false)
+        private static void WriteQuotedString(OutputProvider output, object value, bool needEscape = false)
         {
-            var stream = str as Stream;
+            var stream = value as Stream;
             if (stream != null)
             {
                 WriteTextBlob(output, stream, needEscape);
                 return;
             }
-            WriteTextSrtingWithQuotes(output, str.ToString(), needEscape);
+            WriteQuotedString(output, value.ToString(), needEscape);
         }
 
         /// <summary>
@@ -537,18 +537,18 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
         private static void WriteByteaBlob(OutputProvider output, Stream stream)
         {
             output.Write(string.Format("{0}({1}", "decode", '\''));
-            int actLength = BufferSize;
-            byte[] buffer = new byte[actLength];
+            int chunkLength = BufferSize;
+            byte[] buffer = new byte[chunkLength];
 
             while (stream.Position < stream.Length)
             {
                 if ((stream.Position + BufferSize) > stream.Length)
                 {
-                    actLength = (int)(stream.Length - stream.Position);
-                    buffer = new byte[actLength];
+                    chunkLength = (int)(stream.Length - stream.Position);
+                    buffer = new byte[chunkLength];
                 }
 
-                stream.Read(buffer, 0, actLength);
+                stream.Read(buffer, 0, chunkLength);
                 output.Write(MiscUtils.ToHex(buffer, false));
             }
             output.Write(string.Format("{0}, {0}{1}{0})", '\'', "hex"));
@@ -603,7 +603,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
 
 		public new IList<DmlColumnInfo> CreateDmlColumns(bool isSource, IList<IDbColumn> columns, IList<IDbColumn> mappedColumns, IList<object[]> values, bool isConditional, bool isOrderable, bool isSelectable, IOptionGroup options)
 		{
-			return base.CreateDmlColumns(isSource, GetTables(columns), GetTables(mappedColumns), values, isConditional, isOrderable, isSelectable, options);
+			return base.CreateDmlColumns(isSource, GetColumnModels(columns), GetColumnModels(mappedColumns), values, isConditional, isOrderable, isSelectable, options);
 		}
 
 		public new DmlParameters CreateDmlParameters(IDbObject table, bool isUseFullName = true)
@@ -622,18 +622,18 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
 
         public void UpdateValues(bool isSource, IList<IDbColumn> columns, IList<IDbColumn> mappedColumns, IList<DmlColumnInfo> dmlColumns, IList<object[]> values)
         {
-			base.UpdateValues(isSource, GetTables(columns), GetTables(mappedColumns), dmlColumns, values);
+			base.UpdateValues(isSource, GetColumnModels(columns), GetColumnModels(mappedColumns), dmlColumns, values);
         }
 
-		private static IList<IColumnModel> GetTables(IList<IDbColumn> abstractDbColumns)
+		private static IList<IColumnModel> GetColumnModels(IList<IDbColumn> columns)
         {
-			var models = new List<IColumnModel>(abstractDbColumns.Count);
+			var models = new List<IColumnModel>(columns.Count);
 
-			for (var index = 0; index < abstractDbColumns.Count; index++)
+			for (var index = 0; index < columns.Count; index++)
 			{
 				// Each column must also be an IDbObject whose Model is an IColumnModel, otherwise
 				// the cast throws.
-				models.Add((IColumnModel)((IDbObject)abstractDbColumns[index]).Model);
+				models.Add((IColumnModel)((IDbObject)columns[index]).Model);
 			}
 
 		    return models;
