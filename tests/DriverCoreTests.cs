@@ -366,6 +366,11 @@ namespace Tests
           lo.Create();
           lo.Open();
           lo.Write(data, 0, data.Length);
+          // A truncate below the position moves it to the new end: the next write follows it.
+          lo.SetLength(10);
+          lo.Write(data, 10, 3);
+          Assert.Equal(13, lo.Length);
+          lo.Write(data, 13, data.Length - 13);
           lo.Seek(0, System.IO.SeekOrigin.Begin);
           byte[] back = new byte[data.Length];
           int read = 0, n;
@@ -376,16 +381,31 @@ namespace Tests
           transaction.Commit();
           Assert.Equal(data, back);
 
+          // Readers of one column type on two connections: a cursor read by the first belongs to
+          // its connection.
+          using (PgSqlConnection second = Open())
+          using (PgSqlDataReader first = new PgSqlCommand("select 'c'::refcursor", connection).ExecuteReader())
+          using (PgSqlDataReader other = new PgSqlCommand("select 'c'::refcursor", second).ExecuteReader())
+          {
+            Assert.True(first.Read());
+            Assert.Same(connection, ((PgSqlCursor)first.GetProviderSpecificValue(0)).Connection);
+          }
+
           ManualResetEvent signalled = new ManualResetEvent(false);
           string payload = null;
           PgSqlAlerter alerter = new PgSqlAlerter(connection, "drivercore_channel");
           alerter.Alert += (sender, e) => { payload = e.Payload; signalled.Set(); };
-          alerter.Start();
-          using (PgSqlConnection other = Open())
-            Scalar(other, "notify drivercore_channel, 'ping'");
-          Assert.True(signalled.WaitOne(5000));
-          Assert.Equal("ping", payload);
-          alerter.Stop();
+          // The second start follows a stop that closed the alerter's connection.
+          foreach (string sent in new[] { "ping", "again" })
+          {
+            signalled.Reset();
+            alerter.Start();
+            using (PgSqlConnection other = Open())
+              Scalar(other, "notify drivercore_channel, '" + sent + "'");
+            Assert.True(signalled.WaitOne(5000));
+            Assert.Equal(sent, payload);
+            alerter.Stop();
+          }
         }
         Assert.True(executes > 0);
       }

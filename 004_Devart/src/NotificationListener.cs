@@ -39,6 +39,12 @@ internal class NotificationListener
 
 	public void Listen(string[] channels, PgSqlAlerterAlertEventHandler alertHandler, PgSqlAlerterErrorEventHandler errorHandler)
 	{
+		// Stop closed the connection when the last subscription went; it is opened again here.
+		if (this.thread == null && this.connection.State == System.Data.ConnectionState.Closed)
+		{
+			this.connection.Open();
+			this.protocol = this.connection.GetInnerConnection().Protocol;
+		}
 		for (int i = 0; i < channels.Length; i++)
 		{
 			ListenerSubscription subscription = new ListenerSubscription(channels[i], alertHandler, errorHandler);
@@ -92,7 +98,7 @@ internal class NotificationListener
 			this.protocol.RequestSync(false);
 		}
 		// With no subscriptions left the thread is aborted and the connection closed; a later
-		// Listen would then use a closed connection.
+		// Listen opens it again.
 		if (this.subscriptions.Count == 0)
 		{
 			this.Stop();

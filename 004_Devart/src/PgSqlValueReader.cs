@@ -73,12 +73,12 @@ internal class PgSqlValueReader : ValueReaderBase
                     variable = new PgSqlBinaryConverter(connection, columnType, columnTypeOid, categoryEncoding, fastDateTime, isHexFormat, useDateTimeOffset, isBinaryFormat);
                 fixedValuesCache.Add(key, variable);
             }
-            else
+            else if (variable.connection != connection || variable.isBinaryFormat != isBinaryFormat)
             {
-                // A cached reader is shared by every caller with the same key. Its connection and
-                // isBinaryFormat are overwritten here on each fetch, so they reflect the most
-                // recent caller. Settings such as isHexFormat and useDateTimeOffset keep the
-                // values from whoever created it first.
+                // A cached reader is shared by every caller with the same key. A caller on another
+                // connection or format gets its own copy, so a reader already handed out keeps
+                // its connection and format.
+                variable = (PgSqlValueReader)variable.MemberwiseClone();
                 variable.connection = connection;
                 variable.isBinaryFormat = isBinaryFormat;
             }

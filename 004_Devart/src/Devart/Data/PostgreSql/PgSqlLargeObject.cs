@@ -285,6 +285,8 @@ namespace Devart.Data.PostgreSql
         // In uncached mode the new length is cast to int, so lengths above int.MaxValue are not
         // supported.
         LargeObjectApi.TruncateLargeObject(m_fd, (int)value);
+        // Truncating leaves the server position where it was; it moves with the clamped one.
+        LargeObjectApi.SeekLargeObject(m_fd, (int)Math.Min(m_position, value), 0);
       }
       // The position is clamped so that it never points past the new end.
       m_position = Math.Min(m_position, value);
