@@ -75,6 +75,7 @@ namespace Tests
       Assert.Equal("{{1,2,3},{4,5,6}}", array.ToString());
       Assert.Equal(3, array.GetUpperBound(2));
       Assert.Throws<ArgumentOutOfRangeException>(() => array.GetValue(3, 1));
+      Assert.Empty(PgSqlArray.Parse("{}", PgSqlType.Int));
     }
 
     [Fact]

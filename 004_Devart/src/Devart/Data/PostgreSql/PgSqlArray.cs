@@ -1055,7 +1055,8 @@ namespace Devart.Data.PostgreSql
 			bool IEnumerator.MoveNext()
 			{
 				int i = cursor;
-				while (i < array.GetLength(1))
+				// An empty array (rank 0) has no first dimension and yields nothing.
+				while (array.Rank > 0 && i < array.GetLength(1))
 				{
 					cursor = ++i;
 					return true;
