@@ -253,11 +253,11 @@ namespace Tests
     }
 
     [Fact]
-    public void DomainValueWithAQuoteIsSynchronized()
+    public void DomainValueWithAQuoteAndJsonWithEscapesAreSynchronized()
     {
       IIocContainer container = StartShell();
-      string table = "CREATE DOMAIN dtext AS text; CREATE TABLE t (id int PRIMARY KEY, d dtext); ";
-      CreatePair("compare_domain", table + "INSERT INTO t VALUES (1, 'it''s'), (2, 'x')", table + "INSERT INTO t VALUES (1, 'its')");
+      string table = "CREATE DOMAIN dtext AS text; CREATE TABLE t (id int PRIMARY KEY, d dtext, j json); ";
+      CreatePair("compare_domain", table + "INSERT INTO t VALUES (1, 'it''s', E'{\"a\":\t\"x\\\\ny\"}'), (2, 'x', null)", table + "INSERT INTO t VALUES (1, 'its', '{}')");
       Assert.False(SyncByScriptLeavesDifferences(container, "compare_domain"));
     }
 

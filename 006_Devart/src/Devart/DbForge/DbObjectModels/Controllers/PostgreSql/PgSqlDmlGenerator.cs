@@ -266,8 +266,8 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
         }
 
         /// <summary>
-        /// Writes a single-quoted JSON literal; quotes are doubled, tabs and NULs escaped, and CR,
-        /// LF or CRLF each become one output line break.
+        /// Writes a single-quoted JSON literal; quotes are doubled, NULs escaped, and CR, LF or
+        /// CRLF each become one output line break.
         /// </summary>
         static void WriteJsonValue(OutputProvider output, string value)
         {
@@ -285,7 +285,7 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                             ++i;
                         break;
                     case '\n': output.WriteLine(); break;
-                    case '\t': output.Write(@"\t"); break;
+                    case '\t': output.Write(ch); break;
                     case '\\':
                         // A backslash before a double quote is kept as is so the JSON escape for a
                         // quote stays intact.
@@ -294,7 +294,8 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                             output.Write(ch);
                             break;
                         }
-                        output.Write(@"\\");
+                        // The literal has no E prefix, so a backslash stands for itself.
+                        output.Write(ch);
                         break;
                     case '\'':
                         output.Write("''");
