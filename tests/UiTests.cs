@@ -289,9 +289,9 @@ namespace Tests
     }
 
     // The whole path: the wizard compares two databases, the document shows the result (a
-    // screenshot is kept), the .dcomp is saved and opened again, the synchronization wizard, with
-    // Delete records unticked, writes a script file without DELETE, and so does its saved command
-    // line, run in console mode.
+    // screenshot is kept) and writes an HTML report, the .dcomp is saved and opened again, the
+    // synchronization wizard, with Delete records unticked, writes a script file without DELETE,
+    // and so does its saved command line, run in console mode.
     [Fact]
     public void WizardDocumentAndSynchronizationWorkOnTwoDatabases()
     {
@@ -326,6 +326,9 @@ namespace Tests
             shot.Save(Path.Combine(Path.GetTempPath(), "ui_cmp_document.png"));
           }
           document.ComparisonControl.Save(dcomp);
+          string report = Path.Combine(Path.GetTempPath(), "ui_cmp_report.html");
+          document.ComparisonControl.WriteReport(new ComparisonReportOptionGroup { ReportType = ReportType.Html, FileName = report });
+          Assert.StartsWith("<!DOCTYPE html>", File.ReadAllText(report));
 
           DataComparisonDocument reopened = (DataComparisonDocument)ServiceManager.Documents.CreateDocument(dcomp, null);
           Assert.Equal("ui_cmp.dcomp", reopened.Name);

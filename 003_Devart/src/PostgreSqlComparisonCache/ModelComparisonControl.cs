@@ -62,11 +62,11 @@ namespace DataComparisonViews
       switch (options.ReportType)
       {
       case ReportType.HtmlReport:
-        return new DataDifferenceRenderer(options, (DataComparison)this.Comparison, this.Container.Resolve<IDataSerializer>(new object[0]), this.Container.Resolve<IDmlGenerator>(new object[0]));
-      case ReportType.DataDifferences:
-        return new DataSynchronizationRenderer(options, (DataComparison)this.Comparison, this.Container.Resolve<IDataSerializer>(new object[0]), this.Container.Resolve<IDmlGenerator>(new object[0]));
-      case ReportType.Synchronize:
         return new DataComparisonSummaryRenderer(options, (DataComparison)this.Comparison, this.Container.Resolve<IDataSerializer>(new object[0]), this.Container.Resolve<IDmlGenerator>(new object[0]));
+      case ReportType.DataDifferences:
+        return new DataDifferenceRenderer(options, (DataComparison)this.Comparison, this.Container.Resolve<IDataSerializer>(new object[0]), this.Container.Resolve<IDmlGenerator>(new object[0]));
+      case ReportType.Synchronize:
+        return new DataSynchronizationRenderer(options, (DataComparison)this.Comparison, this.Container.Resolve<IDataSerializer>(new object[0]), this.Container.Resolve<IDmlGenerator>(new object[0]));
       default:
         return base.CreateRenderer(options);
       }

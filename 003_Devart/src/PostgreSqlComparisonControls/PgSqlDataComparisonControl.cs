@@ -51,7 +51,7 @@ namespace PostgreSqlComparisonControls
 				case ReportType.Excel:
 					return new DataComparisonReportRenderer(options, (DataComparison)Comparison, Container.Resolve<Devart.DbForge.Compare.Cache.IDataSerializer>(), Container.Resolve<IDmlGenerator>());
 				case ReportType.Html:
-					return new DataComparisonScriptReportRenderer(options, (DataComparison)Comparison, Container.Resolve<Devart.DbForge.Compare.Cache.IDataSerializer>(), Container.Resolve<IDmlGenerator>());
+					return new DataComparisonDetailReportRenderer(options, (DataComparison)Comparison, Container.Resolve<Devart.DbForge.Compare.Cache.IDataSerializer>(), Container.Resolve<IDmlGenerator>());
 				case ReportType.Pdf:
 					return new DataComparisonDetailReportRenderer(options, (DataComparison)Comparison, Container.Resolve<Devart.DbForge.Compare.Cache.IDataSerializer>(), Container.Resolve<IDmlGenerator>());
 				default:

@@ -97,6 +97,10 @@ namespace Compare.CommandLine
             {
                 options = new PgSqlDataSynchronizationOptionGroup();
             }
+            // No data synchronization options apply to a schema comparison, nor without the data
+            // comparer.
+            if (options == null)
+                return;
 
             ICommandLineOption optionField;
             foreach (OptionInfo info in OptionGroupInfo.FromType(options.GetType()).Options)
