@@ -36,8 +36,7 @@ namespace Devart.DbForge.DbObjects.PostgreSql
     {
       DbObject target = (DbObject) dbObject;
       target.InitializeFromModel(model);
-      // Records are created as tables but are not accepted here, so a record model throws at this
-      // switch.
+      // Records are created as tables, so their object type here is "Table".
       switch (target.ObjectType)
       {
         case "CustomQuery":

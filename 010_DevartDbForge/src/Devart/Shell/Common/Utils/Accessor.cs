@@ -195,7 +195,7 @@ namespace Devart.Shell.Common.Utils {
         private static object ChangeValueOnType(Type type, object oldValue) {
             switch (type.Name) {
                 case "Boolean":
-                    return !((System.Boolean)oldValue);
+                    return (oldValue == null) || !((System.Boolean)oldValue);
                 case "Byte":
                 case "Int16":
                 case "Int32":
