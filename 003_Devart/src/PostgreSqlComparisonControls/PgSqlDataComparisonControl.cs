@@ -51,7 +51,6 @@ namespace PostgreSqlComparisonControls
 				case ReportType.Excel:
 					return new DataComparisonReportRenderer(options, (DataComparison)Comparison, Container.Resolve<Devart.DbForge.Compare.Cache.IDataSerializer>(), Container.Resolve<IDmlGenerator>());
 				case ReportType.Html:
-					return new DataComparisonDetailReportRenderer(options, (DataComparison)Comparison, Container.Resolve<Devart.DbForge.Compare.Cache.IDataSerializer>(), Container.Resolve<IDmlGenerator>());
 				case ReportType.Pdf:
 					return new DataComparisonDetailReportRenderer(options, (DataComparison)Comparison, Container.Resolve<Devart.DbForge.Compare.Cache.IDataSerializer>(), Container.Resolve<IDmlGenerator>());
 				default:

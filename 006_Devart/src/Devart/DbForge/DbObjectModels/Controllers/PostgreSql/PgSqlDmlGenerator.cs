@@ -285,22 +285,11 @@ namespace Devart.DbForge.DbObjectModels.Controllers.PostgreSql
                             ++i;
                         break;
                     case '\n': output.WriteLine(); break;
-                    case '\t': output.Write(ch); break;
-                    case '\\':
-                        // A backslash before a double quote is kept as is so the JSON escape for a
-                        // quote stays intact.
-                        if (i + 1 < value.Length && value[i + 1] == '"') // don't escape placholders
-                        {
-                            output.Write(ch);
-                            break;
-                        }
-                        // The literal has no E prefix, so a backslash stands for itself.
-                        output.Write(ch);
-                        break;
                     case '\'':
                         output.Write("''");
                         break;
                     default:
+                        // The literal has no E prefix, so tabs and backslashes stand for themselves.
                         output.Write(ch);
                         break;
                 }
