@@ -76,6 +76,7 @@ namespace Tests
       Assert.Equal(3, array.GetUpperBound(2));
       Assert.Throws<ArgumentOutOfRangeException>(() => array.GetValue(3, 1));
       Assert.Empty(PgSqlArray.Parse("{}", PgSqlType.Int));
+      Assert.Contains(PgSqlArray.Null, new HashSet<PgSqlArray> { PgSqlArray.Null });
     }
 
     [Fact]

@@ -334,6 +334,9 @@ namespace Devart.Data.PostgreSql
 		{
 			// Null elements add nothing. Equal arrays hash equally because ArrayEquals compares
 			// the same fields.
+			if (this.IsNull == true)
+				return 0;
+
 			int hash = rank ^ PgSqlType.GetHashCode();
 			for (int i = 0; i < rank; i++)
 			{

@@ -159,11 +159,12 @@ namespace Devart.Shell.Common.Utils {
         }
 
         public static void ChangeObjectPropertyValues<T>(T obj, Devart.Shell.Common.Utils.Accessor.SpecificTypeCheckingProperty specificTypeCheckingMethod, params string[] excepts) {
-            // Only public instance properties with public getters and setters are changed, unlike
-            // the field variant, which also reaches private members.
+            // Only public instance properties with public getters and setters, and no indexers, are
+            // changed, unlike the field variant, which also reaches private members.
             IEnumerable<PropertyInfo> properties = obj.GetType()
                 .GetProperties(BindingFlags.Instance | BindingFlags.Public)
                 .Where(e => e.CanRead && e.CanWrite)
+                .Where(e => e.GetIndexParameters().Length == 0)
                 .Where(e => e.GetGetMethod(true).IsPublic)
                 .Where(e => e.GetSetMethod(true).IsPublic);
             foreach (PropertyInfo property in properties) {
